@@ -15,7 +15,6 @@ namespace PellaRa.BridaRa.Services
             Config = new AppConfig(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "app.conf"));
             UserConfig = new GenericUserConfig(GenericUserConfig.DefaultFile);
             ConfigFile = new ConfigFiles(Config.GetConfigDir());
-            IsMedical = Config.Setting.IsMedical;
         }
 
         public static ILogger Logger { get; set; }
@@ -23,7 +22,10 @@ namespace PellaRa.BridaRa.Services
         public static IThemeNamable CurrentTheme { get; set; }
 
         /// <summary>The medical edition (from app.conf "medical").</summary>
-        public static bool IsMedical { get; set; }
+        public static bool IsMedical
+        {
+            get { return Config.Setting.IsMedical; }
+        }
 
         /// <summary>Set when the program was started by a command file (*.fqx).</summary>
         public static bool IsStartupFromMetroUI { get; set; }
