@@ -37,6 +37,7 @@ namespace Program.Tests.Algorithms
             double rq = QuantificationAlg.Rq(deltaCt, 9, 0.5, 1, out rqMin, out rqMax);
 
             Assert.Equal(8, rq, 6);
+            Assert.Equal(Math.Sqrt(0.5), NumericsMethods.StdDev(new[] { 15.5, 16.5, double.NaN }), 9);
             Assert.Equal(Math.Pow(2, 2.5), rqMin, 6);
             Assert.Equal(Math.Pow(2, 3.5), rqMax, 6);
             Assert.Equal(1.96, QuantificationAlg.ConfidenceFactor(0.95), 0.001);
