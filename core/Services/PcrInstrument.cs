@@ -17,7 +17,7 @@ namespace PellaRa.BridaRa.Services
     /// </summary>
     public class PcrInstrument
     {
-        const int FirmwareBlock = 512;
+        const int FirmwareBlock = 512, MaxChannels = 8;
         static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
 
         public static PcrInstrument Current { get; } = new PcrInstrument();
@@ -211,7 +211,8 @@ namespace PellaRa.BridaRa.Services
 
         /// <summary>
         /// Finds the edges of the chosen channels' (zero-based) light paths off the calling thread. done gets
-        /// per channel [signal, left, signal, right], all zero for a channel not found or when the instrument fails.
+        /// per channel [signal, left, signal, right], all zero for a channel not found or when the instrument fails
+        /// (at least the program's eight channels, so a caller may loop to its valid channel count).
         /// </summary>
         public void AdjustXAxis(IEnumerable<int> channels, Action<int[,]> done)
         {
@@ -221,7 +222,7 @@ namespace PellaRa.BridaRa.Services
             Interlocked.Increment(ref busy);
             ThreadPool.QueueUserWorkItem(x =>
             {
-                var result = new int[count, 4];
+                var result = new int[Math.Max(count, MaxChannels), 4];
                 try
                 {
                     var rows = Command(line).Split(';');
