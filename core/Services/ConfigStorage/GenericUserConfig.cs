@@ -24,7 +24,7 @@ namespace PellaRa.BridaRa.Services.ConfigStorage
         /// <summary>%APPDATA%/PellaRa.BridaRa/user.conf.</summary>
         internal static string DefaultFile
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PellaRa.BridaRa", "user.conf"); }
+            get { return AppDataPaths.Get("user.conf"); }
         }
 
         public string ExperimentArchivedDirectory
