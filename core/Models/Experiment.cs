@@ -14,11 +14,6 @@ namespace PellaRa.BridaRa.Models
         /// <summary>Experiment_Property.Properties key that marks an archived (read-only) experiment with "true".</summary>
         public const string ArchivedPropertyKey = "IsArchived";
 
-        private static readonly JsonSerializerSettings CloneSettings = new JsonSerializerSettings
-        {
-            ObjectCreationHandling = ObjectCreationHandling.Replace,
-        };
-
         public ExperimentProperty Experiment_Property { get; set; } = new ExperimentProperty();
         public Plate Plate { get; set; } = new Plate();
         public SampleCollection Sample_Collection { get; set; } = new SampleCollection();
@@ -110,7 +105,7 @@ namespace PellaRa.BridaRa.Models
 
         public Experiment DeepClone()
         {
-            var clone = JsonConvert.DeserializeObject<Experiment>(JsonConvert.SerializeObject(this, CloneSettings), CloneSettings);
+            var clone = JsonConvert.DeserializeObject<Experiment>(JsonConvert.SerializeObject(this));
             clone.RestoreReferences();
             clone.FileName = FileName;
             return clone;
@@ -239,7 +234,6 @@ namespace PellaRa.BridaRa.Models
     /// <summary>What an experiment is for: a normal experiment (Purpose null) or an instrument measurement.</summary>
     public static class ExperimentPurpose
     {
-        public const string Normal = "Normal";
         public const string CrosstalkCorrectionParameterMeasurement = "CrosstalkCorrectionParameterMeasurement";
         public const string CrosstalkGainParameterMeasurement = "CrosstalkGainParameterMeasurement";
         public const string BaselineMeasurement = "BaselineMeasurement";
@@ -249,38 +243,12 @@ namespace PellaRa.BridaRa.Models
         public static bool IsNormalExperiment(Experiment experiment)
         {
             var purpose = experiment.Experiment_Property.Purpose;
-            return string.IsNullOrEmpty(purpose) || purpose == Normal;
+            return string.IsNullOrEmpty(purpose);
         }
 
         public static bool IsBaselineMeasurement(Experiment experiment)
         {
             return experiment.Experiment_Property.Purpose == BaselineMeasurement;
         }
-    }
-
-    /// <summary>A gene study: relative quantification across several experiments.</summary>
-    public class GeneStudyInfo
-    {
-        public string Name { get; set; }
-        public List<StudyExperiment> Experiments { get; set; } = new List<StudyExperiment>();
-
-        /// <summary>Null until set; it is cleared when the first experiment is removed.</summary>
-        public RqAnalysisSetting RqSetting { get; set; }
-
-        public RqResult RqResult { get; set; } = new RqResult();
-    }
-
-    public class StudyExperiment
-    {
-        public StudyExperiment() { }
-
-        public StudyExperiment(Experiment experiment, string filePath)
-        {
-            Experiment = experiment;
-            FilePath = filePath;
-        }
-
-        public Experiment Experiment { get; set; }
-        public string FilePath { get; set; }
     }
 }

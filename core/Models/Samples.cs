@@ -77,12 +77,20 @@ namespace PellaRa.BridaRa.Models
         public static ColumnSetting CreateDefault()
         {
             var setting = new ColumnSetting();
-            setting.SampleColumns.Add(ColumnDef.Create(KnownColumns.SampleId, ColumnDataType.String, "Sample ID", "样本编号"));
-            setting.SampleColumns.Add(ColumnDef.Create(KnownColumns.SampleName, ColumnDataType.String, "Sample Name", "样本名称"));
-            setting.SampleColumns.Add(ColumnDef.Create(KnownColumns.Color, ColumnDataType.Color, "Color", "颜色"));
-            setting.SampleColumns.Add(ColumnDef.Create(KnownColumns.Sex, ColumnDataType.String, "Sex", "性别"));
-            setting.SampleColumns.Add(ColumnDef.Create(KnownColumns.Age, ColumnDataType.Int, "Age", "年龄"));
+            setting.SampleColumns.Add(Create(KnownColumns.SampleId, ColumnDataType.String, "Sample ID", "样本编号"));
+            setting.SampleColumns.Add(Create(KnownColumns.SampleName, ColumnDataType.String, "Sample Name", "样本名称"));
+            setting.SampleColumns.Add(Create(KnownColumns.Color, ColumnDataType.Color, "Color", "颜色"));
+            setting.SampleColumns.Add(Create(KnownColumns.Sex, ColumnDataType.String, "Sex", "性别"));
+            setting.SampleColumns.Add(Create(KnownColumns.Age, ColumnDataType.Int, "Age", "年龄"));
             return setting;
+        }
+
+        private static ColumnDef Create(string name, ColumnDataType dataType, string english, string chinese)
+        {
+            var def = new ColumnDef { Name = name, DataType = dataType };
+            def.LocalizedNames["en"] = english;
+            def.LocalizedNames["zh"] = chinese;
+            return def;
         }
     }
 
@@ -101,14 +109,6 @@ namespace PellaRa.BridaRa.Models
 
         /// <summary>Header text by culture name ("en", "zh-CN", ...).</summary>
         public Dictionary<string, string> LocalizedNames { get; set; } = new Dictionary<string, string>();
-
-        public static ColumnDef Create(string name, ColumnDataType dataType, string english, string chinese)
-        {
-            var def = new ColumnDef { Name = name, DataType = dataType };
-            def.LocalizedNames["en"] = english;
-            def.LocalizedNames["zh"] = chinese;
-            return def;
-        }
 
         /// <summary>The name for the culture (the current UI culture when null): full culture name first, then its language, else Name.</summary>
         public string GetLocalizedName(CultureInfo culture = null)
