@@ -16,9 +16,9 @@ namespace Program.Tests.Algorithms
         }
 
         [Fact]
-        public void TheGradientRunsLinearlyAcrossTheEightColumns()
+        public void TheGradientRunsLinearlyAcrossTheTwelveColumns()
         {
-            Assert.Equal(new[] { 60, 61, 62, 63, 64, 65, 66, 67.0 }, GradTempHelper.Calculate48(60, 67));
+            Assert.Equal(new[] { 60, 61, 62, 63, 64, 65, 66, 67, 68, 69, 70, 71.0 }, GradTempHelper.Calculate48(60, 71));
         }
     }
 }
