@@ -45,9 +45,9 @@ namespace PellaRa.BridaRa.View.UI
                 return I18nHelper.GetMessage("WaitBox.TextConvertToTitleA", waitTitle);
             };
 
-            WaitBoxHelper.WaitBoxProvider = () => { return new WaitBox_W(); };
+            WaitBoxHelper.WaitBox.WaitBoxProvider = () => { return new WaitBox_W(); };
 
-            MsgBoxHelper.MsgBox = new CustomizeMsgBox();
+            MsgBoxHelper.MsgBox.Provider = new CustomizeMsgBox();
         }
 
         void Dispatcher_UnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
