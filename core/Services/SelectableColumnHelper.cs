@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using PellaRa.BridaRa.Services.ConfigStorage;
 
 namespace PellaRa.BridaRa.Services
 {
@@ -18,6 +19,11 @@ namespace PellaRa.BridaRa.Services
                 .Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries)
                 .Select(name => new SelectableColumn { ColumnName = name.Trim() })
                 .ToList();
+        }
+
+        public static void Save(IEnumerable<string> columnNames)
+        {
+            ((GenericUserConfig)AppHelper.UserConfig).Set("selectable_columns", string.Join(",", columnNames));
         }
     }
 }
