@@ -57,9 +57,27 @@ namespace PellaRa.BridaRa.Services.DataQuery
 
         public void Insert(IEnumerable<SampleResultRow> rows)
         {
+            Replace(null, default(DateTime), rows);
+        }
+
+        /// <summary>
+        /// Removes the rows of the experiment run (name and run date) and inserts the new ones, in
+        /// one transaction; a null experiment name removes nothing.
+        /// </summary>
+        public void Replace(string experimentName, DateTime runDate, IEnumerable<SampleResultRow> rows)
+        {
             using (var connection = Open())
             using (var transaction = connection.BeginTransaction())
             {
+                if (experimentName != null)
+                {
+                    using (var command = SqliteDb.Command(connection, "DELETE FROM SampleResult WHERE ExperimentName = @p0 AND RunDate = @p1",
+                        experimentName, runDate.ToString(DateFormat, CultureInfo.InvariantCulture)))
+                    {
+                        command.Transaction = transaction;
+                        command.ExecuteNonQuery();
+                    }
+                }
                 foreach (var row in rows)
                 {
                     using (var command = SqliteDb.Command(connection,
