@@ -9,7 +9,7 @@ namespace Program.Tests.Models
     public class ExperimentTests
     {
         /// <summary>A 96-well experiment with target "T1" (FAM) in wells 0-3: A01/A02 sample S1, A03 S2, A04 a standard.</summary>
-        private static Experiment Create()
+        internal static Experiment Create()
         {
             var exp = new Experiment { Plate = new Plate(PlateType.Pt96), Run_Program = RunProgramTests.TwoStagePcr() };
             exp.Experiment_Property.ExperimentType = ExperimentType.STANDARD;

@@ -1,13 +1,35 @@
 using System;
 using System.IO;
+using System.Linq;
 using PellaRa.BridaRa.Commons.Log;
+using PellaRa.BridaRa.Models;
+using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.Services.ConfigStorage;
 using Xunit;
 
 namespace Program.Tests.Services
 {
+    [Collection("DyeTable")]
     public class SettingsTests
     {
+        [Fact]
+        public void CustomisedDyesAreReadBackAtStart()
+        {
+            var dyeFile = AppHelper.ConfigFile.GetDyeFile();
+            try
+            {
+                dyeFile.Save(new DyeCollection { new Dye("SYBR", 1, false) });
+                DyeHelper.UsedDyes = null;
+                new AppStartupService().Startup("Default");
+                Assert.Equal("SYBR", DyeHelper.UsedDyes.Single().Name);
+            }
+            finally
+            {
+                File.Delete(dyeFile.Path);
+                DyeHelper.UsedDyes = null;
+            }
+        }
+
         [Fact]
         public void ASettingWrittenIsReadBackByAFreshInstance()
         {
