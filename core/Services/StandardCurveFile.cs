@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Models.Analysis;
 
@@ -28,7 +29,7 @@ namespace PellaRa.BridaRa.Services
                 foreach (var well in experiment.Plate.Wells.Where(w => !w.Omit))
                 {
                     var task = well.Tasks.Where(t => t.DetectorName == curve.DetectorName).SelectMany(t => t.AssayTasks)
-                        .FirstOrDefault(t => t.TaskType == AssayTaskType.Standard && t.ChannelIndex == curve.ChannelIndex && t.Assay.Name == curve.AssayName);
+                        .FirstOrDefault(t => t.TaskType == AssayTaskType.Standard && t.Assay != null && t.ChannelIndex == curve.ChannelIndex && t.Assay.Name == curve.AssayName);
                     var intensities = task == null ? null : experiment.Analysis.CtData.GetIntensities(curve.ChannelIndex, well.WellIndex);
                     if (intensities != null)
                         assay.Curves.Add(new ImportedStdCurveItem { Concentration = task.KnownConcentration, Intensities = intensities });
@@ -41,7 +42,7 @@ namespace PellaRa.BridaRa.Services
 
         public List<ImportedStdCurveAssay> Load()
         {
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<List<ImportedStdCurveAssay>>(System.IO.File.ReadAllText(Path));
+            return JsonConvert.DeserializeObject<List<ImportedStdCurveAssay>>(System.IO.File.ReadAllText(Path));
         }
     }
 }

@@ -5,8 +5,11 @@ using PellaRa.BridaRa.Services.ExperimentEditHelpers;
 
 namespace PellaRa.BridaRa.View.Controllers.DataProvider
 {
-    /// <summary>New experiments and the experiment files, for the pages and windows.</summary>
-    public static class UIServiceDataProvider
+    /// <summary>
+    /// New experiments and the experiment files, for the pages and windows; partial, so the
+    /// analysis can add its entry in another file.
+    /// </summary>
+    public static partial class UIServiceDataProvider
     {
         private const double RampRate = 4;
         private const double MeltRampRate = 0.05;
