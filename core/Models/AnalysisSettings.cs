@@ -73,6 +73,9 @@ namespace PellaRa.BridaRa.Models
 
     public class SnpAnalysisSetting
     {
+        /// <summary>1-based cycle the calls are made at (endpoint fluorescence, or Ct from the cycles up to it); 0 is the last cycle.</summary>
+        public int Cycle { get; set; }
+
         public List<SnpDetectorAnalysisSetting> DetectorSettings { get; set; } = new List<SnpDetectorAnalysisSetting>();
     }
 
