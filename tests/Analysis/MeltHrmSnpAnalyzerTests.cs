@@ -72,18 +72,19 @@ namespace Program.Tests.Analysis
         [Fact]
         public void TwoHrmCurveShapesFallIntoTwoGroupsAndTheReferenceDiffersByZero()
         {
-            var exp = Create(6, 0);
+            var exp = Create(7, 0);
             exp.Experiment_Property.ExperimentType = ExperimentType.HRM;
             exp.Analysis.Setting.HRMSetting.ReferenceWellIndex = 1;
-            // Wells 0-2 melt sharply, 3-5 broadly, each at a slightly different Tm, height and background.
-            double[] widths = { 0.5, 0.5, 0.5, 1.2, 1.2, 1.2 }, tms = { 80, 80.1, 79.9, 80.05, 79.95, 80.1 };
+            exp.Plate.Wells[6].Omit = true;
+            // Wells 0-2 melt sharply, 3-6 broadly, each at a slightly different Tm, height and background.
+            double[] widths = { 0.5, 0.5, 0.5, 1.2, 1.2, 1.2, 1.2 }, tms = { 80, 80.1, 79.9, 80.05, 79.95, 80.1, 80 };
             for (int i = 0; i <= 100; i++)
-                AddReading(exp, 2, 0, 70 + 0.2 * i, (ch, w) => w < 6 ? 50 + 10 * w + Melt(70 + 0.2 * i, tms[w], widths[w], 1000 + 100 * w) : 50);
+                AddReading(exp, 2, 0, 70 + 0.2 * i, (ch, w) => w < 7 ? 50 + 10 * w + Melt(70 + 0.2 * i, tms[w], widths[w], 1000 + 100 * w) : 50);
 
             HrmAnalyzer.Analyze(exp);
 
             var wcs = exp.Analysis.Result.HRMResult.AssayResults.Single().HRMWcResults;
-            Assert.Equal(new[] { SnpGenotype.纯合突变型1, SnpGenotype.纯合突变型1, SnpGenotype.纯合突变型1, SnpGenotype.纯合突变型2, SnpGenotype.纯合突变型2, SnpGenotype.纯合突变型2 },
+            Assert.Equal(new[] { SnpGenotype.纯合突变型1, SnpGenotype.纯合突变型1, SnpGenotype.纯合突变型1, SnpGenotype.纯合突变型2, SnpGenotype.纯合突变型2, SnpGenotype.纯合突变型2, SnpGenotype.无效结果 },
                 wcs.Select(w => w.Genotype).ToArray());
             Assert.All(wcs[1].DifferenceData, d => Assert.Equal(0, d));
             Assert.True(wcs[4].DifferenceData.Max(Math.Abs) > 5);

@@ -34,8 +34,8 @@ namespace PellaRa.BridaRa.Services
         /// kept from the pre-melt start to the post-melt stop, aligned, and less the reference well's
         /// curve when the reference well holds the assay. The wells that melt are grouped; the
         /// reference well's group, else the first, is homozygote 1, the next ones homozygote 2 and
-        /// heterozygote, any further ones undetermined; NTC wells are NTC and the wells that do not
-        /// melt undetermined, both left out of the groups.
+        /// heterozygote, any further ones undetermined; NTC wells are NTC, and omitted wells and the
+        /// wells that do not melt undetermined, all left out of the groups.
         /// </summary>
         public static void ExcuteForPrePostMeltRegionChanged(Experiment exp)
         {
@@ -57,10 +57,12 @@ namespace PellaRa.BridaRa.Services
                 var aligned = HrmAlg.Align(hrmTemps, normalized, AlignTolerance);
                 int reference = wcs.FindIndex(w => w.WellIndex == hrmSetting.ReferenceWellIndex);
 
-                var falls = wcs.Select(w => Mean(temps, w.Intensities, setting.PreMeltStart, setting.PreMeltStop)
+                var wells = wcs.Select(w => exp.Plate.Wells[w.WellIndex]).ToList();
+                var falls = wcs.Select((w, k) => wells[k].Omit ? double.NaN : Mean(temps, w.Intensities, setting.PreMeltStart, setting.PreMeltStop)
                     - Mean(temps, w.Intensities, setting.PostMeltStart, setting.PostMeltStop)).ToList();
-                var genotypes = wcs.Select((w, k) => IsNtc(exp, w.WellIndex, assay) ? SnpGenotype.NTC
-                    : falls[k] < MinMeltRatio * falls.Max() ? SnpGenotype.无效结果 : (SnpGenotype?)null).ToArray();
+                double largest = falls.Where(f => !double.IsNaN(f)).DefaultIfEmpty(0).Max();
+                var genotypes = wcs.Select((w, k) => IsNtc(wells[k], assay) ? SnpGenotype.NTC
+                    : !(falls[k] >= MinMeltRatio * largest) ? SnpGenotype.无效结果 : (SnpGenotype?)null).ToArray();
                 var grouped = Enumerable.Range(0, wcs.Count).Where(k => genotypes[k] == null).ToList();
                 if (grouped.Count > 0)
                 {
@@ -113,9 +115,9 @@ namespace PellaRa.BridaRa.Services
             return setting;
         }
 
-        private static bool IsNtc(Experiment exp, int wellIndex, Assay assay)
+        private static bool IsNtc(Well well, Assay assay)
         {
-            var task = exp.Plate.Wells[wellIndex].FindAssayTask(assay);
+            var task = well.FindAssayTask(assay);
             return task != null && task.TaskType == AssayTaskType.NTC;
         }
 

@@ -14,7 +14,7 @@ namespace PellaRa.BridaRa.Services
 
         /// <summary>
         /// Rebuilds the melt result from the melt stage's readings (calibrated when stored): per
-        /// assay and well that is not omitted, the fluorescence resampled evenly from the lowest to
+        /// assay and well that holds it (omitted ones too: the pages hide them), the fluorescence resampled evenly from the lowest to
         /// the highest temperature read, its derivative -dF/dT (times MeltSetting.DerivativeMethodKey)
         /// and the peaks. An assay keeps the peak threshold of the previous result.
         /// </summary>
@@ -100,10 +100,10 @@ namespace PellaRa.BridaRa.Services
             return cali != null && cali.Count >= exp.RawData.Count ? cali : exp.RawData;
         }
 
-        /// <summary>The plate wells that are not omitted and hold the assay.</summary>
+        /// <summary>The plate wells that hold the assay.</summary>
         internal static IEnumerable<Well> GetWells(Experiment exp, Assay assay)
         {
-            return exp.Plate.Wells.Where(w => !w.Omit && w.FindAssayTask(assay) != null);
+            return exp.Plate.Wells.Where(w => w.FindAssayTask(assay) != null);
         }
     }
 }
