@@ -14,9 +14,10 @@ namespace PellaRa.BridaRa.Services
 
         /// <summary>
         /// Rebuilds the melt result from the melt stage's readings (calibrated when stored): per
-        /// assay and well that holds it (omitted ones too: the pages hide them), the fluorescence resampled evenly from the lowest to
-        /// the highest temperature read, its derivative -dF/dT (times MeltSetting.DerivativeMethodKey)
-        /// and the peaks. An assay keeps the peak threshold of the previous result.
+        /// assay and well that holds it (omitted ones too: the pages hide them), the fluorescence
+        /// resampled evenly from the lowest to the highest temperature read, its derivative -dF/dT
+        /// (times MeltSetting.DerivativeMethodKey) and the peaks. An assay keeps the peak threshold
+        /// of the previous result. Empty without at least three readings over a temperature span.
         /// </summary>
         public static void Analyze(Experiment exp)
         {
@@ -24,7 +25,7 @@ namespace PellaRa.BridaRa.Services
             var result = new MeltResult();
             int stage = GetMeltStageIndex(exp);
             var readings = GetReadings(exp).Where(r => r.StageIndex == stage).OrderBy(r => r.Temperature).ToList();
-            if (stage >= 0 && readings.Count >= 3)
+            if (stage >= 0 && readings.Count >= 3 && readings[readings.Count - 1].Temperature > readings[0].Temperature)
             {
                 var temps = readings.Select(r => r.Temperature).ToArray();
                 double start = temps[0], end = temps[temps.Length - 1];
