@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System;
 using System.Linq;
 using PellaRa.BridaRa.Algorithms.Core;
 using PellaRa.BridaRa.HRMSharp;
@@ -67,7 +67,7 @@ namespace PellaRa.BridaRa.Services
                 if (grouped.Count > 0)
                 {
                     var groups = HrmAlg.Group(grouped.Select(k => aligned[k]).ToList(), GroupDistance, 0);
-                    int first = groups[System.Math.Max(0, grouped.IndexOf(reference))];
+                    int first = groups[Math.Max(0, grouped.IndexOf(reference))];
                     for (int g = 0; g < grouped.Count; g++)
                     {
                         int order = groups[g] == first ? 0 : groups[g] < first ? groups[g] + 1 : groups[g];
