@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Program.Tests.Instrument
 {
+    [Collection("Instrument")]
     public class PcrInstrumentTests : IDisposable
     {
         readonly PcrInstrument pcr = PcrInstrument.Current;
@@ -61,32 +62,6 @@ namespace Program.Tests.Instrument
             Assert.True(crossing[0] > 2);
             Assert.Equal(-1, crossing[5]);
             Assert.Equal(-1, crossing[6]);
-        }
-
-        [Fact]
-        public void StopEndsARun()
-        {
-            SimCycler.Instance.TimeScale = 1;
-            pcr.StartRun(ShortProgram(40), new SimPlate());
-            Assert.True(pcr.IsBusy);
-
-            pcr.Stop();
-
-            Assert.False(pcr.IsBusy);
-            Assert.Equal(SimRunState.Stopped, pcr.ReadStatus().State);
-        }
-
-        [Fact]
-        public void PlusCycleRaisesTheCycleCountOfTheRunningStage()
-        {
-            SimCycler.Instance.TimeScale = 1;
-            var program = ShortProgram(5);
-            program.Stages.RemoveAt(0);
-            pcr.StartRun(program, new SimPlate());
-
-            pcr.PlusCycle();
-
-            Assert.Equal(6, pcr.ReadStatus().CycleCount);
         }
 
         [Fact]

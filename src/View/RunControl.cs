@@ -1,0 +1,77 @@
+using PellaRa.BridaRa.Models;
+using PellaRa.BridaRa.MsgBoxHelper;
+using PellaRa.BridaRa.Services;
+using PellaRa.BridaRa.View.Controllers;
+using PellaRa.BridaRa.View.Models.Models;
+using PellaRa.BridaRa.View.UI.Common;
+
+// The run control of core/View.Controllers for the program's document class. In PellaRa.BridaRa.View, the
+// namespace around every page, since SubMainWindow_P names RunExperimentManager without a using for it.
+namespace PellaRa.BridaRa.View
+{
+    /// <summary>The program's one run manager.</summary>
+    public class RunExperimentManager : RunExperimentManager<PcrDocument>
+    {
+        public static RunExperimentManager Instance { get; } = new RunExperimentManager();
+
+        RunExperimentManager() : base(document => document.Experiment)
+        {
+        }
+    }
+
+    public class PcrRunHelper : PcrRunHelper<PcrDocument>
+    {
+        public PcrRunHelper(PcrDocument document) : base(RunExperimentManager.Instance, document)
+        {
+        }
+
+        public static StartRunCheckResult CheckIsRunEnable(PcrDocument document)
+        {
+            return CheckIsRunEnable(document.Experiment);
+        }
+
+        /// <summary>
+        /// Starts the document's run. An auto-gain experiment without a well given asks for the well first
+        /// (cancel: no run). An instrument that refuses is shown.
+        /// </summary>
+        public new void StartRun(string autoGainWellName)
+        {
+            try
+            {
+                var experiment = Document.Experiment;
+                if (autoGainWellName == null && experiment.Calibration.Gain.GainType == GainType.Auto_Gain)
+                {
+                    var window = ControlCreator.Create<ISelectAutoGainWellWindow>();
+                    window.Exper = experiment;
+                    window.SelectedWellName = I18nHelper.GetMessage("Setup.AutoGain.AutoSelectWell");
+                    if (window.ShowDialog() != true) return;
+                    autoGainWellName = window.SelectedWellName;
+                }
+                base.StartRun(autoGainWellName);
+            }
+            catch (InstrumentException ex)
+            {
+                AppHelper.Logger.Error(ex);
+                MsgBox.ShowError(ex.Message);
+            }
+        }
+    }
+
+    public class RunWarningMessageManager
+    {
+        readonly PcrDocument document;
+
+        public RunWarningMessageManager(PcrDocument document)
+        {
+            this.document = document;
+        }
+
+        /// <summary>Shows, each once, the warnings the document's run has raised since the last call.</summary>
+        public void ShowIfExists()
+        {
+            var manager = RunExperimentManager.Instance;
+            if (manager.OwnerDocument != document || manager.RunExperimentContext == null) return;
+            foreach (var message in manager.RunExperimentContext.TakeWarnings()) MsgBox.ShowWarning(message);
+        }
+    }
+}
