@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Instrument;
+using Newtonsoft.Json;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Models.RealTimePCRModel;
 using PellaRa.BridaRa.Models.WellFactors;
@@ -73,7 +75,7 @@ namespace PellaRa.BridaRa.View.Controllers
     public class RunExperimentController
     {
         /// <summary>Milliseconds between two status reads.</summary>
-        public static int PollInterval = 500;
+        public static int PollInterval { get; set; } = 500;
 
         const double DefaultCoverTemp = 105, SampleQuantity = 1e4, AutoGainLevel = 1500, MinPmt = 300, MaxPmt = 1000;
         static readonly SimRunState[] Ended = { SimRunState.Finished, SimRunState.Stopped, SimRunState.Idle };
@@ -81,6 +83,7 @@ namespace PellaRa.BridaRa.View.Controllers
         readonly PcrInstrument instrument = PcrInstrument.Current;
         readonly SimProgram program;
         readonly SimPlate plate;
+        readonly object polling = new object();
         SynchronizationContext ui;
         List<ChannelValue> devicePmt, runPmt;
         int autoGainWell = -1, failures;
@@ -141,12 +144,20 @@ namespace PellaRa.BridaRa.View.Controllers
         }
 
         /// <summary>Takes the instrument's corrections for this serial number, as the analysis reads them.</summary>
-        static void LoadCorrections(Experiment exp)
+        void LoadCorrections(Experiment exp)
         {
-            var crosstalk = AppHelper.ConfigFile.GetFile<CrosstalkParameter>(exp.RunInfo.SerialNo, ExperimentEditor.CrosstalkFileName);
-            if (crosstalk.Exists()) exp.Calibration.Crosstalk = crosstalk.Load().Model;
-            var proportion = AppHelper.ConfigFile.GetFile<FlrProportionParameter>(exp.RunInfo.SerialNo, ExperimentEditor.ProportionFileName);
-            if (proportion.Exists()) exp.Calibration.FlrProportion = proportion.Load().Model;
+            try
+            {
+                var crosstalk = AppHelper.ConfigFile.GetFile<CrosstalkParameter>(exp.RunInfo.SerialNo, ExperimentEditor.CrosstalkFileName);
+                if (crosstalk.Exists()) exp.Calibration.Crosstalk = crosstalk.Load().Model;
+                var proportion = AppHelper.ConfigFile.GetFile<FlrProportionParameter>(exp.RunInfo.SerialNo, ExperimentEditor.ProportionFileName);
+                if (proportion.Exists()) exp.Calibration.FlrProportion = proportion.Load().Model;
+            }
+            catch (Exception ex) when (ex is IOException || ex is JsonException)
+            {
+                AppHelper.Logger.Error(ex);
+                RunExperimentContext.AddWarning(ex.Message);
+            }
         }
 
         public void Stop()
@@ -225,25 +236,29 @@ namespace PellaRa.BridaRa.View.Controllers
         {
             SimStatus status;
             List<SimScan> scans = null;
-            try
+            lock (polling)
             {
-                status = instrument.ReadStatus();
-                if (record && !autoGaining) scans = instrument.ReadScans();
-                failures = 0;
+                try
+                {
+                    status = instrument.ReadStatus();
+                    if (record && !autoGaining) scans = instrument.ReadScans();
+                    failures = 0;
+                }
+                catch (InstrumentException ex)
+                {
+                    if (failures++ == 0) RunExperimentContext.AddWarning(I18nHelper.GetMessage("RunWarning.NoAnswer", ex.Message));
+                    return instrument.IsConnected;
+                }
+                RunExperimentContext.IsCoverTempControling = status.State == SimRunState.CoverHeating;
+                // While the gain is adjusted no remaining time is told: the run pages take the first one as the total.
+                RunExperimentContext.RuntimeInfo = new RuntimeInfo
+                {
+                    RunStage = status.Stage, RunStep = status.Step, RunCycle = status.Cycle, CycleCount = status.CycleCount,
+                    CoverTemp = status.CoverTemp, RealTemp = status.BlockTemp, TargetTemp = status.TargetTemp,
+                    LeftTemp = status.LeftTemp, Temp4 = status.RightTemp, RunSeconds = status.ElapsedSeconds,
+                    LeaveRunSeconds = autoGaining ? 0 : status.RemainingSeconds, IsAutoGaining = autoGaining
+                };
             }
-            catch (InstrumentException ex)
-            {
-                if (failures++ == 0) RunExperimentContext.AddWarning(I18nHelper.GetMessage("RunWarning.NoAnswer", ex.Message));
-                return instrument.IsConnected;
-            }
-            RunExperimentContext.IsCoverTempControling = status.State == SimRunState.CoverHeating;
-            RunExperimentContext.RuntimeInfo = new RuntimeInfo
-            {
-                RunStage = status.Stage, RunStep = status.Step, RunCycle = status.Cycle, CycleCount = status.CycleCount,
-                CoverTemp = status.CoverTemp, RealTemp = status.BlockTemp, TargetTemp = status.TargetTemp,
-                LeftTemp = status.LeftTemp, Temp4 = status.RightTemp, RunSeconds = status.ElapsedSeconds,
-                LeaveRunSeconds = status.RemainingSeconds, IsAutoGaining = autoGaining
-            };
             if (scans != null) Apply(() => Record(status, scans));
             return !Ended.Contains(status.State);
         }

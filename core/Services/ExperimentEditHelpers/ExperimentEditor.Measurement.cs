@@ -89,7 +89,7 @@ namespace PellaRa.BridaRa.Services.ExperimentEditHelpers
         internal static void SaveMeasurementResult(Experiment exp, double[] pmt)
         {
             string serial = exp.RunInfo.SerialNo;
-            var level = Levels(exp);
+            var level = MeasuredLevels(exp);
             var files = AppHelper.ConfigFile;
             switch (exp.Experiment_Property.Purpose)
             {
@@ -105,17 +105,17 @@ namespace PellaRa.BridaRa.Services.ExperimentEditHelpers
                     files.GetFile<Gain>(serial, ReferenceGainFileName).Save(new Gain { Values = gains });
                     break;
                 case ExperimentPurpose.CrosstalkCorrectionParameterMeasurement:
-                    files.GetFile<CrosstalkParameter>(serial, CrosstalkFileName).Save(new CrosstalkParameter { Coefficients = Crosstalk(exp, level) });
+                    files.GetFile<CrosstalkParameter>(serial, CrosstalkFileName).Save(new CrosstalkParameter { Coefficients = MeasuredCrosstalk(exp, level) });
                     break;
                 case ExperimentPurpose.CrosstalkGainParameterMeasurement:
-                    var crosstalk = Crosstalk(exp, level).Select((row, from) => row.Select((c, to) => c * pmt[from] / pmt[to]).ToArray()).ToArray();
+                    var crosstalk = MeasuredCrosstalk(exp, level).Select((row, from) => row.Select((c, to) => c * pmt[from] / pmt[to]).ToArray()).ToArray();
                     files.GetFile<CrosstalkParameter>(serial, CrosstalkGainFileName).Save(new CrosstalkParameter { Coefficients = crosstalk });
                     break;
             }
         }
 
         /// <summary>Per dye channel and well, the mean reading of the run's later half (the first scans may still rise).</summary>
-        static double[][] Levels(Experiment exp)
+        static double[][] MeasuredLevels(Experiment exp)
         {
             var scans = exp.RawData.Skip(exp.RawData.Count / 2).ToList();
             int channels = Math.Min(exp.GetValidChannelCount(), scans[0].Intensities.Length);
@@ -127,20 +127,20 @@ namespace PellaRa.BridaRa.Services.ExperimentEditHelpers
         /// Coefficients[from][to]: the background-free reading of channel to over that of channel from, in the
         /// wells of dye from alone; the background is the empty wells' reading.
         /// </summary>
-        static double[][] Crosstalk(Experiment exp, double[][] level)
+        static double[][] MeasuredCrosstalk(Experiment exp, double[][] level)
         {
-            var empty = WellsWith(exp, t => true, false);
+            var empty = WellsWithDye(exp, t => true, false);
             var background = level.Select(ch => empty.Count == 0 ? 0 : empty.Average(w => ch[w])).ToArray();
             return level.Select((x, from) =>
             {
-                var dyed = WellsWith(exp, t => t.ChannelIndex == from, true);
+                var dyed = WellsWithDye(exp, t => t.ChannelIndex == from, true);
                 if (dyed.Count == 0) return level.Select((y, to) => to == from ? 1.0 : 0).ToArray();
                 var signal = level.Select((ch, to) => dyed.Average(w => ch[w]) - background[to]).ToArray();
                 return signal.Select(s => s / signal[from]).ToArray();
             }).ToArray();
         }
 
-        static List<int> WellsWith(Experiment exp, Func<AssayTask, bool> task, bool with)
+        static List<int> WellsWithDye(Experiment exp, Func<AssayTask, bool> task, bool with)
         {
             return exp.Plate.Wells.Where(w => w.FindAssayTasks(t => t.Assay != null && task(t)).Any() == with).Select(w => w.WellIndex).ToList();
         }
