@@ -48,7 +48,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
             return time == DateTime.MinValue ? "" : time.ToString();
         }
 
-        private static string TypeText(ExperimentType type)
+        internal static string TypeText(ExperimentType type)
         {
             switch (type)
             {
