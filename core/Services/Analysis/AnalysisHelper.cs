@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PellaRa.BridaRa.Algorithms.Core;
+using PellaRa.BridaRa.Models;
+
+namespace PellaRa.BridaRa.Services
+{
+    public static class AnalysisHelper
+    {
+        /// <summary>
+        /// Gives every assay of the experiment its Ct, melt and HRM settings and drops those of
+        /// assays that are gone; a new Ct setting takes the template's values for the assay, else
+        /// an automatic threshold and baseline. With no valid stage chosen it picks the first
+        /// normal stage with scans and more than one cycle, and the first melt stage with scans.
+        /// Any change marks an experiment with data for analysis again.
+        /// </summary>
+        public static void PrepareAnalysisSetting(Experiment exp)
+        {
+            var setting = exp.Analysis.Setting;
+            var assays = exp.Detector_Collection.SelectMany(d => d.Assays).ToList();
+            bool changed = Sync(setting.CtSetting.AssaySettings, assays, a => NewCtSetting(exp, a))
+                | Sync(setting.MeltSetting.AssaySettings, assays, a => new MeltAssayAnalysisSetting())
+                | Sync(setting.HRMSetting.HRMAssaySettings, assays, a => new HRMAssayAnalysisSetting { Used = true });
+
+            var stages = exp.Run_Program.Stages;
+            var usedStages = setting.CtSetting.UsedStages ?? new int[0];
+            if (usedStages.Length == 0 || usedStages.Any(i => i < 0 || i >= stages.Count))
+            {
+                int stage = stages.FindIndex(s => s.StageType == RunStageType.Normal && s.CycleCount > 1 && s.ScanCount > 0);
+                var used = stage < 0 ? new int[0] : new[] { stage };
+                changed |= !used.SequenceEqual(usedStages);
+                setting.CtSetting.UsedStages = used;
+            }
+            int melt = setting.MeltSetting.UsedStageIndex;
+            if (melt < 0 || melt >= stages.Count || stages[melt].StageType != RunStageType.MeltCurve)
+            {
+                var found = (short)stages.FindIndex(s => s.StageType == RunStageType.MeltCurve && s.ScanCount > 0);
+                changed |= found != melt;
+                setting.MeltSetting.UsedStageIndex = found;
+            }
+            if (changed && exp.HasResult())
+            {
+                exp.Analysis.IsNeedAnalyzeAgain = true;
+            }
+        }
+
+        private static CtAssayAnalysisSetting NewCtSetting(Experiment exp, Assay assay)
+        {
+            var template = exp.TemplateSetting.AssaySettings.FirstOrDefault(t => Names(t, assay));
+            return template == null
+                ? new CtAssayAnalysisSetting
+                {
+                    AutomaticThreshold = true,
+                    AutomaticBaseline = true,
+                    BaselineStart = AmplificationAlg.DefaultBaselineStart,
+                    BaselineEnd = AmplificationAlg.DefaultBaselineEnd,
+                }
+                : new CtAssayAnalysisSetting
+                {
+                    Threshold = template.Threshold,
+                    AutomaticThreshold = template.AutomaticThreshold,
+                    AutomaticBaseline = template.AutomaticBaseline,
+                    BaselineStart = template.BaselineStart,
+                    BaselineEnd = template.BaselineEnd,
+                };
+        }
+
+        /// <summary>One setting per assay, in the assays' order; true when anything changed.</summary>
+        private static bool Sync<T>(List<T> settings, List<Assay> assays, Func<Assay, T> create) where T : AssayAnalysisSetting
+        {
+            bool changed = false;
+            var kept = new List<T>();
+            foreach (var assay in assays)
+            {
+                var s = settings.FirstOrDefault(x => x.Assay == assay) ?? settings.FirstOrDefault(x => Names(x, assay));
+                if (s == null || !Names(s, assay))
+                {
+                    changed = true;
+                    s = s ?? create(assay);
+                    s.DetectorName = assay.Detector?.Name;
+                    s.ChannelIndex = assay.ChannelIndex;
+                    s.AssayName = assay.Name;
+                }
+                s.Assay = assay;
+                kept.Add(s);
+            }
+            changed |= kept.Count != settings.Count;
+            settings.Clear();
+            settings.AddRange(kept);
+            return changed;
+        }
+
+        private static bool Names(AssayAnalysisSetting s, Assay assay)
+        {
+            return s.DetectorName == assay.Detector?.Name && s.ChannelIndex == assay.ChannelIndex && s.AssayName == assay.Name;
+        }
+    }
+}
