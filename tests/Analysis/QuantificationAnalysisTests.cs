@@ -5,6 +5,7 @@ using System.Linq;
 using PellaRa.BridaRa.Algorithms.Commons;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
+using PellaRa.BridaRa.Services.Configs;
 using Xunit;
 
 namespace Program.Tests.Analysis
@@ -34,6 +35,25 @@ namespace Program.Tests.Analysis
             Assert.Equal(0, exp.Analysis.Result.GetWcResult(1, 0).Ct);
             Assert.Equal(Cycles, exp.Analysis.CtData.GetIntensities(0, 1).Length);
             Assert.False(exp.Analysis.IsNeedAnalyzeAgain);
+        }
+
+        [Fact]
+        public void ANewTargetTakesTheTemplatesSettingAndCallsForAnotherAnalysis()
+        {
+            var exp = NewExperiment(ExperimentType.STANDARD);
+            Place(exp, 0, AddAssay(exp, "T", 1), AssayTaskType.UnKnown);
+            Run(exp, (ch, well) => double.NaN);
+            ServiceHelper.GetAnalysisService().Analyze(exp);
+            exp.TemplateSetting.AssaySettings.Add(new CtAssayAnalysisSetting { DetectorName = "N", ChannelIndex = 1, AssayName = "N", Threshold = 50 });
+            AddAssay(exp, "N", 2);
+
+            AnalysisHelper.PrepareAnalysisSetting(exp);
+
+            var settings = exp.Analysis.Setting.CtSetting.AssaySettings;
+            Assert.Equal(new[] { "T", "N" }, settings.Select(s => s.DetectorName));
+            Assert.False(settings[1].AutomaticThreshold);
+            Assert.Equal(50, settings[1].Threshold);
+            Assert.True(exp.Analysis.IsNeedAnalyzeAgain);
         }
 
         [Fact]
@@ -104,6 +124,15 @@ namespace Program.Tests.Analysis
         }
 
         [Fact]
+        public void EfficiencyComesFromTheGrowthAroundTheCt()
+        {
+            var curve = Enumerable.Range(0, 20).Select(i => Math.Pow(1.9, i)).ToArray();
+
+            Assert.Equal(0.9, AmplificationEfficiencyHelper.GetEfficiency(curve, 10.5), 1e-9);
+            Assert.True(double.IsNaN(AmplificationEfficiencyHelper.GetEfficiency(curve, 0)));
+        }
+
+        [Fact]
         public void CalibrateRemovesTheCrosstalkOfOneChannelIntoAnother()
         {
             var exp = NewExperiment(ExperimentType.STANDARD);
@@ -117,6 +146,30 @@ namespace Program.Tests.Analysis
             Assert.Equal(50, calibrated.Intensities[1][0], 1e-9);
             Assert.True(calibrated.IsCalibrated[1]);
             Assert.Equal(250, exp.RawData[0].Intensities[1][0]);
+        }
+
+        [Fact]
+        public void CalibrateScalesAChannelReadAtAnotherGainToTheBaseGain()
+        {
+            var ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
+            File.WriteAllLines(ini, new[] { "[Gain]", "Channel1=100", "Channel2=200" });
+            var exp = NewExperiment(ExperimentType.STANDARD);
+            exp.Calibration.Gain.Values = new[] { 50, 200 };
+            exp.RawData.Add(new RawFlrData { Intensities = new[] { new double[] { 300 }, new double[] { 300 } } });
+            try
+            {
+                GainSettingConfig.SetGainConfig(ini);
+
+                var calibrated = new CalibrationAlg().Calibrate(exp, CalibrationDataType.Empty).Single();
+
+                Assert.Equal(new double[] { 600, 300 }, calibrated.Intensities.Select(c => c[0]));
+                Assert.Equal(new[] { true, false }, calibrated.IsCalibrated);
+            }
+            finally
+            {
+                File.Delete(ini);
+                GainSettingConfig.SetGainConfig(ini);
+            }
         }
 
         [Fact]
