@@ -203,7 +203,7 @@ namespace PellaRa.BridaRa.Models
         public List<RqSdResult> SdResults { get; set; } = new List<RqSdResult>();
     }
 
-    /// <summary>The relative quantity of one target in one sample (ΔΔCt method).</summary>
+    /// <summary>The relative quantity of one target in one sample (ΔΔCt method); NaN where a value cannot be computed.</summary>
     public class RqSdResult
     {
         public string DetectorName { get; set; }

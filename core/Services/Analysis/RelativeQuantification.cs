@@ -36,7 +36,7 @@ namespace PellaRa.BridaRa.Services
             }
             var controls = setting?.EndogenousControlDetectors ?? new List<string>();
             var samples = cts.Select(c => c.Item2).Distinct().ToList();
-            var reference = setting?.ReferenceSampleId ?? samples.FirstOrDefault();
+            var reference = string.IsNullOrEmpty(setting?.ReferenceSampleId) ? samples.FirstOrDefault() : setting.ReferenceSampleId;
             Func<string, string, List<double>> ctsOf = (d, s) => cts.Where(c => c.Item1 == d && c.Item2 == s).Select(c => c.Item3).ToList();
             Func<string, string, double> deltaCt = (d, s) => QuantificationAlg.DeltaCt(NumericsMethods.Mean(ctsOf(d, s)), controls.Select(c => NumericsMethods.Mean(ctsOf(c, s))));
             var result = new RqResult();
