@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
 using PellaRa.BridaRa.Models;
+using PellaRa.BridaRa.Services.ExperimentEditHelpers;
 
 namespace PellaRa.BridaRa.Services
 {
@@ -15,11 +16,13 @@ namespace PellaRa.BridaRa.Services
     /// </summary>
     public static class CalibrationParameterHelper
     {
-        public const string CrosstalkFileName = "crosstalk.json";
-        public const string ProportionFileName = "proportion.json";
+        public const string CrosstalkFileName = ExperimentEditor.CrosstalkFileName;
+        public const string ProportionFileName = ExperimentEditor.ProportionFileName;
         public const string BaseGainFileName = "basegain.ini";
 
-        private static readonly string[] FileNames = { CrosstalkFileName, ProportionFileName, BaseGainFileName };
+        /// <summary>The files an instrument's folder may hold: corrections, base gain and the measurements' results.</summary>
+        private static readonly string[] FileNames = { CrosstalkFileName, ProportionFileName, BaseGainFileName, ExperimentEditor.BaselineFileName,
+            ExperimentEditor.ReferenceGainFileName, ExperimentEditor.CrosstalkGainFileName };
 
         /// <summary>
         /// Writes the experiment's enabled corrections (crosstalk.json, proportion.json) and the

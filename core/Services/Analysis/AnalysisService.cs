@@ -22,18 +22,26 @@ namespace PellaRa.BridaRa.Services
     {
         /// <summary>Runs the analysis the experiment needs and stores its results in exp.Analysis.</summary>
         void Analyze(Experiment exp);
+
+        /// <summary>The HRM curves again after a pre- or post-melt region moved.</summary>
+        void ExcuteForPrePostMeltRegionChanged(Experiment exp);
+
+        /// <summary>The melt peaks again after a peak threshold moved.</summary>
+        void ExcuteForMeltThresholdChanged(Experiment exp);
     }
 
     /// <summary>
-    /// The quantification analysis: calibration, amplification curves and Ct per assay, standard
-    /// curves and concentrations, and for relative quantification experiments the RQ table.
+    /// The analysis: calibration, amplification curves and Ct per assay, standard curves and
+    /// concentrations, the RQ table of relative quantification experiments, and the melt, HRM and
+    /// SNP analyses.
     /// </summary>
     public class AnalysisService : IAnalysisService
     {
         /// <summary>
         /// Prepares the settings, stores the calibrated data (normal experiments), rebuilds CtData,
-        /// the Ct results, standard curves and the RQ result, leaves the melt, HRM and SNP results
-        /// alone, clears IsNeedAnalyzeAgain and marks a finished run Analyzed.
+        /// the Ct results, standard curves and the RQ result, then the melt result (with the HRM
+        /// result for the HRM types) and the SNP result of SNP experiments; clears
+        /// IsNeedAnalyzeAgain and marks a finished run Analyzed.
         /// </summary>
         public void Analyze(Experiment exp)
         {
@@ -48,11 +56,34 @@ namespace PellaRa.BridaRa.Services
             AnalyzeStandardCurves(exp);
             result.RqResult = exp.Experiment_Property.ExperimentType == ExperimentType.RELATIVE
                 ? RqAnalyzer.Analyze(new[] { exp }, exp.Analysis.Setting.RqSetting) : new RqResult();
+            var type = exp.Experiment_Property.ExperimentType;
+            if (type == ExperimentType.HRM || type == ExperimentType.HRM_TM)
+            {
+                HrmAnalyzer.Analyze(exp);
+            }
+            else
+            {
+                MeltAnalyzer.Analyze(exp);
+            }
+            if (type == ExperimentType.SNP)
+            {
+                SnpAnalyzer.Analyze(exp);
+            }
             exp.Analysis.IsNeedAnalyzeAgain = false;
             if (exp.HasResult() && exp.RunState != RunStatus.RUNNING)
             {
                 exp.RunState = RunStatus.Analyzed;
             }
+        }
+
+        public void ExcuteForPrePostMeltRegionChanged(Experiment exp)
+        {
+            HrmAnalyzer.ExcuteForPrePostMeltRegionChanged(exp);
+        }
+
+        public void ExcuteForMeltThresholdChanged(Experiment exp)
+        {
+            MeltAnalyzer.ExcuteForMeltThresholdChanged(exp);
         }
 
         /// <summary>

@@ -1,33 +1,34 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using PellaRa.BridaRa.Algorithms.Core;
 using PellaRa.BridaRa.Models;
-using PellaRa.BridaRa.Services.ConfigStorage;
 
 namespace PellaRa.BridaRa.Services
 {
     /// <summary>The program-wide positive/negative rule that assays with Judgement Default follow.</summary>
     public static class NegativeJudgementHelper
     {
-        public const double DefaultReferenceCt = 35;
-
-        /// <summary>The saved default, else: positive when the Ct is below 35.</summary>
+        /// <summary>
+        /// The rule the default negative judgement window keeps in the user settings
+        /// (negative_judgement.judgement, .reference_ct, .reference_concentration); Ct without a
+        /// reference when none is kept.
+        /// </summary>
         public static NegativeJudgementSetting GetDefaultSetting()
         {
-            var file = DefaultFile();
-            return file.Exists() ? file.Load().Model
-                : new NegativeJudgementSetting { Judgement = NegativeJudgementTargets.Ct, ReferenceCt = DefaultReferenceCt };
-        }
-
-        public static void SaveDefaultSetting(NegativeJudgementSetting setting)
-        {
-            DefaultFile().Save(setting);
-        }
-
-        private static ConfigFile<NegativeJudgementSetting> DefaultFile()
-        {
-            return AppHelper.ConfigFile.GetFile<NegativeJudgementSetting>("negativejudgement.json");
+            Func<string, double?> number = key =>
+            {
+                double value;
+                return double.TryParse(AppHelper.UserConfig.GetValue("negative_judgement." + key), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : (double?)null;
+            };
+            return new NegativeJudgementSetting
+            {
+                Judgement = AppHelper.UserConfig.GetValue("negative_judgement.judgement") == NegativeJudgementTargets.Concentration.ToString()
+                    ? NegativeJudgementTargets.Concentration : NegativeJudgementTargets.Ct,
+                ReferenceCt = number("reference_ct"),
+                ReferenceConcentration = number("reference_concentration"),
+            };
         }
     }
 

@@ -97,13 +97,8 @@ namespace PellaRa.BridaRa.Services
         }
     }
 
-    public static class GeneStudyHelper
+    public static partial class GeneStudyHelper
     {
-        public static GeneStudyInfo CreateStudy()
-        {
-            return new GeneStudyInfo { Name = I18nHelper.GetMessage("GeneStudy.DefaultName") };
-        }
-
         /// <summary>
         /// Null when the experiment can join the study, else why not (the message key is
         /// GeneStudy.MergeExperErr.&lt;code&gt;): NotRelative, NoResult, Duplicate (the file is in

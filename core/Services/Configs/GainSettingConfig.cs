@@ -5,12 +5,13 @@ using PellaRa.BridaRa.Commons.Utility;
 namespace PellaRa.BridaRa.Services.Configs
 {
     /// <summary>
-    /// Channel gains (index 0 is channel 1): the instrument's base gain, which calibrated data is
-    /// scaled to, and the gain the instrument measurements are set up with.
+    /// Channel gains (PMT values, index 0 is channel 1): the instrument's base gain, which
+    /// calibrated data is scaled to, and the gain the instrument measurements are set up with.
     /// </summary>
     public static class GainSettingConfig
     {
-        public const int MaxGain = 255;
+        /// <summary>The highest PMT, as the run control's auto-gain allows.</summary>
+        public const int MaxGain = 1000;
 
         /// <summary>The base gain read from an instrument's basegain.ini; null until one is read.</summary>
         public static int[] BaseGains { get; private set; }
