@@ -316,6 +316,18 @@ namespace PellaRa.BridaRa.View.Controllers
                         context.AddWarning(ex.Message);
                     }
                 }
+                else if (exp.HasResult())
+                {
+                    try
+                    {
+                        ServiceHelper.GetAnalysisService().Analyze(exp);
+                    }
+                    catch (Exception ex)
+                    {
+                        AppHelper.Logger.Error(ex);
+                        context.AddWarning(ex.Message);
+                    }
+                }
                 context.IsRunning = false;
                 context.IsCoverTempControling = false;
                 if (RunCompleted != null) RunCompleted(this, EventArgs.Empty);

@@ -69,13 +69,18 @@ namespace Program.Tests.Run
         }
 
         [Fact]
-        public void ARunToTheEndLeavesOneReadingPerCycleOfEveryWellAndChannel()
+        public void ARunToTheEndLeavesOneReadingPerCycleOfEveryWellAndChannelAndIsAnalysed()
         {
             var exp = DilutionSeries(40);
             RunToEnd(exp);
 
             Assert.False(manager.IsRunning);
             Assert.Equal(RunStatus.FINISH, exp.RunState);
+            // Analysed at the end: the Ct rises along the dilution series; the no-template control has none.
+            var cts = Enumerable.Range(0, 5).Select(w => exp.Analysis.Result.GetWcResult(w, 0).Ct).ToArray();
+            Assert.Equal(cts.OrderBy(c => c), cts);
+            Assert.True(cts[0] > 0 && cts[0] < cts[4]);
+            Assert.Equal(0, exp.Analysis.Result.GetWcResult(5, 0).Ct);
             Assert.Equal(Enumerable.Range(0, 40), exp.RawData.Select(d => d.CycleIndex));
             Assert.All(exp.RawData, d => Assert.Equal(1, d.StageIndex));
             Assert.All(exp.RawData, d => Assert.Equal(SimCycler.Channels, d.Intensities.Length));
