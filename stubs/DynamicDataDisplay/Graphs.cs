@@ -98,7 +98,18 @@ namespace Microsoft.Research.DynamicDataDisplay
             }
         }
 
-        internal Brush Stroke { get; private set; }
+        private Brush stroke;
+
+        /// <summary>The line's brush; setting it redraws the line.</summary>
+        public Brush Stroke
+        {
+            get { return stroke; }
+            set
+            {
+                stroke = value;
+                InvalidateVisual();
+            }
+        }
 
         internal string Description { get; private set; }
 
