@@ -234,5 +234,23 @@ namespace Program.Tests.ViewModels
             Assert.Equal(new[] { false, false, true }, stage.Steps.Select(s => s.IsSelected));
             Assert.True(method.RunStages[1].Steps[0].IsLastMeltSetp);
         }
+
+        [Fact]
+        public void UpdateViewRebuildsThePartsFromTheExperimentAndTellsThePages()
+        {
+            var exp = Create();
+            var vm = new ExperimentViewModel(exp);
+            var oldPlate = vm.PlateSettingViewModel.Wells;
+            int events = 0;
+            vm.PlateSettingViewModel.OnSetupOptionsImported += (s, e) => events++;
+            vm.OnViewUpdated += (s, e) => events++;
+            exp.Plate.Wells[9].Tasks.Add(new DetectorTask { DetectorName = "T2", AssayTasks = { new AssayTask { Assay = exp.Detector_Collection[1].Assays[0] } } });
+
+            vm.UpdateView();
+
+            Assert.NotSame(oldPlate, vm.PlateSettingViewModel.Wells);
+            Assert.Equal("T2", Assert.Single(Well(vm, 9).Targets).TargetName);
+            Assert.Equal(2, events);
+        }
     }
 }

@@ -250,6 +250,7 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
         {
             DetectorViewModel = detectorViewModel;
             visible = detectorViewModel.Visible;
+            detectorViewModel.PropertyChanged += (s, e) => OnPropertyChanged(string.Empty);
         }
 
         public DetectorDisplayViewModels DetectorViewModel { get; private set; }

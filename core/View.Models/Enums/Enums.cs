@@ -20,3 +20,14 @@ namespace PellaRa.BridaRa.View.Models.Enums
         Color = 4,
     }
 }
+
+namespace PellaRa.BridaRa.View.Models.Enums
+{
+    /// <summary>The home page, an experiment or gene study document, or not yet known.</summary>
+    public enum PcrDocumentType
+    {
+        UNKNOW = 0,
+        HOME,
+        NORMAL,
+    }
+}
