@@ -1,3 +1,5 @@
+using System;
+using System.Collections;
 using System.ComponentModel;
 using PellaRa.BridaRa.Models;
 
@@ -7,7 +9,7 @@ namespace PellaRa.BridaRa.View.Models
     /// One cell of the sample table: the typed value of a sample's column. Setting it (typed, or
     /// as text the column parses) stores the column's text form in the sample.
     /// </summary>
-    public class EditableSampleCellWrap : INotifyPropertyChanged
+    public class EditableSampleCellWrap : INotifyPropertyChanged, IComparable
     {
         private readonly Sample sample;
         private readonly ColumnDef column;
@@ -29,6 +31,12 @@ namespace PellaRa.BridaRa.View.Models
                 sample.Set(column.Name, column.AsString(text != null ? column.Parse(text) : value));
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Value)));
             }
+        }
+
+        /// <summary>Orders by value, so the sample grid sorts by a column.</summary>
+        public int CompareTo(object obj)
+        {
+            return Comparer.Default.Compare(Value, (obj as EditableSampleCellWrap)?.Value);
         }
 
         public override string ToString()
