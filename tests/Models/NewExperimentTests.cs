@@ -37,5 +37,19 @@ namespace Program.Tests.Models
             if (type == ExperimentType.SNP)
                 Assert.True(last.CycleCount == 1 && last.ScanCount == 1);
         }
+
+        [Fact]
+        public void TheMethodEditorAddsADefaultStageAndACopyOfTheGivenStep()
+        {
+            var exp = UIServiceDataProvider.GetNewExperiment(ExperimentType.STANDARD, PlateType.Pt96);
+            var melt = UIServiceDataProvider.CreateDefalutRunStage(exp, RunStageType.MeltCurve);
+            Assert.Equal(RunStageType.MeltCurve, melt.RunStage.StageType);
+            Assert.Contains(melt.RunStage.Steps, s => s.IsScan);
+
+            var step = exp.Run_Program.Stages[1].Steps[1];
+            var copy = UIServiceDataProvider.CreataDefaultRunStep(exp, step);
+            copy.TargetTemp = step.TargetTemp + 1;
+            Assert.NotEqual(step.TargetTemp, copy.TargetTemp);
+        }
     }
 }

@@ -2,6 +2,7 @@ using System.Linq;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.Services.ExperimentEditHelpers;
+using PellaRa.BridaRa.View.Models.ViewModels;
 
 namespace PellaRa.BridaRa.View.Controllers.DataProvider
 {
@@ -63,6 +64,18 @@ namespace PellaRa.BridaRa.View.Controllers.DataProvider
         public static void SaveExperiment(Experiment experiment, string path)
         {
             ExperimentFileHelper.SaveExperiment(experiment, path);
+        }
+
+        /// <summary>A new stage of the type for the method editor (see DefaultStage).</summary>
+        public static RunStageViewModel CreateDefalutRunStage(Experiment exp, RunStageType type)
+        {
+            return new RunStageViewModel(DefaultStage(type));
+        }
+
+        /// <summary>A new step for the method editor: a copy of the step it is given.</summary>
+        public static RunStepViewModel CreataDefaultRunStep(Experiment exp, RunStep step)
+        {
+            return new RunStepViewModel(step.DeepClone());
         }
 
         /// <summary>
