@@ -66,9 +66,9 @@ namespace Program.Tests.Analysis
             {
                 Place(exp, i, fam, i < 5 ? AssayTaskType.Standard : AssayTaskType.UnKnown, i < 5 ? quantities[i] : 0);
             }
-            // Perfect doubling: each tenfold dilution costs log2(10) = 3.32 cycles.
+            // Perfect doubling: each tenfold dilution costs log2(10) = 3.32 cycles. Automatic
+            // baseline and threshold.
             Run(exp, (ch, well) => ch == 0 && well < quantities.Length ? 42 - Math.Log(quantities[well], 2) : double.NaN);
-            UseThreshold(exp, 100);
 
             ServiceHelper.GetAnalysisService().Analyze(exp);
 

@@ -32,17 +32,35 @@ namespace PellaRa.BridaRa.Algorithms.Core
         }
 
         /// <summary>
-        /// Automatic baseline: cycles 3 to 15, ending 3 cycles before the take-off when that comes
-        /// earlier, and spanning at least 3 cycles.
+        /// Automatic baseline: from cycle 3 to 3 cycles before the curve, less its baseline, rises
+        /// for good above 0.3 % of its height and 3 times the baseline's SD (the whole curve when it
+        /// ends below that), spanning at least 3 cycles. The first guess ends 3 cycles before the
+        /// take-off; the fit and the search are repeated once.
         /// </summary>
         public static void AutoBaseline(double[] data, out int start, out int end)
         {
-            start = Math.Max(1, Math.Min(DefaultBaselineStart, data.Length - 2));
+            int n = data.Length;
+            start = Math.Max(1, Math.Min(DefaultBaselineStart, n - 2));
             end = Math.Min(DefaultBaselineEnd, TakeoffCycle(data) - 3);
-            end = Math.Min(data.Length, Math.Max(end, start + 2));
+            for (int pass = 0; pass < 2; pass++)
+            {
+                end = Math.Min(n, Math.Max(end, start + 2));
+                var r = SubtractBaseline(data, start, end);
+                double rise = Math.Max(0.003 * r.Skip(start - 1).Max(), 3 * NumericsMethods.StdDev(r.Skip(start - 1).Take(end - start + 1)));
+                int last = n;
+                while (last > start && r[last - 1] > rise)
+                {
+                    last--;
+                }
+                end = last == n ? n : last - 3;
+            }
+            end = Math.Min(n, Math.Max(end, start + 2));
         }
 
-        /// <summary>The curve less the least-squares line through its cycles start to end (inclusive).</summary>
+        /// <summary>
+        /// The curve less the least-squares line through its cycles start to end (inclusive); less
+        /// their mean below 5 cycles, where a line's slope would mostly be noise or early rise.
+        /// </summary>
         public static double[] SubtractBaseline(double[] data, int start, int end)
         {
             var x = new List<double>();
@@ -54,13 +72,19 @@ namespace PellaRa.BridaRa.Algorithms.Core
             }
             double slope, intercept, r2;
             NumericsMethods.LinearFit(x, y, out slope, out intercept, out r2);
+            if (x.Count < 5)
+            {
+                slope = 0;
+                intercept = y.Average();
+            }
             return data.Select((v, i) => v - (slope * (i + 1) + intercept)).ToArray();
         }
 
         /// <summary>
-        /// Threshold for an assay from its baseline-subtracted curves: 10 times the mean SD of the
-        /// curves over their automatic baseline cycles, at most a quarter of the highest value of
-        /// all curves, and at least 3 times that SD.
+        /// Threshold for an assay from its baseline-subtracted curves: midway on a log scale between
+        /// 10 times the mean SD of the curves over their automatic baseline cycles and a quarter of
+        /// the highest value of all curves, so well above the noise yet in the exponential phase;
+        /// when that quarter lies lower, the quarter, but at least 3 times the SD.
         /// </summary>
         public static double AutoThreshold(IEnumerable<double[]> corrected)
         {
@@ -73,8 +97,8 @@ namespace PellaRa.BridaRa.Algorithms.Core
                 noise.Add(NumericsMethods.StdDev(f.Skip(start - 1).Take(end - start + 1)));
                 plateau = Math.Max(plateau, f.Max());
             }
-            double sd = NumericsMethods.Mean(noise);
-            return Math.Max(Math.Min(10 * sd, plateau / 4), 3 * sd);
+            double sd = NumericsMethods.Mean(noise), low = 10 * sd, high = plateau / 4;
+            return high > low ? Math.Sqrt(low * high) : Math.Max(high, 3 * sd);
         }
 
         /// <summary>
