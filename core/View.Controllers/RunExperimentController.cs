@@ -126,6 +126,13 @@ namespace PellaRa.BridaRa.View.Controllers
             }
             else
             {
+                // A gain set per channel (GainSetting_W) is the PMT the run reads at; Finish gives the instrument's back.
+                var gains = exp.Calibration.Gain.Values;
+                if (gains != null && gains.Any(g => g > 0))
+                {
+                    runPmt = devicePmt.Select(p => new ChannelValue { Channel = p.Channel, Value = p.Channel < gains.Length && gains[p.Channel] > 0 ? gains[p.Channel] : p.Value }).ToList();
+                    instrument.SetPMTInfo(runPmt);
+                }
                 instrument.StartRun(program, plate);
             }
             var info = exp.RunInfo;

@@ -144,6 +144,22 @@ namespace Program.Tests.Run
         }
 
         [Fact]
+        public void AGainSetPerChannelIsThePmtTheRunReadsAtAndIsGivenBack()
+        {
+            var exp = DilutionSeries(3);
+            RunToEnd(exp);
+            double atDevicePmt = exp.RawData[0].Intensities[0][5];
+            exp.ClearRunAndResult();
+            exp.Calibration.Gain.Values = new[] { 300 };
+            completed.Reset();
+            RunToEnd(exp);
+
+            Assert.InRange(exp.RawData[0].Intensities[0][5] / atDevicePmt, 0.4, 0.6);
+            pcr.ReadPMTInfo();
+            Assert.All(pcr.PMT, p => Assert.Equal(600, p.Value));
+        }
+
+        [Fact]
         public void ACrosstalkMeasurementWritesTheCrosstalkOfItsSingleDyeWells()
         {
             var exp = ExperimentEditor.CreateCrosstalkCorrectionParameterMeasurementExperiment(PlateType.Pt96);
