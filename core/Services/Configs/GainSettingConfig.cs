@@ -19,11 +19,17 @@ namespace PellaRa.BridaRa.Services.Configs
         /// <summary>The gain new instrument measurement experiments are given; null for the instrument's own.</summary>
         public static int[] Gains { get; private set; }
 
-        /// <summary>
-        /// Reads basegain.ini into BaseGains: "key=value" lines whose key ends in the 1-based
-        /// channel (Channel1=120); other lines and sections are left out, missing channels are 0.
-        /// </summary>
+        /// <summary>Reads basegain.ini into BaseGains (see ReadGainConfig).</summary>
         public static void SetGainConfig(string path)
+        {
+            BaseGains = ReadGainConfig(path);
+        }
+
+        /// <summary>
+        /// The gains of a basegain.ini: "key=value" lines whose key ends in the 1-based channel
+        /// (Channel1=120); other lines and sections are left out, missing channels are 0.
+        /// </summary>
+        public static int[] ReadGainConfig(string path)
         {
             var gains = new List<int>();
             foreach (var pair in KeyValueFile.Read(path))
@@ -39,7 +45,7 @@ namespace PellaRa.BridaRa.Services.Configs
                     gains[channel - 1] = gain;
                 }
             }
-            BaseGains = gains.ToArray();
+            return gains.ToArray();
         }
 
         /// <summary>Every channel the instrument has at the highest gain, for the instrument measurements.</summary>
