@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using PellaRa.BridaRa.I18N;
+using PellaRa.BridaRa.Models;
 
 namespace PellaRa.BridaRa
 {
@@ -42,6 +43,19 @@ namespace PellaRa.BridaRa
         public static string GetEnumText(this Enum value)
         {
             return Pack.Get(value.GetType().Name + "." + value) ?? value.ToString();
+        }
+
+        /// <summary>The experiment type as the New menu names it; the member name for the others.</summary>
+        public static string GetTypeText(this ExperimentType type)
+        {
+            switch (type)
+            {
+                case ExperimentType.STANDARD: return GetMessage("HomePage.FileNew.Absolute");
+                case ExperimentType.RELATIVE: return GetMessage("HomePage.FileNew.Relative");
+                case ExperimentType.SNP: return GetMessage("HomePage.FileNew.Snp");
+                case ExperimentType.HRM: return GetMessage("HomePage.FileNew.HRM");
+                default: return type.ToString();
+            }
         }
 
         public static bool IsEnglish()

@@ -28,7 +28,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
             {
                 Fact("FileInfo.Name", exp.Experiment_Property.Name),
                 Fact("FileInfo.Path", exp.FileName),
-                Fact("FileInfo.Type", TypeText(exp.Experiment_Property.ExperimentType)),
+                Fact("FileInfo.Type", exp.Experiment_Property.ExperimentType.GetTypeText()),
                 Fact("FileInfo.Creator", exp.Experiment_Property.UserName),
                 Fact("FileInfo.Created", saved ? File.GetCreationTime(exp.FileName).ToString() : null),
                 Fact("FileInfo.Modified", saved ? File.GetLastWriteTime(exp.FileName).ToString() : null),
@@ -46,18 +46,6 @@ namespace PellaRa.BridaRa.View.UI.Windows
         private static string TimeText(DateTime time)
         {
             return time == DateTime.MinValue ? "" : time.ToString();
-        }
-
-        internal static string TypeText(ExperimentType type)
-        {
-            switch (type)
-            {
-                case ExperimentType.STANDARD: return I18nHelper.GetMessage("HomePage.FileNew.Absolute");
-                case ExperimentType.RELATIVE: return I18nHelper.GetMessage("HomePage.FileNew.Relative");
-                case ExperimentType.SNP: return I18nHelper.GetMessage("HomePage.FileNew.Snp");
-                case ExperimentType.HRM: return I18nHelper.GetMessage("HomePage.FileNew.HRM");
-                default: return type.ToString();
-            }
         }
     }
 }

@@ -67,7 +67,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 Name = Path.GetFileNameWithoutExtension(e.FilePath),
                 Extension = Path.GetExtension(e.FilePath),
                 ExperimentName = e.Name,
-                Type = e.ExperimentType.HasValue ? FileInfo_W.TypeText(e.ExperimentType.Value) : I18nHelper.GetMessage("FileManagement.GeneStudy"),
+                Type = e.ExperimentType.HasValue ? e.ExperimentType.Value.GetTypeText() : I18nHelper.GetMessage("FileManagement.GeneStudy"),
                 State = e.ExperimentType.HasValue ? e.RunState.GetEnumText() : "",
                 Modified = e.Modified
             }).ToList();

@@ -1,17 +1,18 @@
 using System.Windows;
+using PellaRa.BridaRa.Models;
+using PellaRa.BridaRa.Services;
 
 namespace PellaRa.BridaRa.View.UI.Windows
 {
-    /// <summary>The title and the parts printed on the melt report, kept as "report_print.MeltReport.*" (see ReportPrintSetting_W).</summary>
+    /// <summary>The title and the melt parts printed on the melt report (template DefaultMeltReportA4, see ReportTemplate).</summary>
     public partial class MeltReportPrintSetting_W : Window
     {
-        private const string Prefix = "report_print.MeltReport";
-        private static readonly string[] Parts = { "ExperimentInfo", "SampleInfo", "MeltCurve", "DerivativeCurve", "MeltResult", "Signature" };
+        private static readonly string Prefix = ReportTemplate.SettingPrefix(ReportType.DefaultMeltReportA4);
 
         public MeltReportPrintSetting_W()
         {
             InitializeComponent();
-            ReportPrintSetting_W.Load(txtTitle, pnlItems, Prefix, Parts);
+            ReportPrintSetting_W.Load(txtTitle, pnlItems, Prefix, ReportTemplate.MeltParts);
         }
 
         private void btnOk_Click(object sender, RoutedEventArgs e)

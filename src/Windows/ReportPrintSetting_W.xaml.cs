@@ -7,13 +7,11 @@ using PellaRa.BridaRa.Services.ConfigStorage;
 namespace PellaRa.BridaRa.View.UI.Windows
 {
     /// <summary>
-    /// The title and the parts printed on a report of the chosen type, kept in the user settings
-    /// as "report_print.&lt;ReportType&gt;.title" and ".&lt;part&gt;" ("false": not printed; missing: printed).
+    /// The title and the parts printed on a report of the chosen type: its template, kept in the
+    /// user settings as ReportTemplate describes.
     /// </summary>
     public partial class ReportPrintSetting_W : Window
     {
-        private static readonly string[] Parts = { "ExperimentInfo", "SampleInfo", "ResultTable", "AmpCurve", "Conclusion", "Signature" };
-
         public ReportPrintSetting_W()
         {
             InitializeComponent();
@@ -23,12 +21,12 @@ namespace PellaRa.BridaRa.View.UI.Windows
 
         private string Prefix
         {
-            get { return "report_print." + ReportType; }
+            get { return ReportTemplate.SettingPrefix(ReportType); }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            Load(txtTitle, pnlItems, Prefix, Parts);
+            Load(txtTitle, pnlItems, Prefix, ReportTemplate.Parts(ReportType));
         }
 
         private void btnOk_Click(object sender, RoutedEventArgs e)
@@ -62,6 +60,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
             {
                 config.Set(prefix + "." + box.Tag, box.IsChecked == true ? "true" : "false");
             }
+            Views.ReportTemplates.InspectionSheetHelper.OnTemplateChanged();
         }
     }
 }

@@ -40,7 +40,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            Title += " - " + FileInfo_W.TypeText(TargetLibraryEditor.ExperimentType);
+            Title += " - " + TargetLibraryEditor.ExperimentType.GetTypeText();
             grpEdit.Visibility = _editable ? Visibility.Visible : Visibility.Collapsed;
             btnOk.Visibility = IsSelectAble ? Visibility.Visible : Visibility.Collapsed;
             btnOk.IsDefault = IsSelectAble;
