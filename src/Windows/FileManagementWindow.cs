@@ -61,7 +61,16 @@ namespace PellaRa.BridaRa.View.UI.Windows
         protected void Reload()
         {
             ((TextBox)FindName("txtFolder")).Text = _folder;
-            Files.ItemsSource = ExperimentFileManager.List(_folder, _templates).Select(e => new FileRow
+            var entries = new System.Collections.Generic.List<ExperimentFileEntry>();
+            try
+            {
+                entries = ExperimentFileManager.List(_folder, _templates);
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                MsgBoxHelper.MsgBox.ShowError(ex.Message);
+            }
+            Files.ItemsSource = entries.Select(e => new FileRow
             {
                 Entry = e,
                 Name = Path.GetFileNameWithoutExtension(e.FilePath),
