@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Models.WellFactors;
+using PellaRa.BridaRa.Services.Configs;
 
 namespace PellaRa.BridaRa.Services.ExperimentEditHelpers
 {
@@ -57,6 +58,8 @@ namespace PellaRa.BridaRa.Services.ExperimentEditHelpers
             var exp = new Experiment { Plate = new Plate(plateType), ColumnSetting = ColumnSetting.CreateDefault() };
             exp.Experiment_Property.Name = I18nHelper.GetMessage("ExperimentPurpose." + purpose) + DateTime.Now.ToString("_yyyyMMddHHmmss");
             exp.Experiment_Property.Purpose = purpose;
+            // The gain MainWindow sets before a crosstalk or baseline measurement (GainSettingConfig.SetDefaultGain).
+            if (GainSettingConfig.Gains != null) exp.Calibration.Gain.Values = (int[])GainSettingConfig.Gains.Clone();
             exp.Dye_Collection.AddRange(DyeHelper.UsedDyes.Where(d => !d.IsEmpty).Select(d => new Dye(d.Name, d.Channel, false)));
             foreach (var dye in exp.Dye_Collection)
             {
