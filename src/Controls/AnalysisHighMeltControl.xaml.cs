@@ -17,7 +17,7 @@ using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.View.Models.Enums;
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.Models.ViewModels;
-using PellaRa.BridaRa.View.UI.AppCommon;
+using static PellaRa.BridaRa.View.UI.Common.AppCommon;
 using PellaRa.BridaRa.View.UI.Common;
 using DataSources = Microsoft.Research.DynamicDataDisplay.DataSources;
 

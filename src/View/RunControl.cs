@@ -14,8 +14,15 @@ namespace PellaRa.BridaRa.View
     {
         public static RunExperimentManager Instance { get; } = new RunExperimentManager();
 
+        /// <summary>A run starts from a cleared experiment; a finished normal run has been analysed, which the pages hear.</summary>
         RunExperimentManager() : base(document => document.Experiment)
         {
+            OnRunRequired += document => document.ExperimentViewModel.ClearRunAndResult();
+            OnRunCompleted += document =>
+            {
+                var exp = document.Experiment;
+                if (exp.HasResult() && ExperimentPurpose.IsNormalExperiment(exp)) document.ExperimentViewModel.FireAnalysisSuccessEvent();
+            };
         }
     }
 

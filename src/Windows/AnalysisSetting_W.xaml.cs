@@ -1,0 +1,38 @@
+using System.Windows;
+using System.Windows.Controls;
+using PellaRa.BridaRa.Models;
+using PellaRa.BridaRa.MsgBoxHelper;
+
+namespace PellaRa.BridaRa.View.UI.Windows
+{
+    /// <summary>Edits the analysis settings of an experiment (AnalysisSettingEditor); OK writes them when they are valid.</summary>
+    public partial class AnalysisSetting_W : Window
+    {
+        private readonly AnalysisSettingEditor editor;
+
+        public AnalysisSetting_W(Experiment exp)
+        {
+            InitializeComponent();
+            editor = new AnalysisSettingEditor(exp);
+            lstCtStages.ItemsSource = editor.CtStages;
+            cmbMeltStage.ItemsSource = editor.MeltStages;
+            cmbMeltStage.SelectedItem = editor.MeltStage;
+            cmbMeltStage.IsEnabled = editor.MeltStages.Count > 0;
+            dgAssays.ItemsSource = editor.Assays;
+        }
+
+        private void btnOk_Click(object sender, RoutedEventArgs e)
+        {
+            dgAssays.CommitEdit(DataGridEditingUnit.Row, true);
+            editor.MeltStage = cmbMeltStage.SelectedItem as StageChoice;
+            string error = editor.Validate();
+            if (error != null)
+            {
+                MsgBox.ShowWarning(error);
+                return;
+            }
+            editor.Apply();
+            DialogResult = true;
+        }
+    }
+}
