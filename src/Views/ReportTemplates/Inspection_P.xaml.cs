@@ -7,6 +7,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
+using PellaRa.BridaRa.View.Models.Models;
 
 namespace PellaRa.BridaRa.View.UI.Views.ReportTemplates
 {
@@ -15,7 +16,7 @@ namespace PellaRa.BridaRa.View.UI.Views.ReportTemplates
     /// report type builds it (ReportTemplate), shown as a flow document and printable. It is
     /// built again when shown and when a template changes.
     /// </summary>
-    public partial class Inspection_P : UserControl
+    public partial class Inspection_P : UserControl, IPcrSubPage
     {
         private static readonly Brush[] ChannelBrushes = { Brushes.RoyalBlue, Brushes.ForestGreen, Brushes.Orange, Brushes.Crimson, Brushes.Purple, Brushes.SaddleBrown };
 
@@ -31,6 +32,36 @@ namespace PellaRa.BridaRa.View.UI.Views.ReportTemplates
 
         /// <summary>The experiment reported.</summary>
         public Experiment Experiment { get; set; }
+
+        private IPcrMainPage mainPage;
+
+        /// <summary>The document's main page; its experiment is the one reported.</summary>
+        public IPcrMainPage MainPage
+        {
+            get { return mainPage; }
+            set
+            {
+                mainPage = value;
+                Experiment = value == null ? null : value.BaseDocument.Experiment;
+            }
+        }
+
+        public object Data_Context { get; set; }
+
+        public bool RequireNavigateOut()
+        {
+            return true;
+        }
+
+        public bool RequireNavigateIn()
+        {
+            return true;
+        }
+
+        public void PageNavigated()
+        {
+            ReloadReportContent();
+        }
 
         private ReportType ReportType
         {
