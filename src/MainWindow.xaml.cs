@@ -27,11 +27,7 @@ using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.Services.Configs;
 using PellaRa.BridaRa.Services.ConfigStorage;
 using PellaRa.BridaRa.Services.DataQuery;
-using PellaRa.BridaRa.Services.JsonModelStorage;
-using PellaRa.BridaRa.Services.ModelStorage;
 using PellaRa.BridaRa.Services.OperationLogSystem;
-using PellaRa.BridaRa.Services.PlateStorage;
-using PellaRa.BridaRa.Services.Properties;
 using PellaRa.BridaRa.View.Commons.Util;
 using PellaRa.BridaRa.View.Controllers;
 using PellaRa.BridaRa.View.Controllers.DataProvider;
@@ -40,7 +36,6 @@ using PellaRa.BridaRa.View.Models.Enums;
 using PellaRa.BridaRa.View.Models.Events;
 using PellaRa.BridaRa.View.Models.EventArgsSet;
 using PellaRa.BridaRa.View.Models.Models;
-using PellaRa.BridaRa.View.ViewModels;
 using PellaRa.BridaRa.View.UI.Views;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
@@ -51,6 +46,7 @@ using Microsoft.Windows.Controls;
 using PellaRa.BridaRa.View.UI.Windows;
 using PellaRa.BridaRa.View.UI.Views.ReportTemplates;
 using System.Reflection.Emit;
+using ExperimentEditHelpers = PellaRa.BridaRa.Services.ExperimentEditHelpers;
 
 namespace PellaRa.BridaRa.View.UI
 {
@@ -178,6 +174,11 @@ namespace PellaRa.BridaRa.View.UI
             e.Handled = true;
             try
             {
+                var page = PcrDocuments.Current.MainPage as SubMainWindow_P;
+                if (page != null)
+                {
+                    page.NavigateToQcSummary();
+                }
             }
             finally
             {
@@ -909,8 +910,9 @@ namespace PellaRa.BridaRa.View.UI
             if (!saveDocuments())
             {
                 e.Cancel = true;
+                return;
             }
-            if (AutoConnectThread.ThreadState != System.Threading.ThreadState.Stopped)
+            if (AutoConnectThread != null && AutoConnectThread.ThreadState != System.Threading.ThreadState.Stopped)
             {
                 AppHelper.Logger.Info("开始关闭" + DateTime.Now.ToString());
                 AutoConnectThread.Abort();
@@ -954,7 +956,6 @@ namespace PellaRa.BridaRa.View.UI
                     if (filePath.ToLower().EndsWith("fqx"))
                     {
                         AppHelper.IsStartupFromMetroUI = true;
-                        MetroCommand command = MetroCommandHelper.ParseMetroCommand(filePath);
                     }
                     else {
                         OpenExperFile(filePath);
@@ -1290,14 +1291,6 @@ namespace PellaRa.BridaRa.View.UI
                     return;
                 }
                 Experiment exper = GetCurrentExperiment();
-                // Sample reports are prepared unless the inspection page is showing, because that
-                // page keeps its own reports.
-                if (!(PcrDocuments.Current.MainPage is ISubMainWindowPage
-                    && ((ISubMainWindowPage)PcrDocuments.Current.MainPage).CurrentPage != null
-                    && (((ISubMainWindowPage)PcrDocuments.Current.MainPage).CurrentPage is Inspection_P)))
-                {
-                    ExperimentEditHelpers.ExperimentEditor.PrepareSampleReports(exper);
-                }
                 ExperToDbExporter exporter = new ExperToDbExporter(exper, new DataAccessor(dbPath, null));
                 exporter.Execute();
             }
@@ -1390,7 +1383,7 @@ namespace PellaRa.BridaRa.View.UI
             // Ctrl+N and Ctrl+O are bound as window input gestures for New and Open.
             var newDocumentCommand = new CommandBinding(ManagedDocumentCommands.NewDocument, OnExecuteFileCommand, OnCanExecuteFileCommand);
             this.InputBindings.Add(new InputBinding(newDocumentCommand.Command,
-                              new KeyGesture(Key.N, ModifierKeys.Control)));
+                              new KeyGesture(Key.N, ModifierKeys.Control)) { CommandParameter = "0" });
             this.CommandBindings.Add(newDocumentCommand);
             //新建带文件头的实验
             this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.NewDocumentWithFile, OnExecuteFileCommand, OnCanExecuteFileCommand));
@@ -1492,6 +1485,11 @@ namespace PellaRa.BridaRa.View.UI
                         OpenCover();
                         e.Handled = true;
                     }
+                    else if (e.Command == ManagedDocumentCommands.Import)
+                    {
+                        ImportSetupOptions();
+                        e.Handled = true;
+                    }
 
                 }
             }
@@ -1533,7 +1531,8 @@ namespace PellaRa.BridaRa.View.UI
                 }
                 else if (e.Command == ManagedDocumentCommands.Import)
                 {
-                    e.CanExecute = (doc.Experiment != null);
+                    // The setup of an experiment that has run stays with its data.
+                    e.CanExecute = doc.Experiment != null && !doc.Experiment.HasResult() && doc.Experiment.RunState != RunStatus.RUNNING;
                 }
                 else if (e.Command == ManagedDocumentCommands.SaveAsTemplate)
                 {
@@ -1820,6 +1819,23 @@ namespace PellaRa.BridaRa.View.UI
             {
                 OperatorLogManager.Instance.AddPrcSaveLog(AppCommon.PcrDocuments.Current.Title);
             }
+        }
+        /// <summary>
+        /// Takes the targets, samples, plate and run method of an experiment or template file into the current
+        /// experiment; its pages reload them.
+        /// </summary>
+        private void ImportSetupOptions()
+        {
+            string filePath = FileDlgHelper.Open(I18nHelper.GetMessage("PcrFileFilter.Import")).GetFilename();
+            DispatcherHelper.DoEvents();
+            if (string.IsNullOrEmpty(filePath)) return;
+            string ext = Path.GetExtension(filePath).ToLower();
+            Experiment source = I18nHelper.GetMessage("PcrFileExt.Android") == ext || I18nHelper.GetMessage("PcrFileExt.AndroidTemplate") == ext
+                ? UIServiceDataProvider.OpenAndroidExperiment(filePath).Convert()
+                : UIServiceDataProvider.OpenExperiment(filePath);
+            var viewModel = AppCommon.PcrDocuments.Current.ExperimentViewModel;
+            ExperimentEditHelpers.ExperimentEditor.ImportSetupOptions(viewModel.Experiment, source);
+            viewModel.UpdateView();
         }
         private void OpenCover()
         {
@@ -2934,7 +2950,10 @@ namespace PellaRa.BridaRa.View.UI
             e.Handled = true;
             var w = new Windows.SampleColumnSet_W();
             w.Owner = this;
-            w.ShowDialog();
+            if (w.ShowDialog().GetValueOrDefault())
+            {
+                FireOnSampleAutoCompleteColumnChanged();
+            }
         }
         private void OnExecuteInstrumentCalibrationParameterCommand(object sender, ExecutedRoutedEventArgs e)
         {
@@ -3277,14 +3296,12 @@ namespace PellaRa.BridaRa.View.UI
             e.Handled = true;
             try
             {
-                // The parent TargetLibrary command does nothing. The Absolute command falls
-                // through to RELATIVE and the Relative command maps to STANDARD, exactly as
-                // written.
+                // The parent TargetLibrary command does nothing.
                 if (e.Command == ManagedDocumentCommands.TargetLibrary) return;
-                ExperimentType et = ExperimentType.RELATIVE;
+                ExperimentType et = ExperimentType.STANDARD;
                 if (e.Command == ManagedDocumentCommands.RelativeTargetLibrary)
                 {
-                    et = ExperimentType.STANDARD;
+                    et = ExperimentType.RELATIVE;
                 }
                 else if (e.Command == ManagedDocumentCommands.SnpTargetLibrary)
                 {

@@ -486,6 +486,18 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
         }
 
+        /// <summary>Opens the report step on the QC summary page (shown for any experiment with Ct results).</summary>
+        public void NavigateToQcSummary()
+        {
+            this.experReportRadio.IsChecked = true;
+            foreach (var page in PageGroups.First(pg => pg.GroupName == UIConsts.GroupName_Report).Pages)
+            {
+                bool qc = page.PageUri == UIConsts.Uri_Report_QcSummaryPage;
+                page.Visibility |= qc;
+                page.IsChecked = qc;
+            }
+        }
+
         /// <summary>
         /// 在当前窗口加载页面。
         /// </summary>
@@ -534,7 +546,8 @@ namespace PellaRa.BridaRa.View.UI.Views
                     _CurrentPage = navCahce[uri];
 
                     frame.Children.Clear();
-                    frame.Children.Add(_CurrentPage);
+                    // A page not (yet) in the program leaves the step empty.
+                    if (_CurrentPage != null) frame.Children.Add(_CurrentPage);
 
                     // Pumps pending dispatcher work so the new page is laid out before
                     // PageNavigated runs on it.
@@ -571,7 +584,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                 var obj = this.GetType().Assembly.CreateInstance(ns + "." + name) as UserControl;
                 if (obj == null)
                 {
-                    var asm = Assembly.Load("View.Windows");
+                    var asm = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "View.Windows");
                     if (asm != null)
                     {
                         obj = asm.CreateInstance(ns + "." + name) as UserControl;

@@ -35,5 +35,29 @@ namespace PellaRa.BridaRa.Services.ExperimentEditHelpers
             }
             return sample;
         }
+
+        /// <summary>
+        /// Takes the setup of another experiment or template of the same type and plate: its targets and dyes,
+        /// samples and sample columns, plate and run method (with the stages its analysis uses). The name, run
+        /// data and the other analysis settings stay; the assays' analysis settings follow the new targets.
+        /// </summary>
+        public static void ImportSetupOptions(Experiment experiment, Experiment source)
+        {
+            if (source.Experiment_Property.ExperimentType != experiment.Experiment_Property.ExperimentType)
+                throw new ApplicationException(I18nHelper.GetMessage("File.CanNotOpenTypeNotMatch"));
+            if (!source.Plate.PlateType.AreEqual(experiment.Plate.PlateType))
+                throw new ApplicationException(I18nHelper.GetMessage("HomePage.Open96WellExp"));
+            var copy = source.DeepClone();
+            experiment.Detector_Collection = copy.Detector_Collection;
+            experiment.Dye_Collection = copy.Dye_Collection;
+            experiment.Sample_Collection = copy.Sample_Collection;
+            experiment.ColumnSetting = copy.ColumnSetting;
+            experiment.Plate = copy.Plate;
+            experiment.Run_Program = copy.Run_Program;
+            experiment.Analysis.Setting.CtSetting.UsedStages = copy.Analysis.Setting.CtSetting.UsedStages;
+            experiment.Analysis.Setting.MeltSetting.UsedStageIndex = copy.Analysis.Setting.MeltSetting.UsedStageIndex;
+            experiment.RestoreReferences();
+            AnalysisHelper.PrepareAnalysisSetting(experiment);
+        }
     }
 }
