@@ -20,6 +20,7 @@ using PellaRa.BridaRa.View.Models.ViewModels;
 using static PellaRa.BridaRa.View.UI.Common.AppCommon;
 using PellaRa.BridaRa.View.UI.Common;
 using DataSources = Microsoft.Research.DynamicDataDisplay.DataSources;
+using PellaRa.Real.QPcr.PCR.View.Graph.Controls.MenuPlottAdjust.Window;
 
 namespace PellaRa.BridaRa.View.UI.Controls
 {
@@ -79,16 +80,16 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// <summary>
         /// Data X of each region bound. One to four belong to the fluorescence plot and five to
         /// eight to the derivative plot, and each pair (1/5, 2/6, 3/7, 4/8) is kept equal by the
-        /// drag handlers. These are static, so every instance of this control shares them.
+        /// drag handlers.
         /// </summary>
-        private static double xValueOne;
-        private static double xValueTwo;
-        private static double xValueThree;
-        private static double xValueFour;
-        private static double xValueFive;
-        private static double xValueSix;
-        private static double xValueSeven;
-        private static double xValueEight;
+        private double xValueOne;
+        private double xValueTwo;
+        private double xValueThree;
+        private double xValueFour;
+        private double xValueFive;
+        private double xValueSix;
+        private double xValueSeven;
+        private double xValueEight;
 
         /// <summary>
         /// Arrowhead strokes for the region covers: Flr One to Four point at the pre-melt bounds,
@@ -240,7 +241,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
         /// <summary>
         /// Only the first matching setting is used. The fluorescence and derivative containers get
-        /// the same X so both plots show the same regions, and the static xValue fields are
+        /// the same X so both plots show the same regions, and the xValue fields are
         /// reseeded from these positions so the next drag clamps against them.
         /// </summary>
         private void makePosition(List<HRMAssayAnalysisSetting> result)
@@ -617,8 +618,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.ReferenceWellIndex = ((Well)cmbDif.SelectedValue).WellIndex;
 
                 ServiceHelper.GetAnalysisService().ExcuteForPrePostMeltRegionChanged(ExperimentViewModel.Experiment);
-                clearDiffChildrenLine();
-                createDifferenceGraph();
+                // The groups follow the reference well, so every plot is redrawn with the new genotypes.
+                updateUserInterface();
             }
 
             ShowHiddenGraphs();
@@ -814,22 +815,19 @@ namespace PellaRa.BridaRa.View.UI.Controls
                         }
                         Color lineColor;
                         HRMWcResult hr = null;
+                        // The well's HRM result is looked up in every mode, so a later switch to
+                        // genotype colours finds the genotype on the model.
+                        var hrmassayResult = expr.Analysis.Result.HRMResult?.AssayResults.Where(x => x.ChannelIndex == assayResult.ChannelIndex && x.DetectorName == assayResult.DetectorName).FirstOrDefault();
+                        if (hrmassayResult != null)
+                        {
+                            hr = hrmassayResult.HRMWcResults.Where(x => x.WellIndex == wd.WellIndex).FirstOrDefault();
+                        }
 
                         if (cmbGraphColor.SelectedIndex == 2)
                         {
                             // In genotype mode a well with no matching HRM result keeps the
                             // undetermined colour.
-                            lineColor = getGenotypeLineColor(SnpGenotype.无效结果);
-
-                            var hrmassayResult = expr.Analysis.Result.HRMResult.AssayResults.Where(x => x.ChannelIndex == assayResult.ChannelIndex && x.DetectorName == assayResult.DetectorName).FirstOrDefault();
-                            if (hrmassayResult != null)
-                            {
-                                hr = hrmassayResult.HRMWcResults.Where(x => x.WellIndex == wd.WellIndex).FirstOrDefault();
-                                if (hr != null)
-                                {
-                                    lineColor = getGenotypeLineColor(hr.Genotype);
-                                }
-                            }
+                            lineColor = getGenotypeLineColor(hr != null ? hr.Genotype : SnpGenotype.无效结果);
                         }
                         else
                         {
@@ -849,19 +847,14 @@ namespace PellaRa.BridaRa.View.UI.Controls
                                                   new Point(wd.StartTemp + grapTemp * (++tempIndex), y)).ToArray());
                         LineGraph lineGraph = plotter.AddLineGraph(lineSource, lineColor, 1);
                         lineGraph.ZIndex = 1;
-                        // Tag 0 marks fluorescence lines and tag 1 derivative lines; the genotype
-                        // is copied to the model only in genotype mode.
+                        // Tag 0 marks fluorescence lines and tag 1 derivative lines.
                         if (plotter == plotterFlr)
                         {
 
                             FlrGraphModel model = createFlrGraphModel(lineGraph, wd, 0);
-                            if (cmbGraphColor.SelectedIndex == 2)
+                            if (hr != null && model != null)
                             {
-                                if (hr != null && model != null)
-                                {
-                                    model.Genotype = hr.Genotype;
-
-                                }
+                                model.Genotype = hr.Genotype;
                             }
                             if (model != null)
                             {
@@ -871,12 +864,9 @@ namespace PellaRa.BridaRa.View.UI.Controls
                         else
                         {
                             FlrGraphModel model = createFlrGraphModel(lineGraph, wd, 1);
-                            if (cmbGraphColor.SelectedIndex == 2)
+                            if (hr != null && model != null)
                             {
-                                if (hr != null && model != null)
-                                {
-                                    model.Genotype = hr.Genotype;
-                                }
+                                model.Genotype = hr.Genotype;
                             }
                             if (model != null)
                             {
@@ -1241,17 +1231,14 @@ namespace PellaRa.BridaRa.View.UI.Controls
             plotterFlr.Children.Remove(PreMeltFlrSeven);
             plotterFlr.Children.Remove(PreMeltFlrEight);
 
-            // The Der arrowheads are added to plotterDer by their builder, but these calls remove
-            // from plotterFlr; the builders themselves remove the old Der arrowheads before adding
-            // new ones.
-            plotterFlr.Children.Remove(PreMeltDerOne);
-            plotterFlr.Children.Remove(PreMeltDerTwo);
-            plotterFlr.Children.Remove(PreMeltDerThree);
-            plotterFlr.Children.Remove(PreMeltDerFour);
-            plotterFlr.Children.Remove(PreMeltDerFive);
-            plotterFlr.Children.Remove(PreMeltDerSix);
-            plotterFlr.Children.Remove(PreMeltDerSeven);
-            plotterFlr.Children.Remove(PreMeltDerEight);
+            plotterDer.Children.Remove(PreMeltDerOne);
+            plotterDer.Children.Remove(PreMeltDerTwo);
+            plotterDer.Children.Remove(PreMeltDerThree);
+            plotterDer.Children.Remove(PreMeltDerFour);
+            plotterDer.Children.Remove(PreMeltDerFive);
+            plotterDer.Children.Remove(PreMeltDerSix);
+            plotterDer.Children.Remove(PreMeltDerSeven);
+            plotterDer.Children.Remove(PreMeltDerEight);
 
             FitToView();
             CreatePreMeltFlrCover();
@@ -1784,7 +1771,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     this.PreMeltFlrFour = plotterFlr.AddLineGraph(RD22, Colors.Red, 2);
                     // Covers show only when a single assay is selected and HRM results exist;
                     // otherwise they stay on the plot but collapsed.
-                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult.AssayResults.Count != 0)
+                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
                     {
                         preMeltFlrCover.Visibility = System.Windows.Visibility.Visible;
                         PreMeltFlrOne.Visibility = System.Windows.Visibility.Visible;
@@ -1872,7 +1859,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     // draws above the lines added before it.
                     int index = plotterFlr.Children.IndexOf(postMeltFlrCover);
                     postMeltFlrCover.ZIndex = index;
-                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult.AssayResults.Count != 0)
+                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
                     {
                         postMeltFlrCover.Visibility = System.Windows.Visibility.Visible;
                         PreMeltFlrFive.Visibility = System.Windows.Visibility.Visible;
@@ -1954,7 +1941,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
                     int index = plotterDer.Children.IndexOf(preMeltDerCover);
                     preMeltDerCover.ZIndex = index;
-                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult.AssayResults.Count != 0)
+                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
                     {
                         preMeltDerCover.Visibility = System.Windows.Visibility.Visible;
                         PreMeltDerOne.Visibility = System.Windows.Visibility.Visible;
@@ -2033,7 +2020,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     this.PreMeltDerEight = plotterDer.AddLineGraph(RD22, Colors.Blue, 2);
                     int index = plotterDer.Children.IndexOf(postMeltDerCover);
                     postMeltDerCover.ZIndex = index;
-                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult.AssayResults.Count != 0)
+                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
                     {
                         postMeltDerCover.Visibility = System.Windows.Visibility.Visible;
                         PreMeltDerFive.Visibility = System.Windows.Visibility.Visible;
@@ -2119,9 +2106,9 @@ namespace PellaRa.BridaRa.View.UI.Controls
             }
 
             this.containerThumbParentOne.Position = new System.Windows.Point(xValueOne, containerThumbParentOne.Position.Y);
-            // The derivative twin takes the same X, and its static value is synced so later
+            // The derivative twin takes the same X, and its value is synced so later
             // derivative drags clamp against it.
-            this.containerThumbParentFive.Position = new System.Windows.Point(xValueOne, containerThumbParentOne.Position.Y);
+            this.containerThumbParentFive.Position = new System.Windows.Point(xValueOne, containerThumbParentFive.Position.Y);
             xValueFive = xValueOne;
 
             txtPreMeltStartDer.Text = Math.Round(xValueOne, RoundCount).ToString();
@@ -2188,7 +2175,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             }
 
             this.containerThumbParentTwo.Position = new System.Windows.Point(xValueTwo, containerThumbParentTwo.Position.Y);
-            this.containerThumbParentSix.Position = new System.Windows.Point(xValueTwo, containerThumbParentOne.Position.Y);
+            this.containerThumbParentSix.Position = new System.Windows.Point(xValueTwo, containerThumbParentSix.Position.Y);
             xValueSix = xValueTwo;
 
             txtPreMeltStopDer.Text = Math.Round(xValueTwo, RoundCount).ToString();
@@ -2253,7 +2240,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             }
 
             this.containerThumbParentThree.Position = new System.Windows.Point(xValueThree, containerThumbParentThree.Position.Y);
-            this.containerThumbParentSeven.Position = new System.Windows.Point(xValueThree, containerThumbParentOne.Position.Y);
+            this.containerThumbParentSeven.Position = new System.Windows.Point(xValueThree, containerThumbParentSeven.Position.Y);
             xValueSeven = xValueThree;
             txtPostMeltStartDer.Text = Math.Round(xValueThree, RoundCount).ToString();
             #endregion
@@ -2319,7 +2306,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             }
 
             this.containerThumbParentFour.Position = new System.Windows.Point(xValueFour, containerThumbParentFour.Position.Y);
-            this.containerThumbParentEight.Position = new System.Windows.Point(xValueFour, containerThumbParentOne.Position.Y);
+            this.containerThumbParentEight.Position = new System.Windows.Point(xValueFour, containerThumbParentEight.Position.Y);
             xValueEight = xValueFour;
             txtPostMeltStopDer.Text = Math.Round(xValueFour, RoundCount).ToString();
             #endregion

@@ -21,12 +21,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using PellaRa.BridaRa.View.UI.Converters;
 using PellaRa.BridaRa.Models.WellFactors;
-using PellaRa.BridaRa.Services.WellFactorServices.PlateFactors;
 using PellaRa.Real.QPcr.PCR.View.Graph.Controls.MenuPlottAdjust.Window;
-using PellaRa.BridaRa.View.UI.Converters.ValueConverters;
-using PellaRa.BridaRa.Services.Report;
+using Enums = PellaRa.BridaRa.View.Models.Enums;
 
 namespace PellaRa.BridaRa.View.UI.Controls
 {
@@ -320,11 +317,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
 					Point[] points;
 					if (plotter == plotterDer)
 					{
-						// Derivatives are multiplied by DerivativeMethodKey so the sign of the
-						// plotted peaks follows the analysis setting. The default of 1 applies
-						// when there is no analysis setting.
+						// Derivatives already carry the DerivativeMethodKey sign (the melt
+						// analysis applies it), so they are plotted as stored.
 						points = (from y in datas
-								  select new Point(wd.StartTemp + grapTemp * ++tempIndex, y * derivativeKey)).ToArray();
+								  select new Point(wd.StartTemp + grapTemp * ++tempIndex, y)).ToArray();
 					}
 					else
 					{
@@ -644,7 +640,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 				if (SelecteAssay.ChannelIndex == thumb.OwerMeltAssayResult.ChannelIndex
 					&& SelecteAssay.Detector.Name == thumb.OwerMeltAssayResult.DetectorName)
 				{
-					thumb.SetVisibility(false);
+					thumb.SetVisibility(true);
 				}
 				else
 				{

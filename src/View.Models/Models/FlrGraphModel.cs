@@ -5,6 +5,7 @@ using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.View.Commons.Util;
 using PellaRa.BridaRa.View.Models.Enums;
 using PellaRa.BridaRa.View.Models.ViewModels;
+using PellaRa.BridaRa.View.UI.Common;
 
 namespace PellaRa.BridaRa.View.Models.Models
 {
@@ -86,14 +87,7 @@ namespace PellaRa.BridaRa.View.Models.Models
                 case GraphColorDisplayType.None:
                     return Colors.RoyalBlue;
                 case GraphColorDisplayType.Color:
-                    switch (Genotype)
-                    {
-                        case SnpGenotype.纯合突变型1: return Colors.Blue;
-                        case SnpGenotype.纯合突变型2: return Colors.Red;
-                        case SnpGenotype.杂合突变型: return Colors.Green;
-                        case SnpGenotype.无效结果: return Colors.Gray;
-                        default: return Colors.Black;
-                    }
+                    return UIColorTables.Genotype.Of(Genotype);
                 default:
                     return WellColor();
             }
