@@ -94,16 +94,22 @@ namespace Program.Tests.Analysis
             Assert.Equal(100, wcs[0].AlignedData[0], 0);
         }
 
-        [Fact]
-        public void SnpCallsTheFourKindsOfWellsAndKeepsAManualCallAtAnotherCycle()
+        /// <summary>An SNP experiment of four wells: allele 1 (channel 0) amplifies in wells 0 and 2, allele 2 (channel 1) in wells 1 and 2, neither in well 3.</summary>
+        private static Experiment CreateSnp()
         {
             var exp = Create(4, 0, 1);
             exp.Experiment_Property.ExperimentType = ExperimentType.SNP;
-            // Allele 1 (channel 0) amplifies in wells 0 and 2, allele 2 (channel 1) in wells 1 and 2, neither in well 3.
             bool[,] amplifies = { { true, false, true, false }, { false, true, true, false } };
             for (int c = 1; c <= 40; c++)
                 AddReading(exp, 1, c - 1, 60, (ch, w) => 100 + 0.5 * c + Math.Sin(c * 1.3 + w + ch)
                     + (w < 4 && amplifies[ch, w] ? 2000 / (1 + Math.Exp((25 - c) / 1.5)) : 0));
+            return exp;
+        }
+
+        [Fact]
+        public void SnpCallsTheFourKindsOfWellsAndKeepsAManualCallAtAnotherCycle()
+        {
+            var exp = CreateSnp();
             var expected = new[] { SnpGenotype.纯合突变型1, SnpGenotype.纯合突变型2, SnpGenotype.杂合突变型, SnpGenotype.无效结果 };
 
             SnpAnalyzer.Analyze(exp);
@@ -125,6 +131,23 @@ namespace Program.Tests.Analysis
             Assert.Equal(new[] { SnpGenotype.无效结果, SnpGenotype.无效结果, SnpGenotype.纯合突变型2, SnpGenotype.无效结果 }, results.Select(r => r.Genotype).ToArray());
             Assert.True(results[2].IsManual);
             Assert.Equal(15, exp.Analysis.Setting.SnpSetting.Cycle);
+        }
+
+        [Fact]
+        public void AManualCallStandsUntilTheWellIsGivenBackToTheAutomaticCall()
+        {
+            var exp = CreateSnp();
+            SnpAnalyzer.Analyze(exp);
+            SnpAnalyzer.SetCall(exp, exp.Analysis.Result.SnpResult.WdResults.Take(2), SnpGenotype.杂合突变型);
+            SnpAnalyzer.Analyze(exp);
+            var results = exp.Analysis.Result.SnpResult.WdResults;
+            Assert.Equal(new[] { SnpGenotype.杂合突变型, SnpGenotype.杂合突变型 }, results.Take(2).Select(r => r.Genotype).ToArray());
+            Assert.True(results[0].IsManual && results[1].IsManual);
+
+            SnpAnalyzer.SetCall(exp, results.Take(1), null);
+            results = exp.Analysis.Result.SnpResult.WdResults;
+            Assert.Equal(new[] { SnpGenotype.纯合突变型1, SnpGenotype.杂合突变型 }, results.Take(2).Select(r => r.Genotype).ToArray());
+            Assert.False(results[0].IsManual);
         }
     }
 }

@@ -22,6 +22,23 @@ namespace PellaRa.BridaRa.Services
         }
 
         /// <summary>
+        /// Calls the results by hand (IsManual, kept by later analyses), or with null gives them
+        /// back to the automatic call, which is made again.
+        /// </summary>
+        public static void SetCall(Experiment exp, IEnumerable<SnpWdResult> results, SnpGenotype? genotype)
+        {
+            foreach (var result in results.ToList())
+            {
+                result.IsManual = genotype.HasValue;
+                result.Genotype = genotype ?? result.Genotype;
+            }
+            if (!genotype.HasValue)
+            {
+                Analyze(exp);
+            }
+        }
+
+        /// <summary>
         /// Rebuilds the SNP result. For each target with two assays (allele 1 and allele 2) and
         /// each well that is not omitted and holds it, the two alleles' amplification curves
         /// (CtData when present, else the amplification stage's readings less an automatic
