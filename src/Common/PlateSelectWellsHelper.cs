@@ -174,7 +174,7 @@ namespace PellaRa.BridaRa.View.UI.Common
                 {
                     ctrlWellInfo.createWellTables();
                 }
-                foreach (var item in ctrlPlate.dgPlate.SelectedCells)
+                foreach (var item in ctrlPlate.dgPlate.SelectedCells.ToList())
                 {
                     var dsCell = ((MyRowWellViewModel)item.Item).RowWells[item.Column.DisplayIndex];
                     // A null WellInfos returns from inside the loop. The finally block still

@@ -255,8 +255,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         {
             get
             {
-                // Built once from the plate model and then cached. A new plate passed to
-                // InitDataBind keeps the old list if one was already built.
+                // Built once per plate model and then cached; InitDataBind drops it.
                 if (plateViewModel != null && cachedWellViewModelList == null)
                 {
                     cachedWellViewModelList = new List<WellViewModel>();
@@ -327,6 +326,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         public void InitDataBind(PlateViewModel wells)
         {
             initMyPlateViewModel(wells);
+            cachedWellViewModelList = null;
             ExperimentViewModel = plateViewModel.ExperimentViewModel;
 
             setIsForMelt();
@@ -732,8 +732,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
 
         /// <summary>
-        /// Renumbers WellNum from 1 in the new order and refills the list. This changes the value
-        /// that omit and include use to find wells.
+        /// Renumbers WellNum from 1 in the new order and refills the list.
         /// </summary>
         private void resetIndex()
         {
@@ -785,10 +784,25 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
         public void SelectAllImportedCurveItems()
         {
+            if (tiStd.Visibility == Visibility.Visible)
+            {
+                dgStdInfo.SelectAll();
+            }
         }
 
         private void setStdItemVisibility()
         {
+            tiStd.Visibility = ExperimentViewModel != null && HasImportedStdCurve ? Visibility.Visible : Visibility.Collapsed;
+            if (tiStd.Visibility != Visibility.Visible)
+            {
+                tc.SelectedItem = tiWells;
+            }
+        }
+
+        private void dgStdInfo_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            e.Handled = true;
+            OnStdItemsSelcted?.Invoke(dgStdInfo.SelectedItems.Cast<StdWellInfoViewModel>().ToList());
         }
 
         private List<StdWellInfoViewModel> StdInfoSourceList = new List<StdWellInfoViewModel>();
@@ -847,6 +861,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     index++;
                 }
             }
+            dgStdInfo.ItemsSource = null;
+            dgStdInfo.ItemsSource = StdInfoSourceList;
         }
 
         #endregion
@@ -1044,16 +1060,14 @@ namespace PellaRa.BridaRa.View.UI.Controls
             var analysisWellVMs = AnalysisWellViewModelList.ToArray();
             foreach (var sc in SelectedWellInfo)
             {
-                // Rows map to wells through WellNum - 1. This holds only while WellNum is the
-                // one-based well index, and Sort/resetIndex renumber WellNum by row position.
-                var avm = analysisWellVMs.Where(x => x.WellViewModel.WellIndex == sc.WellNum - 1).FirstOrDefault();
+                var avm = analysisWellVMs.Where(x => x.WellViewModel.WellIndex == sc.Well.WellIndex).FirstOrDefault();
                 if (avm != null)
                 {
                     // Marks the view model and the plate's well model as omitted.
                     // FireSettingChanged then lets listeners rerun analysis once for the whole
                     // selection rather than once per row.
                     avm.WellViewModel.IsOmit = true;
-                    var well = this.Experiment.Plate.Wells.Where(x => x.WellIndex == sc.WellNum - 1).FirstOrDefault();
+                    var well = this.Experiment.Plate.Wells.Where(x => x.WellIndex == sc.Well.WellIndex).FirstOrDefault();
                     well.Omit = true;
                 }
             }
@@ -1066,12 +1080,11 @@ namespace PellaRa.BridaRa.View.UI.Controls
             var analysisWellVMs = AnalysisWellViewModelList.ToArray();
             foreach (var sc in SelectedWellInfo)
             {
-                // Finds the well the same way as miOmit_Click, through WellNum - 1.
-                var avm = analysisWellVMs.Where(x => x.WellViewModel.WellIndex == sc.WellNum - 1).FirstOrDefault();
+                var avm = analysisWellVMs.Where(x => x.WellViewModel.WellIndex == sc.Well.WellIndex).FirstOrDefault();
                 if (avm != null)
                 {
                     avm.WellViewModel.IsOmit = false;
-                    var well = this.Experiment.Plate.Wells.Where(x => x.WellIndex == sc.WellNum - 1).FirstOrDefault();
+                    var well = this.Experiment.Plate.Wells.Where(x => x.WellIndex == sc.Well.WellIndex).FirstOrDefault();
                     well.Omit = false;
                     // Besides clearing Omit, this clears IsInclude on the view model.
                     avm.WellViewModel.IsInclude = false;

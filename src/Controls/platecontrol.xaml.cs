@@ -85,7 +85,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             targetWell.Targets.Clear();
             foreach (TargetSelectViewModel target in fromWell.Targets)
             {
-                targetWell.Targets.Add(target);
+                targetWell.Targets.Add(target.Clone(targetWell));
             }
             targetWell.Sample = fromWell.Sample;
         }
@@ -488,6 +488,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
         public void InitDataBind(PlateViewModel wells)
         {
             this.cachedCell.Clear();
+            this.cachedWellViewModelList = null;
+            this.cachedAnalysisWellViewModelList = null;
             this.initMyPlateViewModel(wells);
             this.colcount = wells.ColumnCount;
             this.rowcount = wells.RowCount;
@@ -634,7 +636,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             AnalysisResultWellViewModel[] allwell = AnalysisWellViewModelList.ToArray();
             foreach (AnalysisResultWellViewModel item in allwell)
             {
-                if (IsForAnalysis && item.WellInfoViewModelList == null)
+                if (IsForAnalysis && (item.WellInfoViewModelList == null || !AppHelper.IsAnalysisFinsh))
                 {
                     item.WellInfoViewModelList = new List<WellInfoViewModel>();
                 }
@@ -1033,7 +1035,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             if (_adorner != null)
             {
                 _adorner.MouseDown -= this._adorner_MouseDown;
-                _adorner.MouseUp += this.wellCtrlTable_MouseLeftButtonUp;
+                _adorner.MouseUp -= this.wellCtrlTable_MouseLeftButtonUp;
                 adornerLayer.Remove(_adorner);
             }
             
@@ -1129,7 +1131,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                           row.RowWells[item.Key.ColCount].WellViewModel.Targets.Clear();
                         foreach (TargetSelectViewModel target in item.Key.Targets)
                         {
-                          row.RowWells[item.Key.ColCount].WellViewModel.Targets.Add(target);
+                          row.RowWells[item.Key.ColCount].WellViewModel.Targets.Add(target.Clone(row.RowWells[item.Key.ColCount].WellViewModel));
                         }
                         row.RowWells[item.Key.ColCount].WellViewModel.Sample = item.Key.Sample;
                     }

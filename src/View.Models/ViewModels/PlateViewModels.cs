@@ -299,11 +299,6 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
             set { Set(ref visible, value); }
         }
 
-        public int GetChannel()
-        {
-            return Channel;
-        }
-
         /// <summary>A copy with the same assay, task, quantity and marks, for the given well.</summary>
         public TargetSelectViewModel Clone(WellViewModel well)
         {
