@@ -181,12 +181,13 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         private void ctrlCtCurveAnalysis_OnZoomOut(object sender, EventArgs e)
         {
-
+            mainGrid.ColumnDefinitions[1].Width = new GridLength(1, GridUnitType.Star);
         }
 
         private void ctrlCtCurveAnalysis_OnZoomIn(object sender, EventArgs e)
         {
-
+            // The chart takes the page's whole width; zoom out gives the plate its half back.
+            mainGrid.ColumnDefinitions[1].Width = new GridLength(0);
         }
 
         private void ExperimentViewModel_OnViewUpdated(object sender, EventArgs e)

@@ -206,10 +206,13 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         private void ctrlSnpCurveAnalysis_OnZoomIn(object sender, EventArgs e)
         {
+            // The plot takes the plate's height too; zoom out gives it back.
+            mainGrid.RowDefinitions[2].Height = new GridLength(0);
         }
 
         private void ctrlSnpCurveAnalysis_OnZoomOut(object sender, EventArgs e)
         {
+            mainGrid.RowDefinitions[2].Height = new GridLength(1, GridUnitType.Star);
         }
 
         private void loadPlate()

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Data;
-using PellaRa.BridaRa.Commons.Utils;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.View.Commons.Util;
@@ -13,8 +12,6 @@ using PellaRa.BridaRa.View.Models.ViewModels;
 using PellaRa.BridaRa.View.UI;
 using PellaRa.BridaRa.View.UI.Common;
 using PellaRa.BridaRa.View.UI.Controls;
-using PellaRa.BridaRa.Services.AO;
-using PellaRa.BridaRa.DAO.QueryClasses.Enums;
 using PellaRa.BridaRa.Models.Analysis;
 using PellaRa.BridaRa.Algorithms;
 
@@ -206,9 +203,12 @@ namespace PellaRa.BridaRa.View.UI.Views
         }
         private void ctrlCtCurveAnalysis_OnZoomOut(object sender, EventArgs e)
         {
+            mainGrid.RowDefinitions[2].Height = new GridLength(1, GridUnitType.Star);
         }
         private void ctrlCtCurveAnalysis_OnZoomIn(object sender, EventArgs e)
         {
+            // The chart takes the plate's height too; zoom out gives it back.
+            mainGrid.RowDefinitions[2].Height = new GridLength(0);
         }
 
         public Object Data_Context
