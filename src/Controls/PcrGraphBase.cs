@@ -26,6 +26,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
         public PcrGraphBase()
         {
             MouseNavigation = true;
+            // A transparent background lets the empty chart area take the wheel and the context menu.
+            Viewport.Background = Brushes.Transparent;
             CommandBindings.Add(new CommandBinding(SavePictureCommand, (s, e) => SavePicture()));
             CommandBindings.Add(new CommandBinding(CopyPictureCommand, (s, e) => Clipboard.SetImage(CreateImage())));
             CoustomContextMenu = new PcrGraphContextMenu(this, SavePictureCommand, CopyPictureCommand);
