@@ -69,18 +69,23 @@ namespace Program.Tests.Analysis
             Assert.Equal(1, exp.Analysis.Result.MeltResult.AssayResults[0].WcResults[0].ValidPeakCount);
         }
 
-        [Fact]
-        public void TwoHrmCurveShapesFallIntoTwoGroupsAndTheReferenceDiffersByZero()
+        /// <summary>An HRM experiment of seven wells, reference well 1, well 6 omitted: wells 0-2 melt sharply, 3-6 broadly, each at a slightly different Tm, height and background.</summary>
+        private static Experiment CreateHrm()
         {
             var exp = Create(7, 0);
             exp.Experiment_Property.ExperimentType = ExperimentType.HRM;
             exp.Analysis.Setting.HRMSetting.ReferenceWellIndex = 1;
             exp.Plate.Wells[6].Omit = true;
-            // Wells 0-2 melt sharply, 3-6 broadly, each at a slightly different Tm, height and background.
             double[] widths = { 0.5, 0.5, 0.5, 1.2, 1.2, 1.2, 1.2 }, tms = { 80, 80.1, 79.9, 80.05, 79.95, 80.1, 80 };
             for (int i = 0; i <= 100; i++)
                 AddReading(exp, 2, 0, 70 + 0.2 * i, (ch, w) => w < 7 ? 50 + 10 * w + Melt(70 + 0.2 * i, tms[w], widths[w], 1000 + 100 * w) : 50);
+            return exp;
+        }
 
+        [Fact]
+        public void TwoHrmCurveShapesFallIntoTwoGroupsAndTheReferenceDiffersByZero()
+        {
+            var exp = CreateHrm();
             HrmAnalyzer.Analyze(exp);
 
             var wcs = exp.Analysis.Result.HRMResult.AssayResults.Single().HRMWcResults;
@@ -92,6 +97,27 @@ namespace Program.Tests.Analysis
             Assert.True(setting.PreMeltStop < 78 && setting.PostMeltStart > 82);
             Assert.InRange(wcs[0].TempData[0], setting.PreMeltStart, setting.PreMeltStart + 0.2);
             Assert.Equal(100, wcs[0].AlignedData[0], 0);
+        }
+
+        [Fact]
+        public void MovedRegionsAreKeptAndTheReferenceWellsGroupBecomesHomozygote1()
+        {
+            var exp = CreateHrm();
+            HrmAnalyzer.Analyze(exp);
+            var setting = exp.Analysis.Setting.HRMSetting.HRMAssaySettings.Single();
+            setting.PreMeltStart = 72;
+            setting.PostMeltStop = 88;
+            setting.Used = false;
+            exp.Analysis.Setting.HRMSetting.ReferenceWellIndex = 4;
+
+            ServiceHelper.GetAnalysisService().ExcuteForPrePostMeltRegionChanged(exp);
+
+            var wcs = exp.Analysis.Result.HRMResult.AssayResults.Single().HRMWcResults;
+            Assert.Equal(new[] { SnpGenotype.纯合突变型2, SnpGenotype.纯合突变型1 }, new[] { wcs[0].Genotype, wcs[3].Genotype });
+            Assert.All(wcs[4].DifferenceData, d => Assert.Equal(0, d));
+            Assert.Equal(72, wcs[0].TempData.First());
+            Assert.Equal(88, wcs[0].TempData.Last());
+            Assert.Equal(72, setting.PreMeltStart);
         }
 
         /// <summary>An SNP experiment of four wells: allele 1 (channel 0) amplifies in wells 0 and 2, allele 2 (channel 1) in wells 1 and 2, neither in well 3.</summary>
