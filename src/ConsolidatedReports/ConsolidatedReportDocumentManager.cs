@@ -334,7 +334,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports
         private static string GetControlTitle(ConsolidatedReportItemType itemType)
         {
             string title = I18nHelper.GetMessage("ConsolidatedReportItemType." + itemType.ToString());
-            if (itemType == ConsolidatedReportItemType.Experiment)
+            if (itemType == ConsolidatedReportItemType.ExperimentBaseInfo)
             {
                 // The experiment section has no title, which GetControlDesiredHeight turns into a
                 // smaller 15 spacing in place of 35.
@@ -428,7 +428,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports
 
         private FrameworkElement CreateReportControl(ConsolidatedReportItemType itemType)
         {
-            if (itemType == ConsolidatedReportItemType.Experiment)
+            if (itemType == ConsolidatedReportItemType.ExperimentBaseInfo)
             {
                 var ctrl = new ReportExperimentBaseInfoControl();
                 ctrl.UpdateView(this.experModel, this.experFileName);

@@ -38,12 +38,12 @@ namespace PellaRa.BridaRa.View.UI.Windows
             };
         }
 
-        private static KeyValuePair<string, string> Fact(string key, string value)
+        internal static KeyValuePair<string, string> Fact(string key, string value)
         {
             return new KeyValuePair<string, string>(I18nHelper.GetMessage(key), value ?? "");
         }
 
-        private static string TimeText(DateTime time)
+        internal static string TimeText(DateTime time)
         {
             return time == DateTime.MinValue ? "" : time.ToString();
         }

@@ -1,11 +1,8 @@
-using PellaRa.BridaRa.View.Managers;
-using PellaRa.BridaRa.View.ProjectTree.TreeActions;
 using PellaRa.BridaRa.View.Models.ViewModels;
 using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Controls;
 using PellaRa.BridaRa.View.UI.Controls;
-using src = PellaRa.BridaRa.View.UI.Properties.Resources;
 
 namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
 {

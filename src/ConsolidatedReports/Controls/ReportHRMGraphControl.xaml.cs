@@ -154,7 +154,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
                 LineGraph = chart,
                 WellInfo = viewModel,
                 WdHRMResult = wd,
-                Assay = viewModel.GetTargetWithChannel(wd.ChannelIndex + 1).DetectorViewModel.Assay,
+                Assay = viewModel.GetTargetWithChannel(wd.ChannelIndex + 1)?.DetectorViewModel.Assay,
                 Tag = type
             };
         }

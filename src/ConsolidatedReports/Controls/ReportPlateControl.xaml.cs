@@ -1,5 +1,4 @@
 using PellaRa.BridaRa.View.UI.Controls;
-using PellaRa.BridaRa.View.UI.Styles.CustomControlStyles;
 using Microsoft.Windows.Controls;
 using System.Windows;
 using System.Windows.Controls;

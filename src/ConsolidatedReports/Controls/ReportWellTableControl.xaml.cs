@@ -3,7 +3,6 @@ using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.Models.ViewModels;
 using PellaRa.BridaRa.View.UI.Controls;
-using PellaRa.BridaRa.View.Windows.ConsolidatedReports;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -125,7 +124,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         }
 
         public ReportWellTableKind WellTableKind { get; set; }
-        private bool IsForAnalysis => WellTableKind != ReportWellTableKind.Typing;
+        private bool IsForAnalysis => WellTableKind != ReportWellTableKind.Plate;
         private bool IsForMelt => WellTableKind == ReportWellTableKind.MeltResult;
         /// <summary>
         /// Checked against the process's current directory on every read. A marker file with this
@@ -556,7 +555,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         }
 
         /// <summary>
-        /// Melt mode hides Ct and concentration columns and shows the peak count. Typing mode shows
+        /// Melt mode hides Ct and concentration columns and shows the peak count. Plate mode shows
         /// only the standard concentration column among these.
         /// </summary>
         private void showHiddenCols()
@@ -582,7 +581,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
 
 
             // Standard concentration is visible only when the table is not for analysis, that is,
-            // for the typing kind.
+            // for the plate kind.
             this.dgwellInfo.Columns[StdConcentrationIndex].Visibility = !IsForAnalysis ? Visibility.Visible : Visibility.Collapsed;
         }
 
