@@ -16,11 +16,12 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
     /// <summary>
     /// The RQ bar chart: groups 1, 2, ... on the X axis (samples, or targets by PlotType), one
     /// coloured bar per target (or sample) in a group, RQ or log10 RQ high, with a black line
-    /// from RQ min to RQ max; below it the group numbers' names and the bar colours.
+    /// from RQ min to RQ max, over a zero line that spans the groups; below it the group numbers'
+    /// names and the bar colours.
     /// </summary>
     public partial class ReportRelativeControl : UserControl
     {
-        /// <summary>Width the bars of all groups share, in screen units (the page less the axis).</summary>
+        /// <summary>Width all bars together take, in screen units: about 0.8 of the plot width.</summary>
         private const double BarsWidth = 460;
 
         public ReportRelativeControl()
@@ -43,6 +44,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
             plotter.ShowNegative = log;
             panelLegend.Children.Clear();
             double thickness = BarsWidth / Math.Max(1, groups.Count * series.Count);
+            plotter.AddLineGraph(new RawDataSource(new[] { new Point(0.5, 0), new Point(groups.Count + 0.5, 0) }), Colors.Black, 1);
             for (int g = 0; g < groups.Count; g++)
             {
                 panelLegend.Children.Add(new TextBlock { Text = (g + 1) + ": " + groups[g], Margin = new Thickness(0, 0, 15, 0) });
