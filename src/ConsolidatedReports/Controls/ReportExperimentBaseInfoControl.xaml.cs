@@ -21,7 +21,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
             {
                 FileInfo_W.Fact("FileInfo.Name", property.Name),
                 FileInfo_W.Fact("FileInfo.Path", fileName),
-                FileInfo_W.Fact("FileInfo.Type", FileInfo_W.TypeText(property.ExperimentType)),
+                FileInfo_W.Fact("FileInfo.Type", property.ExperimentType.GetTypeText()),
                 FileInfo_W.Fact("FileInfo.Creator", property.UserName),
                 FileInfo_W.Fact("FileInfo.SerialNo", exp.RunInfo.SerialNo),
                 FileInfo_W.Fact("FileInfo.StartTime", FileInfo_W.TimeText(exp.RunInfo.StartTime)),
