@@ -54,7 +54,8 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports
                     Style = (Style)base.FindResource("circleCheckBoxWithContent"),
                     Content = consolidatedReportItem.Text,
                     FontSize = 15.0,
-                    Foreground = new SolidColorBrush(Colors.DimGray)
+                    Foreground = new SolidColorBrush(Colors.DimGray),
+                    IsEnabled = consolidatedReportItem.IsSelectable
                 };
                 checkBox.SetBinding(ToggleButton.IsCheckedProperty, new Binding("IsSelected")
                 {
