@@ -1,6 +1,5 @@
 using PellaRa.BridaRa;
 using PellaRa.BridaRa.Models;
-using PellaRa.BridaRa.PcrSystem.Infrastructure;
 using PellaRa.BridaRa.View.Commons.Util;
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.Models.ViewModels;
@@ -116,8 +115,13 @@ namespace PellaRa.BridaRa.View.UI.Controls {
         }
 
         public void ctrlTarget_OnTargetSelectChanged(TargetSelectItem item) {
+            selectedTarget = item;
             ShowHiddenGraphs(true);
         }
+
+        // The target last chosen, on the page's selector or this control's own.
+        private TargetSelectItem selectedTarget;
+        private TargetSelectItem SelectedTarget => selectedTarget ?? ctrlTarget.SelectedItem;
 
         private Rect emptiedFittedRect = new Rect(0, 0, 10, 40);
         private DataTemplate dtStandardCurveResultTemp;
@@ -188,6 +192,7 @@ namespace PellaRa.BridaRa.View.UI.Controls {
             lineGraphViewModelList.Clear();
             pointGraphViewModelList.Clear();
             standardCurveResultList.Clear();
+            _importedStdAddedIndex = 0;
         }
         private void createGraphWithFullDataSource() {
             clearOldData();
@@ -330,8 +335,7 @@ namespace PellaRa.BridaRa.View.UI.Controls {
                         flrGraph.Assay = Experiment.GetAssay(item.WellIndex, item.ChannelIndex);
                     } else {
                         // Imported points get a synthetic well with a running label Std.1, Std.2
-                        // and so on. _importedStdAddedIndex is never reset here, so the numbering
-                        // continues across redraws.
+                        // and so on, counted again on each redraw.
                         flrGraph.WellInfo = new WellViewModel(new Well(item.WellIndex), ExperimentViewModel, null) { WellName = $"Std.{_importedStdAddedIndex + 1}" };
                         int idxImported = item.WellIndex - Experiment.GetWellCount();
                         ImportedStdCurveItem stdItem;
@@ -440,14 +444,14 @@ namespace PellaRa.BridaRa.View.UI.Controls {
         }
 
         public void ShowHiddenGraphs(bool fitToView = false) {
-            TargetSelectItem ts = ctrlTarget.SelectedItem;
+            TargetSelectItem ts = SelectedTarget;
 
             if (ts == null) {
                 return;
             }
             // The returned filter is discarded. Point filtering instead goes through
             // pointFilterList in filterPoint.
-            FlrGraphFilterHelper.getGraphFilter(ctrlTarget.SelectedItem, SelectedWell);
+            FlrGraphFilterHelper.getGraphFilter(SelectedTarget, SelectedWell);
             filterPoint();
             foreach (var item in lineGraphViewModelList) {
                 bool isShow = ts.IsAll;
@@ -493,7 +497,7 @@ namespace PellaRa.BridaRa.View.UI.Controls {
             Predicate<FlrGraphModel> filterByChk = model => {
                 // The selection is read each time the filter runs, not captured once, so the
                 // predicate follows the current target, wells and imported indices.
-                return FlrGraphFilterHelper.getGraphFilterForStdCurve(ctrlTarget.SelectedItem, SelectedWell, SelectedImportedCurveWellIndexList)(model);
+                return FlrGraphFilterHelper.getGraphFilterForStdCurve(SelectedTarget, SelectedWell, SelectedImportedCurveWellIndexList)(model);
             };
             pointFilterList.Add(filterByChk);
         }
@@ -634,9 +638,11 @@ namespace PellaRa.BridaRa.View.UI.Controls {
 
             string targetInfo = fgm.GetWellTargetInfoString();
             model.CustomString = targetInfo;
-            // The coordinates come from the mouse position when the tooltip is built, which
-            // happens while the points are created, not from the point itself.
-            model.XYValue = Math.Round(getCurrentX(), 2).ToString() + "," + Math.Round(getCurrentY(), 2).ToString();
+            // The point's own coordinates: log10 of its (known or computed) concentration, and its Ct.
+            if (fgm.WdAnalysisResult != null) {
+                double conc = true.Equals(fgm.Tag) ? fgm.GetStandardConcentration() : fgm.WdAnalysisResult.Concentration;
+                model.XYValue = Math.Round(Math.Log10(conc), 2).ToString() + "," + Math.Round(fgm.WdAnalysisResult.Ct, 2).ToString();
+            }
             model.WellName = wellVm.Well.Name;
 
             if (fgm.WdAnalysisResult != null) {

@@ -8,7 +8,6 @@ using System.Windows.Data;
 using Microsoft.Win32;
 using System.Windows.Controls.Primitives;
 using PellaRa.BridaRa.View.Commons.Util;
-using PellaRa.BridaRa.Commons.Globalization;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.Models.ViewModels;
@@ -216,9 +215,13 @@ namespace PellaRa.BridaRa.View.UI.Controls {
         }
 
         private void dgPlate_Loaded(object sender, RoutedEventArgs e) {
+            setAsRenderSize();
         }
 
         private void setAsRenderSize() {
+            if (ExperimentViewModel != null) {
+                resetSize(gridMain.RenderSize);
+            }
         }
 
         /// <summary>

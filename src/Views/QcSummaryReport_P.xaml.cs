@@ -1,10 +1,8 @@
 using PellaRa.BridaRa.Algorithms.EventArg;
 using PellaRa.BridaRa.Models;
-using PellaRa.BridaRa.Ploters;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.View.Commons.Util;
 using PellaRa.BridaRa.View.Models.Enums;
-using PellaRa.BridaRa.View.Models.IAController;
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.Models.ViewModels;
 using PellaRa.BridaRa.View.UI.Common;
@@ -308,7 +306,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 var rule = _currentRuleVm;
 
-                // The description text is built but not shown in this page.
+                // The rule's description with its failing wells per assay, shown below the grids.
                 StringBuilder text = new StringBuilder();
                 text.Append(KnownQcRules.GetFullDescription(rule.Rule));
 
@@ -333,6 +331,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                 {
                     text.AppendLine().AppendLine().Append(I18nHelper.GetMessage("QC.NoWellsFailThisQcRule"));
                 }
+                txtRuleDescription.Text = text.ToString();
             }
 
             // With no failed wells the plate selection is left as it was and not cleared.

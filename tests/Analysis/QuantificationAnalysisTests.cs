@@ -6,6 +6,7 @@ using PellaRa.BridaRa.Algorithms.Commons;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.Services.Configs;
+using PellaRa.BridaRa.View.Models.ViewModels;
 using Xunit;
 
 namespace Program.Tests.Analysis
@@ -121,6 +122,57 @@ namespace Program.Tests.Analysis
 
             Assert.Equal(new[] { 1 }, results.Single().Wells);
             Assert.Same(fam, results.Single().Assay);
+        }
+
+        [Fact]
+        public void AGeneStudyComparesTheSamplesOfItsExperimentsWithTheStudysSetting()
+        {
+            // Experiment 1: S1 (target 30, control 25); experiment 2: S2 (target 27, control 25) and an NTC well.
+            var study = new GeneStudyInfo();
+            foreach (var sample in new[] { "S1", "S2" })
+            {
+                var exp = NewExperiment(ExperimentType.RELATIVE);
+                var target = AddAssay(exp, "T", 1);
+                var control = AddAssay(exp, "REF", 2);
+                Place(exp, 0, target, AssayTaskType.UnKnown, 0, sample);
+                Place(exp, 0, control, AssayTaskType.UnKnown, 0, sample);
+                Place(exp, 1, target, AssayTaskType.NTC, 0, "N");
+                Run(exp, (ch, well) => well == 0 && ch < 2 ? (ch == 1 ? 25 : sample == "S1" ? 30 : 27) : double.NaN);
+                UseThreshold(exp, 100);
+                exp.Analysis.Setting.RqSetting.EndogenousControlDetectors.Add("REF");
+                study.Experiments.Add(new StudyExperiment(exp, sample + ".pcr"));
+            }
+            Assert.Equal(new[] { "REF" }, GeneStudyAnalyzer.GetSetting(study).EndogenousControlDetectors);
+            Assert.Equal(new[] { "S1", "S2" }, GeneStudyAnalyzer.GetSampleIds(study));
+            Assert.Equal(new[] { "T", "REF" }, GeneStudyAnalyzer.GetTargetNames(study));
+            study.RqSetting = new RqAnalysisSetting { EndogenousControlDetectors = { "REF" }, ReferenceSampleId = "S2" };
+
+            GeneStudyAnalyzer.Analyze(study);
+
+            var rows = study.RqResult.SdResults;
+            Assert.Equal(1, rows.Single(r => r.SampleId == "S2").Rq, 1e-9);
+            Assert.Equal(0.125, rows.Single(r => r.SampleId == "S1").Rq, 0.01);
+        }
+
+        [Fact]
+        public void EditingAQcRulesValueChangesTheWellsThatFailIt()
+        {
+            var exp = NewExperiment(ExperimentType.STANDARD);
+            var fam = AddAssay(exp, "T", 1);
+            Place(exp, 0, fam, AssayTaskType.PositiveControl);
+            Place(exp, 1, fam, AssayTaskType.PositiveControl);
+            Run(exp, (ch, well) => ch == 0 && well < 2 ? 30 + 8 * well : double.NaN);
+            UseThreshold(exp, 100);
+            ServiceHelper.GetAnalysisService().Analyze(exp);
+            var setting = QcHelper.GetQcSetting(exp);
+            var rule = new QcRuleViewModel(setting.Rules.Single(r => r.RuleId == KnownQcRules.PositiveControlCt));
+            Assert.Equal(new[] { 1 }, QcHelper.GetQcRuleResults(exp, setting, rule.Rule).Single().Wells);
+
+            rule.Value = 29;
+
+            Assert.Equal(new[] { 0, 1 }, QcHelper.GetQcRuleResults(exp, setting, rule.Rule).Single().Wells);
+            rule.Value = 40;
+            Assert.Empty(QcHelper.GetQcRuleResults(exp, setting, rule.Rule));
         }
 
         [Fact]

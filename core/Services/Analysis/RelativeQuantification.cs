@@ -79,21 +79,47 @@ namespace PellaRa.BridaRa.Services
         /// </summary>
         public static void Analyze(GeneStudyInfo study)
         {
-            var experiments = study.Experiments.Select(e => e.Experiment).Where(e => e != null).ToList();
-            if (study.RqSetting == null)
-            {
-                var first = experiments.FirstOrDefault()?.Analysis.Setting.RqSetting;
-                study.RqSetting = new RqAnalysisSetting
-                {
-                    EndogenousControlDetectors = new List<string>(first?.EndogenousControlDetectors ?? new List<string>()),
-                    ReferenceSampleId = first?.ReferenceSampleId,
-                };
-            }
+            var experiments = Experiments(study).ToList();
+            study.RqSetting = GetSetting(study);
             foreach (var exp in experiments.Where(e => e.Analysis.IsNeedAnalyzeAgain || !e.HasQuanResult()))
             {
                 ServiceHelper.GetAnalysisService().Analyze(exp);
             }
             study.RqResult = RqAnalyzer.Analyze(experiments, study.RqSetting);
+        }
+
+        /// <summary>The study's RQ setting; when it has none, a copy of its first experiment's.</summary>
+        public static RqAnalysisSetting GetSetting(GeneStudyInfo study)
+        {
+            if (study.RqSetting != null)
+            {
+                return study.RqSetting;
+            }
+            var first = Experiments(study).FirstOrDefault()?.Analysis.Setting.RqSetting;
+            return new RqAnalysisSetting
+            {
+                EndogenousControlDetectors = new List<string>(first?.EndogenousControlDetectors ?? new List<string>()),
+                ReferenceSampleId = first?.ReferenceSampleId,
+            };
+        }
+
+        /// <summary>The targets of the study's experiments, in order of first appearance.</summary>
+        public static List<string> GetTargetNames(GeneStudyInfo study)
+        {
+            return Experiments(study).SelectMany(e => e.Detector_Collection).Select(d => d.Name).Distinct().ToList();
+        }
+
+        /// <summary>The sample IDs of the wells the RQ table is made of (unknown, not omitted), in order of first appearance.</summary>
+        public static List<string> GetSampleIds(GeneStudyInfo study)
+        {
+            return Experiments(study).SelectMany(e => e.Plate.Wells)
+                .Where(w => !w.Omit && !string.IsNullOrEmpty(w.SampleId) && w.FindAssayTasks(t => t.TaskType == AssayTaskType.UnKnown).Any())
+                .Select(w => w.SampleId).Distinct().ToList();
+        }
+
+        private static IEnumerable<Experiment> Experiments(GeneStudyInfo study)
+        {
+            return study.Experiments.Select(e => e.Experiment).Where(e => e != null);
         }
     }
 
