@@ -8,7 +8,8 @@ namespace PellaRa.BridaRa.View.UI.Windows
     /// <summary>
     /// A copy of an experiment's analysis settings for AnalysisSetting_W to edit: the stages whose scans are
     /// the amplification curves, the melt stage, and per assay the baseline (automatic or its cycles) and the
-    /// threshold (automatic or its value). Apply writes the copy back.
+    /// threshold (automatic or its value); for a relative quantification experiment the endogenous
+    /// controls and the reference sample. Apply writes the copy back.
     /// </summary>
     public class AnalysisSettingEditor
     {
@@ -26,6 +27,11 @@ namespace PellaRa.BridaRa.View.UI.Windows
             MeltStages = indexes.Where(i => stages[i].StageType == RunStageType.MeltCurve).Select(i => new StageChoice(i)).ToList();
             MeltStage = MeltStages.FirstOrDefault(s => s.Index == setting.MeltSetting.UsedStageIndex);
             Assays = setting.CtSetting.AssaySettings.Select(a => new CtAssayRow(a)).ToList();
+            IsRelative = exp.Experiment_Property.ExperimentType == ExperimentType.RELATIVE;
+            RqTargets = GeneStudyAnalyzer.GetTargetNames(new[] { exp });
+            RqSamples = GeneStudyAnalyzer.GetSampleIds(new[] { exp });
+            RqControls = setting.RqSetting.EndogenousControlDetectors.Where(RqTargets.Contains).ToList();
+            RqReferenceSample = setting.RqSetting.ReferenceSampleId;
         }
 
         public List<StageChoice> CtStages { get; private set; }
@@ -36,6 +42,15 @@ namespace PellaRa.BridaRa.View.UI.Windows
         public StageChoice MeltStage { get; set; }
 
         public List<CtAssayRow> Assays { get; private set; }
+
+        public bool IsRelative { get; private set; }
+
+        /// <summary>The targets offered as endogenous controls and the samples offered as the reference.</summary>
+        public List<string> RqTargets { get; private set; }
+        public List<string> RqSamples { get; private set; }
+
+        public List<string> RqControls { get; set; }
+        public string RqReferenceSample { get; set; }
 
         /// <summary>What is wrong with the edited values; null when they can be applied.</summary>
         public string Validate()
@@ -65,6 +80,10 @@ namespace PellaRa.BridaRa.View.UI.Windows
             foreach (var row in Assays)
             {
                 row.Apply();
+            }
+            if (IsRelative)
+            {
+                setting.RqSetting = new RqAnalysisSetting { EndogenousControlDetectors = RqControls.ToList(), ReferenceSampleId = RqReferenceSample };
             }
         }
     }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using PellaRa.BridaRa.Models;
@@ -19,12 +20,19 @@ namespace PellaRa.BridaRa.View.UI.Windows
             cmbMeltStage.SelectedItem = editor.MeltStage;
             cmbMeltStage.IsEnabled = editor.MeltStages.Count > 0;
             dgAssays.ItemsSource = editor.Assays;
+            pnlRq.Visibility = editor.IsRelative ? Visibility.Visible : Visibility.Collapsed;
+            lstRqControls.ItemsSource = editor.RqTargets;
+            editor.RqControls.ForEach(c => lstRqControls.SelectedItems.Add(c));
+            cmbRqReference.ItemsSource = editor.RqSamples;
+            cmbRqReference.SelectedItem = editor.RqReferenceSample;
         }
 
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
             dgAssays.CommitEdit(DataGridEditingUnit.Row, true);
             editor.MeltStage = cmbMeltStage.SelectedItem as StageChoice;
+            editor.RqControls = lstRqControls.SelectedItems.Cast<string>().ToList();
+            editor.RqReferenceSample = cmbRqReference.SelectedItem as string;
             string error = editor.Validate();
             if (error != null)
             {

@@ -29,12 +29,12 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 studyInfoViewModel = value;
                 var study = value.StudyInfo;
                 var setting = GeneStudyAnalyzer.GetSetting(study);
-                lstControls.ItemsSource = GeneStudyAnalyzer.GetTargetNames(study);
+                lstControls.ItemsSource = GeneStudyAnalyzer.GetTargetNames(study.Experiments.Select(x => x.Experiment));
                 foreach (string control in setting.EndogenousControlDetectors.Where(c => lstControls.Items.Contains(c)))
                 {
                     lstControls.SelectedItems.Add(control);
                 }
-                List<string> samples = GeneStudyAnalyzer.GetSampleIds(study);
+                List<string> samples = GeneStudyAnalyzer.GetSampleIds(study.Experiments.Select(x => x.Experiment));
                 cmbReferenceSample.ItemsSource = samples;
                 cmbReferenceSample.SelectedItem = samples.Contains(setting.ReferenceSampleId) ? setting.ReferenceSampleId : samples.FirstOrDefault();
             }

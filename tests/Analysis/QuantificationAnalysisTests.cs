@@ -143,8 +143,8 @@ namespace Program.Tests.Analysis
                 study.Experiments.Add(new StudyExperiment(exp, sample + ".pcr"));
             }
             Assert.Equal(new[] { "REF" }, GeneStudyAnalyzer.GetSetting(study).EndogenousControlDetectors);
-            Assert.Equal(new[] { "S1", "S2" }, GeneStudyAnalyzer.GetSampleIds(study));
-            Assert.Equal(new[] { "T", "REF" }, GeneStudyAnalyzer.GetTargetNames(study));
+            Assert.Equal(new[] { "S1", "S2" }, GeneStudyAnalyzer.GetSampleIds(study.Experiments.Select(e => e.Experiment)));
+            Assert.Equal(new[] { "T", "REF" }, GeneStudyAnalyzer.GetTargetNames(study.Experiments.Select(e => e.Experiment)));
             study.RqSetting = new RqAnalysisSetting { EndogenousControlDetectors = { "REF" }, ReferenceSampleId = "S2" };
 
             GeneStudyAnalyzer.Analyze(study);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
@@ -50,6 +51,27 @@ namespace Program.Tests.Windows
             row.AutomaticBaseline = true;
             editor.CtStages[0].IsUsed = false;
             Assert.NotNull(editor.Validate());
+        }
+
+        [Fact]
+        public void ARelativeExperimentsEditorWritesItsControlsAndReferenceSample()
+        {
+            var exp = NewExperiment();
+            exp.Experiment_Property.ExperimentType = ExperimentType.RELATIVE;
+            var task = new DetectorTask { DetectorName = "T" };
+            task.AssayTasks.Add(new AssayTask { Assay = exp.Detector_Collection[0].Assays[0], TaskType = AssayTaskType.UnKnown });
+            exp.Plate.Wells[2].Tasks.Add(task);
+            exp.Plate.Wells[2].SampleId = "S1";
+            var editor = new AnalysisSettingEditor(exp);
+            Assert.Equal(new[] { "T" }, editor.RqTargets);
+            Assert.Equal(new[] { "S1" }, editor.RqSamples);
+            editor.RqControls = new List<string> { "T" };
+            editor.RqReferenceSample = "S1";
+
+            editor.Apply();
+
+            Assert.Equal(new[] { "T" }, exp.Analysis.Setting.RqSetting.EndogenousControlDetectors);
+            Assert.Equal("S1", exp.Analysis.Setting.RqSetting.ReferenceSampleId);
         }
 
         private static Experiment NewExperiment()

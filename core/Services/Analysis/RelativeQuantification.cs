@@ -103,16 +103,16 @@ namespace PellaRa.BridaRa.Services
             };
         }
 
-        /// <summary>The targets of the study's experiments, in order of first appearance.</summary>
-        public static List<string> GetTargetNames(GeneStudyInfo study)
+        /// <summary>The targets of the experiments (a study's or one), in order of first appearance.</summary>
+        public static List<string> GetTargetNames(IEnumerable<Experiment> experiments)
         {
-            return Experiments(study).SelectMany(e => e.Detector_Collection).Select(d => d.Name).Distinct().ToList();
+            return experiments.Where(e => e != null).SelectMany(e => e.Detector_Collection).Select(d => d.Name).Distinct().ToList();
         }
 
-        /// <summary>The sample IDs of the wells the RQ table is made of (unknown, not omitted), in order of first appearance.</summary>
-        public static List<string> GetSampleIds(GeneStudyInfo study)
+        /// <summary>The sample IDs of the wells an RQ table is made of (unknown, not omitted), in order of first appearance.</summary>
+        public static List<string> GetSampleIds(IEnumerable<Experiment> experiments)
         {
-            return Experiments(study).SelectMany(e => e.Plate.Wells)
+            return experiments.Where(e => e != null).SelectMany(e => e.Plate.Wells)
                 .Where(w => !w.Omit && !string.IsNullOrEmpty(w.SampleId) && w.FindAssayTasks(t => t.TaskType == AssayTaskType.UnKnown).Any())
                 .Select(w => w.SampleId).Distinct().ToList();
         }
