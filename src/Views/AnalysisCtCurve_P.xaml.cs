@@ -32,7 +32,6 @@ namespace PellaRa.BridaRa.View.UI.Views
         private ObservableCollection<SingleFlrLine>[,] singleFlrLineArray;
         private bool loadedPlateChanged;
         private bool isSelected;
-        private TargetSelectItem selectItem;
         private PellaRa.BridaRa.View.Models.Models.IPcrMainPage _MainPage;
 
         private TargetSelectItem SelectedItem
@@ -244,9 +243,9 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
             else if (item.Text.Equals(I18nHelper.GetMessage("Analysis.Plot.Target")))
             {
-                if (selectItem != null)
+                if (SelectedItem != null)
                 {
-                    ctrlCtCurveAnalysis.showHiddenContainerContent(selectItem);
+                    ctrlCtCurveAnalysis.showHiddenContainerContent(SelectedItem);
                 }
             }
             chaceSelectedWell = null;
@@ -370,15 +369,15 @@ namespace PellaRa.BridaRa.View.UI.Views
             if (loadedPlateChanged)
             {
                 // Runs at Normal priority after loading completes. It prepares settings and
-                // analyzes the current document, raises the success event on the UI dispatcher,
+                // analyzes this page's document, raises the success event on the UI dispatcher,
                 // and then draws curves from the new result.
                 Action degt = () =>
                 {
-                    AnalysisHelper.PrepareAnalysisSetting(PcrDocuments.Current.Experiment);
-                    UIServiceDataProvider.Analyze(PcrDocuments.Current.Experiment);
+                    AnalysisHelper.PrepareAnalysisSetting(MainPage.BaseDocument.Experiment);
+                    UIServiceDataProvider.Analyze(MainPage.BaseDocument.Experiment);
                     NoArgDelegate successeNoArg = () =>
                     {
-                        PcrDocuments.Current.ExperimentViewModel.FireAnalysisSuccessEvent();
+                        MainPage.BaseDocument.ExperimentViewModel.FireAnalysisSuccessEvent();
                     };
                     // The success event runs before initCurveCtrl, so its handler resets the page
                     // state first and the curves are drawn last.
