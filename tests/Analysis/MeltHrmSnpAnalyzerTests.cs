@@ -69,18 +69,23 @@ namespace Program.Tests.Analysis
             Assert.Equal(1, exp.Analysis.Result.MeltResult.AssayResults[0].WcResults[0].ValidPeakCount);
         }
 
-        [Fact]
-        public void TwoHrmCurveShapesFallIntoTwoGroupsAndTheReferenceDiffersByZero()
+        /// <summary>An HRM experiment of seven wells, reference well 1, well 6 omitted: wells 0-2 melt sharply, 3-6 broadly, each at a slightly different Tm, height and background.</summary>
+        private static Experiment CreateHrm()
         {
             var exp = Create(7, 0);
             exp.Experiment_Property.ExperimentType = ExperimentType.HRM;
             exp.Analysis.Setting.HRMSetting.ReferenceWellIndex = 1;
             exp.Plate.Wells[6].Omit = true;
-            // Wells 0-2 melt sharply, 3-6 broadly, each at a slightly different Tm, height and background.
             double[] widths = { 0.5, 0.5, 0.5, 1.2, 1.2, 1.2, 1.2 }, tms = { 80, 80.1, 79.9, 80.05, 79.95, 80.1, 80 };
             for (int i = 0; i <= 100; i++)
                 AddReading(exp, 2, 0, 70 + 0.2 * i, (ch, w) => w < 7 ? 50 + 10 * w + Melt(70 + 0.2 * i, tms[w], widths[w], 1000 + 100 * w) : 50);
+            return exp;
+        }
 
+        [Fact]
+        public void TwoHrmCurveShapesFallIntoTwoGroupsAndTheReferenceDiffersByZero()
+        {
+            var exp = CreateHrm();
             HrmAnalyzer.Analyze(exp);
 
             var wcs = exp.Analysis.Result.HRMResult.AssayResults.Single().HRMWcResults;
@@ -95,15 +100,42 @@ namespace Program.Tests.Analysis
         }
 
         [Fact]
-        public void SnpCallsTheFourKindsOfWellsAndKeepsAManualCallAtAnotherCycle()
+        public void MovedRegionsAreKeptAndTheReferenceWellsGroupBecomesHomozygote1()
+        {
+            var exp = CreateHrm();
+            HrmAnalyzer.Analyze(exp);
+            var setting = exp.Analysis.Setting.HRMSetting.HRMAssaySettings.Single();
+            setting.PreMeltStart = 72;
+            setting.PostMeltStop = 88;
+            setting.Used = false;
+            exp.Analysis.Setting.HRMSetting.ReferenceWellIndex = 4;
+
+            ServiceHelper.GetAnalysisService().ExcuteForPrePostMeltRegionChanged(exp);
+
+            var wcs = exp.Analysis.Result.HRMResult.AssayResults.Single().HRMWcResults;
+            Assert.Equal(new[] { SnpGenotype.纯合突变型2, SnpGenotype.纯合突变型1 }, new[] { wcs[0].Genotype, wcs[3].Genotype });
+            Assert.All(wcs[4].DifferenceData, d => Assert.Equal(0, d));
+            Assert.Equal(72, wcs[0].TempData.First());
+            Assert.Equal(88, wcs[0].TempData.Last());
+            Assert.Equal(72, setting.PreMeltStart);
+        }
+
+        /// <summary>An SNP experiment of four wells: allele 1 (channel 0) amplifies in wells 0 and 2, allele 2 (channel 1) in wells 1 and 2, neither in well 3.</summary>
+        private static Experiment CreateSnp()
         {
             var exp = Create(4, 0, 1);
             exp.Experiment_Property.ExperimentType = ExperimentType.SNP;
-            // Allele 1 (channel 0) amplifies in wells 0 and 2, allele 2 (channel 1) in wells 1 and 2, neither in well 3.
             bool[,] amplifies = { { true, false, true, false }, { false, true, true, false } };
             for (int c = 1; c <= 40; c++)
                 AddReading(exp, 1, c - 1, 60, (ch, w) => 100 + 0.5 * c + Math.Sin(c * 1.3 + w + ch)
                     + (w < 4 && amplifies[ch, w] ? 2000 / (1 + Math.Exp((25 - c) / 1.5)) : 0));
+            return exp;
+        }
+
+        [Fact]
+        public void SnpCallsTheFourKindsOfWellsAndKeepsAManualCallAtAnotherCycle()
+        {
+            var exp = CreateSnp();
             var expected = new[] { SnpGenotype.纯合突变型1, SnpGenotype.纯合突变型2, SnpGenotype.杂合突变型, SnpGenotype.无效结果 };
 
             SnpAnalyzer.Analyze(exp);
@@ -125,6 +157,23 @@ namespace Program.Tests.Analysis
             Assert.Equal(new[] { SnpGenotype.无效结果, SnpGenotype.无效结果, SnpGenotype.纯合突变型2, SnpGenotype.无效结果 }, results.Select(r => r.Genotype).ToArray());
             Assert.True(results[2].IsManual);
             Assert.Equal(15, exp.Analysis.Setting.SnpSetting.Cycle);
+        }
+
+        [Fact]
+        public void AManualCallStandsUntilTheWellIsGivenBackToTheAutomaticCall()
+        {
+            var exp = CreateSnp();
+            SnpAnalyzer.Analyze(exp);
+            SnpAnalyzer.SetCall(exp, exp.Analysis.Result.SnpResult.WdResults.Take(2), SnpGenotype.杂合突变型);
+            SnpAnalyzer.Analyze(exp);
+            var results = exp.Analysis.Result.SnpResult.WdResults;
+            Assert.Equal(new[] { SnpGenotype.杂合突变型, SnpGenotype.杂合突变型 }, results.Take(2).Select(r => r.Genotype).ToArray());
+            Assert.True(results[0].IsManual && results[1].IsManual);
+
+            SnpAnalyzer.SetCall(exp, results.Take(1), null);
+            results = exp.Analysis.Result.SnpResult.WdResults;
+            Assert.Equal(new[] { SnpGenotype.纯合突变型1, SnpGenotype.杂合突变型 }, results.Take(2).Select(r => r.Genotype).ToArray());
+            Assert.False(results[0].IsManual);
         }
     }
 }
