@@ -249,10 +249,12 @@ namespace PellaRa.BridaRa.View.UI
             // the time is positive.
             if (LogoutTime != 0)
                 timer.Interval = TimeSpan.FromMinutes(LogoutTime);
-            this.MouseDown += MainWindow_MouseDown;
+            // Preview: buttons handle MouseDown, and a click on one is activity too.
+            this.PreviewMouseDown += MainWindow_MouseDown;
             this.KeyDown += MainWindow_KeyDown;
             this.MouseWheel += MainWindow_MouseWheel;
-            this.LostFocus += MainWindow_LostFocus;
+            // Deactivated, not LostFocus, which bubbles up from every control that loses focus.
+            this.Deactivated += MainWindow_LostFocus;
             Activated += MainWindow_Activated;
         }
 
@@ -304,7 +306,7 @@ namespace PellaRa.BridaRa.View.UI
             }
         }
 
-        private void MainWindow_LostFocus(object sender, RoutedEventArgs e)
+        private void MainWindow_LostFocus(object sender, EventArgs e)
         {
             // While focus is away, the countdown is stopped rather than left running. Activated
             // restarts it from zero.
@@ -2863,8 +2865,8 @@ namespace PellaRa.BridaRa.View.UI
                 }
                 else if (e.Command == ManagedDocumentCommands.EfficiencyParameterExtraction)
                 {
-                    // Efficiency extraction needs a normal document with a quantitative result.
-                    e.CanExecute = AppCommon.PcrDocuments.Current.DocumentType == PcrDocumentType.NORMAL && AppCommon.PcrDocuments.Current.Experiment.HasQuanResult();
+                    // Efficiency extraction needs a normal document with a quantitative result (a study has no experiment).
+                    e.CanExecute = AppCommon.PcrDocuments.Current.DocumentType == PcrDocumentType.NORMAL && AppCommon.PcrDocuments.Current.Experiment != null && AppCommon.PcrDocuments.Current.Experiment.HasQuanResult();
                 }
                 else if (e.Command == ManagedDocumentCommands.SystemMaintain)
                 {
