@@ -1234,10 +1234,19 @@ namespace PellaRa.BridaRa.View.UI
         {
             this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.DataQuery, OnExecuteSampleResultQueryCommand, OnCanExecuteDataSummaryCommand));
             this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.DataQueryBatch, OnExecuteDataQueryBatchCommand, OnCanExecuteDataSummaryCommand));
+            this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.ExportSampleResultToDb, OnExecuteExportSampleResultToDbCommand, OnCanExecuteExperResultCommand));
+            this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.ExperimentArchive, OnExecuteExperimentArchiveCommand, OnCanExecuteExperResultCommand));
+            this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.ArchivedExperimentDirectory, OnExecuteArchivedExperimentDirectoryCommand, OnCanExecuteDataSummaryCommand));
         }
         private void OnCanExecuteDataSummaryCommand(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = true;
+        }
+        /// <summary>Commands that export or archive the current experiment's results.</summary>
+        private void OnCanExecuteExperResultCommand(object sender, CanExecuteRoutedEventArgs e)
+        {
+            Experiment exper = GetCurrentExperiment();
+            e.CanExecute = exper != null && exper.HasResult();
         }
         
         Windows.DataQuery_W _currentQueryWindow = null;
@@ -2565,6 +2574,9 @@ namespace PellaRa.BridaRa.View.UI
             this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.ReportPrintSetting, OnExecuteReportPrintSettingCommand, OnCanExecuteReportCommand));
             this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.DefaultNegativeJudgementSetting, OnExecuteDefaultNegativeJudgementSettingCommand, OnCanExecuteReportCommand));
             this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.ConsolidatedReports, OnExecuteConsolidatedReportsCommand, OnCanExecuteReportCommand));
+            this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.NegativeJudgementSetting, OnExecuteNegativeJudgementSettingCommand, OnCanExecuteReportCommand));
+            this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.InspectionSchedule, OnExecuteInspectionScheduleCommand, OnCanExecuteExperResultCommand));
+            this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.InspectionResultSummary, OnExecuteInspectionResultSummaryCommand, OnCanExecuteExperResultCommand));
         }
         private void OnCanExecuteReportCommand(object sender, CanExecuteRoutedEventArgs e)
         {

@@ -82,6 +82,11 @@ namespace PellaRa.BridaRa.View.UI.Common
         public static readonly RoutedUICommand UserManager = Command(nameof(UserManager));
         public static readonly RoutedUICommand UserSwitch = Command(nameof(UserSwitch));
         public static readonly RoutedUICommand WellDiffMeasurement = Command(nameof(WellDiffMeasurement));
+        public static readonly RoutedUICommand ArchivedExperimentDirectory = Command(nameof(ArchivedExperimentDirectory));
+        public static readonly RoutedUICommand ExperimentArchive = Command(nameof(ExperimentArchive));
+        public static readonly RoutedUICommand ExportSampleResultToDb = Command(nameof(ExportSampleResultToDb));
+        public static readonly RoutedUICommand InspectionResultSummary = Command(nameof(InspectionResultSummary));
+        public static readonly RoutedUICommand InspectionSchedule = Command(nameof(InspectionSchedule));
 
         private static RoutedUICommand Command(string name, params InputGesture[] gestures)
         {
