@@ -56,14 +56,14 @@ namespace PellaRa.BridaRa.View.UI.Controls
             CommandManager.RegisterClassInputBinding(typeof(DoubleUpDown), new InputBinding(m_IncreaseCommand, new KeyGesture(Key.Up)));
             m_DecreaseCommand = new RoutedCommand("DecreaseCommand", typeof(DoubleUpDown));
             CommandManager.RegisterClassCommandBinding(typeof(DoubleUpDown), new CommandBinding(m_DecreaseCommand, OnDecreaseCommand));
-            CommandManager.RegisterClassInputBinding(typeof(DoubleUpDown), new InputBinding(m_DecreaseCommand, new KeyGesture(Key.Up)));
+            CommandManager.RegisterClassInputBinding(typeof(DoubleUpDown), new InputBinding(m_DecreaseCommand, new KeyGesture(Key.Down)));
 
             m_IntIncreaseCommand = new RoutedCommand("IntIncreaseCommand", typeof(IntegerUpDown));
             CommandManager.RegisterClassCommandBinding(typeof(IntegerUpDown), new CommandBinding(m_IntIncreaseCommand, OnIncreaseCommandInt));
             CommandManager.RegisterClassInputBinding(typeof(IntegerUpDown), new InputBinding(m_IntIncreaseCommand, new KeyGesture(Key.Up)));
             m_IntDecreaseCommand = new RoutedCommand("IntDecreaseCommand", typeof(IntegerUpDown));
             CommandManager.RegisterClassCommandBinding(typeof(IntegerUpDown), new CommandBinding(m_IntDecreaseCommand, OnDecreaseCommandInt));
-            CommandManager.RegisterClassInputBinding(typeof(IntegerUpDown), new InputBinding(m_IntDecreaseCommand, new KeyGesture(Key.Up)));
+            CommandManager.RegisterClassInputBinding(typeof(IntegerUpDown), new InputBinding(m_IntDecreaseCommand, new KeyGesture(Key.Down)));
         }
 
         private void SetupRunMethodPage_Loaded(object sender, RoutedEventArgs e)
@@ -410,7 +410,11 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
 
+            // The rules of the delete command (last stage, last melt step...) hold for the button too.
+            if (!DeleteStageOrStepColorCommand.CanExecute(null, this)) return;
             var selectvms = GetSelectStages();
+            // A stage picked in the list has no selected step; it is deleted whole.
+            if (selectvms.Count == 0 && GetSelectStage() != null) selectvms.Add(GetSelectStage());
             if (selectvms.Count >= 1)
             {
                 var steptitle = I18nHelper.GetMessage("RunView.Status.Step");
@@ -476,6 +480,11 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
             // Choosing a whole stage clears all step selections, which mirrors SelectOneItem.
             ClearSelection();
+        }
+
+        private void btnAddstep_Click(object sender, RoutedEventArgs e)
+        {
+            AddStepAfter();
         }
 
         //通过拖动设置从一个温度点到另一个温度点之间的变化速度，在这里实现了对slider控件的客户化定制
@@ -1577,9 +1586,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
         private void TmPicker_LostFocus(object sender, RoutedEventArgs e)
         {
-            // On leaving the picker, the other layout is broadcast, whatever layout was active
-            // before.
-            PostMessage(HWND_BROADCAST, WM_INPUTLANGCHANGEREQUEST, IntPtr.Zero, LoadKeyboardLayout(cn_ZH, KLF_ACTIVATE));
+            // On leaving the picker, the layout that was active before is broadcast again.
+            PostMessage(HWND_BROADCAST, WM_INPUTLANGCHANGEREQUEST, IntPtr.Zero, LoadKeyboardLayout(CurrentLanguage != null && CurrentLanguage.StartsWith("zh") ? cn_ZH : en_US, KLF_ACTIVATE));
         }
 
         private void RadQuickMode_Checked(object sender, RoutedEventArgs e)

@@ -1,15 +1,8 @@
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Models.RealTimePCRModel;
-using PellaRa.BridaRa.View.Commons.Utils;
-using PellaRa.BridaRa.View.Models.Application;
-using PellaRa.BridaRa.View.Models.Application.Commands;
-using PellaRa.BridaRa.View.Models.CacheWorker;
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.Models.ViewModels;
 using PellaRa.BridaRa.View.UI.Controls;
-using PellaRa.BridaRa.ViewModels.Models.ViewModels;
-using PellaRa.BridaRa.Wpf.View.Commons;
-using PellaRa.BridaRa.Wpf.View.Controls;
 using GongSolutions.Wpf.DragDrop;
 using GongSolutions.Wpf.DragDrop.Utilities;
 using Microsoft.Win32;

@@ -23,10 +23,25 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
 
         public ObservableCollection<RunStageViewModel> RunStages { get; private set; }
 
+        /// <summary>Lid temperature (°C) and reaction volume (µl) of the run program.</summary>
+        public double CoverTemp
+        {
+            get { return experiment.Run_Program.CoverTemp; }
+            set { experiment.Run_Program.CoverTemp = value; OnPropertyChanged(nameof(CoverTemp)); }
+        }
+
+        public int TubeVolume
+        {
+            get { return experiment.Run_Program.TubeVolume; }
+            set { experiment.Run_Program.TubeVolume = value; OnPropertyChanged(nameof(TubeVolume)); }
+        }
+
         public void Reload()
         {
             Load();
             OnPropertyChanged(nameof(RunStages));
+            OnPropertyChanged(nameof(CoverTemp));
+            OnPropertyChanged(nameof(TubeVolume));
             OnSetupOptionsImported?.Invoke(this, EventArgs.Empty);
         }
 
@@ -128,7 +143,7 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
         public double TargetTemp
         {
             get { return RunStep.TargetTemp; }
-            set { RunStep.TargetTemp = value; OnPropertyChanged(nameof(TargetTemp)); }
+            set { RunStep.TargetTemp = value; OnPropertyChanged(nameof(TargetTemp)); OnGradChanged(); }
         }
 
         public double FromTemp
@@ -158,7 +173,17 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
         public double? GradTemp
         {
             get { return RunStep.GradTemp; }
-            set { RunStep.GradTemp = value; OnPropertyChanged(nameof(GradTemp)); }
+            set { RunStep.GradTemp = value; OnPropertyChanged(nameof(GradTemp)); OnGradChanged(); }
+        }
+
+        /// <summary>The block temperature at the middle and at the last column under the gradient; null without one.</summary>
+        public double? GradMidTemp => TargetTemp + GradTemp / 2;
+        public double? GradEndTemp => TargetTemp + GradTemp;
+
+        private void OnGradChanged()
+        {
+            OnPropertyChanged(nameof(GradMidTemp));
+            OnPropertyChanged(nameof(GradEndTemp));
         }
 
         /// <summary>The step is the stage's SelectedIdx.</summary>
