@@ -124,11 +124,11 @@ namespace PellaRa.BridaRa.View.UI.Views
             if (e.Command == ManagedDocumentCommands.SelectColorCommand)
             {                
                 FrameworkElement element = e.Parameter as FrameworkElement;
-                DetectorDisplayViewModels dvm = (DetectorDisplayViewModels)((SetupBaseInfo_P)sender).DataGrid_Target.SelectedItem;
                 if (element == null)
                 {
                     element = e.OriginalSource as FrameworkElement;
                 }
+                DetectorDisplayViewModels dvm = (DetectorDisplayViewModels)element.DataContext;
                 ColorSelect_W cs;
                 cs = new ColorSelect_W(element, 8, 420);
                 List<Color> colors = new List<Color>();
@@ -142,7 +142,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                 cs.ShowDialog();
 
                 // Reads the colour back from the button's Background after the dialog closes, and
-                // applies it to the selected row.
+                // applies it to the button's row.
                 Brush b = (Brush)element.GetType().GetProperty("Background").GetValue(element, null);
                 dvm.Color = (Color)ColorConverter.ConvertFromString(b.ToString());
             }
@@ -362,7 +362,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         private void deleteSelectedTarget()
         {
             MsgBoxResult res = MsgBox.ShowYesNoCancel(I18nHelper.GetMessage("SureToDelete"));
-            if (res != MsgBoxResult.OK) return;
+            if (res != MsgBoxResult.Yes) return;
             foreach (DetectorDisplayViewModels dvm in selectedItems())
             {
                 _detectorSetupHelper.DeleteTarget(dvm);
@@ -421,7 +421,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         private void deleteSelectedAssay()
         {
             MsgBoxResult res = MsgBox.ShowYesNoCancel(I18nHelper.GetMessage("SureToDelete"));
-            if (res != MsgBoxResult.OK) return;
+            if (res != MsgBoxResult.Yes) return;
             foreach (DetectorDisplayViewModels dvm in selectedItems())
             {
                 if (IsSNP)
@@ -1285,7 +1285,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             if (experType == MainPage.BaseDocument.Experiment.Experiment_Property.ExperimentType) return;
             if (oldVM.PartHasChanged())
             {
-                if (MsgBox.ShowYesNoCancel(I18nHelper.GetMessage("SetupView.Message.CutExperimentPrompt")) != MsgBoxResult.OK)
+                if (MsgBox.ShowYesNoCancel(I18nHelper.GetMessage("SetupView.Message.CutExperimentPrompt")) != MsgBoxResult.Yes)
                 {
                     myComboxBox_Initialized();
                     return;
@@ -1790,34 +1790,24 @@ namespace PellaRa.BridaRa.View.UI.Views
         }
         private void cmbDye_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Selection changes can arrive while the grid has no current or selected row, or while
-            // the combo box has no item, as during template setup.
-            if (DataGrid_Target.CurrentItem == null || DataGrid_Target.SelectedItem == null || ((ComboBox)sender).SelectedItem == null)
+            // The combo box's own row takes the dye; padInitial selecting a row's own dye changes
+            // nothing. A combo box without an item, as during template setup, is skipped.
+            DetectorDisplayViewModels row = ((ComboBox)sender).DataContext as DetectorDisplayViewModels;
+            if (row == null || ((ComboBox)sender).SelectedItem == null)
                 return;
-            if (((DetectorDisplayViewModels)(DataGrid_Target.SelectedItem)).DyeName != (((ComboBox)sender).SelectedItem as Dye).Name && false == IsOnSetupOptionsImported)
-            {
-                ((DetectorDisplayViewModels)(DataGrid_Target.SelectedItem)).DyeName = (((ComboBox)sender).SelectedItem as Dye).Name;
-            }
-            foreach (DetectorDisplayViewModels vm in _detectorSourceList)
-            {
-                if (vm == (DetectorDisplayViewModels)(DataGrid_Target.SelectedItem))
-                {
-                    vm.DyeName = (((ComboBox)sender).SelectedItem as Dye).Name;
-                }
-            }
+            row.DyeName = (((ComboBox)sender).SelectedItem as Dye).Name;
         }
 
         public void Text_ChangedEvent(object sender, TextChangedEventArgs e)
         {
             try
             {
-                // TextChanged also fires while padInitial fills cells. Without a selected row
-                // there is nothing to write to.
-                if (DataGrid_Target.CurrentItem == null || DataGrid_Target.SelectedItem == null)
+                // TextChanged also fires while padInitial fills cells; the text box's own row takes
+                // the text.
+                DetectorDisplayViewModels row = ((TextBox)sender).DataContext as DetectorDisplayViewModels;
+                if (row == null)
                     return;
-                string text = ((TextBox)sender).Text;
-
-                ((DetectorDisplayViewModels)DataGrid_Target.SelectedItem).Remark = text;
+                row.Remark = ((TextBox)sender).Text;
                 return;
             }
             catch (Exception ex)
@@ -1841,7 +1831,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                     {
                         if (ddvm.AssayName == (string)text)
                         {
-                            ((DetectorDisplayViewModels)DataGrid_Target.SelectedItem).AssayName = ((TargetLibraryViewModel)DataGrid_Target.SelectedItem).TargetName;
+                            ((DetectorDisplayViewModels)DataGrid_Target.SelectedItem).AssayName = ((DetectorDisplayViewModels)DataGrid_Target.SelectedItem).TargetName;
                             return;
                         }
                     }
