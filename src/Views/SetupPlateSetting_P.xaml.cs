@@ -1107,8 +1107,13 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
         }
 
+        /// <summary>The target and sample lists may have been rebuilt on the other pages: their ticks follow the selected wells again.</summary>
         public void PageNavigated()
         {
+            if (ctrlPlate.SelectCell != null && ctrlPlate.SelectCell.Count > 0)
+            {
+                SampleAndTargetSelectReflect();
+            }
         }
 
         /// <summary>

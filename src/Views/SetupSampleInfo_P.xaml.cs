@@ -420,12 +420,9 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 foreach (var w in wr.RowWells)
                 {
-                    // Only the first matching well in each row is cleared, because of the break.
-                    // Other rows are still searched.
                     if (w.Sample != null && w.SampleId == sampleId)
                     {
                         w.Sample = null;
-                        break;
                     }
                 }
             }
@@ -455,7 +452,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                 bool isOverwrite = true;
                 // The question is asked only when at least one imported ID matches an existing
                 // sample. Yes overwrites the matching samples, No keeps them and adds only the new
-                // IDs, and Cancel leaves the import.
+                // IDs, and Cancel leaves the import with the experiment's samples written back.
                 if (SourceSample.Any(s => samples.Any(sp => sp.SampleId == s.SampleId)))
                 {
                     var re = MsgBox.ShowYesNoCancel(I18nHelper.GetMessage("SetupView.Sample.SameSampleIdIsExisted"));
@@ -469,6 +466,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                     }
                     else
                     {
+                        MainPage.BaseDocument.ExperimentViewModel.SampleInfoViewModel.SaveViewDataToExperiment();
                         return;
                     }
                 }
@@ -544,7 +542,13 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
             ColorSelect.ColorSource = cs;
             ColorSelect.Owner = App.Current.MainWindow;
-            ColorSelect.ShowDialog();
+            // The picked colour lands in the label's Background; it goes into the row's colour cell.
+            var row = TreeHelper.FindVisualAncestor<Microsoft.Windows.Controls.DataGridRow>((DependencyObject)sender)?.Item as DataRowView;
+            if (ColorSelect.ShowDialog() == true && row != null)
+            {
+                var brush = (SolidColorBrush)((Label)sender).Background;
+                ((EditableSampleCellWrap)row[KnownColumns.Color]).Value = Color.FromArgb(brush.Color.A, brush.Color.R, brush.Color.G, brush.Color.B);
+            }
         }
 
         // 重新加载界面的显示
@@ -759,7 +763,8 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         private void DataGrid_Sample_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Delete)
+            // A Delete while a cell's text is edited stays in the text.
+            if (e.Key == Key.Delete && !(e.OriginalSource is TextBox))
             {
                 if (this.DataGrid_Sample.SelectedItem == null)
                 {
