@@ -1867,6 +1867,16 @@ namespace PellaRa.BridaRa.View.UI.Views
                 }
             }
         }
+        /// <summary>The boxes and buttons of a cell keep the click from the grid, so their row is picked here.</summary>
+        private void DataGridRow_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            DataGridRow row = (DataGridRow)sender;
+            if (!row.IsSelected && Keyboard.Modifiers == ModifierKeys.None)
+            {
+                DataGrid_Target.SelectedItem = row.Item;
+            }
+        }
+
         private void DataGrid_Target_MouseLeave(object sender, MouseEventArgs e)
         {
             // Moving focus to the grid makes the cell editors lose focus, which triggers their
