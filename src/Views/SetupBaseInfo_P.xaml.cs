@@ -931,7 +931,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// <summary>
         /// Pushes view-model values into the template controls of every realized cell. Each control
         /// is written only when it differs, because writes such as the remark text raise
-        /// TextChanged, which copies the text back to the selected row.
+        /// TextChanged, which copies the text back to the box's row.
         /// </summary>
         private void padInitial()
         {
