@@ -15,27 +15,31 @@ namespace PellaRa.BridaRa.Services
     public static class SampleHelper
     {
         /// <summary>
-        /// The count IDs after lastId: its trailing number counted up with its zero padding kept
-        /// ("S009" gives "S010", "S011"); an ID that ends in no number gets one ("A" gives "A1", "A2").
+        /// count IDs from firstId on: firstId itself, then its trailing number counted up with its
+        /// zero padding kept ("S009" gives "S009", "S010", "S011"); an ID that ends in no number
+        /// gets one ("A" gives "A", "A1", "A2").
         /// </summary>
-        public static List<string> GenerateSampleId(string lastId, int count)
+        public static List<string> GenerateSampleId(string firstId, int count)
         {
-            lastId = lastId ?? "";
-            int end = lastId.Length;
-            while (end > 0 && char.IsDigit(lastId[end - 1]))
+            firstId = firstId ?? "";
+            int end = firstId.Length;
+            while (end > 0 && char.IsDigit(firstId[end - 1]))
                 end--;
-            string prefix = lastId.Substring(0, end);
-            var digits = lastId.Substring(end).ToCharArray();
+            string prefix = firstId.Substring(0, end);
+            var digits = firstId.Substring(end).ToCharArray();
             var ids = new List<string>();
             for (int n = 0; n < count; n++)
             {
-                int i = digits.Length - 1;
-                while (i >= 0 && digits[i] == '9')
-                    digits[i--] = '0';
-                if (i < 0)
-                    digits = ("1" + new string(digits)).ToCharArray();
-                else
-                    digits[i]++;
+                if (n > 0)
+                {
+                    int i = digits.Length - 1;
+                    while (i >= 0 && digits[i] == '9')
+                        digits[i--] = '0';
+                    if (i < 0)
+                        digits = ("1" + new string(digits)).ToCharArray();
+                    else
+                        digits[i]++;
+                }
                 ids.Add(prefix + new string(digits));
             }
             return ids;

@@ -33,7 +33,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 return;
             }
             int count = udCount.Value ?? 1;
-            SampleIds = new[] { StartSampleId }.Concat(SampleHelper.GenerateSampleId(StartSampleId, count - 1)).ToList();
+            SampleIds = SampleHelper.GenerateSampleId(StartSampleId, count);
             DialogResult = true;
         }
     }

@@ -49,12 +49,12 @@ namespace Program.Tests.Services
         }
 
         [Theory]
-        [InlineData("S009", "S010,S011")]
-        [InlineData("X99", "X100,X101")]
-        [InlineData("A", "A1,A2")]
-        public void GeneratedIdsFollowTheLastOne(string lastId, string expected)
+        [InlineData("S009", "S009,S010,S011")]
+        [InlineData("X99", "X99,X100,X101")]
+        [InlineData("A", "A,A1,A2")]
+        public void GeneratedIdsStartAtTheGivenOne(string firstId, string expected)
         {
-            Assert.Equal(expected, string.Join(",", SampleHelper.GenerateSampleId(lastId, 2)));
+            Assert.Equal(expected, string.Join(",", SampleHelper.GenerateSampleId(firstId, 3)));
         }
     }
 }
