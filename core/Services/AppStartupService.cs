@@ -11,6 +11,8 @@ namespace PellaRa.BridaRa.Services
         {
             AppHelper.Logger.Info("Theme: {0}", themeName);
             Directory.CreateDirectory(AppHelper.Config.GetConfigDir());
+            InstrumentAddress.SimulatorPortName = AppHelper.Config.GetSimulatorPortName();
+            Instrument.SimCycler.Instance.TimeScale = AppHelper.Config.GetSimulatorTimeScale();
             var dyeFile = AppHelper.ConfigFile.GetDyeFile();
             if (!dyeFile.Exists())
             {

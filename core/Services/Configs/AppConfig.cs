@@ -47,6 +47,20 @@ namespace PellaRa.BridaRa.Services.Configs
             return Setting.Channel.ValidChannelCount;
         }
 
+        /// <summary>The port name that reaches the simulated cycler (stubs/Instrument); empty: none.</summary>
+        public string GetSimulatorPortName()
+        {
+            string value;
+            return values.TryGetValue("simulator_port", out value) ? value : "SIM";
+        }
+
+        /// <summary>How many times faster than real time the simulated cycler runs.</summary>
+        public double GetSimulatorTimeScale()
+        {
+            double scale;
+            return double.TryParse(Get("simulator_time_scale", null), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out scale) ? scale : 60;
+        }
+
         private string Get(string key, string fallback)
         {
             string value;
