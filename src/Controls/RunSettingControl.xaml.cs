@@ -1,6 +1,7 @@
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.MsgBoxHelper;
 using PellaRa.BridaRa.Services;
+using PellaRa.BridaRa.Services.OperationLogSystem;
 using PellaRa.BridaRa.View.Controllers;
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.Models.ViewModels;
@@ -289,24 +290,11 @@ namespace PellaRa.BridaRa.View.UI.Controls {
             }
             // 运行前若未保存，提示保存
             if(string.IsNullOrEmpty(Document.FilePath)) {
-                if(MsgBox.ShowYesNoCancel(I18nHelper.GetMessage("WhetherToSaveExperiment")) == MsgBoxResult.Yes) {
-                    if (!string.IsNullOrEmpty(Document.FilePath))
-                    {
-                        // Files with the .abfq extension are written by the Android experiment
-                        // writer rather than Document.Save.
-                        if(System.IO.Path.GetExtension(Document.FilePath) == ".abfq")
-                        {
-                            ExperimentFileHelper.SaveAndroidExperiment(Document.FilePath, Document.Experiment);
-                        }
-                        else
-                        {
-                            Document.Save(true);
-                        }
-                    }
-                    else
-                    {
-                        Document.Save(true);
-                    }
+                MsgBoxResult answer = MsgBox.ShowYesNoCancel(I18nHelper.GetMessage("WhetherToSaveExperiment"));
+                if(answer == MsgBoxResult.Cancel || (answer == MsgBoxResult.Yes && !Document.Save(true))) {
+                    return;
+                }
+                if(answer == MsgBoxResult.Yes) {
                     OperatorLogManager.Instance.AddPrcSaveLog(AppCommon.PcrDocuments.Current.Title);
                 }
             }

@@ -1,3 +1,5 @@
+using System;
+using System.Windows.Threading;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.MsgBoxHelper;
 using PellaRa.BridaRa.Services;
@@ -14,10 +16,24 @@ namespace PellaRa.BridaRa.View
     {
         public static RunExperimentManager Instance { get; } = new RunExperimentManager();
 
-        /// <summary>A run starts from a cleared experiment; a finished normal run has been analysed, which the pages hear.</summary>
+        /// <summary>
+        /// A run starts from a cleared experiment; while it runs, the document's runtime view model follows
+        /// the run control's readings; a finished normal run has been analysed, which the pages hear.
+        /// </summary>
         RunExperimentManager() : base(document => document.Experiment)
         {
             OnRunRequired += document => document.ExperimentViewModel.ClearRunAndResult();
+            OnRunStarted += document =>
+            {
+                var context = RunExperimentContext;
+                var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(RunExperimentController.PollInterval) };
+                timer.Tick += (s, e) =>
+                {
+                    document.ExperimentViewModel.RunMonitorViewModel.RuntimeInfoViewModel.RuntimeInfo = context.RuntimeInfo;
+                    if (!context.IsRunning) timer.Stop();
+                };
+                timer.Start();
+            };
             OnRunCompleted += document =>
             {
                 var exp = document.Experiment;

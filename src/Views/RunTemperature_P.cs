@@ -271,7 +271,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 	                    {
 	                        if(item is TextBox)
 	                        {
-	                            (item as TextBox).Text = (rivm.RealTemp + (rivm.RuntimeInfo.Temp4 - rivm.RuntimeInfo.LeftTemp)*scaleArray[i])+"℃";
+	                            (item as TextBox).Text = (rivm.RealTemp + (rivm.RuntimeInfo.Temp4 - rivm.RuntimeInfo.LeftTemp)*scaleArray[i]).ToString("0.0")+"℃";
 	                            i++;
 	                        }
 	                    }

@@ -123,6 +123,21 @@ namespace Program.Tests.Run
         }
 
         [Fact]
+        public void SkipStageGoesOnToTheNextStageWithLessTimeLeft()
+        {
+            SimCycler.Instance.TimeScale = 1;
+            manager.Start(DilutionSeries(5), null);
+            manager.RunExperimentController.SendRemTime();
+            int before = manager.RunExperimentContext.RuntimeInfo.LeaveRunSeconds;
+
+            manager.RunExperimentController.SkipCurrentRunStage();
+            manager.RunExperimentController.SendRemTime();
+
+            Assert.Equal(1, manager.RunExperimentContext.RuntimeInfo.RunStage);
+            Assert.True(manager.RunExperimentContext.RuntimeInfo.LeaveRunSeconds < before);
+        }
+
+        [Fact]
         public void CheckIsRunEnableRefusesWithoutAnInstrumentOrARunnableProgram()
         {
             var exp = DilutionSeries(5);

@@ -81,4 +81,11 @@ namespace PellaRa.BridaRa.View.Models.Models
     {
         public T Result { get; set; }
     }
+
+    /// <summary>A point of the temperature chart: seconds since the run started, °C.</summary>
+    public class TempTimeModel
+    {
+        public double Time { get; set; }
+        public double Value { get; set; }
+    }
 }

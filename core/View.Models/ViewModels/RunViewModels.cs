@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using System.Linq;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Models.RealTimePCRModel;
+using PellaRa.BridaRa.View.Controllers;
 
 namespace PellaRa.BridaRa.View.Models.ViewModels
 {
@@ -202,13 +203,12 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
     }
 
     /// <summary>
-    /// The live state of a run, as the run control last read it from the instrument. Stage, step
-    /// and cycle are 0-based; temperatures in °C; times in seconds.
+    /// The live state of a run, as the run control last read it from the instrument (RuntimeInfo,
+    /// all zero before the first reading). Stage, step and cycle are 0-based; temperatures in °C;
+    /// times in seconds.
     /// </summary>
     public class RuntimeInfoViewModel : ViewModelBase
     {
-        private int runStage, runStep, runCycle, cycleCount, leaveRunSeconds, runSeconds;
-        private double coverTemp, realTemp, targetTemp;
         private RuntimeInfo runtimeInfo = new RuntimeInfo();
 
         public RuntimeInfoViewModel(Experiment experiment)
@@ -218,28 +218,30 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
 
         public Experiment Experiment { get; private set; }
 
-        public int RunStage { get { return runStage; } set { Set(ref runStage, value); } }
-        public int RunStep { get { return runStep; } set { Set(ref runStep, value); } }
-        public int RunCycle { get { return runCycle; } set { Set(ref runCycle, value); } }
-        public int CycleCount { get { return cycleCount; } set { Set(ref cycleCount, value); } }
-        public double CoverTemp { get { return coverTemp; } set { Set(ref coverTemp, value); } }
-        public double RealTemp { get { return realTemp; } set { Set(ref realTemp, value); } }
-        public double TargetTemp { get { return targetTemp; } set { Set(ref targetTemp, value); } }
+        public int RunStage => runtimeInfo.RunStage;
+        public int RunStep => runtimeInfo.RunStep;
+        public int RunCycle => runtimeInfo.RunCycle;
+        public int CycleCount => runtimeInfo.CycleCount;
+        public double CoverTemp => runtimeInfo.CoverTemp;
+        public double RealTemp => runtimeInfo.RealTemp;
+        public double TargetTemp => runtimeInfo.TargetTemp;
 
         /// <summary>Seconds left; 0 while unknown.</summary>
-        public int LeaveRunSeconds { get { return leaveRunSeconds; } set { Set(ref leaveRunSeconds, value); } }
+        public int LeaveRunSeconds => runtimeInfo.LeaveRunSeconds;
 
         /// <summary>Seconds run so far.</summary>
-        public int RunSeconds { get { return runSeconds; } set { Set(ref runSeconds, value); } }
+        public int RunSeconds => runtimeInfo.RunSeconds;
 
-        public RuntimeInfo RuntimeInfo { get { return runtimeInfo; } set { Set(ref runtimeInfo, value); } }
-    }
-
-    /// <summary>Instrument state besides the run position: auto gain in progress, and the block's left and right (Temp4) temperature under a gradient.</summary>
-    public class RuntimeInfo
-    {
-        public bool IsAutoGaining { get; set; }
-        public double LeftTemp { get; set; }
-        public double Temp4 { get; set; }
+        /// <summary>Setting it (null: no change) changes every value above.</summary>
+        public RuntimeInfo RuntimeInfo
+        {
+            get { return runtimeInfo; }
+            set
+            {
+                if (value == null || value == runtimeInfo) return;
+                runtimeInfo = value;
+                OnPropertyChanged(string.Empty);
+            }
+        }
     }
 }
