@@ -385,7 +385,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             cacheSelectedDetector = null;
             filterCurveGraph();
-            string assay = item?.Assay;
+            Assay assay = item?.Assay;
             ctrlWellInfo.Filter(assay);
         }
 
