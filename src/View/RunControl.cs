@@ -18,7 +18,8 @@ namespace PellaRa.BridaRa.View
 
         /// <summary>
         /// A run starts from a cleared experiment; while it runs, the document's runtime view model follows
-        /// the run control's readings; a finished normal run has been analysed, which the pages hear.
+        /// the run control's readings; a finished normal run has been analysed, which the pages hear, and
+        /// the document shows its analysis.
         /// </summary>
         RunExperimentManager() : base(document => document.Experiment)
         {
@@ -37,7 +38,11 @@ namespace PellaRa.BridaRa.View
             OnRunCompleted += document =>
             {
                 var exp = document.Experiment;
-                if (exp.HasResult() && ExperimentPurpose.IsNormalExperiment(exp)) document.ExperimentViewModel.FireAnalysisSuccessEvent();
+                if (exp.HasResult() && ExperimentPurpose.IsNormalExperiment(exp))
+                {
+                    document.ExperimentViewModel.FireAnalysisSuccessEvent();
+                    (document.MainPage as ISubMainWindowPage)?.NavigateToRun(document);
+                }
             };
         }
     }

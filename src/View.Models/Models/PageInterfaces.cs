@@ -31,5 +31,8 @@ namespace PellaRa.BridaRa.View.Models.Models
     public interface ISubMainWindowPage
     {
         UserControl CurrentPage { get; }
+
+        /// <summary>Shows the document's analysis step (after its run).</summary>
+        void NavigateToRun(PcrDocument pcrDoc);
     }
 }
