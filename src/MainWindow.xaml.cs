@@ -27,11 +27,7 @@ using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.Services.Configs;
 using PellaRa.BridaRa.Services.ConfigStorage;
 using PellaRa.BridaRa.Services.DataQuery;
-using PellaRa.BridaRa.Services.JsonModelStorage;
-using PellaRa.BridaRa.Services.ModelStorage;
 using PellaRa.BridaRa.Services.OperationLogSystem;
-using PellaRa.BridaRa.Services.PlateStorage;
-using PellaRa.BridaRa.Services.Properties;
 using PellaRa.BridaRa.View.Commons.Util;
 using PellaRa.BridaRa.View.Controllers;
 using PellaRa.BridaRa.View.Controllers.DataProvider;
@@ -40,7 +36,6 @@ using PellaRa.BridaRa.View.Models.Enums;
 using PellaRa.BridaRa.View.Models.Events;
 using PellaRa.BridaRa.View.Models.EventArgsSet;
 using PellaRa.BridaRa.View.Models.Models;
-using PellaRa.BridaRa.View.ViewModels;
 using PellaRa.BridaRa.View.UI.Views;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
@@ -51,6 +46,7 @@ using Microsoft.Windows.Controls;
 using PellaRa.BridaRa.View.UI.Windows;
 using PellaRa.BridaRa.View.UI.Views.ReportTemplates;
 using System.Reflection.Emit;
+using ExperimentEditHelpers = PellaRa.BridaRa.Services.ExperimentEditHelpers;
 
 namespace PellaRa.BridaRa.View.UI
 {
@@ -178,6 +174,11 @@ namespace PellaRa.BridaRa.View.UI
             e.Handled = true;
             try
             {
+                var page = PcrDocuments.Current.MainPage as SubMainWindow_P;
+                if (page != null)
+                {
+                    page.NavigateToQcSummary();
+                }
             }
             finally
             {
@@ -248,10 +249,12 @@ namespace PellaRa.BridaRa.View.UI
             // the time is positive.
             if (LogoutTime != 0)
                 timer.Interval = TimeSpan.FromMinutes(LogoutTime);
-            this.MouseDown += MainWindow_MouseDown;
+            // Preview: buttons handle MouseDown, and a click on one is activity too.
+            this.PreviewMouseDown += MainWindow_MouseDown;
             this.KeyDown += MainWindow_KeyDown;
             this.MouseWheel += MainWindow_MouseWheel;
-            this.LostFocus += MainWindow_LostFocus;
+            // Deactivated, not LostFocus, which bubbles up from every control that loses focus.
+            this.Deactivated += MainWindow_LostFocus;
             Activated += MainWindow_Activated;
         }
 
@@ -303,7 +306,7 @@ namespace PellaRa.BridaRa.View.UI
             }
         }
 
-        private void MainWindow_LostFocus(object sender, RoutedEventArgs e)
+        private void MainWindow_LostFocus(object sender, EventArgs e)
         {
             // While focus is away, the countdown is stopped rather than left running. Activated
             // restarts it from zero.
@@ -909,8 +912,9 @@ namespace PellaRa.BridaRa.View.UI
             if (!saveDocuments())
             {
                 e.Cancel = true;
+                return;
             }
-            if (AutoConnectThread.ThreadState != System.Threading.ThreadState.Stopped)
+            if (AutoConnectThread != null && AutoConnectThread.ThreadState != System.Threading.ThreadState.Stopped)
             {
                 AppHelper.Logger.Info("开始关闭" + DateTime.Now.ToString());
                 AutoConnectThread.Abort();
@@ -954,7 +958,6 @@ namespace PellaRa.BridaRa.View.UI
                     if (filePath.ToLower().EndsWith("fqx"))
                     {
                         AppHelper.IsStartupFromMetroUI = true;
-                        MetroCommand command = MetroCommandHelper.ParseMetroCommand(filePath);
                     }
                     else {
                         OpenExperFile(filePath);
@@ -1231,10 +1234,19 @@ namespace PellaRa.BridaRa.View.UI
         {
             this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.DataQuery, OnExecuteSampleResultQueryCommand, OnCanExecuteDataSummaryCommand));
             this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.DataQueryBatch, OnExecuteDataQueryBatchCommand, OnCanExecuteDataSummaryCommand));
+            this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.ExportSampleResultToDb, OnExecuteExportSampleResultToDbCommand, OnCanExecuteExperResultCommand));
+            this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.ExperimentArchive, OnExecuteExperimentArchiveCommand, OnCanExecuteExperResultCommand));
+            this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.ArchivedExperimentDirectory, OnExecuteArchivedExperimentDirectoryCommand, OnCanExecuteDataSummaryCommand));
         }
         private void OnCanExecuteDataSummaryCommand(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = true;
+        }
+        /// <summary>Commands that export or archive the current experiment's results.</summary>
+        private void OnCanExecuteExperResultCommand(object sender, CanExecuteRoutedEventArgs e)
+        {
+            Experiment exper = GetCurrentExperiment();
+            e.CanExecute = exper != null && exper.HasResult();
         }
         
         Windows.DataQuery_W _currentQueryWindow = null;
@@ -1290,14 +1302,6 @@ namespace PellaRa.BridaRa.View.UI
                     return;
                 }
                 Experiment exper = GetCurrentExperiment();
-                // Sample reports are prepared unless the inspection page is showing, because that
-                // page keeps its own reports.
-                if (!(PcrDocuments.Current.MainPage is ISubMainWindowPage
-                    && ((ISubMainWindowPage)PcrDocuments.Current.MainPage).CurrentPage != null
-                    && (((ISubMainWindowPage)PcrDocuments.Current.MainPage).CurrentPage is Inspection_P)))
-                {
-                    ExperimentEditHelpers.ExperimentEditor.PrepareSampleReports(exper);
-                }
                 ExperToDbExporter exporter = new ExperToDbExporter(exper, new DataAccessor(dbPath, null));
                 exporter.Execute();
             }
@@ -1390,7 +1394,7 @@ namespace PellaRa.BridaRa.View.UI
             // Ctrl+N and Ctrl+O are bound as window input gestures for New and Open.
             var newDocumentCommand = new CommandBinding(ManagedDocumentCommands.NewDocument, OnExecuteFileCommand, OnCanExecuteFileCommand);
             this.InputBindings.Add(new InputBinding(newDocumentCommand.Command,
-                              new KeyGesture(Key.N, ModifierKeys.Control)));
+                              new KeyGesture(Key.N, ModifierKeys.Control)) { CommandParameter = "0" });
             this.CommandBindings.Add(newDocumentCommand);
             //新建带文件头的实验
             this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.NewDocumentWithFile, OnExecuteFileCommand, OnCanExecuteFileCommand));
@@ -1492,6 +1496,11 @@ namespace PellaRa.BridaRa.View.UI
                         OpenCover();
                         e.Handled = true;
                     }
+                    else if (e.Command == ManagedDocumentCommands.Import)
+                    {
+                        ImportSetupOptions();
+                        e.Handled = true;
+                    }
 
                 }
             }
@@ -1533,7 +1542,8 @@ namespace PellaRa.BridaRa.View.UI
                 }
                 else if (e.Command == ManagedDocumentCommands.Import)
                 {
-                    e.CanExecute = (doc.Experiment != null);
+                    // The setup of an experiment that has run stays with its data.
+                    e.CanExecute = doc.Experiment != null && !doc.Experiment.HasResult() && doc.Experiment.RunState != RunStatus.RUNNING;
                 }
                 else if (e.Command == ManagedDocumentCommands.SaveAsTemplate)
                 {
@@ -1820,6 +1830,23 @@ namespace PellaRa.BridaRa.View.UI
             {
                 OperatorLogManager.Instance.AddPrcSaveLog(AppCommon.PcrDocuments.Current.Title);
             }
+        }
+        /// <summary>
+        /// Takes the targets, samples, plate and run method of an experiment or template file into the current
+        /// experiment; its pages reload them.
+        /// </summary>
+        private void ImportSetupOptions()
+        {
+            string filePath = FileDlgHelper.Open(I18nHelper.GetMessage("PcrFileFilter.Import")).GetFilename();
+            DispatcherHelper.DoEvents();
+            if (string.IsNullOrEmpty(filePath)) return;
+            string ext = Path.GetExtension(filePath).ToLower();
+            Experiment source = I18nHelper.GetMessage("PcrFileExt.Android") == ext || I18nHelper.GetMessage("PcrFileExt.AndroidTemplate") == ext
+                ? UIServiceDataProvider.OpenAndroidExperiment(filePath).Convert()
+                : UIServiceDataProvider.OpenExperiment(filePath);
+            var viewModel = AppCommon.PcrDocuments.Current.ExperimentViewModel;
+            ExperimentEditHelpers.ExperimentEditor.ImportSetupOptions(viewModel.Experiment, source);
+            viewModel.UpdateView();
         }
         private void OpenCover()
         {
@@ -2547,6 +2574,9 @@ namespace PellaRa.BridaRa.View.UI
             this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.ReportPrintSetting, OnExecuteReportPrintSettingCommand, OnCanExecuteReportCommand));
             this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.DefaultNegativeJudgementSetting, OnExecuteDefaultNegativeJudgementSettingCommand, OnCanExecuteReportCommand));
             this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.ConsolidatedReports, OnExecuteConsolidatedReportsCommand, OnCanExecuteReportCommand));
+            this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.NegativeJudgementSetting, OnExecuteNegativeJudgementSettingCommand, OnCanExecuteReportCommand));
+            this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.InspectionSchedule, OnExecuteInspectionScheduleCommand, OnCanExecuteExperResultCommand));
+            this.CommandBindings.Add(new CommandBinding(ManagedDocumentCommands.InspectionResultSummary, OnExecuteInspectionResultSummaryCommand, OnCanExecuteExperResultCommand));
         }
         private void OnCanExecuteReportCommand(object sender, CanExecuteRoutedEventArgs e)
         {
@@ -2847,8 +2877,8 @@ namespace PellaRa.BridaRa.View.UI
                 }
                 else if (e.Command == ManagedDocumentCommands.EfficiencyParameterExtraction)
                 {
-                    // Efficiency extraction needs a normal document with a quantitative result.
-                    e.CanExecute = AppCommon.PcrDocuments.Current.DocumentType == PcrDocumentType.NORMAL && AppCommon.PcrDocuments.Current.Experiment.HasQuanResult();
+                    // Efficiency extraction needs a normal document with a quantitative result (a study has no experiment).
+                    e.CanExecute = AppCommon.PcrDocuments.Current.DocumentType == PcrDocumentType.NORMAL && AppCommon.PcrDocuments.Current.Experiment != null && AppCommon.PcrDocuments.Current.Experiment.HasQuanResult();
                 }
                 else if (e.Command == ManagedDocumentCommands.SystemMaintain)
                 {
@@ -2934,7 +2964,10 @@ namespace PellaRa.BridaRa.View.UI
             e.Handled = true;
             var w = new Windows.SampleColumnSet_W();
             w.Owner = this;
-            w.ShowDialog();
+            if (w.ShowDialog().GetValueOrDefault())
+            {
+                FireOnSampleAutoCompleteColumnChanged();
+            }
         }
         private void OnExecuteInstrumentCalibrationParameterCommand(object sender, ExecutedRoutedEventArgs e)
         {
@@ -3277,14 +3310,12 @@ namespace PellaRa.BridaRa.View.UI
             e.Handled = true;
             try
             {
-                // The parent TargetLibrary command does nothing. The Absolute command falls
-                // through to RELATIVE and the Relative command maps to STANDARD, exactly as
-                // written.
+                // The parent TargetLibrary command does nothing.
                 if (e.Command == ManagedDocumentCommands.TargetLibrary) return;
-                ExperimentType et = ExperimentType.RELATIVE;
+                ExperimentType et = ExperimentType.STANDARD;
                 if (e.Command == ManagedDocumentCommands.RelativeTargetLibrary)
                 {
-                    et = ExperimentType.STANDARD;
+                    et = ExperimentType.RELATIVE;
                 }
                 else if (e.Command == ManagedDocumentCommands.SnpTargetLibrary)
                 {
