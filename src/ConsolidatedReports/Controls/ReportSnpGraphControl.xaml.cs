@@ -7,6 +7,7 @@ using Microsoft.Research.DynamicDataDisplay.DataSources;
 using Microsoft.Research.DynamicDataDisplay.PointMarkers;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.View.Models.Models;
+using PellaRa.BridaRa.View.UI.Common;
 using PellaRa.BridaRa.View.UI.Controls;
 
 namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
@@ -33,24 +34,12 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
                 Text = "X: " + I18nHelper.GetMessage("SetupView.Target.Allele1") + "   Y: " + I18nHelper.GetMessage("SetupView.Target.Allele2") });
             foreach (var group in ExperimentViewModel.Experiment.Analysis.Result.SnpResult.WdResults.GroupBy(r => r.Genotype).OrderBy(g => g.Key))
             {
-                var brush = new SolidColorBrush(GenotypeColor(group.Key));
+                var brush = new SolidColorBrush(UIColorTables.Genotype.Of(group.Key));
                 var points = group.Select(r => new Point(r.Data[0], r.Data[1])).ToList();
                 plotter.AddLineGraph(new RawDataSource(points), new Pen(Brushes.Transparent, 0), new CirclePointMarker { Size = 8, Fill = brush, Pen = new Pen(brush, 1) }, null);
                 panelLegend.Children.Add(new TextBlock { Text = "● " + group.Key.GetEnumText(), Foreground = brush, Margin = new Thickness(0, 0, 20, 0) });
             }
             plotter.FitToView();
-        }
-
-        private static Color GenotypeColor(SnpGenotype genotype)
-        {
-            switch (genotype)
-            {
-                case SnpGenotype.纯合突变型1: return Colors.Blue;
-                case SnpGenotype.纯合突变型2: return Colors.Red;
-                case SnpGenotype.杂合突变型: return Colors.Green;
-                case SnpGenotype.无效结果: return Colors.Gray;
-                default: return Colors.Black;
-            }
         }
     }
 }
