@@ -155,9 +155,9 @@ namespace PellaRa.BridaRa.View.Controllers
         {
             try
             {
-                var crosstalk = AppHelper.ConfigFile.GetFile<CrosstalkParameter>(exp.RunInfo.SerialNo, ExperimentEditor.CrosstalkFileName);
+                var crosstalk = AppHelper.ConfigFile.GetCrosstalkFile(exp.RunInfo.SerialNo);
                 if (crosstalk.Exists()) exp.Calibration.Crosstalk = crosstalk.Load().Model;
-                var proportion = AppHelper.ConfigFile.GetFile<FlrProportionParameter>(exp.RunInfo.SerialNo, ExperimentEditor.ProportionFileName);
+                var proportion = AppHelper.ConfigFile.GetFlrProportionFile(exp.RunInfo.SerialNo);
                 if (proportion.Exists()) exp.Calibration.FlrProportion = proportion.Load().Model;
             }
             catch (Exception ex) when (ex is IOException || ex is JsonException)

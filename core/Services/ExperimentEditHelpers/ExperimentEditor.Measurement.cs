@@ -91,7 +91,7 @@ namespace PellaRa.BridaRa.Services.ExperimentEditHelpers
         /// <summary>Writes the file a finished measurement run gives; pmt is the gain each channel was read at.</summary>
         internal static void SaveMeasurementResult(Experiment exp, double[] pmt)
         {
-            string serial = exp.RunInfo.SerialNo;
+            string serial = FileHelper.AsFileName(exp.RunInfo.SerialNo);
             var level = MeasuredLevels(exp);
             var files = AppHelper.ConfigFile;
             switch (exp.Experiment_Property.Purpose)
