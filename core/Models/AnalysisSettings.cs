@@ -209,6 +209,9 @@ namespace PellaRa.BridaRa.Models
     public class AnalysisSetting2
     {
         public NegativeJudgementSetting DefaultNegativeJudgementSetting { get; set; }
+
+        /// <summary>The QC rules of the experiment as the QC summary page edits them; null until first used.</summary>
+        public QcSetting QcSetting { get; set; }
     }
 
     /// <summary>Positive when Ct is above 1 and below ReferenceCt, or concentration above ReferenceConcentration.</summary>

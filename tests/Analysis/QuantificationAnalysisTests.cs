@@ -173,6 +173,8 @@ namespace Program.Tests.Analysis
             Assert.Equal(new[] { 0, 1 }, QcHelper.GetQcRuleResults(exp, setting, rule.Rule).Single().Wells);
             rule.Value = 40;
             Assert.Empty(QcHelper.GetQcRuleResults(exp, setting, rule.Rule));
+            // The edited value stays with the experiment.
+            Assert.Equal(40, QcHelper.GetQcSetting(exp.DeepClone()).Rules.Single(r => r.RuleId == KnownQcRules.PositiveControlCt).Value);
         }
 
         [Fact]

@@ -49,9 +49,10 @@ namespace PellaRa.BridaRa.Services
 
     public static class QcHelper
     {
+        /// <summary>The experiment's QC rules, the known rules with their default values at first.</summary>
         public static QcSetting GetQcSetting(Experiment exp)
         {
-            return new QcSetting { Rules = KnownQcRules.CreateDefaultRules() };
+            return exp.AnalysisSetting2.QcSetting ?? (exp.AnalysisSetting2.QcSetting = new QcSetting { Rules = KnownQcRules.CreateDefaultRules() });
         }
 
         /// <summary>The results of every rule in use.</summary>
