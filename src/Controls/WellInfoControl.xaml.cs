@@ -536,7 +536,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     }
                 }
 
-                if (ctResult.Ct > 0)
+                if (ctResult?.Ct > 0)
                 {
                     // Rounds to two decimals, so 23.456 is shown as "23.46". A Ct of zero or below
                     // leaves the cell empty.
@@ -544,7 +544,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 }
                 var qualtity = "";
                 // A zero concentration is shown as an empty string rather than "0".
-                if (ctResult.Concentration != 0)
+                if (ctResult != null && ctResult.Concentration != 0)
                 {
                     qualtity = ConcentrationHelper.Format(ctResult.Concentration);
                 }

@@ -714,12 +714,12 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     }
                 }
 
-                if (wr.Ct > 0.0)
+                if (wr?.Ct > 0.0)
                 {
                     wtvm.CtValue = Math.Round(wr.Ct, 2).ToString();
                 }
                 string value = "";
-                if (wr.Concentration!=0.0)
+                if (wr != null && wr.Concentration != 0.0)
                 {
                     value = ConcentrationHelper.Format(wr.Concentration);
                 }
