@@ -10,8 +10,8 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
 {
     /// <summary>
     /// The melt curves of every well (omitted ones left out) and channel against temperature, in
-    /// the well's colour: the fluorescence, or the derivative with the sign the melt setting
-    /// shows it with.
+    /// the well's colour: the fluorescence, or the derivative (the melt analysis gives it the
+    /// sign of the melt setting).
     /// </summary>
     public partial class ReportMeltGraphControl : UserControl
     {
@@ -26,13 +26,12 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         public void UpdateView(bool isFlr)
         {
             var exp = ExperimentViewModel.Experiment;
-            int sign = exp.Analysis.Setting.MeltSetting.DerivativeMethodKey;
             var plate = ExperimentViewModel.PlateSettingViewModel.Wells;
             Helper.RemoveLineAndPointsFromGrahp(plotter);
             plotter.ShowNegative = !isFlr;
             foreach (var wc in exp.Analysis.Result.MeltResult.AssayResults.SelectMany(a => a.WcResults))
             {
-                var values = isFlr ? wc.Intensities : wc.Derivatives.Select(d => d * sign).ToArray();
+                var values = isFlr ? wc.Intensities : wc.Derivatives;
                 double step = values.Length > 1 ? (wc.EndTemp - wc.StartTemp) / (values.Length - 1) : 0;
                 var well = plate.GetWellByIndex(wc.WellIndex);
                 if (well != null && !well.IsOmit && values.Length > 0)
