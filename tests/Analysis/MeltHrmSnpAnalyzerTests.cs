@@ -70,6 +70,21 @@ namespace Program.Tests.Analysis
         }
 
         /// <summary>An HRM experiment of seven wells, reference well 1, well 6 omitted: wells 0-2 melt sharply, 3-6 broadly, each at a slightly different Tm, height and background.</summary>
+        [Fact]
+        public void AnExperimentFromATemplateWithItsMeltAndCurveResultsClearedIsAnalysed()
+        {
+            var exp = Create(1, 0);
+            for (int i = 0; i <= 60; i++)
+                AddReading(exp, 2, 0, 65 + 0.5 * i, (ch, w) => 300 + Melt(65 + 0.5 * i, 82.3, 0.6, 1000));
+            exp.Analysis.Result.MeltResult = null;
+            exp.Analysis.Result.HRMResult = null;
+            exp.Analysis.CtData = null;
+
+            new AnalysisService().Analyze(exp);
+
+            Assert.Equal(82.3, exp.Analysis.Result.MeltResult.AssayResults.Single().WcResults.Single().Peaks[0].Temp, 0);
+        }
+
         private static Experiment CreateHrm()
         {
             var exp = Create(7, 0);
