@@ -14,8 +14,22 @@ namespace PellaRa.BridaRa.Models
         public List<CtWcResult> ExWcResults { get; set; } = new List<CtWcResult>();
 
         public List<StandardCurveResult> StandardResults { get; set; } = new List<StandardCurveResult>();
-        public MeltResult MeltResult { get; set; } = new MeltResult();
-        public HRMResult HRMResult { get; set; } = new HRMResult();
+        private MeltResult meltResult;
+        private HRMResult hrmResult;
+
+        /// <summary>Setting null clears it: it reads as an empty result until the next analysis.</summary>
+        public MeltResult MeltResult
+        {
+            get { return meltResult ?? (meltResult = new MeltResult()); }
+            set { meltResult = value; }
+        }
+
+        /// <summary>Setting null clears it: it reads as an empty result until the next analysis.</summary>
+        public HRMResult HRMResult
+        {
+            get { return hrmResult ?? (hrmResult = new HRMResult()); }
+            set { hrmResult = value; }
+        }
         public SnpResult SnpResult { get; set; } = new SnpResult();
         public RqResult RqResult { get; set; } = new RqResult();
 

@@ -13,7 +13,14 @@ namespace PellaRa.BridaRa.Models
 
         public AnalysisSetting Setting { get; set; } = new AnalysisSetting();
         public AnalysisResult Result { get; set; } = new AnalysisResult();
-        public CtData CtData { get; set; } = new CtData();
+        private CtData ctData;
+
+        /// <summary>Setting null clears it: it reads as empty curves until the next analysis.</summary>
+        public CtData CtData
+        {
+            get { return ctData ?? (ctData = new CtData()); }
+            set { ctData = value; }
+        }
     }
 
     public class AnalysisSetting
