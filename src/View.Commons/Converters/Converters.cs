@@ -52,4 +52,21 @@ namespace PellaRa.BridaRa.View.Commons.Converters
             return value is DateTime ? (object)(int)((DateTime)value).TimeOfDay.TotalSeconds : Binding.DoNothing;
         }
     }
+
+    /// <summary>
+    /// A step's temperature to the top of its box in the method editor, one pixel a degree below
+    /// 100 °C; a box dragged to a top gives the temperature there (4 to 100 °C, to 0.1).
+    /// </summary>
+    public class TempToTopConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return 100 - System.Convert.ToDouble(value, culture);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return Math.Round(Math.Min(100, Math.Max(4, 100 - System.Convert.ToDouble(value, culture))), 1);
+        }
+    }
 }
