@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
+using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.View.Models.ViewModels;
 
 namespace PellaRa.BridaRa.View.UI.Windows
@@ -15,7 +16,8 @@ namespace PellaRa.BridaRa.View.UI.Windows
             dgStages.ItemsSource = stages.SelectMany((stage, i) => stage.Steps.Select((step, j) => new
             {
                 Stage = i + 1,
-                Type = stage.StageType,
+                // The editor's names: the enum's text of a cycling stage is PreStage.
+                Type = stage.StageType == RunStageType.MeltCurve ? "Melt curve" : stage.StageType == RunStageType.Infinite ? "Infinite hold" : "Amplification",
                 Cycles = stage.CycleCount,
                 Step = j + 1,
                 Temperature = step.TargetTemp,
