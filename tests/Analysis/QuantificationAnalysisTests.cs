@@ -7,6 +7,7 @@ using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.Services.Configs;
 using PellaRa.BridaRa.View.Models.ViewModels;
+using PellaRa.BridaRa.View.Controllers.DataProvider;
 using Xunit;
 
 namespace Program.Tests.Analysis
@@ -55,6 +56,19 @@ namespace Program.Tests.Analysis
             Assert.False(settings[1].AutomaticThreshold);
             Assert.Equal(50, settings[1].Threshold);
             Assert.True(exp.Analysis.IsNeedAnalyzeAgain);
+        }
+
+        [Fact]
+        public void AStageInsertedBeforeTheCyclesLeavesTheCyclesAnalysed()
+        {
+            var exp = UIServiceDataProvider.GetNewExperiment(ExperimentType.STANDARD, PlateType.Pt96);
+            AnalysisHelper.PrepareAnalysisSetting(exp);
+            var cycling = exp.Run_Program.Stages[exp.Analysis.Setting.CtSetting.UsedStages.Single()];
+
+            exp.Run_Program.Stages.Insert(0, new RunStage { Steps = { new RunStep { TargetTemp = 50, HoldSeconds = 120 } } });
+            AnalysisHelper.PrepareAnalysisSetting(exp);
+
+            Assert.Same(cycling, exp.Run_Program.Stages[exp.Analysis.Setting.CtSetting.UsedStages.Single()]);
         }
 
         [Fact]

@@ -25,7 +25,7 @@ namespace PellaRa.BridaRa.Services
 
             var stages = exp.Run_Program.Stages;
             var usedStages = setting.CtSetting.UsedStages ?? new int[0];
-            if (usedStages.Length == 0 || usedStages.Any(i => i < 0 || i >= stages.Count))
+            if (usedStages.Length == 0 || usedStages.Any(i => i < 0 || i >= stages.Count || stages[i].ScanCount == 0))
             {
                 int stage = stages.FindIndex(s => s.StageType == RunStageType.Normal && s.CycleCount > 1 && s.ScanCount > 0);
                 var used = stage < 0 ? new int[0] : new[] { stage };
