@@ -187,7 +187,8 @@ namespace Instrument
                     cover += dt * CoverRate;
                     return 0;
                 }
-                cover = program.CoverTemperature;
+                // With the lid heater off (target 0) the lid keeps its temperature.
+                if (program.CoverTemperature > 0) cover = program.CoverTemperature;
                 state = SimRunState.Running;
                 return dt - heat;
             }
