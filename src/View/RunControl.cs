@@ -43,6 +43,8 @@ namespace PellaRa.BridaRa.View
                     document.ExperimentViewModel.FireAnalysisSuccessEvent();
                     (document.MainPage as ISubMainWindowPage)?.NavigateToRun(document);
                 }
+                // The run pages' timers have stopped: the warnings of the run's end are shown here.
+                new RunWarningMessageManager(document).ShowIfExists();
             };
         }
     }
