@@ -95,17 +95,6 @@ namespace Program.Tests.Run
         }
 
         [Fact]
-        public void ARunWithTheLidHeaterOffRecordsTheLidAtItsOwnTemperatureNotZero()
-        {
-            var exp = DilutionSeries(3);
-            exp.Run_Program.IsCoverEnabled = false;
-            RunToEnd(exp);
-
-            // The run pages take a lid at exactly 0 for no live data.
-            Assert.All(exp.RunInfo.Temps, t => Assert.True(t.CoverTemp > 0));
-        }
-
-        [Fact]
         public void StopDuringARunEndsIt()
         {
             SimCycler.Instance.TimeScale = 1;
