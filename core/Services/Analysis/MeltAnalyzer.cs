@@ -17,11 +17,11 @@ namespace PellaRa.BridaRa.Services
         /// assay and well that holds it (omitted ones too: the pages hide them), the fluorescence
         /// resampled evenly from the lowest to the highest temperature read, its derivative -dF/dT
         /// (times MeltSetting.DerivativeMethodKey) and the peaks. An assay keeps the peak threshold
-        /// of the previous result (none: a new experiment from a template holds a null one). Empty without at least three readings over a temperature span.
+        /// of the previous result (a cleared result reads as empty). Empty without at least three readings over a temperature span.
         /// </summary>
         public static void Analyze(Experiment exp)
         {
-            var previous = exp.Analysis.Result.MeltResult?.AssayResults ?? new MeltAssayResultCollection();
+            var previous = exp.Analysis.Result.MeltResult.AssayResults;
             var result = new MeltResult();
             int stage = GetMeltStageIndex(exp);
             var readings = GetReadings(exp).Where(r => r.StageIndex == stage).OrderBy(r => r.Temperature).ToList();
