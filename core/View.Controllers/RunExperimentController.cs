@@ -365,7 +365,8 @@ namespace PellaRa.BridaRa.View.Controllers
                     Melt = stage.StageType == RunStageType.MeltStage,
                     Steps = stage.Steps.Select(s => new SimStep
                     {
-                        Temperature = s.TargetTemp, Seconds = endless ? 0 : Math.Max(1, s.HoldSeconds), Ramp = s.RampRate, Scan = s.IsScan, Gradient = s.GradTemp ?? 0
+                        Temperature = s.TargetTemp, Seconds = endless ? 0 : Math.Max(1, s.HoldSeconds), Ramp = s.RampRate, Scan = s.IsScan, Gradient = s.GradTemp ?? 0,
+                        Touchdown = s.LadderTemp ?? 0, Extension = s.ExtensionSeconds ?? 0, FromCycle = s.ExtensionBeginCycle
                     }).ToList()
                 });
             }

@@ -193,19 +193,20 @@ namespace Instrument
                 return dt - heat;
             }
             var s = program.Stages[stage].Steps[step];
+            double target = s.TemperatureAt(cycle);
             if (!holding)
             {
-                double ramp = Math.Abs(s.Temperature - block) / Rate(s);
-                block += Math.Sign(s.Temperature - block) * Math.Min(dt, ramp) * Rate(s);
+                double ramp = Math.Abs(target - block) / Rate(s);
+                block += Math.Sign(target - block) * Math.Min(dt, ramp) * Rate(s);
                 if (dt >= ramp)
                 {
-                    block = s.Temperature;
+                    block = target;
                     holding = true;
-                    holdLeft = s.Seconds;
+                    holdLeft = s.SecondsAt(cycle);
                 }
                 if (program.Stages[stage].Melt && s.Scan)
                 {
-                    for (; nextMeltTemp <= block + 1e-6 && nextMeltTemp <= s.Temperature + 1e-6; nextMeltTemp += s.Increment)
+                    for (; nextMeltTemp <= block + 1e-6 && nextMeltTemp <= target + 1e-6; nextMeltTemp += s.Increment)
                         scans.Add(Scan(nextMeltTemp));
                 }
                 return Math.Max(dt - ramp, 0);
@@ -264,7 +265,7 @@ namespace Instrument
             if (program == null) return st;
             var s = program.Stages[stage].Steps[step];
             st.CycleCount = program.Stages[stage].Cycles;
-            st.TargetTemp = s.Temperature;
+            st.TargetTemp = s.TemperatureAt(cycle);
             if (holding) st.RightTemp = Math.Round(block + s.Gradient, 1);
             st.RemainingSeconds = (int)Remaining();
             return st;
@@ -284,8 +285,8 @@ namespace Instrument
                     {
                         var s = st.Steps[k];
                         bool now = si == stage && c == cycle && k == step;
-                        t += now && holding ? (s.Seconds > 0 ? holdLeft : 0) : Math.Abs(s.Temperature - temp) / Rate(s) + Math.Max(s.Seconds, 0);
-                        temp = s.Temperature;
+                        t += now && holding ? (s.Seconds > 0 ? holdLeft : 0) : Math.Abs(s.TemperatureAt(c) - temp) / Rate(s) + Math.Max(s.SecondsAt(c), 0);
+                        temp = s.TemperatureAt(c);
                     }
                 }
             }

@@ -1,4 +1,5 @@
 // Stand-in for the instrument (the thermal cycler, a device): the plain data its commands carry, each with its wire text.
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -9,7 +10,8 @@ namespace Instrument
     /// One step: ramp to Temperature at Ramp °C/s (0: the device's own rate), hold Seconds (0 or less: until
     /// the stage is skipped or the run stopped), then read the plate when Scan is set. In a melt stage a
     /// scanning step reads every Increment °C on its ramp instead. Gradient spreads the block from left to
-    /// right by that many °C (0: none).
+    /// right by that many °C (0: none). Each cycle after the 1-based FromCycle the step holds Touchdown °C
+    /// more and Extension seconds longer than the cycle before (a hold of at least 1 s; an endless hold stays endless).
     /// </summary>
     public class SimStep
     {
@@ -19,16 +21,36 @@ namespace Instrument
         public bool Scan { get; set; }
         public double Increment { get; set; } = 0.5;
         public double Gradient { get; set; }
+        public double Touchdown { get; set; }
+        public int Extension { get; set; }
+        public int FromCycle { get; set; } = 1;
+
+        /// <summary>The temperature held in the zero-based cycle.</summary>
+        public double TemperatureAt(int cycle)
+        {
+            return Temperature + Touchdown * CyclesAfterFrom(cycle);
+        }
+
+        /// <summary>The hold in the zero-based cycle.</summary>
+        public int SecondsAt(int cycle)
+        {
+            return Seconds <= 0 ? Seconds : Math.Max(1, Seconds + Extension * CyclesAfterFrom(cycle));
+        }
+
+        int CyclesAfterFrom(int cycle)
+        {
+            return Math.Max(0, cycle + 1 - Math.Max(1, FromCycle));
+        }
 
         public string Format()
         {
-            return Wire.Join(",", Temperature, Seconds, Ramp, Scan ? 1 : 0, Increment, Gradient);
+            return Wire.Join(",", Temperature, Seconds, Ramp, Scan ? 1 : 0, Increment, Gradient, Touchdown, Extension, FromCycle);
         }
 
         public static SimStep Parse(string text)
         {
             var v = Wire.Numbers(text, ',');
-            return new SimStep { Temperature = v[0], Seconds = (int)v[1], Ramp = v[2], Scan = v[3] != 0, Increment = v[4], Gradient = v[5] };
+            return new SimStep { Temperature = v[0], Seconds = (int)v[1], Ramp = v[2], Scan = v[3] != 0, Increment = v[4], Gradient = v[5], Touchdown = v[6], Extension = (int)v[7], FromCycle = (int)v[8] };
         }
     }
 

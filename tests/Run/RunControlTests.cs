@@ -95,6 +95,16 @@ namespace Program.Tests.Run
         }
 
         [Fact]
+        public void ATouchdownStepIsReadAtItsFallingTemperatures()
+        {
+            var exp = DilutionSeries(5);
+            exp.Run_Program.Stages[1].Steps[1].LadderTemp = -1;
+            RunToEnd(exp);
+
+            Assert.Equal(new double[] { 60, 59, 58, 57, 56 }, exp.RawData.Select(d => d.Temperature));
+        }
+
+        [Fact]
         public void StopDuringARunEndsIt()
         {
             SimCycler.Instance.TimeScale = 1;
