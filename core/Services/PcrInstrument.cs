@@ -199,6 +199,12 @@ namespace PellaRa.BridaRa.Services
             return values;
         }
 
+        /// <summary>Sets how the instrument's optical head passes over the plate; the instrument keeps it.</summary>
+        public void SetScanMethod(ScanMethod method)
+        {
+            Command("SET SCAN " + ScanMethodHelper.AsString(method));
+        }
+
         public void OpenCover()
         {
             Command("LID OPEN");

@@ -118,6 +118,7 @@ namespace PellaRa.BridaRa.View.Controllers
             var exp = Experiment;
             instrument.ReadPMTInfo();
             runPmt = devicePmt = instrument.PMT;
+            instrument.SetScanMethod(ScanMethodHelper.Parse(AppHelper.UserConfig.ScanMethod));
             if (exp.Calibration.Gain.GainType == GainType.Auto_Gain)
             {
                 var well = exp.Plate.Wells.FirstOrDefault(w => w.Name == autoGainWellName);

@@ -22,7 +22,7 @@ namespace Instrument
         /// <summary>How many device seconds pass per second of the clock.</summary>
         public double TimeScale { get; set; } = 60;
 
-        string serialNo = "SIM0001", firmware = "1.0.0";
+        string serialNo = "SIM0001", firmware = "1.0.0", scanMethod = "ByRow,OneWay";
         double runMinutes = 1200;
         double[] prt = Fill(Channels, 1), pmt = Fill(Channels, DefaultPmt), current = Fill(Channels, DefaultCurrent);
         int[] alarm = { 1, 1, 10 };
@@ -64,7 +64,7 @@ namespace Instrument
         }
 
         /// <summary>
-        /// HELLO; GET SN|FW|MINUTES|PRT|PMT|CUR|ALARM|LID; SET SN|PRT|PMT|CUR|ALARM value; RESET MINUTES;
+        /// HELLO; GET SN|FW|MINUTES|PRT|PMT|CUR|ALARM|LID|SCAN; SET SN|PRT|PMT|CUR|ALARM|SCAN value; RESET MINUTES;
         /// LID OPEN|CLOSE; AXIS Y; AXIS X channels; WELLDIFF; FW BEGIN size, FW DATA offset base64,
         /// FW END checksum; RUN program plate; STATUS; SCANS from; STOP; SKIP; CYCLE +1|-1.
         /// While a run goes on only HELLO, GET and the run's own commands are taken.
@@ -117,6 +117,7 @@ namespace Instrument
                 case "CUR": return Wire.Join(",", current);
                 case "ALARM": return string.Join(" ", alarm);
                 case "LID": return lidOpen ? "OPEN" : "CLOSED";
+                case "SCAN": return scanMethod;
             }
             throw new ArgumentException("unknown value " + name);
         }
@@ -129,6 +130,7 @@ namespace Instrument
                     Require(value.Trim().Length > 0, "empty serial number");
                     serialNo = value.Trim();
                     return;
+                case "SCAN": scanMethod = value; return;
                 case "PRT": prt = ChannelValues(value); return;
                 case "PMT": pmt = ChannelValues(value); return;
                 case "CUR": current = ChannelValues(value); return;
