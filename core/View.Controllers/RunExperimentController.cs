@@ -316,7 +316,7 @@ namespace PellaRa.BridaRa.View.Controllers
                 {
                     try
                     {
-                        ExperimentEditor.SaveMeasurementResult(exp, devicePmt.Select(p => p.Value).ToArray());
+                        ExperimentEditor.SaveMeasurementResult(exp, runPmt.Select(p => p.Value).ToArray());
                     }
                     catch (Exception ex)
                     {

@@ -5,6 +5,7 @@ using System.Threading;
 using Instrument;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
+using PellaRa.BridaRa.Services.Configs;
 using PellaRa.BridaRa.Services.ExperimentEditHelpers;
 using PellaRa.BridaRa.View.Controllers;
 using Xunit;
@@ -187,6 +188,28 @@ namespace Program.Tests.Run
             Assert.InRange(exp.RawData[0].Intensities[0][5] / atDevicePmt, 0.4, 0.6);
             pcr.ReadPMTInfo();
             Assert.All(pcr.PMT, p => Assert.Equal(600, p.Value));
+        }
+
+        [Fact]
+        public void AReferenceGainMeasurementAfterAnotherMeasurementGivesTheSameGains()
+        {
+            var file = AppHelper.ConfigFile.GetFile<Gain>(pcr.SerialNo, "referencegain.json");
+            try
+            {
+                RunToEnd(ExperimentEditor.CreateReferenceGainMeasurementExperiment(PlateType.Pt96));
+                var first = file.Load().Model.Values;
+                // The highest gain a baseline or crosstalk measurement leaves for the measurements after it (GainSettingConfig.SetDefaultGain).
+                var exp = ExperimentEditor.CreateReferenceGainMeasurementExperiment(PlateType.Pt96);
+                exp.Calibration.Gain.Values = Enumerable.Repeat(GainSettingConfig.MaxGain, first.Length).ToArray();
+                completed.Reset();
+                RunToEnd(exp);
+
+                Assert.All(file.Load().Model.Values.Zip(first, (g, f) => (double)g / f), r => Assert.InRange(r, 0.99, 1.01));
+            }
+            finally
+            {
+                File.Delete(file.Path);
+            }
         }
 
         [Fact]
