@@ -11,8 +11,8 @@ namespace PellaRa.BridaRa.Services
         /// <summary>
         /// Gives every assay of the experiment its Ct, melt and HRM settings and drops those of
         /// assays that are gone; a new Ct setting takes the template's values for the assay, else
-        /// an automatic threshold and baseline. With no valid stage chosen it picks the first
-        /// normal stage with scans and more than one cycle, and the first melt stage with scans.
+        /// an automatic threshold and baseline. Unless every chosen Ct stage is a cycling stage it
+        /// picks the first cycling stage, and with no valid melt stage the first melt stage with scans.
         /// Any change marks an experiment with data for analysis again.
         /// </summary>
         public static void PrepareAnalysisSetting(Experiment exp)
@@ -25,9 +25,9 @@ namespace PellaRa.BridaRa.Services
 
             var stages = exp.Run_Program.Stages;
             var usedStages = setting.CtSetting.UsedStages ?? new int[0];
-            if (usedStages.Length == 0 || usedStages.Any(i => i < 0 || i >= stages.Count || stages[i].ScanCount == 0))
+            if (usedStages.Length == 0 || usedStages.Any(i => i < 0 || i >= stages.Count || !IsCycling(stages[i])))
             {
-                int stage = stages.FindIndex(s => s.StageType == RunStageType.Normal && s.CycleCount > 1 && s.ScanCount > 0);
+                int stage = stages.FindIndex(IsCycling);
                 var used = stage < 0 ? new int[0] : new[] { stage };
                 changed |= !used.SequenceEqual(usedStages);
                 setting.CtSetting.UsedStages = used;
@@ -43,6 +43,12 @@ namespace PellaRa.BridaRa.Services
             {
                 exp.Analysis.IsNeedAnalyzeAgain = true;
             }
+        }
+
+        /// <summary>A stage analysed for Ct: a normal stage of more than one cycle with scans.</summary>
+        private static bool IsCycling(RunStage stage)
+        {
+            return stage.StageType == RunStageType.Normal && stage.CycleCount > 1 && stage.ScanCount > 0;
         }
 
         private static CtAssayAnalysisSetting NewCtSetting(Experiment exp, Assay assay)

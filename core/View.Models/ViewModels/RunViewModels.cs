@@ -9,7 +9,10 @@ using PellaRa.BridaRa.View.Controllers;
 
 namespace PellaRa.BridaRa.View.Models.ViewModels
 {
-    /// <summary>The run method: adding, moving or removing stages rewrites the experiment's Run_Program.Stages.</summary>
+    /// <summary>
+    /// The run method: adding, moving or removing stages rewrites the experiment's Run_Program.Stages;
+    /// the Ct analysis's used stages follow their stages (a removed stage is dropped).
+    /// </summary>
     public class RunMethodViewModel : ViewModelBase
     {
         private readonly Experiment experiment;
@@ -51,8 +54,11 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
             RunStages = new ObservableCollection<RunStageViewModel>(experiment.Run_Program.Stages.Select(s => new RunStageViewModel(s)));
             RunStages.CollectionChanged += (s, e) =>
             {
+                var ct = experiment.Analysis.Setting.CtSetting;
+                var used = experiment.Run_Program.Stages.Where((stage, i) => ct.UsedStages.Contains(i)).ToList();
                 experiment.Run_Program.Stages.Clear();
                 experiment.Run_Program.Stages.AddRange(RunStages.Select(vm => vm.RunStage));
+                ct.UsedStages = used.Select(stage => experiment.Run_Program.Stages.IndexOf(stage)).Where(i => i >= 0).ToArray();
             };
         }
     }
