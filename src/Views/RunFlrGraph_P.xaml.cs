@@ -511,6 +511,8 @@ namespace PellaRa.BridaRa.View.UI.Views
                 bool isRunning = (sender as PcrDocument).IsRunning;
                 // The polling timer runs only during a run; when a run starts, the old curves are
                 // cleared and a new warning manager is created.
+                // The run's last reading arrives with its end: a followed run gets one last tick.
+                if (dt.IsEnabled && !isRunning) dt_Tick(dt, EventArgs.Empty);
                 dt.IsEnabled = isRunning;
                 if (isRunning)
                 {

@@ -173,6 +173,8 @@ namespace PellaRa.BridaRa.View.UI.Views
 
 			if (e.PropertyName == "IsRunning") {
 				bool isRunning = (sender as PcrDocument).IsRunning;
+				// The run's last temperatures arrive with its end: a followed run gets one last tick.
+				if (dt.IsEnabled && !isRunning) dt_Tick(dt, EventArgs.Empty);
 				dt.IsEnabled = isRunning;
 				// A new run starts from empty curves, so SetTempCtrlData appends from index 0.
 				if (isRunning) {
