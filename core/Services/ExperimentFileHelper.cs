@@ -43,6 +43,16 @@ namespace PellaRa.BridaRa.Services
             experiment.FileName = path;
         }
 
+        /// <summary>Writes the experiment in the format of the path's extension: Android for an Android experiment or template, else the program's own.</summary>
+        public static void Save(Experiment experiment, string path)
+        {
+            string ext = Path.GetExtension(path).ToLower();
+            if (ext == I18nHelper.GetMessage("PcrFileExt.Android") || ext == I18nHelper.GetMessage("PcrFileExt.AndroidTemplate"))
+                SaveAndroidExperiment(path, experiment);
+            else
+                SaveExperiment(experiment, path);
+        }
+
         /// <summary>Any experiment or template file, Android or the program's own, told apart by its content.</summary>
         public static Experiment AutoLoad(string path)
         {

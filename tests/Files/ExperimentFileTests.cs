@@ -100,6 +100,15 @@ namespace Program.Tests.Files
         }
 
         [Fact]
+        public void ADocumentSavedToAnAndroidTemplateKeepsTheAndroidFormat()
+        {
+            string path = Path.Combine(dir, "t.abft");
+            ExperimentFileHelper.Save(Create(), path);
+
+            Assert.NotNull(UIServiceDataProvider.OpenAndroidExperiment(path).Experiment);
+        }
+
+        [Fact]
         public void AStudyReopensWithItsExperiments()
         {
             var study = GeneStudyHelper.CreateStudy();

@@ -1,4 +1,3 @@
-using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
@@ -223,14 +222,7 @@ namespace PellaRa.BridaRa.View.Models.Models
             else
             {
                 ExperimentViewModel.OnContentChanged();
-                if (string.Equals(Path.GetExtension(path), I18nHelper.GetMessage("PcrFileExt.Android"), StringComparison.OrdinalIgnoreCase))
-                {
-                    ExperimentFileHelper.SaveAndroidExperiment(path, Experiment);
-                }
-                else
-                {
-                    ExperimentFileHelper.SaveExperiment(Experiment, path);
-                }
+                ExperimentFileHelper.Save(Experiment, path);
                 ExperimentViewModel.AcceptChange();
             }
             FilePath = path;
