@@ -2380,6 +2380,7 @@ namespace PellaRa.BridaRa.View.UI
                         // Run data and results are cleared so the new document starts unrun. Melt,
                         // Ct and HRM data are then cleared for types 0 and 1.
                         exp.ClearRunAndResult();
+                        exp.Experiment_Property.Properties.Remove(Experiment.ArchivedPropertyKey);
 
                         // Win8上，不清空结果。导致基因分型实验打开模板时Setting为空
                         if (type == 0 || type == 1)

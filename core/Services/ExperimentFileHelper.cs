@@ -75,6 +75,7 @@ namespace PellaRa.BridaRa.Services
         {
             var template = experiment.DeepClone();
             template.ClearRunAndResult();
+            template.Experiment_Property.Properties.Remove(Experiment.ArchivedPropertyKey);
             if (!contents.HasFlag(ExperTemplateContents.IncludeAnalysisSettings))
                 template.Analysis.Setting = new AnalysisSetting();
             if (!contents.HasFlag(ExperTemplateContents.IncludeGainSettings))

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
+using PellaRa.BridaRa.Algorithms.Misc.PcrArchive;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Models.RealTimePCRModel;
 using PellaRa.BridaRa.Services;
@@ -106,6 +107,17 @@ namespace Program.Tests.Files
             ExperimentFileHelper.Save(Create(), path);
 
             Assert.NotNull(UIServiceDataProvider.OpenAndroidExperiment(path).Experiment);
+        }
+
+        [Fact]
+        public void ATemplateOfAnArchivedExperimentIsNotArchived()
+        {
+            var exp = Create();
+            ExperimentArchiveService.Archive(exp, dir);
+            string path = Path.Combine(dir, "t.pcr");
+            ExperimentFileHelper.SaveTemplate(path, exp, ExperTemplateContents.All);
+
+            Assert.False(ExperimentFileHelper.AutoLoad(path).IsArchivedExperiment());
         }
 
         [Fact]
