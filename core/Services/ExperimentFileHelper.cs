@@ -34,7 +34,9 @@ namespace PellaRa.BridaRa.Services
 
         public static AndroidExperiment OpenAndroidExperiment(string path)
         {
-            return Read<AndroidExperiment>(path, AndroidKey);
+            var android = Read<AndroidExperiment>(path, AndroidKey);
+            android.Experiment.FileName = path;
+            return android;
         }
 
         public static void SaveAndroidExperiment(string path, Experiment experiment)
