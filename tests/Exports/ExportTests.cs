@@ -86,6 +86,7 @@ namespace Program.Tests.Exports
             var found = db.Query("S1", null, null, null, "GAPDH").Single();
             Assert.Equal(21.5, found.Ct);
             Assert.Equal("Run 1", found.ExperimentName);
+            Assert.Equal("Unknown", found.Task);
             Assert.Equal(2, db.QueryBySampleIds(new[] { "S1", "S2" }).Count);
         }
 

@@ -32,7 +32,7 @@ namespace PellaRa.BridaRa.Services.DataQuery
                 SampleId = r.SampleId,
                 SampleName = r.SampleName,
                 Target = r.Target,
-                Task = r.Task.ToString(),
+                Task = r.Task.GetEnumText(),
                 Ct = r.Ct,
                 Quantity = r.Quantity,
                 Tm = r.Tm,
