@@ -64,7 +64,8 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 MsgBoxHelper.MsgBox.ShowWarning(I18nHelper.GetMessage("UserManager.PasswordEmpty"));
                 return;
             }
-            Do(() => UserManager.Instance.UpdateUser(txtUserName.Text, (int)cmbUserType.SelectedValue, pwdPassword.Password));
+            var user = UserManager.Instance.GetUsers().FirstOrDefault(u => string.Equals(u.UserName, txtUserName.Text.Trim(), StringComparison.OrdinalIgnoreCase));
+            Do(() => UserManager.Instance.UpdateUser(txtUserName.Text, user?.UserType ?? (int)cmbUserType.SelectedValue, pwdPassword.Password));
         }
 
         private void btnDelete_Click(object sender, RoutedEventArgs e)
