@@ -103,6 +103,9 @@ namespace Program.Tests.ViewModels
             int raised = 0;
             infos.OnTargetAddedOrDelete += (s, e) => raised++;
             var well = Well(vm, 1);
+            var standard = infos.First(r => r.Well == well);
+            standard.Target.Quantity = 1e6;
+            Assert.Equal(ConcentrationHelper.Format(1e6), standard.Quantity);
             well.Targets.Add(Target(vm, "T2ROX", well));
             Assert.Equal(49, infos.Count);
             Assert.Equal(2, infos.Count(r => r.Well == well && r.Target != null));

@@ -74,9 +74,11 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
             Well = well;
             this.target = target;
             wellNum = well.WellIndex + 1;
-            if (target != null && target.TaskType == AssayTaskType.Standard)
+            if (target != null)
             {
-                quantity = ConcentrationHelper.Format(target.Quantity);
+                PropertyChangedEventHandler show = (s, e) => Quantity = target.TaskType == AssayTaskType.Standard ? ConcentrationHelper.Format(target.Quantity) : null;
+                show(target, null);
+                target.PropertyChanged += show;
             }
         }
 
