@@ -34,13 +34,25 @@ namespace PellaRa.BridaRa.Services
 
         public static AndroidExperiment OpenAndroidExperiment(string path)
         {
-            return Read<AndroidExperiment>(path, AndroidKey);
+            var android = Read<AndroidExperiment>(path, AndroidKey);
+            android.Experiment.FileName = path;
+            return android;
         }
 
         public static void SaveAndroidExperiment(string path, Experiment experiment)
         {
             Write(path, AndroidExperiment.From(experiment));
             experiment.FileName = path;
+        }
+
+        /// <summary>Writes the experiment in the format of the path's extension: Android for an Android experiment or template, else the program's own.</summary>
+        public static void Save(Experiment experiment, string path)
+        {
+            string ext = Path.GetExtension(path).ToLower();
+            if (ext == I18nHelper.GetMessage("PcrFileExt.Android") || ext == I18nHelper.GetMessage("PcrFileExt.AndroidTemplate"))
+                SaveAndroidExperiment(path, experiment);
+            else
+                SaveExperiment(experiment, path);
         }
 
         /// <summary>Any experiment or template file, Android or the program's own, told apart by its content.</summary>
@@ -65,6 +77,7 @@ namespace PellaRa.BridaRa.Services
         {
             var template = experiment.DeepClone();
             template.ClearRunAndResult();
+            template.Experiment_Property.Properties.Remove(Experiment.ArchivedPropertyKey);
             if (!contents.HasFlag(ExperTemplateContents.IncludeAnalysisSettings))
                 template.Analysis.Setting = new AnalysisSetting();
             if (!contents.HasFlag(ExperTemplateContents.IncludeGainSettings))
