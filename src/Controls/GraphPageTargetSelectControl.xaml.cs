@@ -84,7 +84,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
             }
             TargetSelectItem item = SelectedItem;
             OnTargetSelectChanged?.Invoke(item);
-            DetectorViewModel target = item?.Detector == null ? null : new DetectorViewModel(item.Detector, experiment);
+            Detector detector = item?.Detector ?? item?.Assay?.Detector;
+            DetectorViewModel target = detector == null ? null : new DetectorViewModel(detector, experiment);
             OnTargetItemChanged?.Invoke(target, item?.Assay?.DyeName);
         }
     }

@@ -23,7 +23,6 @@ namespace PellaRa.BridaRa.View.Models.Models
         public TargetSelectItem(Assay assay)
         {
             Assay = assay;
-            Detector = assay.Detector;
             Text = assay.Detector?.Name + "-" + assay.DyeName;
         }
 
