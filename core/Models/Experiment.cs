@@ -161,7 +161,8 @@ namespace PellaRa.BridaRa.Models
         /// <summary>
         /// Statistics of the replicate group of a result's well: the wells that are not omitted and
         /// hold the same assay with the same task, and the same known concentration (standards)
-        /// or the same sample (other tasks). Null when the well has no assay on that channel.
+        /// or the same sample (other tasks; a well without a sample is a replicate of itself alone).
+        /// Null when the well has no assay on that channel.
         /// </summary>
         public CtScResult GetCtScResult(CtWcResult wcResult)
         {
@@ -173,7 +174,7 @@ namespace PellaRa.BridaRa.Models
                 return null;
             var group = Plate.Wells.Where(w => !w.Omit && w.FindAssayTasks(t => t.ChannelIndex == task.ChannelIndex
                     && t.TaskType == task.TaskType && t.Assay != null && t.Assay.AreEqual(task.Assay)
-                    && (task.TaskType == AssayTaskType.Standard ? t.KnownConcentration == task.KnownConcentration : w.SampleId == well.SampleId)).Any());
+                    && (task.TaskType == AssayTaskType.Standard ? t.KnownConcentration == task.KnownConcentration : w == well || !string.IsNullOrEmpty(well.SampleId) && w.SampleId == well.SampleId)).Any());
             return CtScResult.Of(group.Select(w => Analysis.Result.GetWcResult(w.WellIndex, wcResult.ChannelIndex)).Where(r => r != null));
         }
 

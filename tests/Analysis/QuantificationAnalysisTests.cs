@@ -139,6 +139,23 @@ namespace Program.Tests.Analysis
         }
 
         [Fact]
+        public void UnknownsWithoutASampleAreNoReplicatesOfEachOther()
+        {
+            var exp = NewExperiment(ExperimentType.STANDARD);
+            var fam = AddAssay(exp, "T", 1);
+            for (int well = 0; well < 3; well++)
+            {
+                Place(exp, well, fam, AssayTaskType.UnKnown);
+            }
+            Run(exp, (ch, well) => ch == 0 && well < 3 ? 14 + 5 * well : double.NaN);
+            UseThreshold(exp, 100);
+            ServiceHelper.GetAnalysisService().Analyze(exp);
+            var setting = QcHelper.GetQcSetting(exp);
+
+            Assert.Empty(QcHelper.GetQcRuleResults(exp, setting, setting.Rules.Single(r => r.RuleId == KnownQcRules.ReplicateCtSd)));
+        }
+
+        [Fact]
         public void AGeneStudyComparesTheSamplesOfItsExperimentsWithTheStudysSetting()
         {
             // Experiment 1: S1 (target 30, control 25); experiment 2: S2 (target 27, control 25) and an NTC well.
