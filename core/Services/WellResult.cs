@@ -81,7 +81,8 @@ namespace PellaRa.BridaRa.Services
         /// <summary>
         /// The negative judgement of the assay, or of the experiment's default when the assay
         /// keeps Default: positive when 1 &lt; Ct &lt; the reference Ct, or when the quantity is
-        /// above the reference quantity. Null without a rule or a reference value.
+        /// above the reference quantity. An experiment without a rule of its own takes the program's
+        /// default (Report › Default negative judgement). Null without a reference value.
         /// </summary>
         private static bool? Judge(Experiment exp, Assay assay, CtWcResult ct)
         {
@@ -89,11 +90,7 @@ namespace PellaRa.BridaRa.Services
             double? referenceCt = assay.ReferenceCt, referenceConcentration = assay.ReferenceConcentration;
             if (rule == NegativeJudgementTargets.Default)
             {
-                var setting = exp.AnalysisSetting2.DefaultNegativeJudgementSetting;
-                if (setting == null)
-                {
-                    return null;
-                }
+                var setting = exp.AnalysisSetting2.DefaultNegativeJudgementSetting ?? NegativeJudgementHelper.GetDefaultSetting();
                 rule = setting.Judgement;
                 referenceCt = setting.ReferenceCt;
                 referenceConcentration = setting.ReferenceConcentration;

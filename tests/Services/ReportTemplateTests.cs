@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using PellaRa.BridaRa;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.Services.ConfigStorage;
@@ -47,6 +48,27 @@ namespace Program.Tests.Services
 
             Assert.Equal("Lab report", report.Title);
             Assert.Equal(new[] { "ExperimentInfo", "ResultTable", "Signature" }, report.Sections.Select(s => s.Part));
+        }
+
+        [Fact]
+        public void AnExperimentWithoutARuleOfItsOwnIsJudgedByTheDefaultRule()
+        {
+            var user = (GenericUserConfig)AppHelper.UserConfig;
+            string judgement = user.GetValue("negative_judgement.judgement"), referenceCt = user.GetValue("negative_judgement.reference_ct");
+            user.Set("negative_judgement.judgement", "Ct");
+            user.Set("negative_judgement.reference_ct", "25");
+            try
+            {
+                var report = ReportTemplate.Build(ExperimentTests.Create(), ReportType.BlankSheet, config);
+
+                string positive = I18nHelper.GetMessage("AqResultConclusion.Positive"), negative = I18nHelper.GetMessage("AqResultConclusion.Negative");
+                Assert.Equal(new object[] { positive, positive, negative, positive }, report.Sections.Single(s => s.Part == "Conclusion").Rows.Select(r => r[3]));
+            }
+            finally
+            {
+                user.Set("negative_judgement.judgement", judgement);
+                user.Set("negative_judgement.reference_ct", referenceCt);
+            }
         }
     }
 }
