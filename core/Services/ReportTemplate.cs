@@ -39,7 +39,6 @@ namespace PellaRa.BridaRa.Services
     public static class ReportTemplate
     {
         public static readonly string[] GeneralParts = { "ExperimentInfo", "SampleInfo", "ResultTable", "AmpCurve", "Conclusion", "Signature" };
-        public static readonly string[] MeltParts = { "ExperimentInfo", "SampleInfo", "MeltCurve", "DerivativeCurve", "MeltResult", "Signature" };
 
         private static readonly string[] AllParts = { "ExperimentInfo", "SampleInfo", "ResultTable", "AmpCurve", "MeltCurve", "DerivativeCurve", "MeltResult", "Conclusion", "Signature" };
 
