@@ -862,6 +862,25 @@ namespace PellaRa.BridaRa.View.UI
         {
             ResetWindowTitle();
             ResetDocumentPath();
+            // The "analyse again" message follows the current document: shown on its SettingChanged,
+            // cleared by its successful analysis.
+            var viewModel = PcrDocuments.Current == null ? null : PcrDocuments.Current.ExperimentViewModel;
+            if (viewModel != null)
+            {
+                viewModel.AnalysisSettingInfoModel.SettingChanged -= ShowAnalysisSettingState;
+                viewModel.AnalysisSettingInfoModel.SettingChanged += ShowAnalysisSettingState;
+                viewModel.OnAnalysisSuccessEvent -= ShowAnalysisSettingState;
+                viewModel.OnAnalysisSuccessEvent += ShowAnalysisSettingState;
+            }
+            ShowAnalysisSettingState(this, EventArgs.Empty);
+        }
+        private void ShowAnalysisSettingState(object sender, EventArgs e)
+        {
+            var viewModel = PcrDocuments.Current == null ? null : PcrDocuments.Current.ExperimentViewModel;
+            if (viewModel != null && viewModel.Experiment.HasResult() && viewModel.AnalysisSettingInfoModel.IsSettingChanged())
+                SetAnalysisSettingChangedMsg();
+            else
+                ClearAnalysisSettingChangedMsg();
         }
         /// <summary>
         /// Clearing a selection raises this event with nothing added. It is ignored so the current
