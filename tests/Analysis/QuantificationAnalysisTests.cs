@@ -72,6 +72,19 @@ namespace Program.Tests.Analysis
         }
 
         [Fact]
+        public void ACtStageThatIsNotACyclingStageGivesWayToTheCyclingStage()
+        {
+            var exp = UIServiceDataProvider.GetNewExperiment(ExperimentType.MeltingCurve, PlateType.Pt96);
+            var cycling = exp.Run_Program.Stages[1];
+            // The hold deleted without moving the Ct stage (1), which is now the melt stage.
+            exp.Run_Program.Stages.RemoveAt(0);
+
+            AnalysisHelper.PrepareAnalysisSetting(exp);
+
+            Assert.Same(cycling, exp.Run_Program.Stages[exp.Analysis.Setting.CtSetting.UsedStages.Single()]);
+        }
+
+        [Fact]
         public void ATenfoldDilutionSeriesGivesTheIdealStandardCurveAndTheUnknownsConcentration()
         {
             var exp = NewExperiment(ExperimentType.STANDARD);

@@ -8,6 +8,7 @@ using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.Services.Configs;
 using PellaRa.BridaRa.Services.ExperimentEditHelpers;
 using PellaRa.BridaRa.View.Controllers;
+using PellaRa.BridaRa.View.Models.ViewModels;
 using Xunit;
 
 namespace Program.Tests.Run
@@ -103,6 +104,19 @@ namespace Program.Tests.Run
             RunToEnd(exp);
 
             Assert.Equal(new double[] { 60, 59, 58, 57, 56 }, exp.RawData.Select(d => d.Temperature));
+        }
+
+        [Fact]
+        public void AScannedStageInsertedAfterTheHoldLeavesTheCtOnTheCyclingStage()
+        {
+            var exp = DilutionSeries(40);
+            AnalysisHelper.PrepareAnalysisSetting(exp);
+            var inserted = new RunStage { CycleCount = 5, Steps = { new RunStep { TargetTemp = 60, HoldSeconds = 10, IsScan = true } } };
+            new RunMethodViewModel(exp).RunStages.Insert(1, new RunStageViewModel(inserted));
+            RunToEnd(exp);
+
+            Assert.All(Enumerable.Range(0, 5), w => Assert.True(exp.Analysis.Result.GetWcResult(w, 0).Ct > 0));
+            Assert.NotEmpty(exp.Analysis.Result.StandardResults);
         }
 
         [Fact]
