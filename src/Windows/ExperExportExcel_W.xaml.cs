@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Windows;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
-using PellaRa.BridaRa.View.Commons.Util;
 
 namespace PellaRa.BridaRa.View.UI.Windows
 {
@@ -61,10 +59,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
 
         private void btnBrowse_Click(object sender, RoutedEventArgs e)
         {
-            string dir = string.IsNullOrEmpty(Experiment?.FileName) ? null : Path.GetDirectoryName(Experiment.FileName);
-            string path = Merged ? ExportItemChoice.PickFolder(dir)
-                : FileDlgHelper.Save(I18nHelper.GetMessage("XlsFileFilter"), c => c.DefaultFileName = Path.Combine(dir ?? "",
-                    FileHelper.AsFileName(Experiment?.Experiment_Property.Name ?? "Experiment") + ".xls")).GetFilename();
+            string path = ExportItemChoice.PickPath(Experiment, Merged, "XlsFileFilter", ".xls");
             if (!string.IsNullOrEmpty(path))
             {
                 txtPath.Text = path;

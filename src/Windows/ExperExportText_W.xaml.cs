@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Windows;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
-using PellaRa.BridaRa.View.Commons.Util;
 
 namespace PellaRa.BridaRa.View.UI.Windows
 {
@@ -39,10 +37,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
 
         private void btnBrowse_Click(object sender, RoutedEventArgs e)
         {
-            string dir = string.IsNullOrEmpty(Experiment?.FileName) ? null : Path.GetDirectoryName(Experiment.FileName);
-            string path = chkFolder.IsChecked == true ? ExportItemChoice.PickFolder(dir)
-                : FileDlgHelper.Save(I18nHelper.GetMessage("TextFileFilter"), c => c.DefaultFileName = Path.Combine(dir ?? "",
-                    FileHelper.AsFileName(Experiment?.Experiment_Property.Name ?? "Experiment") + ".txt")).GetFilename();
+            string path = ExportItemChoice.PickPath(Experiment, chkFolder.IsChecked == true, "TextFileFilter", ".txt");
             if (!string.IsNullOrEmpty(path))
             {
                 txtPath.Text = path;

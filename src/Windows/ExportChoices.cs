@@ -1,6 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
+using PellaRa.BridaRa.View.Commons.Util;
 
 namespace PellaRa.BridaRa.View.UI.Windows
 {
@@ -22,10 +25,19 @@ namespace PellaRa.BridaRa.View.UI.Windows
             return choices.Where(c => c.IsChecked).Select(c => c.Item).ToList();
         }
 
-        /// <summary>A folder chosen by the user, or null when cancelled.</summary>
-        public static string PickFolder(string start)
+        /// <summary>
+        /// A folder, or a file of the filter named by filterKey (offered as the experiment's name with
+        /// the extension), chosen by the user from the experiment's folder; null or empty when cancelled.
+        /// </summary>
+        public static string PickPath(Experiment experiment, bool folder, string filterKey, string extension)
         {
-            using (var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = start ?? "" })
+            string dir = string.IsNullOrEmpty(experiment?.FileName) ? null : Path.GetDirectoryName(experiment.FileName);
+            if (!folder)
+            {
+                return FileDlgHelper.Save(I18nHelper.GetMessage(filterKey), c => c.DefaultFileName = Path.Combine(dir ?? "",
+                    FileHelper.AsFileName(experiment?.Experiment_Property.Name ?? "Experiment") + extension)).GetFilename();
+            }
+            using (var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = dir ?? "" })
             {
                 return dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ? dialog.SelectedPath : null;
             }
