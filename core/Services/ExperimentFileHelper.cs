@@ -69,9 +69,8 @@ namespace PellaRa.BridaRa.Services
         }
 
         /// <summary>
-        /// Saves a copy of the experiment, without run data and results, as a template: an
-        /// Android one for the Android template extension, else the program's own. The settings
-        /// the contents leave out are reset.
+        /// Saves a copy of the experiment, without run data and results, as a template in the format
+        /// of the path's extension (see Save). The settings the contents leave out are reset.
         /// </summary>
         public static void SaveTemplate(string path, Experiment experiment, ExperTemplateContents contents)
         {
@@ -85,10 +84,7 @@ namespace PellaRa.BridaRa.Services
             if (!contents.HasFlag(ExperTemplateContents.IncludeYinAndYangWells))
                 template.AnalysisSetting2 = new AnalysisSetting2();
             template.Experiment_Property.Properties.Set(TemplateContentsKey, ((int)contents).ToString());
-            if (Path.GetExtension(path).ToLower() == I18nHelper.GetMessage("PcrFileExt.AndroidTemplate"))
-                SaveAndroidExperiment(path, template);
-            else
-                SaveExperiment(template, path);
+            Save(template, path);
         }
 
         /// <summary>The standard-curve file at the path.</summary>

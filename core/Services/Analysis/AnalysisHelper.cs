@@ -46,7 +46,7 @@ namespace PellaRa.BridaRa.Services
         }
 
         /// <summary>A stage analysed for Ct: a normal stage of more than one cycle with scans.</summary>
-        private static bool IsCycling(RunStage stage)
+        internal static bool IsCycling(RunStage stage)
         {
             return stage.StageType == RunStageType.Normal && stage.CycleCount > 1 && stage.ScanCount > 0;
         }

@@ -117,7 +117,7 @@ namespace PellaRa.BridaRa.Services
         private static List<RawFlrData> GetAmplificationReadings(Experiment exp)
         {
             var used = exp.Analysis.Setting.CtSetting.UsedStages;
-            int stage = used.Length > 0 ? used[0] : exp.Run_Program.Stages.FindIndex(s => s.StageType == RunStageType.Normal && s.CycleCount > 1 && s.ScanCount > 0);
+            int stage = used.Length > 0 ? used[0] : exp.Run_Program.Stages.FindIndex(AnalysisHelper.IsCycling);
             return MeltAnalyzer.GetReadings(exp).Where(r => r.StageIndex == stage)
                 .GroupBy(r => r.CycleIndex).OrderBy(g => g.Key).Select(g => g.Last()).ToList();
         }
