@@ -260,12 +260,12 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         /// <summary>
         /// Shows as many temperature and derivative columns as the largest ValidPeakCount among the
         /// current rows and collapses the rest. If the max is 3, Temperature1–3 and Derivative1–3
-        /// are shown. Enumerable.Max throws when WellInfos is empty.
+        /// are shown. With no rows, all of them are collapsed.
         /// </summary>
         private void resetMeltTableColumns()
         {
-            int maxTempCount = this.WellInfos.Max(wi => wi.ValidPeakCount);
-            int maxDrivativeCount = this.WellInfos.Max(wi => wi.ValidPeakCount);
+            int maxTempCount = this.WellInfos.Select(wi => wi.ValidPeakCount).DefaultIfEmpty().Max();
+            int maxDrivativeCount = this.WellInfos.Select(wi => wi.ValidPeakCount).DefaultIfEmpty().Max();
 
             // Walks columns in order, so visible melt columns are always the lowest-numbered ones
             // because they were appended in ascending idx.
