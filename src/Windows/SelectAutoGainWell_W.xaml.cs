@@ -69,12 +69,15 @@ namespace PellaRa.BridaRa.View.UI.Windows
             // Auto Select is disabled when it is already the current choice.
             btnAutoSelectWell.IsEnabled = SelectedWellName != I18nHelper.GetMessage("Setup.AutoGain.AutoSelectWell");
 
+            // OK follows the selection: a click moves CurrentCell before it selects the cell, and
+            // Ctrl+click deselects it without moving CurrentCell.
             dgPlate.CurrentCellChanged += dgPlate_CurrentCellChanged;
+            dgPlate.SelectedCellsChanged += dgPlate_CurrentCellChanged;
         }
 
         private void dgPlate_CurrentCellChanged(object sender, EventArgs e)
         {
-            btnOk.IsEnabled = dgPlate.CurrentCell != null;
+            btnOk.IsEnabled = dgPlate.SelectedCells.Count > 0;
         }
 
         private void btnOk_Click(object sender, RoutedEventArgs e)
