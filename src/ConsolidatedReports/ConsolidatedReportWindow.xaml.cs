@@ -177,8 +177,8 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports
             // The normal bounds are saved before resizing so BtnNormal_Click can restore them; the
             // window is sized to the work area by hand because it has no system chrome.
             this.rcnormal = new Rect(base.Left, base.Top, base.Width, base.Height);
-            base.Left = 0.0;
-            base.Top = 0.0;
+            base.Left = SystemParameters.WorkArea.Left;
+            base.Top = SystemParameters.WorkArea.Top;
             Rect workArea = SystemParameters.WorkArea;
             base.Width = workArea.Width;
             base.Height = workArea.Height;
