@@ -428,8 +428,8 @@ namespace PellaRa.BridaRa.View.UI
                     // When the path is too wide, its tail is kept and the middle is replaced by
                     // the root plus "...". For example, with 500 pixels available and "C:\...",
                     // which measures 20, 480 pixels are left for the tail. Characters are added
-                    // from the end until that budget goes negative, and the path is cut at that
-                    // character.
+                    // from the end until that budget goes negative, and the path is cut just after
+                    // that character.
                     if (pathWidth > displayWidth)
                     {
                         string preText = string.Format("{0}...", Path.GetPathRoot(path));
@@ -446,7 +446,7 @@ namespace PellaRa.BridaRa.View.UI
                             rest -= fGetWidth(chars[i].ToString());
                             if (rest < 0)
                             {
-                                path = preText + path.Substring(i);
+                                path = preText + path.Substring(i + 1);
                                 break;
                             }
                         }
