@@ -25,7 +25,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
     /// </summary>
     public partial class RunStageSetupControl : UserControl, IPcrSubPage
     {
-        int currentSelectedIdx;
         bool isDelete = false;
 
         private static RoutedCommand m_IncreaseCommand;
@@ -50,7 +49,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
             this.CommandBindings.Add(new CommandBinding(DeleteStageOrStepColorCommand, OnExecuteCommand, OnCanExecuteCommand));
 
             // Class bindings apply to every DoubleUpDown and IntegerUpDown in the application, not
-            // only to those inside this control.
+            // only to those inside this control, so the first instance registers them for all.
+            if (m_IncreaseCommand != null) return;
             m_IncreaseCommand = new RoutedCommand("IncreaseCommand", typeof(DoubleUpDown));
             CommandManager.RegisterClassCommandBinding(typeof(DoubleUpDown), new CommandBinding(m_IncreaseCommand, OnIncreaseCommand));
             CommandManager.RegisterClassInputBinding(typeof(DoubleUpDown), new InputBinding(m_IncreaseCommand, new KeyGesture(Key.Up)));
@@ -114,9 +114,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 e.CanExecute = false;
                 return;
             }
-            // The list index is kept here so the delete paths can compare it with
-            // firstMeltStageIdx.
-            currentSelectedIdx = lv.SelectedIndex;
             //新实验中，step type设置为对熔tm，第一个阶段不能删除
             if (Experiment != null)
             {
@@ -439,12 +436,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 if (selectvm.SelectedIdx > -1)
                 {
                     RemoveTempClasses(selectvm);
-                    // This shifts the protected melt-stage index when the removal happened before
-                    // it.
-                    if (currentSelectedIdx < firstMeltStageIdx)
-                    {
-                        firstMeltStageIdx--;
-                    }
                 }
                 else
                 {
@@ -995,16 +986,19 @@ namespace PellaRa.BridaRa.View.UI.Controls
             if (selectedvm.Steps.Count == 0)
             {
                 RemoveTemperatureClassViewModel(selectedvm);
-                if (currentSelectedIdx < firstMeltStageIdx)
-                {
-                    firstMeltStageIdx--;
-                }
             }
         }
 
         void RemoveTemperatureClassViewModel(RunStageViewModel selectedvm)
         {
-            StageList.RemoveAt(StageList.IndexOf(selectedvm));
+            // firstMeltStageIdx follows the protected first melt stage. It is moved down when the
+            // removed stage lay before it.
+            int idx = StageList.IndexOf(selectedvm);
+            StageList.RemoveAt(idx);
+            if (idx < firstMeltStageIdx)
+            {
+                firstMeltStageIdx--;
+            }
             this.ResetviewModeList();
         }
 
