@@ -597,7 +597,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             this._selectWellsHelper = new PlateSelectWellsHelper(this, this.btnSelectWells, false);
 
         }
-        private bool mouseLeftButtonUpingIng = true;
+        private bool mouseLeftButtonUpingIng = false;
 
         public void Dispose()
         {
@@ -852,11 +852,13 @@ namespace PellaRa.BridaRa.View.UI.Controls
                         DataGridCell c = this.getCell(i,j);
                         if (c != null)
                         {
+                            c.SizeChanged -= this.dg_SizeChanged;
                             c.SizeChanged += this.dg_SizeChanged;
                         }
                     }
                 }
             }
+            this.dgPlate.SizeChanged -= this.wellCtrlTable_SizeChanged;
             this.dgPlate.SizeChanged += this.wellCtrlTable_SizeChanged;
             this.setGridSize(this.dgPlate.RenderSize);
         }
@@ -874,6 +876,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                         DataGridCell c = this.getCell(i, j);
                         if (c != null)
                         {
+                            c.SizeChanged -= this.dg_SizeChanged;
                             c.SizeChanged += this.dg_SizeChanged;
                         }
                     }
@@ -1478,7 +1481,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 {
                     continue;
                 }
-                if (i >= SampleList.Count)
+                if (i >= sampleList.Count)
                 {
                     break;
                 }
