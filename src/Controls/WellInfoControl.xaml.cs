@@ -681,7 +681,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 else
                 {
                     dgwellInfo.Columns[ColIdxStdCon].Visibility = Visibility.Visible;
-                    dgwellInfo.Columns[ColIdxCalCon].Visibility = Visibility.Visible;
+                    dgwellInfo.Columns[ColIdxCalCon].Visibility = Visibility.Collapsed;
                 }
 
                 dgwellInfo.Columns[ColIdxCt].Visibility = Visibility.Collapsed;
@@ -1008,9 +1008,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     var assayResult = AnalysisResult.MeltResult.AssayResults.FirstOrDefault(r => r.ChannelIndex == channelIdx && r.DetectorName == targetName);
                     if (assayResult != null)
                     {
-                        // First throws if no matching well result exists, so the null check that
-                        // follows never catches a missing well.
-                        var wcResult = assayResult.WcResults.First(w => w.ChannelIndex == channelIdx && w.WellIndex == wi.Well.WellIndex);
+                        var wcResult = assayResult.WcResults.FirstOrDefault(w => w.ChannelIndex == channelIdx && w.WellIndex == wi.Well.WellIndex);
                         if (wcResult != null)
                         {
                             for (int i = 0; i < wcResult.ValidPeakCount; i++)
@@ -1188,9 +1186,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
 
         public ObservableCollection<SNPWellInfoViewModel> SNPWellInfoList = new ObservableCollection<SNPWellInfoViewModel>();
-        /// <summary>
-        /// The handler is added on every call, so repeated results attach it more than once.
-        /// </summary>
         private void setSnpWellInfoItemsSource()
         {
             SNPWellInfoList.Clear();
@@ -1202,6 +1197,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
 
             dgSnpWellInfo.ItemsSource = SNPWellInfoList;
+            dgSnpWellInfo.SelectionChanged -= dgSnpWellInfo_SelectionChanged;
             dgSnpWellInfo.SelectionChanged += dgSnpWellInfo_SelectionChanged;
         }
 
