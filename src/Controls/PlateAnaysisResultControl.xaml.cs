@@ -18,7 +18,7 @@ namespace PellaRa.BridaRa.View.UI.Controls {
 
         /// <summary>
         /// Filter applied to every well cell. The setter pushes the same list into each cell
-        /// already built, so cells built later by setAnalysisReslut do not receive it.
+        /// already built; setAnalysisReslut gives it to the cells it builds.
         /// </summary>
         IList<AssayTaskType> _displayedTaskType;
         public IList<AssayTaskType> DisplayedTaskType {
@@ -34,8 +34,8 @@ namespace PellaRa.BridaRa.View.UI.Controls {
         }
 
         /// <summary>
-        /// Dye filter, pushed to existing cells the same way as DisplayedTaskType. A later rebuild
-        /// leaves the new cells without it.
+        /// Dye filter, pushed to existing cells and given to rebuilt ones the same way as
+        /// DisplayedTaskType.
         /// </summary>
         IList<string> _displayedDye;
         public IList<string> DisplayedDyes {
@@ -126,6 +126,8 @@ namespace PellaRa.BridaRa.View.UI.Controls {
                         var well = Experiment.Plate.Wells[wellIndex];
                         var cell = new AnalysisWellCellDspViewModel(well);
                         cell.Experiment = Experiment;                        
+                        cell.DisplayedTaskType = _displayedTaskType;
+                        cell.DisplayedDyes = _displayedDye;
                         foreach (var det in well.Tasks) {
                             // DisplayIndex starts at 10 and steps by 10 per assay within each
                             // detector task, so order follows AssayTasks.
@@ -153,11 +155,11 @@ namespace PellaRa.BridaRa.View.UI.Controls {
         }
 
         private MeltPeakInfo[] getMeltReslut(int wellIndex, int channelIndex) {
-            // First throws if no task in the well has an assay on this channel. The same applies
-            // to the well lookup in the next line.
+            // First throws if no task in the well has an assay on this channel. A well without a
+            // melt result (e.g. before the melt analysis) shows no peaks.
             var detTask = Experiment.Plate.Wells[wellIndex].Tasks.First(x=>x.Assays.Any(y=>y.ChannelIndex ==channelIndex));
-            var meltWCResult = Experiment.Analysis.Result.MeltResult.AssayResults.Find(detTask.DetectorName, channelIndex).WcResults.First(x => x.WellIndex == wellIndex);
-            if (meltWCResult.ValidPeakCount == 0) {
+            var meltWCResult = Experiment.Analysis.Result.MeltResult.AssayResults.Find(detTask.DetectorName, channelIndex)?.WcResults.FirstOrDefault(x => x.WellIndex == wellIndex);
+            if (meltWCResult == null || meltWCResult.ValidPeakCount == 0) {
                 return new MeltPeakInfo[0];
             }
             // Only the first ValidPeakCount peaks are valid. The count is cast to int before Take.
