@@ -460,6 +460,8 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         void _filterCurveForWellChangedTimer_Tick(object sender, EventArgs e)
         {
+            // One filtering per burst of selection changes; the next change starts the timer again.
+            ((DispatcherTimer)sender).Stop();
             var wells = _MainPage.BaseDocument.ExperimentViewModel.PlateSettingViewModel.Wells
                 .SelectMany(x => x.RowWells).ToArray();
             List<WellViewModel> selectedWell = new List<WellViewModel>();
@@ -507,6 +509,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         public void Dispose()
         {
+            _filterCurveForWellChangedTimer?.Stop();
             this.ctrlCtCurveAnalysis.Dispose();
         }
 
