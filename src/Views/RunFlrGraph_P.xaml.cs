@@ -543,10 +543,17 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 return _MainPage;
             }
-            // Handlers are added each time a non-null page is assigned and never removed, so
-            // assigning it again adds duplicate subscriptions.
+            // Handlers are added each time a non-null page is assigned; the timer and the handlers
+            // follow one document, so they leave the previous one first.
             set
             {
+                if (_MainPage != null)
+                {
+                    dt.Stop();
+                    _MainPage.BaseDocument.PropertyChanged -= BaseDocument_PropertyChanged;
+                    _MainPage.BaseDocument.ExperimentViewModel.OnClearRunAndResultEvent -= ExperimentViewModel_OnClearRunAndResultEvent;
+                    _MainPage.BaseDocument.ExperimentViewModel.OnViewUpdated -= ExperimentViewModel_OnViewUpdated;
+                }
                 _MainPage = value;
                 if (_MainPage != null)
                 {
@@ -558,6 +565,8 @@ namespace PellaRa.BridaRa.View.UI.Views
                     ctrlFlr.ExperimentViewModel = MainPage.BaseDocument.ExperimentViewModel;
                     ctrlTargetAndColorSelect.Experiment = MainPage.BaseDocument.ExperimentViewModel.Experiment;
                     plateBackup = _MainPage.BaseDocument.Experiment.Plate;
+                    // A document already running has no IsRunning change to come: its run is followed from here.
+                    if (_MainPage.BaseDocument.IsRunning) BaseDocument_PropertyChanged(_MainPage.BaseDocument, new PropertyChangedEventArgs("IsRunning"));
                 }
             }
         }
@@ -630,6 +639,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             ctrlRunSetting.Dispose();
             ctrlPlate.Dispose();
+            MainPage = null; // stops the timer and detaches the handlers
         }
 
         #endregion

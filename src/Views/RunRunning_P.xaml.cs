@@ -103,8 +103,8 @@ namespace PellaRa.BridaRa.View.UI.Views {
 				if (this.lastRunProgram == null || !tmvm.RunInfoViewModel.Program.AreEqual(this.lastRunProgram)) {
 					this.createRunStages(tmvm);
 					// A deep copy is kept so later edits to the live program still compare as
-					// different.
-					this.lastRunProgram = tmvm.RunInfoViewModel.Program.DeepClone();
+					// different; with no program yet none is kept, and the next tick looks again.
+					this.lastRunProgram = tmvm.RunInfoViewModel.Program?.DeepClone();
 				}
 				ctrlShowRunStages.CurrentStage = source.RuntimeInfoViewModel.RunStage;
 				ctrlShowRunStages.CurrentStep = source.RuntimeInfoViewModel.RunStep;
@@ -128,10 +128,14 @@ namespace PellaRa.BridaRa.View.UI.Views {
 				return _MainPage;
 			}
 			set {
+				// The timer and the handlers follow one document: they leave the previous one first.
+				if (_MainPage != null) {
+					dt.Stop();
+					_MainPage.BaseDocument.PropertyChanged -= BaseDocument_PropertyChanged;
+					_MainPage.BaseDocument.ExperimentViewModel.OnClearRunAndResultEvent -= ExperimentViewModel_OnClearRunAndResultEvent;
+				}
 				_MainPage = value;
 
-				// Setting null detaches nothing. Handlers hooked by an earlier MainPage stay
-				// subscribed.
 				if (_MainPage == null) return;
 
 				_MainPage.BaseDocument.PropertyChanged += new PropertyChangedEventHandler(BaseDocument_PropertyChanged);
@@ -140,6 +144,8 @@ namespace PellaRa.BridaRa.View.UI.Views {
 				source = MainPage.BaseDocument.ExperimentViewModel.RunMonitorViewModel;
 				// Fills the stage list immediately instead of waiting for the first tick.
 				createRunStages(source);
+				// A document already running has no IsRunning change to come: its run is followed from here.
+				if (_MainPage.BaseDocument.IsRunning) BaseDocument_PropertyChanged(_MainPage.BaseDocument, new PropertyChangedEventArgs("IsRunning"));
 			}
 		}
 
@@ -171,6 +177,7 @@ namespace PellaRa.BridaRa.View.UI.Views {
 
 		public void Dispose() {
 			((IDisposable)ctrlRunSetting).Dispose();
+			MainPage = null; // stops the timer and detaches the handlers
 		}
 
 		#endregion

@@ -197,6 +197,12 @@ namespace PellaRa.BridaRa.View.UI.Views
 				return _MainPage;
 			}
 			set {
+				// The timer and the handlers follow one document: they leave the previous one first.
+				if (_MainPage != null) {
+					dt.Stop();
+					ExperimentViewModel.OnClearRunAndResultEvent -= ExperimentViewModel_OnClearRunAndResultEvent;
+					_MainPage.BaseDocument.PropertyChanged -= BaseDocument_PropertyChanged;
+				}
 				_MainPage = value;
 
 				if (_MainPage == null) return;
@@ -207,6 +213,8 @@ namespace PellaRa.BridaRa.View.UI.Views
 				_MainPage.BaseDocument.PropertyChanged += new PropertyChangedEventHandler(BaseDocument_PropertyChanged);
 				loadTempDataWhenNew(ExperimentViewModel.RunMonitorViewModel.RunInfoViewModel);
 				ctrlRunSetting.Document = _MainPage.BaseDocument;
+				// A document already running has no IsRunning change to come: its run is followed from here.
+				if (_MainPage.BaseDocument.IsRunning) BaseDocument_PropertyChanged(_MainPage.BaseDocument, new PropertyChangedEventArgs("IsRunning"));
 			}
 		}
 
@@ -240,6 +248,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 		public void Dispose() {
 			((IDisposable)ctrlRunSetting).Dispose();
 			((IDisposable)ctrlShowTemp).Dispose();
+			MainPage = null; // stops the timer and detaches the handlers
 		}
 
 		#endregion
