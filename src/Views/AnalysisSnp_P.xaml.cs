@@ -124,7 +124,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 
             // Plate-to-list selection sync is skipped only on the first entry into analysis; the
             // flag is then set so every later load syncs.
-            if (!AppHelper.IsFirstEnterAnalysis)
+            if (AppHelper.IsFirstEnterAnalysis)
             {
                 PlateSelectWellsHelper.WellTable2WellInfoSelect(ctrlWellInfo, ctrlPlate);
             }

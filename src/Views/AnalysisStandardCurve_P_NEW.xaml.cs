@@ -201,7 +201,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 
             // The flag is set to true right after this check, so the list takes the plate
             // selection on every load except while it is still false.
-            if (!AppHelper.IsFirstEnterAnalysis)
+            if (AppHelper.IsFirstEnterAnalysis)
             {
                 PlateSelectWellsHelper.WellTable2WellInfoSelect(this.ctrlWellInfo, this.ctrlPlate);
             }

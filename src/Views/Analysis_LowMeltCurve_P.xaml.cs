@@ -118,7 +118,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                 ctrlHighMeltCurveAnalysis.FitToView();
                 fittedToView = true;
             }
-            if (AppHelper.IsFirstEnterAnalysis == false)
+            if (AppHelper.IsFirstEnterAnalysis)
             {
                 PlateSelectWellsHelper.WellTable2WellInfoSelect(ctrlWellInfo, ctrlPlate);
             }
