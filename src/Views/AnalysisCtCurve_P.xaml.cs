@@ -96,6 +96,12 @@ namespace PellaRa.BridaRa.View.UI.Views
             get { return _MainPage; }
             set
             {
+                // The handlers leave the previous document before they are added to the new one.
+                if (_MainPage != null)
+                {
+                    _MainPage.BaseDocument.ExperimentViewModel.OnAnalysisSuccessEvent -= ExperimentViewModel_OnAnalysisSuccessEvent;
+                    _MainPage.BaseDocument.ExperimentViewModel.OnViewUpdated -= ExperimentViewModel_OnViewUpdated;
+                }
                 _MainPage = value;
                 if (_MainPage == null)
                 {
@@ -785,6 +791,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             ((IDisposable)ctrlCtCurveAnalysis).Dispose();
             ((IDisposable)ctrlPlate).Dispose();
+            MainPage = null; // detaches the document's handlers
         }
 
         #endregion

@@ -81,6 +81,9 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
             set
             {
+                // The handler leaves the previous document before it is added to the new one.
+                if (_MainPage != null)
+                    this._MainPage.BaseDocument.ExperimentViewModel.OnAnalysisSuccessEvent -= ExperimentViewModel_OnAnalysisSuccessEvent;
                 _MainPage = value;
                 if (_MainPage == null)
                     return;
@@ -124,6 +127,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         public void Dispose()
         {
             this.ctrlAnalysisRelativeControl.Dispose();
+            MainPage = null; // detaches the document's handler
         }
 
         private void BtnAnalysis_Click(object sender, RoutedEventArgs e)

@@ -239,9 +239,14 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             get { return _MainPage; }
             // A null main page is accepted and leaves the page unbound; the document's event
-            // subscriptions are added on each non-null assignment.
+            // subscriptions leave the previous document and are added on each non-null assignment.
             set
             {
+                if (_MainPage != null)
+                {
+                    _MainPage.BaseDocument.ExperimentViewModel.OnAnalysisSuccessEvent -= ExperimentViewModel_OnAnalysisSuccessEvent;
+                    _MainPage.BaseDocument.ExperimentViewModel.OnViewUpdated -= ExperimentViewModel_OnViewUpdated;
+                }
                 _MainPage = value;
                 if (_MainPage == null)
                 {
@@ -308,6 +313,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 
             ctrlSnpCurveAnalysis?.Dispose();
             borderSnpCtrl.Child = null; //释放高图的引用.
+            MainPage = null; // detaches the document's handlers
         }
 
 

@@ -284,6 +284,12 @@ namespace PellaRa.BridaRa.View.UI.Views
             // view events and binds the plate.
             set
             {
+                // The handlers leave the previous document before they are added to the new one.
+                if (this._MainPage != null)
+                {
+                    this._MainPage.BaseDocument.ExperimentViewModel.OnAnalysisSuccessEvent -= this.ExperimentViewModel_OnAnalysisSuccessEvent;
+                    this._MainPage.BaseDocument.ExperimentViewModel.OnViewUpdated -= this.ExperimentViewModel_OnViewUpdated;
+                }
                 this._MainPage = value;
                 if (this._MainPage == null)
                 {
@@ -291,8 +297,6 @@ namespace PellaRa.BridaRa.View.UI.Views
                 }
 
                 this.Detectors = this._MainPage.BaseDocument.ExperimentViewModel.BaseInfoViewModel.Detectors;
-                // Each assignment adds new handlers and Dispose never removes them, so setting
-                // MainPage twice makes each handler run twice.
                 this._MainPage.BaseDocument.ExperimentViewModel.OnAnalysisSuccessEvent += this.ExperimentViewModel_OnAnalysisSuccessEvent;
                 this._MainPage.BaseDocument.ExperimentViewModel.OnViewUpdated += this.ExperimentViewModel_OnViewUpdated;
                 loadPlate();
@@ -334,8 +338,8 @@ namespace PellaRa.BridaRa.View.UI.Views
         #region IDisposable Members
 
         /// <summary>
-        /// Only the zoom handlers are detached; the other control and view model events keep their
-        /// handlers.
+        /// The zoom handlers and the view model's handlers are detached; the other control events
+        /// keep their handlers.
         /// </summary>
         public void Dispose()
         {
@@ -344,6 +348,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             
             this.ctrlStandard.Dispose();
             this.ctrlPlate.Dispose();
+            this.MainPage = null; // detaches the view model's handlers
         }
 
         #endregion

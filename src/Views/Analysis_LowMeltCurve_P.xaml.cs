@@ -142,6 +142,12 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
             set
             {
+                // The handlers leave the previous document before they are added to the new one.
+                if (_MainPage != null)
+                {
+                    _MainPage.BaseDocument.ExperimentViewModel.OnAnalysisSuccessEvent -= ExperimentViewModel_OnAnalysisSuccessEvent;
+                    _MainPage.BaseDocument.ExperimentViewModel.OnViewUpdated -= ExperimentViewModel_OnViewUpdated;
+                }
                 this._MainPage = value;
                 // The field is stored even when null, so MainPage returns null. Handlers that use
                 // MainPage must not run before a page is assigned.
@@ -151,8 +157,6 @@ namespace PellaRa.BridaRa.View.UI.Views
                 }
                 Detectors = _MainPage.BaseDocument.ExperimentViewModel.BaseInfoViewModel.Detectors;
                 ctrlHighMeltCurveAnalysis.ExperimentViewModel = _MainPage.BaseDocument.ExperimentViewModel;
-                // Each non-null assignment adds another subscription to these events. Assigning
-                // the same view model twice makes each handler run twice.
                 _MainPage.BaseDocument.ExperimentViewModel.OnAnalysisSuccessEvent += ExperimentViewModel_OnAnalysisSuccessEvent;
                 
 
@@ -273,6 +277,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             // Only the chart and the plate are disposed here. ctrlWellInfo is not.
             ctrlHighMeltCurveAnalysis.Dispose();
             ctrlPlate.Dispose();
+            MainPage = null; // detaches the document's handlers
         }
 
         private void BtnAnalysis_Click(object sender, RoutedEventArgs e)
