@@ -462,6 +462,8 @@ namespace PellaRa.BridaRa.View.UI.Views
                 }
             }
             //跳转至该页面
+            // A page that belongs to no group (a step's fallback page) has no tab to check again.
+            if (pageModel == null) return;
             pageModel.OwnerPageGroup.IsSelected = true;
             pageModel.IsChecked = true;
         }
@@ -685,13 +687,13 @@ namespace PellaRa.BridaRa.View.UI.Views
         public PcrDocument BaseDocument
         {
             get { return _BaseDocument; }
-            // The handler on the shared run manager is added whenever a different document is
-            // assigned, and removed only once in Dispose, so assigning twice leaves a second
-            // subscription.
+            // The handler on the shared run manager is attached once, however often a different
+            // document is assigned, and removed in Dispose.
             set
             {
                 if (_BaseDocument != value)
                 {
+                    RunExperimentManager.Instance.PropertyChanged -= Instance_PropertyChanged;
                     RunExperimentManager.Instance.PropertyChanged += Instance_PropertyChanged;
                 }
                 _BaseDocument = value;
@@ -814,7 +816,8 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             StartBusy(busyString);
             var d = this.createDele(a);
-            d.BeginInvoke(null, null);
+            // EndInvoke runs on the UI thread, where an exception of the work is shown as an error.
+            d.BeginInvoke(r => Dispatcher.BeginInvoke(new Action(() => d.EndInvoke(r))), null);
         }
 
         public void StartBusy(Action a, AsyncCallback ac, string busyString)
