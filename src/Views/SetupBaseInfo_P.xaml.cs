@@ -180,9 +180,8 @@ namespace PellaRa.BridaRa.View.UI.Views
                         vm.UpdateDetectorName = UpdateDetectorName;
                         vm.UpdateAssayInfo = UpdateAssayInfo;
                     }
+                    ((SetupBaseInfo_P)sender).DataGrid_Target.SelectedItem = addVMs.First();
                 }
-
-                ((SetupBaseInfo_P)sender).DataGrid_Target.SelectedItem = addVMs.First();
 
                 MainPage.BaseDocument.ExperimentViewModel.OnContentChanged();
             }
@@ -208,17 +207,14 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         /// <summary>
         /// Every command starts out enabled, and the branches below can only disable it. The colour
-        /// command therefore stays enabled whatever its parameter is.
+        /// command is enabled only for a button parameter while the page is not read-only.
         /// </summary>
         private void OnCanExecuteCommand(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = true;
             if (e.Command == ManagedDocumentCommands.SelectColorCommand)
             {
-                if ((e.Parameter is FrameworkElement) && !IsReadOnly)
-                {
-                    e.CanExecute = true;
-                }
+                e.CanExecute = (e.Parameter is FrameworkElement) && !IsReadOnly;
             }
             else if (e.Command == DeleteTargetCommand)
             {
@@ -863,10 +859,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 }
             }
 
-            if (_detectorSourceList.Count > 0)
+            DetectorDisplayViewModels dvm = DataGrid_Target.SelectedItem as DetectorDisplayViewModels;
+            // Without a selected row the arrangement options are hidden, so there is nothing to show.
+            if (_detectorSourceList.Count > 0 && dvm != null)
             {
-                DetectorDisplayViewModels dvm = DataGrid_Target.SelectedItem as DetectorDisplayViewModels;
-                // This relies on initBaseInfoViewModel having selected the first row.
                 if (dvm.Detector.TubeArrangement == "Horizontal")
                 {
                     rdHorizontal.IsChecked = true;
@@ -1087,9 +1083,10 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         private void initBaseInfoViewModel(BaseInfoViewModel bivm)
         {
-            bivm.PropertyChanged += new PropertyChangedEventHandler(bivm_PropertyChanged);
             if (bivm != null)
             {
+                bivm.PropertyChanged -= bivm_PropertyChanged;
+                bivm.PropertyChanged += new PropertyChangedEventHandler(bivm_PropertyChanged);
                 _detectorsEdit = bivm.Detectors;
                 _detectorSetupHelper = new DetectorSetupHelper(bivm.Detectors);
                 _detectorSourceList = _detectorSetupHelper.GetDataSource();
@@ -1267,6 +1264,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
 
             cmbExper.SelectedValue = MainPage.BaseDocument.Experiment.Experiment_Property.ExperimentType;
+            cmbExper.SelectionChanged -= cmbExper_SelectionChanged;
             cmbExper.SelectionChanged += cmbExper_SelectionChanged;
         }
 
