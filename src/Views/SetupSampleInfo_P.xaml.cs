@@ -51,8 +51,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// </summary>
         public SetupSampleInfo_P()
         {
-            // The page subscribes to the main window and user events; Dispose removes only the
-            // main window subscription.
+            // The page subscribes to the main window and user events; Dispose removes both.
             InitializeComponent();
             ((App.Current.MainWindow as MainWindow)).OnSampleAutoCompleteColumnChanged += forceRefreshCmbItemsSource;
             UserManager.Instance.UserLoginChanged += Instance_UserLoginChanged;
@@ -75,6 +74,11 @@ namespace PellaRa.BridaRa.View.UI.Views
         public void Dispose()
         {
             (App.Current.MainWindow as MainWindow).OnSampleAutoCompleteColumnChanged -= forceRefreshCmbItemsSource;
+            UserManager.Instance.UserLoginChanged -= Instance_UserLoginChanged;
+            if (_MainPage != null)
+            {
+                _MainPage.BaseDocument.ExperimentViewModel.SampleInfoViewModel.OnSetupOptionsImported -= vm_OnSetupOptionsImported;
+            }
         }
 
         void forceRefreshCmbItemsSource(object sender, EventArgs e)
@@ -356,6 +360,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                 var cellValue = items[i];
 
                 var sampleVM = GetCurrentSampleViewModel(cellValue as DataRowView);
+                if (sampleVM == null) continue;
                 // The sample is removed from the list and its ID is also cleared from any plate
                 // well that holds it.
                 SourceSample.Remove(sampleVM);
@@ -576,6 +581,10 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
             set
             {
+                if (_MainPage != null)
+                {
+                    _MainPage.BaseDocument.ExperimentViewModel.SampleInfoViewModel.OnSetupOptionsImported -= vm_OnSetupOptionsImported;
+                }
                 _MainPage = value;
                 if (_MainPage == null)
                 {
@@ -780,6 +789,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                 {
                     var cellValue = items[i];
                     var sampleVM = GetCurrentSampleViewModel(cellValue as DataRowView);
+                    if (sampleVM == null) continue;
                     SourceSample.Remove(sampleVM);
                     // 从孔板更移除保存的样本ID
                     removeSampleFromPlate(sampleVM.SampleId);
