@@ -1084,13 +1084,18 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         /// <summary>
         /// The setter subscribes to document events and fills the panels, so it must be set before
-        /// the page is used. Each assignment adds new subscriptions.
+        /// the page is used. Each assignment first removes the subscriptions to the previous page.
         /// </summary>
         public IPcrMainPage MainPage
         {
             get { return _MainPage; }
             set
             {
+                if (_MainPage != null)
+                {
+                    _MainPage.BaseDocument.ExperimentViewModel.PlateSettingViewModel.OnSetupOptionsImported -= this.PlateSettingViewModel_OnSetupOptionsImported;
+                    _MainPage.BaseDocument.PropertyChanged -= BaseDocument_PropertyChanged;
+                }
                 _MainPage = value;
                 _MainPage.BaseDocument.ExperimentViewModel.PlateSettingViewModel.OnSetupOptionsImported += new System.EventHandler(this.PlateSettingViewModel_OnSetupOptionsImported);
                 initDataSource();
@@ -1171,6 +1176,11 @@ namespace PellaRa.BridaRa.View.UI.Views
         public void Dispose()
         {
             ((IDisposable)ctrlPlate).Dispose();
+            if (_MainPage != null)
+            {
+                _MainPage.BaseDocument.ExperimentViewModel.PlateSettingViewModel.OnSetupOptionsImported -= this.PlateSettingViewModel_OnSetupOptionsImported;
+                _MainPage.BaseDocument.PropertyChanged -= BaseDocument_PropertyChanged;
+            }
         }
 
         /// <summary>
