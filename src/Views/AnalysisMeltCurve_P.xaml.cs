@@ -132,7 +132,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 
             // The list is copied from the plate only after the global first-entry flag has been
             // set by an earlier load.
-            if (!AppHelper.IsFirstEnterAnalysis)
+            if (AppHelper.IsFirstEnterAnalysis)
             {
                 PlateSelectWellsHelper.WellTable2WellInfoSelect(ctrlWellInfo, ctrlPlate);
             }
@@ -216,10 +216,15 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 return _MainPage;
             }
-            // Setting the page subscribes to the experiment view model's events; setting it again
-            // adds another subscription and they are never removed here.
+            // Setting the page subscribes to the experiment view model's events; they leave the
+            // previous document before they are added to the new one.
             set
             {
+                if (_MainPage != null)
+                {
+                    _MainPage.BaseDocument.ExperimentViewModel.OnAnalysisSuccessEvent -= ExperimentViewModel_OnAnalysisSuccessEvent;
+                    _MainPage.BaseDocument.ExperimentViewModel.OnViewUpdated -= ExperimentViewModel_OnViewUpdated;
+                }
                 _MainPage = value;
                 if (_MainPage == null)
                     return;
@@ -273,6 +278,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             this.ctrlMeltCurveAnalysis.Dispose();
             this.ctrlPlate.Dispose();
+            this.MainPage = null; // detaches the document's handlers
         }
 
         private void BtnAnalysis_Click(object sender, RoutedEventArgs e)
