@@ -75,10 +75,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             (App.Current.MainWindow as MainWindow).OnSampleAutoCompleteColumnChanged -= forceRefreshCmbItemsSource;
             UserManager.Instance.UserLoginChanged -= Instance_UserLoginChanged;
-            if (_MainPage != null)
-            {
-                _MainPage.BaseDocument.ExperimentViewModel.SampleInfoViewModel.OnSetupOptionsImported -= vm_OnSetupOptionsImported;
-            }
+            MainPage = null; // detaches the document's import handler
         }
 
         void forceRefreshCmbItemsSource(object sender, EventArgs e)
