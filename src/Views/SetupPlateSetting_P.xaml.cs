@@ -1097,6 +1097,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                     _MainPage.BaseDocument.PropertyChanged -= BaseDocument_PropertyChanged;
                 }
                 _MainPage = value;
+                if (_MainPage == null) return;
                 _MainPage.BaseDocument.ExperimentViewModel.PlateSettingViewModel.OnSetupOptionsImported += new System.EventHandler(this.PlateSettingViewModel_OnSetupOptionsImported);
                 initDataSource();
                 _MainPage.BaseDocument.PropertyChanged += BaseDocument_PropertyChanged;
@@ -1176,11 +1177,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         public void Dispose()
         {
             ((IDisposable)ctrlPlate).Dispose();
-            if (_MainPage != null)
-            {
-                _MainPage.BaseDocument.ExperimentViewModel.PlateSettingViewModel.OnSetupOptionsImported -= this.PlateSettingViewModel_OnSetupOptionsImported;
-                _MainPage.BaseDocument.PropertyChanged -= BaseDocument_PropertyChanged;
-            }
+            MainPage = null; // detaches the document's handlers
         }
 
         /// <summary>
