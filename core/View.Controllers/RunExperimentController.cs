@@ -10,6 +10,7 @@ using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Models.RealTimePCRModel;
 using PellaRa.BridaRa.Models.WellFactors;
 using PellaRa.BridaRa.Services;
+using PellaRa.BridaRa.Services.Configs;
 using PellaRa.BridaRa.Services.ExperimentEditHelpers;
 
 namespace PellaRa.BridaRa.View.Controllers
@@ -77,7 +78,7 @@ namespace PellaRa.BridaRa.View.Controllers
         /// <summary>Milliseconds between two status reads.</summary>
         public static int PollInterval { get; set; } = 500;
 
-        const double DefaultCoverTemp = 105, SampleQuantity = 1e4, AutoGainLevel = 1500, MinPmt = 300, MaxPmt = 1000;
+        const double DefaultCoverTemp = 105, SampleQuantity = 1e4, AutoGainLevel = 1500, MinPmt = 300, MaxPmt = GainSettingConfig.MaxGain;
         static readonly SimRunState[] Ended = { SimRunState.Finished, SimRunState.Stopped, SimRunState.Idle };
 
         readonly PcrInstrument instrument = PcrInstrument.Current;
