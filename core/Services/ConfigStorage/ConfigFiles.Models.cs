@@ -8,12 +8,12 @@ namespace PellaRa.BridaRa.Services.ConfigStorage
     {
         public ConfigFile<CrosstalkParameter> GetCrosstalkFile(string serialNo)
         {
-            return GetFile<CrosstalkParameter>(FileHelper.AsFileName(serialNo), "crosstalk.json");
+            return GetFile<CrosstalkParameter>(FileHelper.AsFileName(serialNo), CalibrationParameterHelper.CrosstalkFileName);
         }
 
         public ConfigFile<FlrProportionParameter> GetFlrProportionFile(string serialNo)
         {
-            return GetFile<FlrProportionParameter>(FileHelper.AsFileName(serialNo), "proportion.json");
+            return GetFile<FlrProportionParameter>(FileHelper.AsFileName(serialNo), CalibrationParameterHelper.ProportionFileName);
         }
 
         /// <summary>The user's customised dye table, read at start into DyeHelper.UsedDyes.</summary>
