@@ -243,8 +243,7 @@ namespace PellaRa.BridaRa.Models
 
         public static bool IsNormalExperiment(Experiment experiment)
         {
-            var purpose = experiment.Experiment_Property.Purpose;
-            return string.IsNullOrEmpty(purpose);
+            return string.IsNullOrEmpty(experiment.Experiment_Property.Purpose);
         }
 
         public static bool IsBaselineMeasurement(Experiment experiment)
