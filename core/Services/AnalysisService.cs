@@ -95,7 +95,7 @@ namespace PellaRa.BridaRa.Services
         {
             var curves = GetCycleCurves(exp);
             var analysis = exp.Analysis;
-            var imported = analysis.Setting.StdCurveSetting;
+            var stdCurveSetting = analysis.Setting.StdCurveSetting;
             int wellCount = exp.GetWellCount();
             foreach (var setting in analysis.Setting.CtSetting.AssaySettings.Where(s => s.Assay != null))
             {
@@ -110,7 +110,7 @@ namespace PellaRa.BridaRa.Services
                 var extra = new List<KeyValuePair<int, double[]>>();
                 ImportedStdCurveItem item;
                 ImportedStdCurveUsedAssay used;
-                for (int i = 0; imported.IsUsedImportedSetting && imported.ImportedSetting.GetImportedStdCurveAndUsedAssay(i, out item, out used); i++)
+                for (int i = 0; stdCurveSetting.IsUsedImportedSetting && stdCurveSetting.ImportedSetting.GetImportedStdCurveAndUsedAssay(i, out item, out used); i++)
                 {
                     if (exp.GetAssay(wellCount + i, ch) == assay && item.Intensities != null && item.Intensities.Length >= 3)
                     {

@@ -43,7 +43,7 @@ namespace PellaRa.BridaRa.Services
                     foreach (var assayTask in task.AssayTasks.Where(t => t.Assay != null))
                     {
                         int channel = assayTask.ChannelIndex;
-                        var ct = result.GetWcResult(well.WellIndex, channel);
+                        var wc = result.GetWcResult(well.WellIndex, channel);
                         var row = new WellResult
                         {
                             Well = well,
@@ -52,8 +52,8 @@ namespace PellaRa.BridaRa.Services
                             Target = task.DetectorName,
                             Assay = assayTask.Assay,
                             Task = assayTask.TaskType,
-                            Ct = Positive(ct?.Ct),
-                            Quantity = Positive(ct?.Concentration),
+                            Ct = Positive(wc?.Ct),
+                            Quantity = Positive(wc?.Concentration),
                             Tm = PeakTemp(result.MeltResult.AssayResults.Find(task.DetectorName, channel), well.WellIndex),
                         };
                         var snp = result.SnpResult.WdResults.FirstOrDefault(r => r.WellIndex == well.WellIndex && r.DetectorName == task.DetectorName);
@@ -63,9 +63,9 @@ namespace PellaRa.BridaRa.Services
                         {
                             row.Call = (snp != null ? snp.Genotype : hrm.Genotype).GetEnumText();
                         }
-                        else if (ct != null)
+                        else if (wc != null)
                         {
-                            row.IsPositive = Judge(exp, assayTask.Assay, ct);
+                            row.IsPositive = Judge(exp, assayTask.Assay, wc);
                             if (row.IsPositive.HasValue)
                             {
                                 row.Call = I18nHelper.GetMessage(row.IsPositive.Value ? "AqResultConclusion.Positive" : "AqResultConclusion.Negative");
@@ -84,7 +84,7 @@ namespace PellaRa.BridaRa.Services
         /// above the reference quantity. An experiment without a rule of its own takes the program's
         /// default (Report › Default negative judgement). Null without a reference value.
         /// </summary>
-        private static bool? Judge(Experiment exp, Assay assay, CtWcResult ct)
+        private static bool? Judge(Experiment exp, Assay assay, CtWcResult wc)
         {
             var rule = assay.Judgement;
             double? referenceCt = assay.ReferenceCt, referenceConcentration = assay.ReferenceConcentration;
@@ -97,9 +97,9 @@ namespace PellaRa.BridaRa.Services
             }
             if (rule == NegativeJudgementTargets.Ct)
             {
-                return referenceCt.HasValue ? ct.Ct > 1 && ct.Ct < referenceCt.Value : (bool?)null;
+                return referenceCt.HasValue ? wc.Ct > 1 && wc.Ct < referenceCt.Value : (bool?)null;
             }
-            return referenceConcentration.HasValue ? ct.Concentration > referenceConcentration.Value : (bool?)null;
+            return referenceConcentration.HasValue ? wc.Concentration > referenceConcentration.Value : (bool?)null;
         }
 
         private static double? PeakTemp(MeltAssayResult melt, int wellIndex)

@@ -54,11 +54,11 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
             RunStages = new ObservableCollection<RunStageViewModel>(experiment.Run_Program.Stages.Select(s => new RunStageViewModel(s)));
             RunStages.CollectionChanged += (s, e) =>
             {
-                var ct = experiment.Analysis.Setting.CtSetting;
-                var used = experiment.Run_Program.Stages.Where((stage, i) => ct.UsedStages.Contains(i)).ToList();
+                var ctSetting = experiment.Analysis.Setting.CtSetting;
+                var used = experiment.Run_Program.Stages.Where((stage, i) => ctSetting.UsedStages.Contains(i)).ToList();
                 experiment.Run_Program.Stages.Clear();
                 experiment.Run_Program.Stages.AddRange(RunStages.Select(vm => vm.RunStage));
-                ct.UsedStages = used.Select(stage => experiment.Run_Program.Stages.IndexOf(stage)).Where(i => i >= 0).ToArray();
+                ctSetting.UsedStages = used.Select(stage => experiment.Run_Program.Stages.IndexOf(stage)).Where(i => i >= 0).ToArray();
             };
         }
     }
