@@ -232,10 +232,10 @@ namespace PellaRa.BridaRa.Services
                 try
                 {
                     var rows = Command(line).Split(';');
-                    for (int f = 0; f < count; f++)
+                    for (int ch = 0; ch < count; ch++)
                     {
-                        var v = rows[f].Split(',');
-                        for (int k = 0; k < 4; k++) result[f, k] = int.Parse(v[k], Invariant);
+                        var v = rows[ch].Split(',');
+                        for (int k = 0; k < 4; k++) result[ch, k] = int.Parse(v[k], Invariant);
                     }
                 }
                 catch (Exception)

@@ -60,7 +60,7 @@ namespace PellaRa.BridaRa.Algorithms.Core
             var groups = Enumerable.Range(0, n).Select(i => new List<int> { i }).ToList();
             while (groups.Count > Math.Max(count, 1))
             {
-                int ba = 0, bb = 1;
+                int bestA = 0, bestB = 1;
                 double best = double.MaxValue;
                 for (int a = 0; a < groups.Count; a++)
                 {
@@ -70,8 +70,8 @@ namespace PellaRa.BridaRa.Algorithms.Core
                         if (d < best)
                         {
                             best = d;
-                            ba = a;
-                            bb = b;
+                            bestA = a;
+                            bestB = b;
                         }
                     }
                 }
@@ -79,8 +79,8 @@ namespace PellaRa.BridaRa.Algorithms.Core
                 {
                     break;
                 }
-                groups[ba].AddRange(groups[bb]);
-                groups.RemoveAt(bb);
+                groups[bestA].AddRange(groups[bestB]);
+                groups.RemoveAt(bestB);
             }
             var result = new int[n];
             var ordered = groups.OrderBy(g => g.Min()).ToList();
