@@ -69,14 +69,14 @@ namespace Instrument
         /// FW END checksum; RUN program plate; STATUS; SCANS from; STOP; SKIP; CYCLE +1|-1.
         /// While a run goes on only HELLO, GET and the run's own commands are taken.
         /// </summary>
-        string Execute(string verb, string a, string b)
+        string Execute(string verb, string first, string rest)
         {
             switch (verb)
             {
                 case "HELLO": return Channels + " " + MaxWells;
-                case "GET": return Get(a);
+                case "GET": return Get(first);
                 case "STATUS": return Status().Format();
-                case "SCANS": return string.Join("|", scans.Skip(int.Parse(a)).Select(s => s.Format()));
+                case "SCANS": return string.Join("|", scans.Skip(int.Parse(first)).Select(s => s.Format()));
                 case "STOP":
                     if (IsRunning) state = SimRunState.Stopped;
                     return null;
@@ -86,7 +86,7 @@ namespace Instrument
                     return null;
                 case "CYCLE":
                     Require(IsRunning && !program.Stages[stage].Melt, "no cycling stage in progress");
-                    int cycles = program.Stages[stage].Cycles + int.Parse(a);
+                    int cycles = program.Stages[stage].Cycles + int.Parse(first);
                     Require(cycles > cycle, "fewer cycles than already run");
                     program.Stages[stage].Cycles = cycles;
                     return null;
@@ -94,13 +94,13 @@ namespace Instrument
             Require(!IsRunning, "busy: a run is in progress");
             switch (verb)
             {
-                case "SET": Set(a, b); return null;
+                case "SET": Set(first, rest); return null;
                 case "RESET": runMinutes = 0; return null;
-                case "LID": lidOpen = a == "OPEN"; return null;
-                case "AXIS": return a == "Y" ? null : AdjustXAxis(b);
+                case "LID": lidOpen = first == "OPEN"; return null;
+                case "AXIS": return first == "Y" ? null : AdjustXAxis(rest);
                 case "WELLDIFF": return AdjustWellDifference();
-                case "FW": return Firmware(a, b);
-                case "RUN": Start(SimProgram.Parse(a), SimPlate.Parse(b)); return null;
+                case "FW": return Firmware(first, rest);
+                case "RUN": Start(SimProgram.Parse(first), SimPlate.Parse(rest)); return null;
             }
             throw new ArgumentException("unknown command " + verb);
         }
@@ -332,8 +332,8 @@ namespace Instrument
         static string AdjustXAxis(string channels)
         {
             var chosen = channels.Length == 0 ? new int[0] : channels.Split(',').Select(int.Parse).ToArray();
-            Require(chosen.All(f => f >= 0 && f < Channels), "no such channel");
-            return string.Join(";", Enumerable.Range(0, Channels).Select(f => chosen.Contains(f) ? string.Join(",", 3000, 1180 + 850 * f, 3000, 1580 + 850 * f) : "0,0,0,0"));
+            Require(chosen.All(ch => ch >= 0 && ch < Channels), "no such channel");
+            return string.Join(";", Enumerable.Range(0, Channels).Select(ch => chosen.Contains(ch) ? string.Join(",", 3000, 1180 + 850 * ch, 3000, 1580 + 850 * ch) : "0,0,0,0"));
         }
 
         /// <summary>Reads the empty block and keeps, per channel and well, the factor that brings each well to the channel's mean.</summary>

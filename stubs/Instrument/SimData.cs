@@ -82,13 +82,13 @@ namespace Instrument
 
         public string Format()
         {
-            return Wire.F(CoverTemperature) + string.Concat(Stages.Select(s => "|" + s.Format()));
+            return Wire.Format(CoverTemperature) + string.Concat(Stages.Select(s => "|" + s.Format()));
         }
 
         public static SimProgram Parse(string text)
         {
             var parts = text.Split('|');
-            return new SimProgram { CoverTemperature = Wire.D(parts[0]), Stages = parts.Skip(1).Select(SimStage.Parse).ToList() };
+            return new SimProgram { CoverTemperature = Wire.Parse(parts[0]), Stages = parts.Skip(1).Select(SimStage.Parse).ToList() };
         }
     }
 
@@ -111,7 +111,7 @@ namespace Instrument
 
         public string Format()
         {
-            return Index + "," + Wire.F(Quantity) + ":" + string.Join("/", Channels.Select((c, i) => c + "," + Wire.F(GetTm(i))));
+            return Index + "," + Wire.Format(Quantity) + ":" + string.Join("/", Channels.Select((c, i) => c + "," + Wire.Format(GetTm(i))));
         }
 
         public static SimWell Parse(string text)
@@ -137,7 +137,7 @@ namespace Instrument
         public static SimPlate Parse(string text)
         {
             var parts = text.Split('|');
-            return new SimPlate { WellCount = (int)Wire.D(parts[0]), Wells = parts.Skip(1).Select(SimWell.Parse).ToList() };
+            return new SimPlate { WellCount = (int)Wire.Parse(parts[0]), Wells = parts.Skip(1).Select(SimWell.Parse).ToList() };
         }
     }
 
@@ -217,24 +217,24 @@ namespace Instrument
     /// <summary>Numbers on the wire: invariant culture, at most three decimals.</summary>
     static class Wire
     {
-        public static string F(double v)
+        public static string Format(double v)
         {
             return v.ToString("0.###", CultureInfo.InvariantCulture);
         }
 
-        public static double D(string s)
+        public static double Parse(string s)
         {
             return double.Parse(s, CultureInfo.InvariantCulture);
         }
 
         public static string Join(string separator, params double[] values)
         {
-            return string.Join(separator, values.Select(F));
+            return string.Join(separator, values.Select(Format));
         }
 
         public static double[] Numbers(string text, char separator)
         {
-            return text.Split(separator).Select(D).ToArray();
+            return text.Split(separator).Select(Parse).ToArray();
         }
     }
 }
