@@ -46,7 +46,7 @@ namespace PellaRa.BridaRa.View.UI.Windows {
 
         private readonly List<TextBlock> valueList = new List<TextBlock>();
 
-        private readonly int valueOff = 36;
+        private readonly int maxSpan = 36;
 
         public ShowGradRange_W(Experiment exp)
         {
@@ -149,13 +149,13 @@ namespace PellaRa.BridaRa.View.UI.Windows {
             }
         }
 
-        private void DrawCyc(int row,int col, Color c) {
+        private void DrawCyc(int row,int col, Color color) {
             var grid = new Grid();
             var ellipse = new Ellipse();
             const int margin = 3;
             ellipse.Margin = new System.Windows.Thickness(margin);
             ellipse.Stretch = Stretch.Fill;
-            ellipse.Fill = new SolidColorBrush(c);
+            ellipse.Fill = new SolidColorBrush(color);
             ellipse.Stroke =  new SolidColorBrush(Colors.Black);
             Grid.SetColumn(grid, col);
             Grid.SetRow(grid, row+1);
@@ -175,21 +175,21 @@ namespace PellaRa.BridaRa.View.UI.Windows {
             return Experiment.Plate.GetWellName(index);
         }
 
-        private void setValue(double v,int col) {
+        private void setValue(double temp,int col) {
             var sp = new StackPanel();
             var tb = new TextBlock();
             tb.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
-            tb.Text = v.ToString("0.0");
+            tb.Text = temp.ToString("0.0");
             var canvas = new Canvas();
             canvas.Margin = new System.Windows.Thickness(0, 0, 0, 30);
             canvas.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
-            var l = new Line();
-            l.Stroke = new SolidColorBrush(Colors.Red);
-            l.X1 = 0;
-            l.X2 = 0;
-            l.Y1 = 0;
-            l.Y2 = 30;
-            canvas.Children.Add(l);
+            var line = new Line();
+            line.Stroke = new SolidColorBrush(Colors.Red);
+            line.X1 = 0;
+            line.X2 = 0;
+            line.Y1 = 0;
+            line.Y2 = 30;
+            canvas.Children.Add(line);
             sp.Children.Add(tb);
             sp.Children.Add(canvas);
             Grid.SetColumn(sp, col);
@@ -233,15 +233,15 @@ namespace PellaRa.BridaRa.View.UI.Windows {
             if (current >= sldEnd.Value) {
                 current = (int)sldEnd.Value - 1;
             }
-            // The span is kept at most valueOff (36) degrees. With the end at 90 and the start
+            // The span is kept at most maxSpan (36) degrees. With the end at 90 and the start
             // dragged to 40, the end is pulled down to 76.
-            if (sldEnd.Value - current > valueOff) {
-                sldEnd.Value = current + valueOff;
+            if (sldEnd.Value - current > maxSpan) {
+                sldEnd.Value = current + maxSpan;
                 // If pushing the end up would pass the slider maximum, the pair is pinned to
                 // 64..100. Here sldStart is set before the assignment below runs.
                 if (sldEnd.Value > 100) {
                     sldEnd.Value = 100;
-                    sldStart.Value = 100 - valueOff;
+                    sldStart.Value = 100 - maxSpan;
                 }
 
             }
@@ -262,11 +262,11 @@ namespace PellaRa.BridaRa.View.UI.Windows {
             }
             // This mirrors the start handler. With the start at 10 and the end dragged to 60, the
             // start is raised to 24. The lower pin gives 0..36.
-            if (sldStart.Value + valueOff < current) {
-                sldStart.Value = current - valueOff;
+            if (sldStart.Value + maxSpan < current) {
+                sldStart.Value = current - maxSpan;
                 if (sldStart.Value < 0) {
                     sldStart.Value = 0;
-                    sldEnd.Value = valueOff;
+                    sldEnd.Value = maxSpan;
                 }
             }
             sldEnd.Value = current;
