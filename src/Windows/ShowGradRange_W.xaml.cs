@@ -138,9 +138,7 @@ namespace PellaRa.BridaRa.View.UI.Windows {
             // throws if it returns fewer.
             var temps = getGradTemp(sldStart.Value, sldEnd.Value);
             for (var col=0; col<ColCount; col++) {
-                var temp = temps[col];
-                 
-                setValue(temp, col);
+                setValue(temps[col], col);
                 for (var row = 0; row < RowCount; row++) {
                     // col%ColCount equals col, so each column takes one colour from the list. The
                     // 24-entry list therefore covers at most 24 columns.
@@ -208,9 +206,7 @@ namespace PellaRa.BridaRa.View.UI.Windows {
             }
             var temps = getGradTemp(sldStart.Value, sldEnd.Value);
             for(var i = 0; i < ColCount; i++) {
-                var temp = temps[i];
-                var tempStr = temp.ToString("0.0");
-                valueList[i].Text = tempStr;
+                valueList[i].Text = temps[i].ToString("0.0");
             }
         }
 

@@ -49,8 +49,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
             _colors = ColorTables.DetectorColors.Select(c => (Brush)new SolidColorBrush(c.DrawingColor2MediaColor())).ToList();
             cmbDye1.ItemsSource = cmbDye2.ItemsSource = DyeHelper.UsedDyes;
             cmbColor1.ItemsSource = cmbColor2.ItemsSource = _colors;
-            var snp = IsSnp ? Visibility.Visible : Visibility.Collapsed;
-            cmbDye2.Visibility = cmbColor2.Visibility = lblDye2.Visibility = lblColor2.Visibility = snp;
+            cmbDye2.Visibility = cmbColor2.Visibility = lblDye2.Visibility = lblColor2.Visibility = IsSnp ? Visibility.Visible : Visibility.Collapsed;
             if (IsSnp)
             {
                 lblDye1.Text = I18nHelper.GetMessage("SetupView.Target.Allele1");
@@ -94,8 +93,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
         {
             var dyes = DyeHelper.UsedDyes;
             dye.SelectedItem = assay?.Dye == null ? dyes.ElementAtOrDefault(defaultDye) : dyes.FirstOrDefault(d => d.Channel == assay.Dye.Channel);
-            int index = assay == null ? defaultColor % _colors.Count : Array.FindIndex(ColorTables.DetectorColors, c => c.ToArgb() == assay.RenderSetting.BackColor.ToArgb());
-            color.SelectedIndex = index;
+            color.SelectedIndex = assay == null ? defaultColor % _colors.Count : Array.FindIndex(ColorTables.DetectorColors, c => c.ToArgb() == assay.RenderSetting.BackColor.ToArgb());
         }
 
         /// <summary>The target the edit fields describe, or null (after a warning) when they are incomplete.</summary>
