@@ -89,7 +89,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
             }
             for (int i = 0; i < rows; i++)
             {
-                table.Rows.Add(new object[] { rowName(i) }.Concat(Enumerable.Range(0, channels).Select(ch => (object)cell(i, ch))).ToArray());
+                table.Rows.Add(new object[] { rowName(i) }.Concat(Enumerable.Range(0, channels).Select(ch => cell(i, ch))).ToArray());
             }
             return table;
         }

@@ -54,7 +54,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
             int wellCount = factors.Length == 0 ? 0 : factors.Min(f => f.Length);
             for (int w = 0; w < wellCount; w++)
             {
-                _factors.Rows.Add(new object[] { PlateType.Pt96.GetWellName(w) }.Concat(factors.Select(f => (object)f[w].ToString("0.0000", CultureInfo.InvariantCulture))).ToArray());
+                _factors.Rows.Add(new object[] { PlateType.Pt96.GetWellName(w) }.Concat(factors.Select(f => f[w].ToString("0.0000", CultureInfo.InvariantCulture))).ToArray());
             }
             dgFactors.ItemsSource = _factors.DefaultView;
             btnSave.IsEnabled = true;
