@@ -48,16 +48,16 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 var crosstalk = AppHelper.ConfigFile.GetCrosstalkFile(serial);
                 if (crosstalk.Exists())
                 {
-                    var c = crosstalk.Load().Model.Coefficients ?? new double[0][];
-                    dgCrosstalk.ItemsSource = Table(c.Length, c.Select(r => r == null ? 0 : r.Length).DefaultIfEmpty(0).Max(), i => "F" + (i + 1), (i, j) => Value(c[i], j, "0.0000")).DefaultView;
+                    var coefficients = crosstalk.Load().Model.Coefficients ?? new double[0][];
+                    dgCrosstalk.ItemsSource = Table(coefficients.Length, coefficients.Select(r => r == null ? 0 : r.Length).DefaultIfEmpty(0).Max(), i => "F" + (i + 1), (i, j) => Value(coefficients[i], j, "0.0000")).DefaultView;
                 }
                 var proportion = AppHelper.ConfigFile.GetFlrProportionFile(serial);
                 if (proportion.Exists())
                 {
-                    var p = proportion.Load().Model.Proportions ?? new double[0][];
-                    int wells = p.Select(r => r == null ? 0 : r.Length).DefaultIfEmpty(0).Max();
+                    var proportions = proportion.Load().Model.Proportions ?? new double[0][];
+                    int wells = proportions.Select(r => r == null ? 0 : r.Length).DefaultIfEmpty(0).Max();
                     var plate = wells % 12 == 0 ? new PlateType(wells / 12, 12) : null;
-                    dgProportion.ItemsSource = Table(wells, p.Length, w => plate != null ? plate.GetWellName(w) : (w + 1).ToString(), (w, ch) => Value(p[ch], w, "0.000")).DefaultView;
+                    dgProportion.ItemsSource = Table(wells, proportions.Length, w => plate != null ? plate.GetWellName(w) : (w + 1).ToString(), (w, ch) => Value(proportions[ch], w, "0.000")).DefaultView;
                 }
                 string baseGainFile = Path.Combine(folder, CalibrationParameterHelper.BaseGainFileName);
                 if (File.Exists(baseGainFile))
