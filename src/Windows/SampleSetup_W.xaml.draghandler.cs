@@ -15,9 +15,9 @@ namespace PellaRa.BridaRa.View.UI.Windows
         private DataGrid dgSamples = null;
         private ICollectionView view = null;
 
-        public SampleDraghandler(DataGrid sp)
+        public SampleDraghandler(DataGrid samplesGrid)
         {
-            this.dgSamples = sp;
+            this.dgSamples = samplesGrid;
         }
 
         private ICollectionView ViewToSet

@@ -26,7 +26,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
             style.Setters.Add(new Setter(HorizontalAlignmentProperty, HorizontalAlignment.Center));
             style.Setters.Add(new Setter(VerticalAlignmentProperty, VerticalAlignment.Center));
 
-            var tb = new DataTable();
+            var table = new DataTable();
             // Column names are "c0", "c1"…; header text is the 1-based column number, which
             // btnOk_Click parses back into an index.
             for (var col = 0; col < Exper.Plate.PlateType.ColumnCount; col++)
@@ -39,19 +39,19 @@ namespace PellaRa.BridaRa.View.UI.Windows
                     ElementStyle = style,   // for center alignment
                     Binding = new Binding(colName),
                 });
-                tb.Columns.Add(colName);
+                table.Columns.Add(colName);
             }
             for (var row = 0; row < Exper.Plate.PlateType.RowCount; row++)
             {
-                var dr = tb.NewRow();
+                var dr = table.NewRow();
                 for (var col = 0; col < Exper.Plate.PlateType.ColumnCount; col++)
                 {
                     // Wells are numbered row-major: on a 12-column plate, row 1 col 2 is index 14.
                     dr[col] = Exper.Plate.GetWellName(row * Exper.Plate.PlateType.ColumnCount + col);
                 }
-                tb.Rows.Add(dr);
+                table.Rows.Add(dr);
             }
-            dgPlate.ItemsSource = tb.DefaultView;
+            dgPlate.ItemsSource = table.DefaultView;
 
             // Preselects only names like "A1" or "H12": one row letter within the plate's row
             // count, then the 1-based column. The auto-select text fails this check unless it
