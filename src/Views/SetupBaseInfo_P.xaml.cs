@@ -36,7 +36,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 	public partial class SetupBaseInfo_P : UserControl, IPcrSubPage
 	{
         private const int ColIndexTarget = 0;
-        private const int colIndexTube = 1;
+        private const int ColIndexTube = 1;
         private const int ColIndexAllele = 2;
         private const int ColIndexDye = 3;
         private const int ColIndexColor = 4;
@@ -506,7 +506,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
             // Only the target, dye and remark cells are switched; tube, assay and colour cells are
             // left alone.
-            var columns = new List<int>() { 0, 3, 5 };//0:靶标名,3:染料,5:备注
+            var columns = new List<int>() { ColIndexTarget, ColIndexDye, ColIndexRemark };//0:靶标名,3:染料,5:备注
             for (int row = 0; row < _detectorSourceList.Count; row++)
             {
                 foreach (int col in columns)
@@ -533,7 +533,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 DetectorDisplayViewModels ddvm = _detectorSourceList[row];
                 // The dye cell is locked while its assay is used by a task in the plate.
-                EnableDataGridCell(row, 3, !IsAssayUsed(ddvm.Assay));
+                EnableDataGridCell(row, ColIndexDye, !IsAssayUsed(ddvm.Assay));
             }
         }
 
@@ -944,7 +944,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 
                         // Column indices follow the XAML order: 0 target, 1 tube, 2 assay, 3 dye,
                         // 4 colour, 5 remark.
-                        if (i == 2)
+                        if (i == ColIndexAllele)
                         {
                             TextBox txtAssayName = (TextBox)DataGridHelper.FindName(DataGrid_Target, i, j, "txtAssayName");
 							if (txtAssayName.Text != _detectorSourceList[j].AssayName)
@@ -960,7 +960,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                                 txtAssayName.IsReadOnly = false;
                             }
                         }
-                        if (i == 3)
+                        if (i == ColIndexDye)
                         {
 
                             ComboBox cmbDye
@@ -973,7 +973,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 								cmbDye.SelectedIndex = AllDyes.ToList().IndexOf(_detectorSourceList[j].Assay.Dye);
 							}
 						}
-                        if (i == 4)
+                        if (i == ColIndexColor)
                         {
                             MyColorConverter mcc = new MyColorConverter();
 
@@ -985,7 +985,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                                 btn.Background = new SolidColorBrush(_detectorSourceList[j].Color);
                             }
 						}
-                        if (i == 5)
+                        if (i == ColIndexRemark)
                         {
                             TextBox txtBeizhu
                                 = (TextBox)DataGridHelper.FindName(DataGrid_Target,
@@ -999,7 +999,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                         // experiments; in the other types they are collapsed.
                         if (IsAbsolute || IsSNP)
                         {
-                            if (i == 0)
+                            if (i == ColIndexTarget)
                             {
                                 TextBox txtTargetName
                                    = (TextBox)DataGridHelper.FindName(DataGrid_Target,
@@ -1015,7 +1015,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                                     }
                                 }
                             }
-                            if (i == 1)
+                            if (i == ColIndexTube)
                             {
                                 TextBox txtTubeName
                                = (TextBox)DataGridHelper.FindName(DataGrid_Target,
@@ -1067,8 +1067,8 @@ namespace PellaRa.BridaRa.View.UI.Views
             // HRM and Relative experiments hide the target and tube columns.
             if (IsRelative || IsHRM)
             {
-                DataGrid_Target.Columns[0].Visibility = Visibility.Collapsed;
-                DataGrid_Target.Columns[1].Visibility = Visibility.Collapsed;
+                DataGrid_Target.Columns[ColIndexTarget].Visibility = Visibility.Collapsed;
+                DataGrid_Target.Columns[ColIndexTube].Visibility = Visibility.Collapsed;
             }
             else if (IsAbsolute)
             {
@@ -1905,8 +1905,8 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 btnNewAssay.Visibility = Visibility.Collapsed;
                 btnDelAssay.Visibility = Visibility.Collapsed;
-                DataGrid_Target.Columns[2].Visibility = Visibility.Visible;
-                DataGrid_Target.Columns[2].Header = I18nHelper.GetMessage("SetupView.Target.Allele");
+                DataGrid_Target.Columns[ColIndexAllele].Visibility = Visibility.Visible;
+                DataGrid_Target.Columns[ColIndexAllele].Header = I18nHelper.GetMessage("SetupView.Target.Allele");
                 // SNP adds room for the allele column.
                 DataGrid_Target.Width += 250;
                 AssayColumnInitializer.Initialize(DataGrid_Target);
