@@ -342,15 +342,15 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// <returns></returns>
         private int getTargetCount()
         {
-            List<Detector> VMList = new List<Detector>();
+            List<Detector> detectors = new List<Detector>();
             foreach (DetectorDisplayViewModels vm in _detectorSourceList)
             {
-                if (!VMList.Contains(vm.Detector))
+                if (!detectors.Contains(vm.Detector))
                 {
-                    VMList.Add(vm.Detector);
+                    detectors.Add(vm.Detector);
                 }
             }
-            return VMList.Count;
+            return detectors.Count;
         }
         /// <summary>
         /// 删除靶标
@@ -627,8 +627,8 @@ namespace PellaRa.BridaRa.View.UI.Views
         private bool nextVaildChannel(DetectorDisplayViewModels models)
         {
 
-            var usedasss = models.Detector.Assays.Where(x => x.TubeName == models.TubeName).ToList();
-            byte[] usedChannels = usedasss.Select(x => x.Dye.Channel).Distinct().ToArray();
+            var usedAssays = models.Detector.Assays.Where(x => x.TubeName == models.TubeName).ToList();
+            byte[] usedChannels = usedAssays.Select(x => x.Dye.Channel).Distinct().ToArray();
             Dye validDye = MainPage.BaseDocument.Experiment.Dye_Collection.Where(x => Array.IndexOf(usedChannels, x.Channel) < 0).FirstOrDefault();
             if (validDye == null)
             {
@@ -670,28 +670,28 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// </summary>
         private IEnumerable<Dye> createDyeItemsSource(DetectorDisplayViewModels ddvm)
         {
-            List<Dye> Dyes = new List<Dye>();
-            var usedassay = ddvm.Detector.Assays.Where(x => x.TubeName == ddvm.TubeName).ToList();
+            List<Dye> dyes = new List<Dye>();
+            var usedAssays = ddvm.Detector.Assays.Where(x => x.TubeName == ddvm.TubeName).ToList();
             byte selectedChannel = ddvm.Assay.Dye.Channel;
-            IEnumerable<byte> usedChannels = usedassay.Select(a => a.Dye.Channel);
-            byte channel = 0;
+            IEnumerable<byte> usedChannels = usedAssays.Select(a => a.Dye.Channel);
+            byte refDyeChannel = 0;
             if (!cmbRefDye.SelectedValue.Equals("None"))
             {
-                channel = MainPage.BaseDocument.Experiment.Dye_Collection.GetChannelByDye((string)cmbRefDye.SelectedValue);
+                refDyeChannel = MainPage.BaseDocument.Experiment.Dye_Collection.GetChannelByDye((string)cmbRefDye.SelectedValue);
             }
             foreach (Dye dye in MainPage.BaseDocument.Experiment.Dye_Collection)
             {
-                if (dye.Channel == channel) continue;
+                if (dye.Channel == refDyeChannel) continue;
                 if (dye.Channel == selectedChannel)
                 {
-                    Dyes.Add(dye);
+                    dyes.Add(dye);
                 }
                 else if (!usedChannels.Contains(dye.Channel))
                 {
-                    Dyes.Add(dye);
+                    dyes.Add(dye);
                 }
             }
-            return Dyes;
+            return dyes;
         }
 
         private void openLibWindow()
@@ -727,16 +727,16 @@ namespace PellaRa.BridaRa.View.UI.Views
                 }
             }
         }
-        private List<DetectorDisplayViewModels> addExistedTarget(Detector dvm)
+        private List<DetectorDisplayViewModels> addExistedTarget(Detector det)
         {
             List<DetectorDisplayViewModels> ret = null;
             if (IsSNP)
             {
-                ret = addSNPTarget(dvm);
+                ret = addSNPTarget(det);
             }
             else
             {
-                ret = _detectorSetupHelper.AddTarget(dvm);
+                ret = _detectorSetupHelper.AddTarget(det);
             }
 
             return ret;
@@ -1934,9 +1934,9 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
             return null;
         }
-        private List<DetectorDisplayViewModels> addSNPTarget(Detector dvm)
+        private List<DetectorDisplayViewModels> addSNPTarget(Detector det)
         {
-            List<DetectorDisplayViewModels> addVMs = _detectorSetupHelper.AddTarget(dvm);
+            List<DetectorDisplayViewModels> addVMs = _detectorSetupHelper.AddTarget(det);
             if (addVMs.Count == 2)
             {
                 addVMs[0].AlleleDspName = I18nHelper.GetMessage("SetupView.Target.Allele1");
