@@ -721,8 +721,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                     }
                     if (_detectorSetupHelper.DetectorViewModels.Where(d => d.TargetName == item.Name).Count() == 0)
                     {
-                        Detector det = item;
-                        addExistedTarget(det);
+                        addExistedTarget(item);
                     }
                 }
             }
@@ -1827,7 +1826,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                     string text = ((TextBox)sender).Text;
                     foreach (DetectorDisplayViewModels ddvm in _detectorSourceList)
                     {
-                        if (ddvm.AssayName == (string)text)
+                        if (ddvm.AssayName == text)
                         {
                             ((DetectorDisplayViewModels)DataGrid_Target.SelectedItem).AssayName = ((DetectorDisplayViewModels)DataGrid_Target.SelectedItem).TargetName;
                             return;
