@@ -873,7 +873,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
 
             firstLoad = true;
-            myComboxBox_Initialized();
+            ExperTypeComboBox_Initialized();
 
             string cmbRefValue = MainPage.BaseDocument.Experiment.Experiment_Property.PassiveReferenceDyeName;
             // Null, empty or "None" all map to the "None" entry.
@@ -1247,7 +1247,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             ((ComboBox)sender).ItemsSource = AllDyes;
         }
 
-        private void myComboxBox_Initialized()
+        private void ExperTypeComboBox_Initialized()
         {
             if (ExperTypeList == null)
             {
@@ -1284,7 +1284,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 if (MsgBox.ShowYesNoCancel(I18nHelper.GetMessage("SetupView.Message.CutExperimentPrompt")) != MsgBoxResult.Yes)
                 {
-                    myComboxBox_Initialized();
+                    ExperTypeComboBox_Initialized();
                     return;
                 }
             }
