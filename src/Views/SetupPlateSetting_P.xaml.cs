@@ -166,8 +166,8 @@ namespace PellaRa.BridaRa.View.UI.Views
             double gradient = 1;
             if (strV.Contains("/"))
             {
-                var fenzi = strV.Split('/');
-                gradient = double.Parse(fenzi[0]) / double.Parse(fenzi[1]);
+                var fractionParts = strV.Split('/');
+                gradient = double.Parse(fractionParts[0]) / double.Parse(fractionParts[1]);
             }
             else
             {
@@ -216,12 +216,12 @@ namespace PellaRa.BridaRa.View.UI.Views
                 var changedTargets = ctrlTargetSelect4Absolute.DetectorList.Where(x => x.TargetName == changedTarget.TargetName).ToList();
                 // Each distinct tube of the target needs its own well per group, so this count is
                 // how many wells one group takes.
-                int targetCount = changedTargets.GroupBy(x => x.TubeName).Count();
+                int tubeCount = changedTargets.GroupBy(x => x.TubeName).Count();
                 var tubeNames = changedTargets.Select(x => x.TubeName).Distinct().ToList();
                 int wellCount = ctrlPlate.SelectCell.Count;
                 // When there are fewer selected wells than tubes, even one group can't be placed.
                 // The check is undone and nothing is changed.
-                if (targetCount > wellCount)
+                if (tubeCount > wellCount)
                 {
                     //提示孔位数量不够
                     MsgBox.ShowWarning(I18nHelper.GetMessage("SetupView.Message.selectHoleNotEnough"));
@@ -266,7 +266,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                     int currentWellIndex = 0;
                     // Whole groups only. Example: 7 selected wells and 2 tubes give 3 groups,
                     // which fill 6 wells. The seventh well stays cleared.
-                    int wellGroupCount = allSelectList.Count / targetCount;//wellGroupCount 代表在这次操作中每个分组都会被赋值的次数，所以他就是groupIndex 刷新的数量
+                    int wellGroupCount = allSelectList.Count / tubeCount;//wellGroupCount 代表在这次操作中每个分组都会被赋值的次数，所以他就是groupIndex 刷新的数量
 
                     for (int g = 0; g < wellGroupCount; g++)
                     {
@@ -623,8 +623,8 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 //获取Unknown 的dyename 与所在的通道
                 var newTargetChannel = ch;
-                var tmpPassiveDetector = currentExperiment.Dye_Collection.GetChannelByDye(currentExperiment.Experiment_Property.PassiveReferenceDyeName);
-                if (newTargetChannel == tmpPassiveDetector)
+                var passiveReferenceChannel = currentExperiment.Dye_Collection.GetChannelByDye(currentExperiment.Experiment_Property.PassiveReferenceDyeName);
+                if (newTargetChannel == passiveReferenceChannel)
                 {
                     MsgBox.ShowError(string.Format(I18nHelper.GetMessage("SetupView.SetupPlate.ChannelXHasBeUsedAsPassiveReference"), newTargetChannel));
                     return false;
@@ -996,13 +996,13 @@ namespace PellaRa.BridaRa.View.UI.Views
             if (string.IsNullOrEmpty(SampleSelectCtrl.DisplayCol))
             {
                 //初始显示列，首先读cbs文件，cbs文件没有配置的话就用默认的sample name
-                var tmpDisplayCol = ViewStateHelper.GetPlateSampleColumnName(MainPage.BaseDocument.Experiment.ViewState);
-                if (string.IsNullOrEmpty(tmpDisplayCol))
+                var displayCol = ViewStateHelper.GetPlateSampleColumnName(MainPage.BaseDocument.Experiment.ViewState);
+                if (string.IsNullOrEmpty(displayCol))
                 {
-                    tmpDisplayCol = KnownColumns.SampleName;
+                    displayCol = KnownColumns.SampleName;
 
                 }
-                SampleSelectCtrl.DisplayCol = tmpDisplayCol;
+                SampleSelectCtrl.DisplayCol = displayCol;
                 // IndexOf returns -1 when the stored column isn't offered, which leaves the combo
                 // box without a selection.
                 cmbDisplayCols.SelectedIndex = dictionary.Keys.ToList().IndexOf(SampleSelectCtrl.DisplayCol);
@@ -1152,10 +1152,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 ctrlPlate.Visibility = Visibility.Visible;
                 ctrlWellInfo.Visibility = Visibility.Hidden;
                 cmbDisplayVH.Visibility = Visibility.Hidden;
-                Style localStyle = (Style)this.FindResource("CustomBlueFontStyle");
-                txtPlate.Style = localStyle;
-                Style gloabalStyle = (Style)this.FindResource("CustomGrayFontStyle");
-                txtWell.Style = gloabalStyle;
+                Style selectedStyle = (Style)this.FindResource("CustomBlueFontStyle");
+                txtPlate.Style = selectedStyle;
+                Style unselectedStyle = (Style)this.FindResource("CustomGrayFontStyle");
+                txtWell.Style = unselectedStyle;
             }
         }
 
@@ -1166,10 +1166,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 ctrlPlate.Visibility = Visibility.Hidden;
                 ctrlWellInfo.Visibility = Visibility.Visible;
                 cmbDisplayVH.Visibility = Visibility.Visible;
-                Style localStyle = (Style)this.FindResource("CustomBlueFontStyle");
-                txtWell.Style = localStyle;
-                Style gloabalStyle = (Style)this.FindResource("CustomGrayFontStyle");
-                txtPlate.Style = gloabalStyle;
+                Style selectedStyle = (Style)this.FindResource("CustomBlueFontStyle");
+                txtWell.Style = selectedStyle;
+                Style unselectedStyle = (Style)this.FindResource("CustomGrayFontStyle");
+                txtPlate.Style = unselectedStyle;
                 ctrlWellInfo.SelectionChanged();
             }
         }
