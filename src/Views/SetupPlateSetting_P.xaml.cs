@@ -617,12 +617,11 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// </summary>
         private bool checkCanAddTarget(WellViewModel wvm, int addChannelIndex)
         {
-            int ch = addChannelIndex + 1;
+            int newTargetChannel = addChannelIndex + 1;
             var currentExperiment = MainPage.BaseDocument.Experiment;
             if (!string.IsNullOrWhiteSpace(currentExperiment.Experiment_Property.PassiveReferenceDyeName))
             {
                 //获取Unknown 的dyename 与所在的通道
-                var newTargetChannel = ch;
                 var passiveReferenceChannel = currentExperiment.Dye_Collection.GetChannelByDye(currentExperiment.Experiment_Property.PassiveReferenceDyeName);
                 if (newTargetChannel == passiveReferenceChannel)
                 {
@@ -1130,7 +1129,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         public bool RequireNavigateOut()
         {
 
-            DispatcherHelper.DoEvents(); ;
+            DispatcherHelper.DoEvents();
             this.ctrlTargetSelect4Absolute.CommitEdit();
             MainPage.BaseDocument.ExperimentViewModel.OnContentChanged();
             if (MainPage.BaseDocument.Experiment.HasResult() && MainPage.BaseDocument.ExperimentViewModel.AnalysisSettingInfoModel.IsSettingChanged())
@@ -1176,7 +1175,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         public void Dispose()
         {
-            ((IDisposable)ctrlPlate).Dispose();
+            ctrlPlate.Dispose();
             MainPage = null; // detaches the document's handlers
         }
 
