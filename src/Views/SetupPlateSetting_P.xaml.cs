@@ -58,7 +58,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             set { _groupindex = value; }
         }
 
-        private bool IsAbsoluteOrRelative
+        private bool IsAbsoluteSnpOrQualitative
         {
             get
             {
