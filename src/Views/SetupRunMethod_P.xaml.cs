@@ -26,7 +26,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// </summary>
         private IPcrMainPage _MainPage;
 
-        private ObservableCollection<RunStageViewModel> TempClassViewModeList = new ObservableCollection<RunStageViewModel>();
+        private ObservableCollection<RunStageViewModel> runStageList = new ObservableCollection<RunStageViewModel>();
 
         public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(SetupRunMethod_P), new UIPropertyMetadata(false, IsReadOnlyChangedCallback));
 
@@ -100,14 +100,14 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             // MainPage must already be set here. A Loaded event before MainPage is assigned, or a
             // document without an experiment view model, throws.
-            RunMethodViewModel tempStage = MainPage.BaseDocument.ExperimentViewModel.RunMethodViewModel;
+            RunMethodViewModel runMethod = MainPage.BaseDocument.ExperimentViewModel.RunMethodViewModel;
 
-            if (tempStage != null)
+            if (runMethod != null)
             {
                 // This takes the view model's own collection rather than a copy, so stage edits in
                 // the control land directly in the run method.
-                TempClassViewModeList = tempStage.RunStages;
-                ctrlStageSetup.StageList = this.TempClassViewModeList;
+                runStageList = runMethod.RunStages;
+                ctrlStageSetup.StageList = this.runStageList;
             }
 
             ctrlStageSetup.Experiment = _MainPage.BaseDocument.Experiment;
