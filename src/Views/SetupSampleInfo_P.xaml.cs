@@ -432,11 +432,11 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         private void btnImportSamlpe_Click(object sender, RoutedEventArgs e)
         {
-            var modSamples = MainPage.BaseDocument.Experiment;
+            var experiment = MainPage.BaseDocument.Experiment;
             // The deep clone is taken before the collection is cleared, so the catch block can put
             // back the samples that existed before the import if reading or merging the CSV
             // throws.
-            var oldSampels = modSamples.Sample_Collection.DeepClone();
+            var oldSamples = experiment.Sample_Collection.DeepClone();
 
             var fname = FileDlgHelper.Open(I18nHelper.GetMessage("SampleCsvFileFilter")).GetFilename();
             if (string.IsNullOrEmpty(fname))
@@ -449,7 +449,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                 // The experiment's sample collection is emptied before the CSV is read; the grid
                 // merge below works on SourceSample, and SaveViewDataToExperiment then writes the
                 // view data back into the experiment.
-                modSamples.Sample_Collection.Clear();
+                experiment.Sample_Collection.Clear();
                 var samples = SampleHelper.GetSamplesFromCsv(MainPage.BaseDocument.Experiment.ColumnSetting.GetSampleColumns(), fname);
                 bool isOverwrite = true;
                 // The question is asked only when at least one imported ID matches an existing
@@ -501,10 +501,10 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 // Restore the samples cloned before the import, in their original order, then log
                 // the error and show it.
-                modSamples.Sample_Collection.Clear();
-                foreach (var s in oldSampels)
+                experiment.Sample_Collection.Clear();
+                foreach (var s in oldSamples)
                 {
-                    modSamples.Sample_Collection.Add(s);
+                    experiment.Sample_Collection.Add(s);
                 }
 
                 AppHelper.Logger.Error(ex);
@@ -666,11 +666,11 @@ namespace PellaRa.BridaRa.View.UI.Views
             // The field definition is found by the column's DisplayIndex. This relies on the grid
             // columns being in the same order as GetSampleColumns, which BuildGrid2TableColumns
             // follows when it adds one column per definition.
-            var fiedDef = MainPage.BaseDocument.Experiment.ColumnSetting.GetSampleColumns().Skip(col.DisplayIndex).First();
+            var fieldDef = MainPage.BaseDocument.Experiment.ColumnSetting.GetSampleColumns().Skip(col.DisplayIndex).First();
 
             // Sample ID and colour values are never filled from this menu.
-            if (fiedDef.Name == KnownColumns.SampleId ||
-                fiedDef.Name == KnownColumns.Color)
+            if (fieldDef.Name == KnownColumns.SampleId ||
+                fieldDef.Name == KnownColumns.Color)
             {
                 e.Handled = true;
                 return;
@@ -697,9 +697,9 @@ namespace PellaRa.BridaRa.View.UI.Views
             // example, values "A", "", "A" and "B" give the items "A" and "B".
             foreach (DataRow row in table.Rows)
             {
-                var sampleCellWrap = (EditableSampleCellWrap)row[fiedDef.Name];
+                var sampleCellWrap = (EditableSampleCellWrap)row[fieldDef.Name];
 
-                var sv = fiedDef.Format(fiedDef.AsString(sampleCellWrap.Value));
+                var sv = fieldDef.Format(fieldDef.AsString(sampleCellWrap.Value));
                 if (!string.IsNullOrEmpty(sv) &&
                     !valueList.Contains(sv))
                 {
@@ -729,7 +729,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             var mi = (MenuItem)sender;
             var col = this.DataGrid_Sample.CurrentCell.Column;
-            var fiedDef = MainPage.BaseDocument.Experiment.ColumnSetting.GetSampleColumns().Skip(col.DisplayIndex).First();
+            var fieldDef = MainPage.BaseDocument.Experiment.ColumnSetting.GetSampleColumns().Skip(col.DisplayIndex).First();
             object targetValue = null;
 
             string txt = null;
@@ -739,14 +739,14 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 // 不是清除事件触发的
                 txt = (string)mi.Header;
-                targetValue = fiedDef.Parse(txt);
+                targetValue = fieldDef.Parse(txt);
             }
 
             var table = ((DataView)this.DataGrid_Sample.ItemsSource).Table;
 
             foreach (var sc in this.DataGrid_Sample.SelectedCells)
             {
-                var cellWrap = (EditableSampleCellWrap)(sc.Item as DataRowView)[fiedDef.Name];
+                var cellWrap = (EditableSampleCellWrap)(sc.Item as DataRowView)[fieldDef.Name];
                 cellWrap.Value = targetValue;
 
                 var tmpRowIndex = table.Rows.IndexOf((sc.Item as DataRowView).Row);
