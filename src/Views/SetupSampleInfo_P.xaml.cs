@@ -53,7 +53,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             // The page subscribes to the main window and user events; Dispose removes both.
             InitializeComponent();
-            ((App.Current.MainWindow as MainWindow)).OnSampleAutoCompleteColumnChanged += forceRefreshCmbItemsSource;
+            (App.Current.MainWindow as MainWindow).OnSampleAutoCompleteColumnChanged += forceRefreshCmbItemsSource;
             UserManager.Instance.UserLoginChanged += Instance_UserLoginChanged;
         }
 
@@ -378,8 +378,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             try
             {
                 var sampleId = ((currentItem.Row[KnownColumns.SampleId] as EditableSampleCellWrap).Value).ToString();
-                var sampleVM = SourceSample.FirstOrDefault(s => s.SampleId == sampleId);
-                return sampleVM;
+                return SourceSample.FirstOrDefault(s => s.SampleId == sampleId);
             }
             catch (Exception ex)
             {
