@@ -575,12 +575,12 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
             if (IsRelative || IsHRM)
             {
-                DetectorDisplayViewModels newviewModels = _detectorSetupHelper.AddRelativeOrHrmTarget(MainPage.BaseDocument.Experiment, ddvms)[0];
-                if (newviewModels != null)
+                DetectorDisplayViewModels newViewModel = _detectorSetupHelper.AddRelativeOrHrmTarget(MainPage.BaseDocument.Experiment, ddvms)[0];
+                if (newViewModel != null)
                 {
-                    DataGrid_Target.ScrollIntoView(newviewModels);
+                    DataGrid_Target.ScrollIntoView(newViewModel);
                 }
-                return newviewModels;
+                return newViewModel;
             }
             else
             {

@@ -557,14 +557,14 @@ namespace PellaRa.BridaRa.View.UI.Views
 
                 for (int i = 0; i < ctrlPlate.copyedList.Count; i++)
                 {
-                    WellViewModel wvmTmp = ctrlPlate.copyedList[i];
-                    if (!ctrlPlate.isWellEmpty(wvmTmp))
+                    WellViewModel copiedWell = ctrlPlate.copyedList[i];
+                    if (!ctrlPlate.isWellEmpty(copiedWell))
                     {
                         int idxEnd = ctrlPlate.copyedList[i].WellIndex + forward;
                         if (idxEnd < WellCount)
                         {
                             WellViewModel wvmEnd = ctrlPlate.plateViewModel.PlateViewModel.GetWellByIndex(idxEnd);
-                            ctrlPlate.Paste(wvmTmp, wvmEnd);
+                            ctrlPlate.Paste(copiedWell, wvmEnd);
                             ctrlWellInfo.createWellTables();
                             PlateSelectWellsHelper.WellTable2WellInfoSelect(ctrlWellInfo, ctrlPlate);
                         }
