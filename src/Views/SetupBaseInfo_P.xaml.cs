@@ -36,7 +36,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 	public partial class SetupBaseInfo_P : UserControl, IPcrSubPage
 	{
         private const int ColIndexTarget = 0;
-        private const int colIndexTube = 1;
+        private const int ColIndexTube = 1;
         private const int ColIndexAllele = 2;
         private const int ColIndexDye = 3;
         private const int ColIndexColor = 4;
@@ -342,15 +342,15 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// <returns></returns>
         private int getTargetCount()
         {
-            List<Detector> VMList = new List<Detector>();
+            List<Detector> detectors = new List<Detector>();
             foreach (DetectorDisplayViewModels vm in _detectorSourceList)
             {
-                if (!VMList.Contains(vm.Detector))
+                if (!detectors.Contains(vm.Detector))
                 {
-                    VMList.Add(vm.Detector);
+                    detectors.Add(vm.Detector);
                 }
             }
-            return VMList.Count;
+            return detectors.Count;
         }
         /// <summary>
         /// 删除靶标
@@ -506,7 +506,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
             // Only the target, dye and remark cells are switched; tube, assay and colour cells are
             // left alone.
-            var columns = new List<int>() { 0, 3, 5 };//0:靶标名,3:染料,5:备注
+            var columns = new List<int>() { ColIndexTarget, ColIndexDye, ColIndexRemark };//0:靶标名,3:染料,5:备注
             for (int row = 0; row < _detectorSourceList.Count; row++)
             {
                 foreach (int col in columns)
@@ -533,7 +533,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 DetectorDisplayViewModels ddvm = _detectorSourceList[row];
                 // The dye cell is locked while its assay is used by a task in the plate.
-                EnableDataGridCell(row, 3, !IsAssayUsed(ddvm.Assay));
+                EnableDataGridCell(row, ColIndexDye, !IsAssayUsed(ddvm.Assay));
             }
         }
 
@@ -575,12 +575,12 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
             if (IsRelative || IsHRM)
             {
-                DetectorDisplayViewModels newviewModels = _detectorSetupHelper.AddRelativeOrHrmTarget(MainPage.BaseDocument.Experiment, ddvms)[0];
-                if (newviewModels != null)
+                DetectorDisplayViewModels newViewModel = _detectorSetupHelper.AddRelativeOrHrmTarget(MainPage.BaseDocument.Experiment, ddvms)[0];
+                if (newViewModel != null)
                 {
-                    DataGrid_Target.ScrollIntoView(newviewModels);
+                    DataGrid_Target.ScrollIntoView(newViewModel);
                 }
-                return newviewModels;
+                return newViewModel;
             }
             else
             {
@@ -627,8 +627,8 @@ namespace PellaRa.BridaRa.View.UI.Views
         private bool nextVaildChannel(DetectorDisplayViewModels models)
         {
 
-            var usedasss = models.Detector.Assays.Where(x => x.TubeName == models.TubeName).ToList();
-            byte[] usedChannels = usedasss.Select(x => x.Dye.Channel).Distinct().ToArray();
+            var usedAssays = models.Detector.Assays.Where(x => x.TubeName == models.TubeName).ToList();
+            byte[] usedChannels = usedAssays.Select(x => x.Dye.Channel).Distinct().ToArray();
             Dye validDye = MainPage.BaseDocument.Experiment.Dye_Collection.Where(x => Array.IndexOf(usedChannels, x.Channel) < 0).FirstOrDefault();
             if (validDye == null)
             {
@@ -670,28 +670,28 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// </summary>
         private IEnumerable<Dye> createDyeItemsSource(DetectorDisplayViewModels ddvm)
         {
-            List<Dye> Dyes = new List<Dye>();
-            var usedassay = ddvm.Detector.Assays.Where(x => x.TubeName == ddvm.TubeName).ToList();
+            List<Dye> dyes = new List<Dye>();
+            var usedAssays = ddvm.Detector.Assays.Where(x => x.TubeName == ddvm.TubeName).ToList();
             byte selectedChannel = ddvm.Assay.Dye.Channel;
-            IEnumerable<byte> usedChannels = usedassay.Select(a => a.Dye.Channel);
-            byte channel = 0;
+            IEnumerable<byte> usedChannels = usedAssays.Select(a => a.Dye.Channel);
+            byte refDyeChannel = 0;
             if (!cmbRefDye.SelectedValue.Equals("None"))
             {
-                channel = MainPage.BaseDocument.Experiment.Dye_Collection.GetChannelByDye((string)cmbRefDye.SelectedValue);
+                refDyeChannel = MainPage.BaseDocument.Experiment.Dye_Collection.GetChannelByDye((string)cmbRefDye.SelectedValue);
             }
             foreach (Dye dye in MainPage.BaseDocument.Experiment.Dye_Collection)
             {
-                if (dye.Channel == channel) continue;
+                if (dye.Channel == refDyeChannel) continue;
                 if (dye.Channel == selectedChannel)
                 {
-                    Dyes.Add(dye);
+                    dyes.Add(dye);
                 }
                 else if (!usedChannels.Contains(dye.Channel))
                 {
-                    Dyes.Add(dye);
+                    dyes.Add(dye);
                 }
             }
-            return Dyes;
+            return dyes;
         }
 
         private void openLibWindow()
@@ -721,22 +721,21 @@ namespace PellaRa.BridaRa.View.UI.Views
                     }
                     if (_detectorSetupHelper.DetectorViewModels.Where(d => d.TargetName == item.Name).Count() == 0)
                     {
-                        Detector det = item;
-                        addExistedTarget(det);
+                        addExistedTarget(item);
                     }
                 }
             }
         }
-        private List<DetectorDisplayViewModels> addExistedTarget(Detector dvm)
+        private List<DetectorDisplayViewModels> addExistedTarget(Detector det)
         {
             List<DetectorDisplayViewModels> ret = null;
             if (IsSNP)
             {
-                ret = addSNPTarget(dvm);
+                ret = addSNPTarget(det);
             }
             else
             {
-                ret = _detectorSetupHelper.AddTarget(dvm);
+                ret = _detectorSetupHelper.AddTarget(det);
             }
 
             return ret;
@@ -874,7 +873,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
 
             firstLoad = true;
-            myComboxBox_Initialized();
+            ExperTypeComboBox_Initialized();
 
             string cmbRefValue = MainPage.BaseDocument.Experiment.Experiment_Property.PassiveReferenceDyeName;
             // Null, empty or "None" all map to the "None" entry.
@@ -944,7 +943,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 
                         // Column indices follow the XAML order: 0 target, 1 tube, 2 assay, 3 dye,
                         // 4 colour, 5 remark.
-                        if (i == 2)
+                        if (i == ColIndexAllele)
                         {
                             TextBox txtAssayName = (TextBox)DataGridHelper.FindName(DataGrid_Target, i, j, "txtAssayName");
 							if (txtAssayName.Text != _detectorSourceList[j].AssayName)
@@ -960,7 +959,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                                 txtAssayName.IsReadOnly = false;
                             }
                         }
-                        if (i == 3)
+                        if (i == ColIndexDye)
                         {
 
                             ComboBox cmbDye
@@ -973,7 +972,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 								cmbDye.SelectedIndex = AllDyes.ToList().IndexOf(_detectorSourceList[j].Assay.Dye);
 							}
 						}
-                        if (i == 4)
+                        if (i == ColIndexColor)
                         {
                             MyColorConverter mcc = new MyColorConverter();
 
@@ -985,7 +984,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                                 btn.Background = new SolidColorBrush(_detectorSourceList[j].Color);
                             }
 						}
-                        if (i == 5)
+                        if (i == ColIndexRemark)
                         {
                             TextBox txtBeizhu
                                 = (TextBox)DataGridHelper.FindName(DataGrid_Target,
@@ -999,7 +998,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                         // experiments; in the other types they are collapsed.
                         if (IsAbsolute || IsSNP)
                         {
-                            if (i == 0)
+                            if (i == ColIndexTarget)
                             {
                                 TextBox txtTargetName
                                    = (TextBox)DataGridHelper.FindName(DataGrid_Target,
@@ -1015,7 +1014,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                                     }
                                 }
                             }
-                            if (i == 1)
+                            if (i == ColIndexTube)
                             {
                                 TextBox txtTubeName
                                = (TextBox)DataGridHelper.FindName(DataGrid_Target,
@@ -1067,8 +1066,8 @@ namespace PellaRa.BridaRa.View.UI.Views
             // HRM and Relative experiments hide the target and tube columns.
             if (IsRelative || IsHRM)
             {
-                DataGrid_Target.Columns[0].Visibility = Visibility.Collapsed;
-                DataGrid_Target.Columns[1].Visibility = Visibility.Collapsed;
+                DataGrid_Target.Columns[ColIndexTarget].Visibility = Visibility.Collapsed;
+                DataGrid_Target.Columns[ColIndexTube].Visibility = Visibility.Collapsed;
             }
             else if (IsAbsolute)
             {
@@ -1248,7 +1247,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             ((ComboBox)sender).ItemsSource = AllDyes;
         }
 
-        private void myComboxBox_Initialized()
+        private void ExperTypeComboBox_Initialized()
         {
             if (ExperTypeList == null)
             {
@@ -1285,7 +1284,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 if (MsgBox.ShowYesNoCancel(I18nHelper.GetMessage("SetupView.Message.CutExperimentPrompt")) != MsgBoxResult.Yes)
                 {
-                    myComboxBox_Initialized();
+                    ExperTypeComboBox_Initialized();
                     return;
                 }
             }
@@ -1827,7 +1826,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                     string text = ((TextBox)sender).Text;
                     foreach (DetectorDisplayViewModels ddvm in _detectorSourceList)
                     {
-                        if (ddvm.AssayName == (string)text)
+                        if (ddvm.AssayName == text)
                         {
                             ((DetectorDisplayViewModels)DataGrid_Target.SelectedItem).AssayName = ((DetectorDisplayViewModels)DataGrid_Target.SelectedItem).TargetName;
                             return;
@@ -1905,8 +1904,8 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 btnNewAssay.Visibility = Visibility.Collapsed;
                 btnDelAssay.Visibility = Visibility.Collapsed;
-                DataGrid_Target.Columns[2].Visibility = Visibility.Visible;
-                DataGrid_Target.Columns[2].Header = I18nHelper.GetMessage("SetupView.Target.Allele");
+                DataGrid_Target.Columns[ColIndexAllele].Visibility = Visibility.Visible;
+                DataGrid_Target.Columns[ColIndexAllele].Header = I18nHelper.GetMessage("SetupView.Target.Allele");
                 // SNP adds room for the allele column.
                 DataGrid_Target.Width += 250;
                 AssayColumnInitializer.Initialize(DataGrid_Target);
@@ -1934,9 +1933,9 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
             return null;
         }
-        private List<DetectorDisplayViewModels> addSNPTarget(Detector dvm)
+        private List<DetectorDisplayViewModels> addSNPTarget(Detector det)
         {
-            List<DetectorDisplayViewModels> addVMs = _detectorSetupHelper.AddTarget(dvm);
+            List<DetectorDisplayViewModels> addVMs = _detectorSetupHelper.AddTarget(det);
             if (addVMs.Count == 2)
             {
                 addVMs[0].AlleleDspName = I18nHelper.GetMessage("SetupView.Target.Allele1");
