@@ -85,20 +85,20 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports
                 }
                 else if (consolidatedReportItem.ItemType == ConsolidatedReportItemType.PlotRelativeResult)
                 {
-                    StackPanel part2 = (StackPanel)defaultContent.FindName("PlotRelativeResultSetting_Part");
-                    ((StackPanel)part2.Parent).Children.Remove(part2);
-                    part2.SetBinding(UIElement.IsEnabledProperty, new Binding("IsChecked")
+                    StackPanel rqPart = (StackPanel)defaultContent.FindName("PlotRelativeResultSetting_Part");
+                    ((StackPanel)rqPart.Parent).Children.Remove(rqPart);
+                    rqPart.SetBinding(UIElement.IsEnabledProperty, new Binding("IsChecked")
                     {
                         Source = checkBox
                     });
-                    stackPanel.Children.Add(part2);
+                    stackPanel.Children.Add(rqPart);
                     // Every nested panel inside the relative-result part must contain a ComboBox,
                     // or First throws.
-                    foreach (StackPanel stackPanel2 in part2.Children.OfType<StackPanel>())
+                    foreach (StackPanel comboPanel in rqPart.Children.OfType<StackPanel>())
                     {
-                        ComboBox comboBox2 = stackPanel2.Children.OfType<ComboBox>().First<ComboBox>();
-                        comboBox2.DataContext = this._rqCurveSetting;
-                        comboBox2.SelectionChanged += this.Combobox_SelectionChanged;
+                        ComboBox rqComboBox = comboPanel.Children.OfType<ComboBox>().First<ComboBox>();
+                        rqComboBox.DataContext = this._rqCurveSetting;
+                        rqComboBox.SelectionChanged += this.Combobox_SelectionChanged;
                     }
                 }
                 this.mainPanel.Children.Add(stackPanel);

@@ -30,20 +30,20 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            FrameworkElement frameworkElement = Helpers.FindVisualChildByName<FrameworkElement>(this.docViewer, "PART_FindToolBarHost");
-            if (frameworkElement != null)
+            FrameworkElement findToolBar = Helpers.FindVisualChildByName<FrameworkElement>(this.docViewer, "PART_FindToolBarHost");
+            if (findToolBar != null)
             {
-                frameworkElement.Visibility = Visibility.Hidden;
+                findToolBar.Visibility = Visibility.Hidden;
             }
-            FrameworkElement frameworkElement2 = Helpers.FindVisualChildByName<FrameworkElement>(this.docViewer, "CopyButton");
-            if (frameworkElement2 != null)
+            FrameworkElement copyButton = Helpers.FindVisualChildByName<FrameworkElement>(this.docViewer, "CopyButton");
+            if (copyButton != null)
             {
-                frameworkElement2.Visibility = Visibility.Hidden;
+                copyButton.Visibility = Visibility.Hidden;
             }
-            FrameworkElement frameworkElement3 = Helpers.FindVisualChildByName<FrameworkElement>(this.docViewer, "PrintButton");
-            if (frameworkElement3 != null)
+            FrameworkElement printButton = Helpers.FindVisualChildByName<FrameworkElement>(this.docViewer, "PrintButton");
+            if (printButton != null)
             {
-                frameworkElement3.Visibility = Visibility.Hidden;
+                printButton.Visibility = Visibility.Hidden;
             }
             this.docViewer.ContextMenu = null;
             // The helper must receive the model and file name before GetReportItems or any
@@ -78,34 +78,34 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports
         /// </summary>
         private void OnSettingsChanged()
         {
-            bool flag = false;
-            ConsolidatedReportItemType[] array = this._helper.GetReportItems().Where((ConsolidatedReportItem x) => x.IsSelected).Select((ConsolidatedReportItem x) => x.ItemType).ToArray<ConsolidatedReportItemType>();
+            bool changed = false;
+            ConsolidatedReportItemType[] selectedItemTypes = this._helper.GetReportItems().Where((ConsolidatedReportItem x) => x.IsSelected).Select((ConsolidatedReportItem x) => x.ItemType).ToArray<ConsolidatedReportItemType>();
             // A null previous selection means nothing was built yet, so any state counts as
             // changed.
-            if (this._selectedItemTypes != null && this._selectedItemTypes.Length == array.Length)
+            if (this._selectedItemTypes != null && this._selectedItemTypes.Length == selectedItemTypes.Length)
             {
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < selectedItemTypes.Length; i++)
                 {
-                    if (array[i] != this._selectedItemTypes[i])
+                    if (selectedItemTypes[i] != this._selectedItemTypes[i])
                     {
-                        flag = true;
+                        changed = true;
                         break;
                     }
                 }
             }
             else
             {
-                flag = true;
+                changed = true;
             }
-            if (!flag && array.Contains(ConsolidatedReportItemType.AmpCurve))
+            if (!changed && selectedItemTypes.Contains(ConsolidatedReportItemType.AmpCurve))
             {
-                flag = this._helper.IsAmpCurveSettingChanged();
+                changed = this._helper.IsAmpCurveSettingChanged();
             }
-            if (!flag && array.Contains(ConsolidatedReportItemType.PlotRelativeResult))
+            if (!changed && selectedItemTypes.Contains(ConsolidatedReportItemType.PlotRelativeResult))
             {
-                flag = this._helper.IsRqCurveSettingChanged();
+                changed = this._helper.IsRqCurveSettingChanged();
             }
-            this.btnCreateReport.IsEnabled = flag;
+            this.btnCreateReport.IsEnabled = changed;
         }
 
         /// <summary>

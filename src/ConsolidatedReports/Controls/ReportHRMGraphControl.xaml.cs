@@ -165,16 +165,16 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         /// </summary>
         private WellViewModel getWellsFromWellViewModel(ObservableCollection<RowWellViewModel> wells, int idx)
         {
-            int num = wells[0].RowWells.Count;
-            int num2 = idx / num;
-            int num3 = idx % num;
+            int perRowSize = wells[0].RowWells.Count;
+            int row = idx / perRowSize;
+            int col = idx % perRowSize;
 
-            return wells[num2].RowWells[num3];
+            return wells[row].RowWells[col];
         }
         private System.Windows.Media.Color getLineColor(short wellIndex, byte channelIndex)
         {
-            WellViewModel wellsFromWellViewModel = this.getWellsFromWellViewModel(this.WellList, wellIndex);
-            return wellsFromWellViewModel.WellColor;
+            WellViewModel well = this.getWellsFromWellViewModel(this.WellList, wellIndex);
+            return well.WellColor;
         }
 
     }

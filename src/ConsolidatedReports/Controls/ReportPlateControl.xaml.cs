@@ -136,7 +136,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
                 gridColumn.HeaderStyle = style;
                 // Sorting on "tt" is set on every column.
                 gridColumn.SortMemberPath = "tt";
-                DataTemplate dataTempalte = new DataTemplate();
+                DataTemplate dataTemplate = new DataTemplate();
                 var template = new FrameworkElementFactory(typeof(WellNew));
 
                 var myBinding = new System.Windows.Data.Binding
@@ -145,9 +145,9 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
                 };
 
                 template.SetBinding(WellNew.WellDependency, myBinding);
-                dataTempalte.VisualTree = template;
+                dataTemplate.VisualTree = template;
 
-                gridColumn.CellTemplate = dataTempalte;
+                gridColumn.CellTemplate = dataTemplate;
 
                 dgPlate.Columns.Add(gridColumn);
             }

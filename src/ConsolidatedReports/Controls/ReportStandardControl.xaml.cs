@@ -36,7 +36,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
             int wellCount = exp.GetWellCount();
             Helper.RemoveLineAndPointsFromGrahp(plotter);
             panelResults.Children.Clear();
-            int n = 0;
+            int curveIndex = 0;
             foreach (var std in result.StandardResults.Where(s => s.NumberOfValidStandard > 1))
             {
                 var assay = exp.Detector_Collection.Where(d => d.Name == std.DetectorName).SelectMany(d => d.Assays)
@@ -62,7 +62,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
                 {
                     continue;
                 }
-                var color = ColorTables.DetectorColors[n++ % ColorTables.DetectorColors.Length].DrawingColor2MediaColor();
+                var color = ColorTables.DetectorColors[curveIndex++ % ColorTables.DetectorColors.Length].DrawingColor2MediaColor();
                 var brush = new SolidColorBrush(color);
                 plotter.AddLineGraph(new RawDataSource(points), new Pen(Brushes.Transparent, 0), new CirclePointMarker { Size = 7, Fill = brush, Pen = new Pen(brush, 1) }, null);
                 double x0 = points.Min(p => p.X), x1 = points.Max(p => p.X);

@@ -130,7 +130,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         /// Checked against the process's current directory on every read. A marker file with this
         /// name turns on the conclusion column and hides both SD columns.
         /// </summary>
-        private bool IsouputConclusion => File.Exists("Conclusion_output.enabled");
+        private bool IsOutputConclusion => File.Exists("Conclusion_output.enabled");
         public ExperimentViewModel ExperimentViewModel
         {
             get => _experimentViewModel;
@@ -265,7 +265,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         private void resetMeltTableColumns()
         {
             int maxTempCount = this.WellInfos.Select(wi => wi.ValidPeakCount).DefaultIfEmpty().Max();
-            int maxDrivativeCount = this.WellInfos.Select(wi => wi.ValidPeakCount).DefaultIfEmpty().Max();
+            int maxDerivativeCount = this.WellInfos.Select(wi => wi.ValidPeakCount).DefaultIfEmpty().Max();
 
             // Walks columns in order, so visible melt columns are always the lowest-numbered ones
             // because they were appended in ascending idx.
@@ -286,14 +286,14 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
                 }
                 if (GetIsColumnDerivative(column))
                 {
-                    if (maxDrivativeCount == 0)
+                    if (maxDerivativeCount == 0)
                     {
                         column.Visibility = System.Windows.Visibility.Collapsed;
                     }
                     else
                     {
                         column.Visibility = System.Windows.Visibility.Visible;
-                        --maxDrivativeCount;
+                        --maxDerivativeCount;
                     }
                 }
             }
@@ -567,17 +567,17 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
             this.dgwellInfo.Columns[ConcentrationIndex].Visibility = analysisVisibility;
             this.dgwellInfo.Columns[ConcentrationMeanIndex].Visibility = analysisVisibility;
             this.dgwellInfo.Columns[ConcentrationSdIndex].Visibility = analysisVisibility;
-            if (IsouputConclusion)
+            if (IsOutputConclusion)
             {
                 this.dgwellInfo.Columns[CtSdIndex].Visibility = Visibility.Collapsed;
                 this.dgwellInfo.Columns[ConcentrationSdIndex].Visibility = Visibility.Collapsed;
             }
 
-            System.Windows.Visibility isoputconclused = IsForAnalysis && !IsForMelt && IsouputConclusion ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-            this.dgwellInfo.Columns[ConclusionIndex].Visibility = isoputconclused;
+            System.Windows.Visibility conclusionVisibility = IsForAnalysis && !IsForMelt && IsOutputConclusion ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            this.dgwellInfo.Columns[ConclusionIndex].Visibility = conclusionVisibility;
 
-            System.Windows.Visibility visibility = IsForMelt ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-            this.dgwellInfo.Columns[ValidPeakCountIndex].Visibility = visibility;
+            System.Windows.Visibility peakCountVisibility = IsForMelt ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            this.dgwellInfo.Columns[ValidPeakCountIndex].Visibility = peakCountVisibility;
 
 
             // Standard concentration is visible only when the table is not for analysis, that is,
