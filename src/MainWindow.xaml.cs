@@ -67,7 +67,7 @@ namespace PellaRa.BridaRa.View.UI
         /// True only for real experiment or study documents. Home and unknown documents count as no
         /// current document.
         /// </summary>
-        public bool IsCurrentDocuemt
+        public bool IsCurrentDocument
         {
             get
             {
@@ -402,7 +402,7 @@ namespace PellaRa.BridaRa.View.UI
         public void ResetDocumentPath()
         {
             string path = string.Empty;
-            if (this.IsCurrentDocuemt)
+            if (this.IsCurrentDocument)
             {
                 path = AppCommon.PcrDocuments.Current.FilePath;
 
@@ -546,7 +546,7 @@ namespace PellaRa.BridaRa.View.UI
                 // The storyboard is built before the text is set, but it targets the TextBlock by
                 // reference, so the order does not matter. It begins only after the panel is
                 // assembled.
-                var sb = getHeightlightSB(tb);
+                var sb = getHighlightSB(tb);
                 tb.Foreground = Brushes.Red;
                 tb.Text = I18nHelper.GetMessage("Analysis.SettingHasChangedReAnalysisPlz");
                 sp.Children.Add(tb);
@@ -559,7 +559,7 @@ namespace PellaRa.BridaRa.View.UI
             setStatusContent(messageSpBackup);
         }
 
-        private Storyboard getHeightlightSB(TextBlock tb)
+        private Storyboard getHighlightSB(TextBlock tb)
         {
             var opAni = new DoubleAnimationUsingKeyFrames();
             opAni.BeginTime = TimeSpan.FromSeconds(0.1);
@@ -734,9 +734,9 @@ namespace PellaRa.BridaRa.View.UI
         private void CloseMessage()
         {
             // Clearing CurrentMsg only when something was shown keeps the close call idempotent.
-            if (messageCtrlPalceHolder.Children.Count > 0)
+            if (messageCtrlPlaceHolder.Children.Count > 0)
             {
-                messageCtrlPalceHolder.Children.Clear();
+                messageCtrlPlaceHolder.Children.Clear();
                 CurrentMsg = null;
             }
         }
@@ -788,7 +788,7 @@ namespace PellaRa.BridaRa.View.UI
             messageCtrl.Height = 0;
             messageCtrl.Width = 250;
             DockPanel.SetDock(messageCtrl, Dock.Bottom);
-            this.messageCtrlPalceHolder.Children.Add(messageCtrl);
+            this.messageCtrlPlaceHolder.Children.Add(messageCtrl);
             messageCtrl.MessageString = context.Message;
             messageCtrl.CloseAble = context.CloseAble;
             messageCtrl.OnClose += messageCtrl_OnClose;
@@ -1099,7 +1099,7 @@ namespace PellaRa.BridaRa.View.UI
         /// </summary>
         private void LabelDocumentTitle_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            if (IsCurrentDocuemt)
+            if (IsCurrentDocument)
             {
                 PcrDocument pcrDoc = AppCommon.PcrDocuments.Current;
                 if (pcrDoc.Close())
@@ -1473,7 +1473,7 @@ namespace PellaRa.BridaRa.View.UI
                     {
                         // The parameter selects the experiment type: 0 standard, 1 relative, 2
                         // SNP, 3 HRM. Other values create nothing.
-                        NewDocuemnt(int.Parse(e.Parameter.ToString()));
+                        NewDocument(int.Parse(e.Parameter.ToString()));
                         e.Handled = true;
                     }
                     else if (e.Command == ManagedDocumentCommands.Open || e.Command == ManagedDocumentCommands.OpenTemplate)
@@ -1507,7 +1507,7 @@ namespace PellaRa.BridaRa.View.UI
                     else if (e.Command == ManagedDocumentCommands.NewDocumentWithFile)
                     {
                         var p = int.Parse(e.Parameter.ToString());
-                        NewDocuemntWithFile(p);
+                        NewDocumentWithFile(p);
                         e.Handled = true;
                     }
                     else if (e.Command == ManagedDocumentCommands.OpenCover)
@@ -1750,7 +1750,7 @@ namespace PellaRa.BridaRa.View.UI
                 MsgBoxHelper.MsgBox.ShowError(ex.Message);
             }
         }
-        private static void NewDocuemnt(int type)
+        private static void NewDocument(int type)
         {
             Experiment exp = null;
             // The type numbers here match the NewDocument parameter: 0 standard, 1 relative, 2
@@ -2167,8 +2167,8 @@ namespace PellaRa.BridaRa.View.UI
 
             // The "true" config value is passed unchanged to the export services.
             var useSmoothData = AppHelper.UserConfig.GetValue("export_no_smooth_data") == "true";
-            ExperExportToTextService exportSerivce = new ExperExportToTextService(useSmoothData);
-            exportSerivce.Export(exper, dlg.ExportItems, dlg.ExportPath);
+            ExperExportToTextService exportService = new ExperExportToTextService(useSmoothData);
+            exportService.Export(exper, dlg.ExportItems, dlg.ExportPath);
 
             // The path may be a file or a folder. For a file, its folder is opened.
             if (File.Exists(dlg.ExportPath))
@@ -2293,7 +2293,7 @@ namespace PellaRa.BridaRa.View.UI
                 MsgBoxHelper.MsgBox.ShowError(ex.Message);
             }
         }
-        private void NewDocuemntWithFile(int type)
+        private void NewDocumentWithFile(int type)
         {
 
             string filePath = null;
@@ -2763,10 +2763,10 @@ namespace PellaRa.BridaRa.View.UI
             SubMainWindow_P subMainWindowPage = PcrDocuments.Current.MainPage as SubMainWindow_P;
             if (subMainWindowPage != null)
             {
-                Inspection_P inspecctionPage = subMainWindowPage.CurrentPage as Inspection_P;
-                if (inspecctionPage != null)
+                Inspection_P inspectionPage = subMainWindowPage.CurrentPage as Inspection_P;
+                if (inspectionPage != null)
                 {
-                    inspecctionPage.ReloadReportContent();
+                    inspectionPage.ReloadReportContent();
                 }
             }
         }
