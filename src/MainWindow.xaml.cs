@@ -413,11 +413,11 @@ namespace PellaRa.BridaRa.View.UI
                         // The text is measured with the same font family, style, weight, stretch
                         // and size as docFullPath. If the status bar font changes, the measurement
                         // still matches what is drawn.
-                        FormattedText str = new FormattedText(text, System.Threading.Thread.CurrentThread.CurrentCulture, FlowDirection.LeftToRight, new Typeface(this.docFullPath.FontFamily, this.docFullPath.FontStyle, this.docFullPath.FontWeight, this.docFullPath.FontStretch), this.docFullPath.FontSize, Brushes.Black);
+                        FormattedText formattedText = new FormattedText(text, System.Threading.Thread.CurrentThread.CurrentCulture, FlowDirection.LeftToRight, new Typeface(this.docFullPath.FontFamily, this.docFullPath.FontStyle, this.docFullPath.FontWeight, this.docFullPath.FontStretch), this.docFullPath.FontSize, Brushes.Black);
 
                         // Trailing whitespace is included in the width so that a space at the cut
                         // point is still counted.
-                        return (int)str.WidthIncludingTrailingWhitespace;
+                        return (int)formattedText.WidthIncludingTrailingWhitespace;
                     };
 
                     // The path must fit column 2 of the status grid; 30 device-independent pixels
@@ -474,12 +474,12 @@ namespace PellaRa.BridaRa.View.UI
         /// StatusBarString getter reads statusBar.Text and may therefore not return the last value
         /// set.
         /// </summary>
-        private void setStatusContent(string str)
+        private void setStatusContent(string text)
         {
-            if (!string.IsNullOrEmpty(str))
+            if (!string.IsNullOrEmpty(text))
             {
                 TextBlock tb = new TextBlock();
-                tb.Text = str;
+                tb.Text = text;
                 setStatusContent(tb);
             }
             else
@@ -826,7 +826,7 @@ namespace PellaRa.BridaRa.View.UI
         /// </summary>
         private void MessageManager_MessageChanged(object sender, EventArgs e)
         {
-            Common.MessageManager m = sender as Common.MessageManager;
+            Common.MessageManager manager = sender as Common.MessageManager;
             // CurrentMsg, not the placeholder's child count, decides whether to close.
             // CloseMessage clears CurrentMsg only when the placeholder had children.
             if (CurrentMsg != null)
@@ -834,9 +834,9 @@ namespace PellaRa.BridaRa.View.UI
                 CloseMessage();
             }
 
-            if (m.Message != null)
+            if (manager.Message != null)
             {
-                ShowMessage(m.Message);
+                ShowMessage(manager.Message);
             }
         }
         /// <summary>
@@ -1921,17 +1921,17 @@ namespace PellaRa.BridaRa.View.UI
                     }
                     else if (I18nHelper.GetMessage("PcrFileExt.Android") == ext || I18nHelper.GetMessage("PcrFileExt.AndroidTemplate") == ext)
                     {
-                        var exper = UIServiceDataProvider.OpenAndroidExperiment(filePath);
-                        var exp = exper.Convert();
+                        var androidExperiment = UIServiceDataProvider.OpenAndroidExperiment(filePath);
+                        var exp = androidExperiment.Convert();
                         // Only 96-well plates can be opened.
                         if (!exp.Plate.PlateType.AreEqual(PlateType.Pt96))
                         {
-                            var action1 = new Action(() =>
+                            var showError = new Action(() =>
                             {
                                 MsgBoxHelper.MsgBox.ShowError(I18nHelper.GetMessage("HomePage.Open96WellExp"));
 
                             });
-                            Application.Current.Dispatcher.Invoke(action1, DispatcherPriority.Normal);
+                            Application.Current.Dispatcher.Invoke(showError, DispatcherPriority.Normal);
                             return;
                         }
                         // Medical builds refuse normal-purpose HRM and standard experiments.
@@ -1940,12 +1940,12 @@ namespace PellaRa.BridaRa.View.UI
 
                             if (exp.Experiment_Property.ExperimentType == ExperimentType.HRM || exp.Experiment_Property.ExperimentType == ExperimentType.STANDARD)
                             {
-                                var action1 = new Action(() =>
+                                var showError = new Action(() =>
                                 {
                                     MsgBoxHelper.MsgBox.ShowError(I18nHelper.GetMessage("File.CanNotOpenTypeNotMatch"));
 
                                 });
-                                Application.Current.Dispatcher.Invoke(action1, DispatcherPriority.Normal);
+                                Application.Current.Dispatcher.Invoke(showError, DispatcherPriority.Normal);
                                 return;
                             }
                         }
@@ -1964,24 +1964,24 @@ namespace PellaRa.BridaRa.View.UI
 
                         if (!exp.Plate.PlateType.AreEqual(PlateType.Pt96))
                         {
-                            var action1 = new Action(() =>
+                            var showError = new Action(() =>
                             {
                                 MsgBoxHelper.MsgBox.ShowError(I18nHelper.GetMessage("HomePage.Open96WellExp"));
 
                             });
-                            Application.Current.Dispatcher.Invoke(action1, DispatcherPriority.Normal);
+                            Application.Current.Dispatcher.Invoke(showError, DispatcherPriority.Normal);
                             return;
                         }
                         if (AppHelper.IsMedical && ExperimentPurpose.IsNormalExperiment(exp))
                         {
                             if (exp.Experiment_Property.ExperimentType == ExperimentType.HRM || exp.Experiment_Property.ExperimentType == ExperimentType.STANDARD)
                             {
-                                var action1 = new Action(() =>
+                                var showError = new Action(() =>
                                 {
                                     MsgBoxHelper.MsgBox.ShowError(I18nHelper.GetMessage("File.CanNotOpenTypeNotMatch"));
 
                                 });
-                                Application.Current.Dispatcher.Invoke(action1, DispatcherPriority.Normal);
+                                Application.Current.Dispatcher.Invoke(showError, DispatcherPriority.Normal);
                                 return;
                             }
                         }
@@ -2142,11 +2142,11 @@ namespace PellaRa.BridaRa.View.UI
                 }
                 OperatorLogManager.Instance.AddPrcExportLog(AppCommon.PcrDocuments.Current.Title);
             }
-            catch (COMException szEx)
+            catch (COMException ex)
             {
                 // COM failures from Excel are wrapped into a readable exception for the caller's
                 // handler.
-                throw ExcelExceptionHelper.Wrap(szEx);
+                throw ExcelExceptionHelper.Wrap(ex);
             }
         }
 
@@ -2227,11 +2227,11 @@ namespace PellaRa.BridaRa.View.UI
             {
                 WaitBoxHelper.WaitBox.Process(x =>
                 {
-                    GeneStudyInfo exper = GeneStudyHelper.CreateStudy();
+                    GeneStudyInfo study = GeneStudyHelper.CreateStudy();
 
                     var action = new Action(() =>
                     {
-                        App.OpenPcrDocument(exper, true);
+                        App.OpenPcrDocument(study, true);
                     });
                     Application.Current.Dispatcher.Invoke(action, DispatcherPriority.Normal);
 
@@ -2335,24 +2335,24 @@ namespace PellaRa.BridaRa.View.UI
 
                     if (!exp.Plate.PlateType.AreEqual(PlateType.Pt96))
                     {
-                        var action1 = new Action(() =>
+                        var showError = new Action(() =>
                         {
                             MsgBoxHelper.MsgBox.ShowError(I18nHelper.GetMessage("HomePage.Open96WellExp"));
 
                         });
-                        Application.Current.Dispatcher.Invoke(action1, DispatcherPriority.Normal);
+                        Application.Current.Dispatcher.Invoke(showError, DispatcherPriority.Normal);
                         return;
                     }
                     if (AppHelper.IsMedical && ExperimentPurpose.IsNormalExperiment(exp))
                     {
                         if (exp.Experiment_Property.ExperimentType == ExperimentType.HRM || exp.Experiment_Property.ExperimentType == ExperimentType.STANDARD)
                         {
-                            var action1 = new Action(() =>
+                            var showError = new Action(() =>
                             {
                                 MsgBoxHelper.MsgBox.ShowError(I18nHelper.GetMessage("File.CanNotOpenTypeNotMatch"));
 
                             });
-                            Application.Current.Dispatcher.Invoke(action1, DispatcherPriority.Normal);
+                            Application.Current.Dispatcher.Invoke(showError, DispatcherPriority.Normal);
                             return;
                         }
                     }
@@ -2503,9 +2503,9 @@ namespace PellaRa.BridaRa.View.UI
                             PcrInstrument.Current.Connect(InstrumentAddress.CreateSerialAddress(portName));
                         }, I18nHelper.GetMessage("WaitBox.ConnectInstrument"));
                     }
-                    catch (Exception ex1)
+                    catch (Exception ex)
                     {
-                        AppHelper.Logger.Error("Failed to connect to instrument. Error:{0}", ex1.Message);
+                        AppHelper.Logger.Error("Failed to connect to instrument. Error:{0}", ex.Message);
                         MsgBoxHelper.MsgBox.ShowError(I18nHelper.GetMessage("FailedToConnect"));
                     }
                 }
@@ -2568,7 +2568,7 @@ namespace PellaRa.BridaRa.View.UI
                 // Run minutes are read from the instrument before the dialog is built, so the
                 // value shown is current.
                 PcrInstrument.Current.ReadRunMinutes();
-                InstrumentInfo ii = new InstrumentInfo()
+                InstrumentInfo info = new InstrumentInfo()
                 {
                     SerialNo = PcrInstrument.Current.SerialNo,
                     RunMinutes = PcrInstrument.Current.HasRunMinutes,
@@ -2579,7 +2579,7 @@ namespace PellaRa.BridaRa.View.UI
 
                 Windows.InstrumentInformation_W dlg = new Windows.InstrumentInformation_W();
                 dlg.Owner = this;
-                dlg.InstrumentInfo = ii;
+                dlg.InstrumentInfo = info;
                 dlg.ShowDialog();
             }
             catch (Exception ex)
@@ -2657,11 +2657,11 @@ namespace PellaRa.BridaRa.View.UI
             e.Handled = true;
             try
             {
-                string p = (e.Parameter ?? string.Empty).ToString();
+                string parameter = (e.Parameter ?? string.Empty).ToString();
                 // Parameter "3" opens the melt print settings. "2" selects the melt report type
                 // for the general dialog, and anything else, including null, selects the blank
                 // sheet.
-                if (p == "3")
+                if (parameter == "3")
                 {
                     var reportPrintSetting = new Windows.MeltReportPrintSetting_W();
                     reportPrintSetting.Owner = this;
@@ -2671,7 +2671,7 @@ namespace PellaRa.BridaRa.View.UI
                 {
                     var reportPrintSetting = new Windows.ReportPrintSetting_W();
                     reportPrintSetting.Owner = this;
-                    reportPrintSetting.ReportType = p == "2" ? ReportType.DefaultMeltReportA4 : ReportType.BlankSheet;
+                    reportPrintSetting.ReportType = parameter == "2" ? ReportType.DefaultMeltReportA4 : ReportType.BlankSheet;
                     if (reportPrintSetting.ShowDialog().GetValueOrDefault())
                     {
                         // Only a confirmed change to the blank sheet settings reloads an open
@@ -2787,9 +2787,9 @@ namespace PellaRa.BridaRa.View.UI
                 }
                 InspectionScheduleHelper.Export(GetCurrentExperiment(), filePath);
             }
-            catch (COMException szEx)
+            catch (COMException ex)
             {
-                throw ExcelExceptionHelper.Wrap(szEx);
+                throw ExcelExceptionHelper.Wrap(ex);
             }
         }
         private void OnExecuteInspectionResultSummaryCommand(object sender, ExecutedRoutedEventArgs e)
@@ -2809,9 +2809,9 @@ namespace PellaRa.BridaRa.View.UI
                 }
                 InspectionResultSummaryHelper.Export(exper, filePath);
             }
-            catch (COMException szEx)
+            catch (COMException ex)
             {
-                throw ExcelExceptionHelper.Wrap(szEx);
+                throw ExcelExceptionHelper.Wrap(ex);
             }
         }
 
@@ -3332,22 +3332,22 @@ namespace PellaRa.BridaRa.View.UI
             {
                 // The parent TargetLibrary command does nothing.
                 if (e.Command == ManagedDocumentCommands.TargetLibrary) return;
-                ExperimentType et = ExperimentType.STANDARD;
+                ExperimentType experimentType = ExperimentType.STANDARD;
                 if (e.Command == ManagedDocumentCommands.RelativeTargetLibrary)
                 {
-                    et = ExperimentType.RELATIVE;
+                    experimentType = ExperimentType.RELATIVE;
                 }
                 else if (e.Command == ManagedDocumentCommands.SnpTargetLibrary)
                 {
-                    et = ExperimentType.SNP;
+                    experimentType = ExperimentType.SNP;
                 }
                 else if (e.Command == ManagedDocumentCommands.HRMTargetLibrary)
                 {
-                    et = ExperimentType.HRM;
+                    experimentType = ExperimentType.HRM;
                 }
                 var win = new Windows.TargetLibrary_W("tool");
                 win.Owner = this;
-                win.TargetLibraryEditor = new Services.TargetLibraryEditor(et, AppCommon.PlateType);
+                win.TargetLibraryEditor = new Services.TargetLibraryEditor(experimentType, AppCommon.PlateType);
                 win.IsSelectAble = false;
                 win.ShowDialog();
             }
