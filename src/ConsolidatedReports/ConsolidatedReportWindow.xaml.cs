@@ -116,7 +116,6 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports
         {
             ConsolidatedReportItemType[] selectedItemTypes = (from x in this._helper.GetReportItems()
                                                              where x.IsSelected
-                                                             select x into x
                                                              select x.ItemType).ToArray<ConsolidatedReportItemType>();
             WaitBox.Process(delegate (IWaitBoxProcessing x)
             {

@@ -241,9 +241,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
 
         private void createMeltTableColumns()
         {
-            double maxMultiMeltTableCount = this.MaxColumnCount;
-
-            for (int idx = 0; idx < maxMultiMeltTableCount; idx++)
+            for (int idx = 0; idx < this.MaxColumnCount; idx++)
             {
                 DataGridTextColumn tempColumn = this.CreateTempColumn(idx);
                 // The attached flag is how resetMeltTableColumns tells generated melt columns
