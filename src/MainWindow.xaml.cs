@@ -575,8 +575,7 @@ namespace PellaRa.BridaRa.View.UI
             opAni.KeyFrames.Add(opkeyFrame3);
             // AutoReverse with Forever makes the opacity cycle 0.4, then 1, then held, then back
             // down without end. One full swing lasts about 1.8 seconds plus the 0.1-second delay.
-            var sb = new Storyboard { AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever, Children = { opAni } };
-            return sb;
+            return new Storyboard { AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever, Children = { opAni } };
         }
         private void RegisterCommands()
         {
@@ -767,8 +766,7 @@ namespace PellaRa.BridaRa.View.UI
             opAni.KeyFrames.Add(opkeyFrame2);
             // The storyboard has no repeat, so the popup keeps its final height of 200 and full
             // opacity until it is closed.
-            var sb = new Storyboard { Children = { heightAni, opAni } };
-            return sb;
+            return new Storyboard { Children = { heightAni, opAni } };
         }
         Common.MessageButtonContext CurrentMsg = null;
         private void ShowMessage(Common.MessageButtonContext context)
@@ -1478,7 +1476,6 @@ namespace PellaRa.BridaRa.View.UI
                     }
                     else if (e.Command == ManagedDocumentCommands.Open || e.Command == ManagedDocumentCommands.OpenTemplate)
                     {
-                        var f = Keyboard.FocusedElement;
                         if (e.Command == ManagedDocumentCommands.Open)
                         {
                             OpenExperiment(0);
@@ -1506,8 +1503,7 @@ namespace PellaRa.BridaRa.View.UI
                     }
                     else if (e.Command == ManagedDocumentCommands.NewDocumentWithFile)
                     {
-                        var p = int.Parse(e.Parameter.ToString());
-                        NewDocumentWithFile(p);
+                        NewDocumentWithFile(int.Parse(e.Parameter.ToString()));
                         e.Handled = true;
                     }
                     else if (e.Command == ManagedDocumentCommands.OpenCover)
@@ -2325,8 +2321,7 @@ namespace PellaRa.BridaRa.View.UI
 
                     if (I18nHelper.GetMessage("PcrFileExt.Android") == ext || I18nHelper.GetMessage("PcrFileExt.AndroidTemplate") == ext)
                     {
-                        var eae = UIServiceDataProvider.OpenAndroidExperiment(filePath);
-                        exp = eae.Convert();
+                        exp = UIServiceDataProvider.OpenAndroidExperiment(filePath).Convert();
                     }
                     else
                     {
@@ -2474,8 +2469,7 @@ namespace PellaRa.BridaRa.View.UI
         }
         private void OnExecuteConnectCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            string portName = null;
-            portName = (string)e.Parameter;
+            string portName = (string)e.Parameter;
             // A port name containing "auto" in any letter case is turned into null, which lets
             // ConnectInstrument search on its own.
             if (portName != null && portName.ToLower().IndexOf("auto") >= 0) portName = null;
@@ -3179,7 +3173,6 @@ namespace PellaRa.BridaRa.View.UI
             {
                 // The current info is read again when it is missing or empty.
                 if (PcrInstrument.Current.CurrentInfo == null || PcrInstrument.Current.CurrentInfo.Count == 0) PcrInstrument.Current.ReadCurrentInfo();
-                var current = PcrInstrument.Current.CurrentInfo;
                 var w = new Windows.CurrentSetting_W();
                 w.CurrentCollection = PcrInstrument.Current.CurrentInfo;
                 w.Owner = this;
@@ -3206,7 +3199,7 @@ namespace PellaRa.BridaRa.View.UI
                 OperatorLogManager.Instance.AddSystemLog(I18nHelper.GetMessage("Menu.Tool.Maintain.BaselineMeasurement"));
                 // Default gains are set before the baseline experiment is created from them.
                 GetGainSetting();
-                var pcr = App.OpenPcrDocument(ExperimentEditHelpers.ExperimentEditor.CreateBaselineMeasurementExperiment(AppCommon.PlateType), true);
+                App.OpenPcrDocument(ExperimentEditHelpers.ExperimentEditor.CreateBaselineMeasurementExperiment(AppCommon.PlateType), true);
             }
             catch (Exception ex)
             {
@@ -3220,7 +3213,7 @@ namespace PellaRa.BridaRa.View.UI
             try
             {
                 OperatorLogManager.Instance.AddSystemLog(I18nHelper.GetMessage("Menu.Tool.Maintain.ProportionMeasurement"));
-                var pcr = App.OpenPcrDocument(ExperimentEditHelpers.ExperimentEditor.CreateProportionMeasurementExperiment(AppCommon.PlateType), true);
+                App.OpenPcrDocument(ExperimentEditHelpers.ExperimentEditor.CreateProportionMeasurementExperiment(AppCommon.PlateType), true);
             }
             catch (Exception ex)
             {
@@ -3255,7 +3248,7 @@ namespace PellaRa.BridaRa.View.UI
             try
             {
                 OperatorLogManager.Instance.AddSystemLog(I18nHelper.GetMessage("Menu.Tool.Maintain.ReferenceGainMeasurement"));
-                var pcr = App.OpenPcrDocument(ExperimentEditHelpers.ExperimentEditor.CreateReferenceGainMeasurementExperiment(AppCommon.PlateType), true);
+                App.OpenPcrDocument(ExperimentEditHelpers.ExperimentEditor.CreateReferenceGainMeasurementExperiment(AppCommon.PlateType), true);
             }
             catch (Exception ex)
             {
