@@ -3420,9 +3420,9 @@ namespace PellaRa.BridaRa.View.UI
 
                 if (e.Command.Equals(ManagedDocumentCommands.UserManager))
                 {
-                    // User management is denied to UserType 2. Password editing is denied to
-                    // UserType 0, and both need a logged-in user.
-                    if (UserManager.Instance.IsLogin && UserManager.Instance.LoginUser.UserType != 2)
+                    // User management is denied to operators. Password editing is denied to
+                    // administrators, and both need a logged-in user.
+                    if (UserManager.Instance.IsLogin && UserManager.Instance.LoginUser.UserType != AppUser.Operator)
                     {
                         e.CanExecute = true;
                     }
@@ -3444,7 +3444,7 @@ namespace PellaRa.BridaRa.View.UI
                 }
                 else if (e.Command.Equals(ManagedDocumentCommands.UserEditPsw))
                 {
-                    if (UserManager.Instance.IsLogin && UserManager.Instance.LoginUser.UserType != 0)
+                    if (UserManager.Instance.IsLogin && UserManager.Instance.LoginUser.UserType != AppUser.Administrator)
                     {
                         e.CanExecute = true;
                     }
