@@ -100,9 +100,9 @@ namespace PellaRa.BridaRa.View.UI.Common
             this.tbToolTip = new TextBlock() { HorizontalAlignment = HorizontalAlignment.Center, MinWidth = 40, Background = Brushes.Transparent, Foreground = Brushes.Black };
 
             Grid grid = new Grid() { Margin = new Thickness(2) };
-            Border border1 = new Border() { Background = Brushes.Gray, Opacity = 0.3 };
+            Border shade = new Border() { Background = Brushes.Gray, Opacity = 0.3 };
 
-            grid.Children.Add(border1);
+            grid.Children.Add(shade);
             grid.Children.Add(this.tbToolTip);
 
             Border border = new Border() { BorderThickness = new Thickness(1), BorderBrush = Brushes.Gray, CornerRadius = new CornerRadius(3) };
@@ -110,7 +110,7 @@ namespace PellaRa.BridaRa.View.UI.Common
 
             // The margin and translate move the label right of and above the anchor point, so it
             // does not cover the thumb.
-            ViewportUIContainer toobar = new ViewportUIContainer()
+            ViewportUIContainer label = new ViewportUIContainer()
             {
                 Margin = new Thickness(60, 0, 0, 0),
                 RenderTransform = new TranslateTransform(-25, -15)
@@ -120,9 +120,9 @@ namespace PellaRa.BridaRa.View.UI.Common
             Binding binding = new Binding();
             binding.Source = thumbViewportUIContainer;
             binding.Path = new PropertyPath("Position");
-            toobar.SetBinding(ViewportUIContainer.PositionProperty, binding);
-            toobar.Content = border;
-            return toobar;
+            label.SetBinding(ViewportUIContainer.PositionProperty, binding);
+            label.Content = border;
+            return label;
         }
 
         public Point CurrentPosition
