@@ -85,10 +85,10 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         {
 
             Experiment experiment = ExperimentViewModel.Experiment;
-            HRMResult melt = experiment.Analysis.Result.HRMResult;
+            HRMResult hrmResult = experiment.Analysis.Result.HRMResult;
             // With no HRM result this returns before clearing, so lines from an earlier call stay
             // on screen.
-            if (melt==null)
+            if (hrmResult==null)
             {
                 return;
             }
@@ -100,7 +100,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
             // well's color and raised to ZIndex 1. A result's points pair each value with TempData
             // at the same index, so TempData must be at least as long as the plotted series.
             Action<ChartPlotter> createGraph = (ChartPlotter plotter) => {
-                foreach (var wd in melt.AssayResults.SelectMany(x => x.HRMWcResults))
+                foreach (var wd in hrmResult.AssayResults.SelectMany(x => x.HRMWcResults))
                 {
                     System.Windows.Media.Color lineRGBColor = this.getLineColor(wd.WellIndex, wd.ChannelIndex);
                     if (plotter == plotterFlr)

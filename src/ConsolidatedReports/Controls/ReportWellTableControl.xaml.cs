@@ -183,10 +183,10 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         /// </summary>
         private void setMeltResultcreateWellInfoWithAnalyasisReslut(WellInfoViewModel wtvm, WellViewModel item, TargetSelectViewModel target)
         {
-            MeltAssayResult meltpanelResult = this.AnalysisResult.MeltResult.AssayResults.FirstOrDefault(r => r.ChannelIndex == target.DetectorViewModel.Assay.ChannelIndex && r.DetectorName == target.TargetName);
-            if (meltpanelResult != null)
+            MeltAssayResult meltAssayResult = this.AnalysisResult.MeltResult.AssayResults.FirstOrDefault(r => r.ChannelIndex == target.DetectorViewModel.Assay.ChannelIndex && r.DetectorName == target.TargetName);
+            if (meltAssayResult != null)
             {
-                MeltWcResult meltwell = meltpanelResult.WcResults.FirstOrDefault(w => w.ChannelIndex == target.DetectorViewModel.Assay.ChannelIndex && w.WellIndex == item.WellIndex);
+                MeltWcResult meltwell = meltAssayResult.WcResults.FirstOrDefault(w => w.ChannelIndex == target.DetectorViewModel.Assay.ChannelIndex && w.WellIndex == item.WellIndex);
                 if (meltwell != null)
                 {
                     wtvm.TemperatureList.Clear();
@@ -585,8 +585,8 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
 
         private void initDataSource()
         {
-            PlateViewModel plateViewModel = ExperimentViewModel.PlateSettingViewModel.Wells;
-            WellInfos = new WellInfos(plateViewModel, IsFilterEmptyWell);
+            PlateViewModel wells = ExperimentViewModel.PlateSettingViewModel.Wells;
+            WellInfos = new WellInfos(wells, IsFilterEmptyWell);
             this.dgwellInfo.ItemsSource = WellInfos;
         }
 
