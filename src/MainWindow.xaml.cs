@@ -773,7 +773,7 @@ namespace PellaRa.BridaRa.View.UI
         {
             // The owner document's tooltip is remembered so that closing that document also clears
             // the message. See PcrDocuments_DocumentRemoved.
-            DocToolTip = context.OwerDocument.Tooltip;
+            DocToolTip = context.OwnerDocument.Tooltip;
             CurrentMsg = context;
 
             var messageCtrl = new PellaRa.BridaRa.View.UI.Controls.PopupMessageControl();

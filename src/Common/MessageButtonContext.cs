@@ -9,7 +9,7 @@ namespace PellaRa.BridaRa.View.UI.Common
     public class MessageButtonContext
     {
         /// <summary>The document the message is about; closing it clears the message.</summary>
-        public PcrDocument OwerDocument { get; set; }
+        public PcrDocument OwnerDocument { get; set; }
 
         public string Message { get; set; }
 
