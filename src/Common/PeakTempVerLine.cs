@@ -18,7 +18,7 @@ namespace PellaRa.BridaRa.View.UI.Common
     {
         private Plotter plotter;
 
-        public MeltAssayResult OwerMeltAssayResult { get; private set; }
+        public MeltAssayResult OwnerMeltAssayResult { get; private set; }
 
         public event DragDeltaEventHandler DragDelta;
 
@@ -37,7 +37,7 @@ namespace PellaRa.BridaRa.View.UI.Common
         /// </summary>
         public PeakTempVerLine(Plotter p, MeltAssayResult res, Style thumbStyle, Color thumbColor)
         {
-            OwerMeltAssayResult = res;
+            OwnerMeltAssayResult = res;
             this.plotter = p;
             this.thumbStyle = thumbStyle;
             thumbViewportUIContainer = createThumb(thumbStyle, thumbColor);

@@ -1288,7 +1288,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 {
                     return null;
                 }
-                return PeakTempVerLineList.FirstOrDefault(p => p.OwerMeltAssayResult.DetectorName == SelecteAssay.Detector.Name && p.OwerMeltAssayResult.ChannelIndex == SelecteAssay.ChannelIndex);
+                return PeakTempVerLineList.FirstOrDefault(p => p.OwnerMeltAssayResult.DetectorName == SelecteAssay.Detector.Name && p.OwnerMeltAssayResult.ChannelIndex == SelecteAssay.ChannelIndex);
             }
         }
 
@@ -1438,7 +1438,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             }
             foreach (var ver in PeakTempVerLineList)
             {
-                if (SelecteAssay.ChannelIndex == ver.OwerMeltAssayResult.ChannelIndex && SelecteAssay.Detector.Name == ver.OwerMeltAssayResult.DetectorName)
+                if (SelecteAssay.ChannelIndex == ver.OwnerMeltAssayResult.ChannelIndex && SelecteAssay.Detector.Name == ver.OwnerMeltAssayResult.DetectorName)
                 {
                     ver.SetVisibility(true);
                 }

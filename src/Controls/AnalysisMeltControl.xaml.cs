@@ -525,8 +525,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
 				// Thumbs and assay results are matched to the selection by detector name together
 				// with channel index, so the same detector on different channels stays separate.
 				return PeakTempVerLineList
-					.FirstOrDefault(p => p.OwerMeltAssayResult.DetectorName == SelecteAssay.Detector.Name
-						&& p.OwerMeltAssayResult.ChannelIndex == SelecteAssay.ChannelIndex);
+					.FirstOrDefault(p => p.OwnerMeltAssayResult.DetectorName == SelecteAssay.Detector.Name
+						&& p.OwnerMeltAssayResult.ChannelIndex == SelecteAssay.ChannelIndex);
 			}
 		}
 		private MeltAssayResult SelectedAssayResults
@@ -637,8 +637,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
 			}
 			foreach (var thumb in PeakTempVerLineList)
 			{
-				if (SelecteAssay.ChannelIndex == thumb.OwerMeltAssayResult.ChannelIndex
-					&& SelecteAssay.Detector.Name == thumb.OwerMeltAssayResult.DetectorName)
+				if (SelecteAssay.ChannelIndex == thumb.OwnerMeltAssayResult.ChannelIndex
+					&& SelecteAssay.Detector.Name == thumb.OwnerMeltAssayResult.DetectorName)
 				{
 					thumb.SetVisibility(true);
 				}
