@@ -67,7 +67,7 @@ namespace PellaRa.BridaRa.View.UI
         /// True only for real experiment or study documents. Home and unknown documents count as no
         /// current document.
         /// </summary>
-        public bool IsCurrentDocuemt
+        public bool IsCurrentDocument
         {
             get
             {
@@ -402,7 +402,7 @@ namespace PellaRa.BridaRa.View.UI
         public void ResetDocumentPath()
         {
             string path = string.Empty;
-            if (this.IsCurrentDocuemt)
+            if (this.IsCurrentDocument)
             {
                 path = AppCommon.PcrDocuments.Current.FilePath;
 
@@ -413,11 +413,11 @@ namespace PellaRa.BridaRa.View.UI
                         // The text is measured with the same font family, style, weight, stretch
                         // and size as docFullPath. If the status bar font changes, the measurement
                         // still matches what is drawn.
-                        FormattedText str = new FormattedText(text, System.Threading.Thread.CurrentThread.CurrentCulture, FlowDirection.LeftToRight, new Typeface(this.docFullPath.FontFamily, this.docFullPath.FontStyle, this.docFullPath.FontWeight, this.docFullPath.FontStretch), this.docFullPath.FontSize, Brushes.Black);
+                        FormattedText formattedText = new FormattedText(text, System.Threading.Thread.CurrentThread.CurrentCulture, FlowDirection.LeftToRight, new Typeface(this.docFullPath.FontFamily, this.docFullPath.FontStyle, this.docFullPath.FontWeight, this.docFullPath.FontStretch), this.docFullPath.FontSize, Brushes.Black);
 
                         // Trailing whitespace is included in the width so that a space at the cut
                         // point is still counted.
-                        return (int)str.WidthIncludingTrailingWhitespace;
+                        return (int)formattedText.WidthIncludingTrailingWhitespace;
                     };
 
                     // The path must fit column 2 of the status grid; 30 device-independent pixels
@@ -474,12 +474,12 @@ namespace PellaRa.BridaRa.View.UI
         /// StatusBarString getter reads statusBar.Text and may therefore not return the last value
         /// set.
         /// </summary>
-        private void setStatusContent(string str)
+        private void setStatusContent(string text)
         {
-            if (!string.IsNullOrEmpty(str))
+            if (!string.IsNullOrEmpty(text))
             {
                 TextBlock tb = new TextBlock();
-                tb.Text = str;
+                tb.Text = text;
                 setStatusContent(tb);
             }
             else
@@ -546,7 +546,7 @@ namespace PellaRa.BridaRa.View.UI
                 // The storyboard is built before the text is set, but it targets the TextBlock by
                 // reference, so the order does not matter. It begins only after the panel is
                 // assembled.
-                var sb = getHeightlightSB(tb);
+                var sb = getHighlightSB(tb);
                 tb.Foreground = Brushes.Red;
                 tb.Text = I18nHelper.GetMessage("Analysis.SettingHasChangedReAnalysisPlz");
                 sp.Children.Add(tb);
@@ -559,7 +559,7 @@ namespace PellaRa.BridaRa.View.UI
             setStatusContent(messageSpBackup);
         }
 
-        private Storyboard getHeightlightSB(TextBlock tb)
+        private Storyboard getHighlightSB(TextBlock tb)
         {
             var opAni = new DoubleAnimationUsingKeyFrames();
             opAni.BeginTime = TimeSpan.FromSeconds(0.1);
@@ -575,8 +575,7 @@ namespace PellaRa.BridaRa.View.UI
             opAni.KeyFrames.Add(opkeyFrame3);
             // AutoReverse with Forever makes the opacity cycle 0.4, then 1, then held, then back
             // down without end. One full swing lasts about 1.8 seconds plus the 0.1-second delay.
-            var sb = new Storyboard { AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever, Children = { opAni } };
-            return sb;
+            return new Storyboard { AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever, Children = { opAni } };
         }
         private void RegisterCommands()
         {
@@ -734,9 +733,9 @@ namespace PellaRa.BridaRa.View.UI
         private void CloseMessage()
         {
             // Clearing CurrentMsg only when something was shown keeps the close call idempotent.
-            if (messageCtrlPalceHolder.Children.Count > 0)
+            if (messageCtrlPlaceHolder.Children.Count > 0)
             {
-                messageCtrlPalceHolder.Children.Clear();
+                messageCtrlPlaceHolder.Children.Clear();
                 CurrentMsg = null;
             }
         }
@@ -767,15 +766,14 @@ namespace PellaRa.BridaRa.View.UI
             opAni.KeyFrames.Add(opkeyFrame2);
             // The storyboard has no repeat, so the popup keeps its final height of 200 and full
             // opacity until it is closed.
-            var sb = new Storyboard { Children = { heightAni, opAni } };
-            return sb;
+            return new Storyboard { Children = { heightAni, opAni } };
         }
         Common.MessageButtonContext CurrentMsg = null;
         private void ShowMessage(Common.MessageButtonContext context)
         {
             // The owner document's tooltip is remembered so that closing that document also clears
             // the message. See PcrDocuments_DocumentRemoved.
-            DocToolTip = context.OwerDocument.Tooltip;
+            DocToolTip = context.OwnerDocument.Tooltip;
             CurrentMsg = context;
 
             var messageCtrl = new PellaRa.BridaRa.View.UI.Controls.PopupMessageControl();
@@ -788,7 +786,7 @@ namespace PellaRa.BridaRa.View.UI
             messageCtrl.Height = 0;
             messageCtrl.Width = 250;
             DockPanel.SetDock(messageCtrl, Dock.Bottom);
-            this.messageCtrlPalceHolder.Children.Add(messageCtrl);
+            this.messageCtrlPlaceHolder.Children.Add(messageCtrl);
             messageCtrl.MessageString = context.Message;
             messageCtrl.CloseAble = context.CloseAble;
             messageCtrl.OnClose += messageCtrl_OnClose;
@@ -826,7 +824,7 @@ namespace PellaRa.BridaRa.View.UI
         /// </summary>
         private void MessageManager_MessageChanged(object sender, EventArgs e)
         {
-            Common.MessageManager m = sender as Common.MessageManager;
+            Common.MessageManager manager = sender as Common.MessageManager;
             // CurrentMsg, not the placeholder's child count, decides whether to close.
             // CloseMessage clears CurrentMsg only when the placeholder had children.
             if (CurrentMsg != null)
@@ -834,9 +832,9 @@ namespace PellaRa.BridaRa.View.UI
                 CloseMessage();
             }
 
-            if (m.Message != null)
+            if (manager.Message != null)
             {
-                ShowMessage(m.Message);
+                ShowMessage(manager.Message);
             }
         }
         /// <summary>
@@ -1099,7 +1097,7 @@ namespace PellaRa.BridaRa.View.UI
         /// </summary>
         private void LabelDocumentTitle_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            if (IsCurrentDocuemt)
+            if (IsCurrentDocument)
             {
                 PcrDocument pcrDoc = AppCommon.PcrDocuments.Current;
                 if (pcrDoc.Close())
@@ -1473,12 +1471,11 @@ namespace PellaRa.BridaRa.View.UI
                     {
                         // The parameter selects the experiment type: 0 standard, 1 relative, 2
                         // SNP, 3 HRM. Other values create nothing.
-                        NewDocuemnt(int.Parse(e.Parameter.ToString()));
+                        NewDocument(int.Parse(e.Parameter.ToString()));
                         e.Handled = true;
                     }
                     else if (e.Command == ManagedDocumentCommands.Open || e.Command == ManagedDocumentCommands.OpenTemplate)
                     {
-                        var f = Keyboard.FocusedElement;
                         if (e.Command == ManagedDocumentCommands.Open)
                         {
                             OpenExperiment(0);
@@ -1506,8 +1503,7 @@ namespace PellaRa.BridaRa.View.UI
                     }
                     else if (e.Command == ManagedDocumentCommands.NewDocumentWithFile)
                     {
-                        var p = int.Parse(e.Parameter.ToString());
-                        NewDocuemntWithFile(p);
+                        NewDocumentWithFile(int.Parse(e.Parameter.ToString()));
                         e.Handled = true;
                     }
                     else if (e.Command == ManagedDocumentCommands.OpenCover)
@@ -1750,7 +1746,7 @@ namespace PellaRa.BridaRa.View.UI
                 MsgBoxHelper.MsgBox.ShowError(ex.Message);
             }
         }
-        private static void NewDocuemnt(int type)
+        private static void NewDocument(int type)
         {
             Experiment exp = null;
             // The type numbers here match the NewDocument parameter: 0 standard, 1 relative, 2
@@ -1921,17 +1917,17 @@ namespace PellaRa.BridaRa.View.UI
                     }
                     else if (I18nHelper.GetMessage("PcrFileExt.Android") == ext || I18nHelper.GetMessage("PcrFileExt.AndroidTemplate") == ext)
                     {
-                        var exper = UIServiceDataProvider.OpenAndroidExperiment(filePath);
-                        var exp = exper.Convert();
+                        var androidExperiment = UIServiceDataProvider.OpenAndroidExperiment(filePath);
+                        var exp = androidExperiment.Convert();
                         // Only 96-well plates can be opened.
                         if (!exp.Plate.PlateType.AreEqual(PlateType.Pt96))
                         {
-                            var action1 = new Action(() =>
+                            var showError = new Action(() =>
                             {
                                 MsgBoxHelper.MsgBox.ShowError(I18nHelper.GetMessage("HomePage.Open96WellExp"));
 
                             });
-                            Application.Current.Dispatcher.Invoke(action1, DispatcherPriority.Normal);
+                            Application.Current.Dispatcher.Invoke(showError, DispatcherPriority.Normal);
                             return;
                         }
                         // Medical builds refuse normal-purpose HRM and standard experiments.
@@ -1940,12 +1936,12 @@ namespace PellaRa.BridaRa.View.UI
 
                             if (exp.Experiment_Property.ExperimentType == ExperimentType.HRM || exp.Experiment_Property.ExperimentType == ExperimentType.STANDARD)
                             {
-                                var action1 = new Action(() =>
+                                var showError = new Action(() =>
                                 {
                                     MsgBoxHelper.MsgBox.ShowError(I18nHelper.GetMessage("File.CanNotOpenTypeNotMatch"));
 
                                 });
-                                Application.Current.Dispatcher.Invoke(action1, DispatcherPriority.Normal);
+                                Application.Current.Dispatcher.Invoke(showError, DispatcherPriority.Normal);
                                 return;
                             }
                         }
@@ -1964,24 +1960,24 @@ namespace PellaRa.BridaRa.View.UI
 
                         if (!exp.Plate.PlateType.AreEqual(PlateType.Pt96))
                         {
-                            var action1 = new Action(() =>
+                            var showError = new Action(() =>
                             {
                                 MsgBoxHelper.MsgBox.ShowError(I18nHelper.GetMessage("HomePage.Open96WellExp"));
 
                             });
-                            Application.Current.Dispatcher.Invoke(action1, DispatcherPriority.Normal);
+                            Application.Current.Dispatcher.Invoke(showError, DispatcherPriority.Normal);
                             return;
                         }
                         if (AppHelper.IsMedical && ExperimentPurpose.IsNormalExperiment(exp))
                         {
                             if (exp.Experiment_Property.ExperimentType == ExperimentType.HRM || exp.Experiment_Property.ExperimentType == ExperimentType.STANDARD)
                             {
-                                var action1 = new Action(() =>
+                                var showError = new Action(() =>
                                 {
                                     MsgBoxHelper.MsgBox.ShowError(I18nHelper.GetMessage("File.CanNotOpenTypeNotMatch"));
 
                                 });
-                                Application.Current.Dispatcher.Invoke(action1, DispatcherPriority.Normal);
+                                Application.Current.Dispatcher.Invoke(showError, DispatcherPriority.Normal);
                                 return;
                             }
                         }
@@ -2142,11 +2138,11 @@ namespace PellaRa.BridaRa.View.UI
                 }
                 OperatorLogManager.Instance.AddPrcExportLog(AppCommon.PcrDocuments.Current.Title);
             }
-            catch (COMException szEx)
+            catch (COMException ex)
             {
                 // COM failures from Excel are wrapped into a readable exception for the caller's
                 // handler.
-                throw ExcelExceptionHelper.Wrap(szEx);
+                throw ExcelExceptionHelper.Wrap(ex);
             }
         }
 
@@ -2167,8 +2163,8 @@ namespace PellaRa.BridaRa.View.UI
 
             // The "true" config value is passed unchanged to the export services.
             var useSmoothData = AppHelper.UserConfig.GetValue("export_no_smooth_data") == "true";
-            ExperExportToTextService exportSerivce = new ExperExportToTextService(useSmoothData);
-            exportSerivce.Export(exper, dlg.ExportItems, dlg.ExportPath);
+            ExperExportToTextService exportService = new ExperExportToTextService(useSmoothData);
+            exportService.Export(exper, dlg.ExportItems, dlg.ExportPath);
 
             // The path may be a file or a folder. For a file, its folder is opened.
             if (File.Exists(dlg.ExportPath))
@@ -2227,11 +2223,11 @@ namespace PellaRa.BridaRa.View.UI
             {
                 WaitBoxHelper.WaitBox.Process(x =>
                 {
-                    GeneStudyInfo exper = GeneStudyHelper.CreateStudy();
+                    GeneStudyInfo study = GeneStudyHelper.CreateStudy();
 
                     var action = new Action(() =>
                     {
-                        App.OpenPcrDocument(exper, true);
+                        App.OpenPcrDocument(study, true);
                     });
                     Application.Current.Dispatcher.Invoke(action, DispatcherPriority.Normal);
 
@@ -2293,7 +2289,7 @@ namespace PellaRa.BridaRa.View.UI
                 MsgBoxHelper.MsgBox.ShowError(ex.Message);
             }
         }
-        private void NewDocuemntWithFile(int type)
+        private void NewDocumentWithFile(int type)
         {
 
             string filePath = null;
@@ -2325,8 +2321,7 @@ namespace PellaRa.BridaRa.View.UI
 
                     if (I18nHelper.GetMessage("PcrFileExt.Android") == ext || I18nHelper.GetMessage("PcrFileExt.AndroidTemplate") == ext)
                     {
-                        var eae = UIServiceDataProvider.OpenAndroidExperiment(filePath);
-                        exp = eae.Convert();
+                        exp = UIServiceDataProvider.OpenAndroidExperiment(filePath).Convert();
                     }
                     else
                     {
@@ -2335,24 +2330,24 @@ namespace PellaRa.BridaRa.View.UI
 
                     if (!exp.Plate.PlateType.AreEqual(PlateType.Pt96))
                     {
-                        var action1 = new Action(() =>
+                        var showError = new Action(() =>
                         {
                             MsgBoxHelper.MsgBox.ShowError(I18nHelper.GetMessage("HomePage.Open96WellExp"));
 
                         });
-                        Application.Current.Dispatcher.Invoke(action1, DispatcherPriority.Normal);
+                        Application.Current.Dispatcher.Invoke(showError, DispatcherPriority.Normal);
                         return;
                     }
                     if (AppHelper.IsMedical && ExperimentPurpose.IsNormalExperiment(exp))
                     {
                         if (exp.Experiment_Property.ExperimentType == ExperimentType.HRM || exp.Experiment_Property.ExperimentType == ExperimentType.STANDARD)
                         {
-                            var action1 = new Action(() =>
+                            var showError = new Action(() =>
                             {
                                 MsgBoxHelper.MsgBox.ShowError(I18nHelper.GetMessage("File.CanNotOpenTypeNotMatch"));
 
                             });
-                            Application.Current.Dispatcher.Invoke(action1, DispatcherPriority.Normal);
+                            Application.Current.Dispatcher.Invoke(showError, DispatcherPriority.Normal);
                             return;
                         }
                     }
@@ -2474,8 +2469,7 @@ namespace PellaRa.BridaRa.View.UI
         }
         private void OnExecuteConnectCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            string portName = null;
-            portName = (string)e.Parameter;
+            string portName = (string)e.Parameter;
             // A port name containing "auto" in any letter case is turned into null, which lets
             // ConnectInstrument search on its own.
             if (portName != null && portName.ToLower().IndexOf("auto") >= 0) portName = null;
@@ -2503,9 +2497,9 @@ namespace PellaRa.BridaRa.View.UI
                             PcrInstrument.Current.Connect(InstrumentAddress.CreateSerialAddress(portName));
                         }, I18nHelper.GetMessage("WaitBox.ConnectInstrument"));
                     }
-                    catch (Exception ex1)
+                    catch (Exception ex)
                     {
-                        AppHelper.Logger.Error("Failed to connect to instrument. Error:{0}", ex1.Message);
+                        AppHelper.Logger.Error("Failed to connect to instrument. Error:{0}", ex.Message);
                         MsgBoxHelper.MsgBox.ShowError(I18nHelper.GetMessage("FailedToConnect"));
                     }
                 }
@@ -2568,7 +2562,7 @@ namespace PellaRa.BridaRa.View.UI
                 // Run minutes are read from the instrument before the dialog is built, so the
                 // value shown is current.
                 PcrInstrument.Current.ReadRunMinutes();
-                InstrumentInfo ii = new InstrumentInfo()
+                InstrumentInfo info = new InstrumentInfo()
                 {
                     SerialNo = PcrInstrument.Current.SerialNo,
                     RunMinutes = PcrInstrument.Current.HasRunMinutes,
@@ -2579,7 +2573,7 @@ namespace PellaRa.BridaRa.View.UI
 
                 Windows.InstrumentInformation_W dlg = new Windows.InstrumentInformation_W();
                 dlg.Owner = this;
-                dlg.InstrumentInfo = ii;
+                dlg.InstrumentInfo = info;
                 dlg.ShowDialog();
             }
             catch (Exception ex)
@@ -2657,11 +2651,11 @@ namespace PellaRa.BridaRa.View.UI
             e.Handled = true;
             try
             {
-                string p = (e.Parameter ?? string.Empty).ToString();
+                string parameter = (e.Parameter ?? string.Empty).ToString();
                 // Parameter "3" opens the melt print settings. "2" selects the melt report type
                 // for the general dialog, and anything else, including null, selects the blank
                 // sheet.
-                if (p == "3")
+                if (parameter == "3")
                 {
                     var reportPrintSetting = new Windows.MeltReportPrintSetting_W();
                     reportPrintSetting.Owner = this;
@@ -2671,7 +2665,7 @@ namespace PellaRa.BridaRa.View.UI
                 {
                     var reportPrintSetting = new Windows.ReportPrintSetting_W();
                     reportPrintSetting.Owner = this;
-                    reportPrintSetting.ReportType = p == "2" ? ReportType.DefaultMeltReportA4 : ReportType.BlankSheet;
+                    reportPrintSetting.ReportType = parameter == "2" ? ReportType.DefaultMeltReportA4 : ReportType.BlankSheet;
                     if (reportPrintSetting.ShowDialog().GetValueOrDefault())
                     {
                         // Only a confirmed change to the blank sheet settings reloads an open
@@ -2763,10 +2757,10 @@ namespace PellaRa.BridaRa.View.UI
             SubMainWindow_P subMainWindowPage = PcrDocuments.Current.MainPage as SubMainWindow_P;
             if (subMainWindowPage != null)
             {
-                Inspection_P inspecctionPage = subMainWindowPage.CurrentPage as Inspection_P;
-                if (inspecctionPage != null)
+                Inspection_P inspectionPage = subMainWindowPage.CurrentPage as Inspection_P;
+                if (inspectionPage != null)
                 {
-                    inspecctionPage.ReloadReportContent();
+                    inspectionPage.ReloadReportContent();
                 }
             }
         }
@@ -2787,9 +2781,9 @@ namespace PellaRa.BridaRa.View.UI
                 }
                 InspectionScheduleHelper.Export(GetCurrentExperiment(), filePath);
             }
-            catch (COMException szEx)
+            catch (COMException ex)
             {
-                throw ExcelExceptionHelper.Wrap(szEx);
+                throw ExcelExceptionHelper.Wrap(ex);
             }
         }
         private void OnExecuteInspectionResultSummaryCommand(object sender, ExecutedRoutedEventArgs e)
@@ -2809,9 +2803,9 @@ namespace PellaRa.BridaRa.View.UI
                 }
                 InspectionResultSummaryHelper.Export(exper, filePath);
             }
-            catch (COMException szEx)
+            catch (COMException ex)
             {
-                throw ExcelExceptionHelper.Wrap(szEx);
+                throw ExcelExceptionHelper.Wrap(ex);
             }
         }
 
@@ -3179,7 +3173,6 @@ namespace PellaRa.BridaRa.View.UI
             {
                 // The current info is read again when it is missing or empty.
                 if (PcrInstrument.Current.CurrentInfo == null || PcrInstrument.Current.CurrentInfo.Count == 0) PcrInstrument.Current.ReadCurrentInfo();
-                var current = PcrInstrument.Current.CurrentInfo;
                 var w = new Windows.CurrentSetting_W();
                 w.CurrentCollection = PcrInstrument.Current.CurrentInfo;
                 w.Owner = this;
@@ -3206,7 +3199,7 @@ namespace PellaRa.BridaRa.View.UI
                 OperatorLogManager.Instance.AddSystemLog(I18nHelper.GetMessage("Menu.Tool.Maintain.BaselineMeasurement"));
                 // Default gains are set before the baseline experiment is created from them.
                 GetGainSetting();
-                var pcr = App.OpenPcrDocument(ExperimentEditHelpers.ExperimentEditor.CreateBaselineMeasurementExperiment(AppCommon.PlateType), true);
+                App.OpenPcrDocument(ExperimentEditHelpers.ExperimentEditor.CreateBaselineMeasurementExperiment(AppCommon.PlateType), true);
             }
             catch (Exception ex)
             {
@@ -3220,7 +3213,7 @@ namespace PellaRa.BridaRa.View.UI
             try
             {
                 OperatorLogManager.Instance.AddSystemLog(I18nHelper.GetMessage("Menu.Tool.Maintain.ProportionMeasurement"));
-                var pcr = App.OpenPcrDocument(ExperimentEditHelpers.ExperimentEditor.CreateProportionMeasurementExperiment(AppCommon.PlateType), true);
+                App.OpenPcrDocument(ExperimentEditHelpers.ExperimentEditor.CreateProportionMeasurementExperiment(AppCommon.PlateType), true);
             }
             catch (Exception ex)
             {
@@ -3255,7 +3248,7 @@ namespace PellaRa.BridaRa.View.UI
             try
             {
                 OperatorLogManager.Instance.AddSystemLog(I18nHelper.GetMessage("Menu.Tool.Maintain.ReferenceGainMeasurement"));
-                var pcr = App.OpenPcrDocument(ExperimentEditHelpers.ExperimentEditor.CreateReferenceGainMeasurementExperiment(AppCommon.PlateType), true);
+                App.OpenPcrDocument(ExperimentEditHelpers.ExperimentEditor.CreateReferenceGainMeasurementExperiment(AppCommon.PlateType), true);
             }
             catch (Exception ex)
             {
@@ -3332,22 +3325,22 @@ namespace PellaRa.BridaRa.View.UI
             {
                 // The parent TargetLibrary command does nothing.
                 if (e.Command == ManagedDocumentCommands.TargetLibrary) return;
-                ExperimentType et = ExperimentType.STANDARD;
+                ExperimentType experimentType = ExperimentType.STANDARD;
                 if (e.Command == ManagedDocumentCommands.RelativeTargetLibrary)
                 {
-                    et = ExperimentType.RELATIVE;
+                    experimentType = ExperimentType.RELATIVE;
                 }
                 else if (e.Command == ManagedDocumentCommands.SnpTargetLibrary)
                 {
-                    et = ExperimentType.SNP;
+                    experimentType = ExperimentType.SNP;
                 }
                 else if (e.Command == ManagedDocumentCommands.HRMTargetLibrary)
                 {
-                    et = ExperimentType.HRM;
+                    experimentType = ExperimentType.HRM;
                 }
                 var win = new Windows.TargetLibrary_W("tool");
                 win.Owner = this;
-                win.TargetLibraryEditor = new Services.TargetLibraryEditor(et, AppCommon.PlateType);
+                win.TargetLibraryEditor = new Services.TargetLibraryEditor(experimentType, AppCommon.PlateType);
                 win.IsSelectAble = false;
                 win.ShowDialog();
             }
@@ -3427,9 +3420,9 @@ namespace PellaRa.BridaRa.View.UI
 
                 if (e.Command.Equals(ManagedDocumentCommands.UserManager))
                 {
-                    // User management is denied to UserType 2. Password editing is denied to
-                    // UserType 0, and both need a logged-in user.
-                    if (UserManager.Instance.IsLogin && UserManager.Instance.LoginUser.UserType != 2)
+                    // User management is denied to operators. Password editing is denied to
+                    // administrators, and both need a logged-in user.
+                    if (UserManager.Instance.IsLogin && UserManager.Instance.LoginUser.UserType != AppUser.Operator)
                     {
                         e.CanExecute = true;
                     }
@@ -3451,7 +3444,7 @@ namespace PellaRa.BridaRa.View.UI
                 }
                 else if (e.Command.Equals(ManagedDocumentCommands.UserEditPsw))
                 {
-                    if (UserManager.Instance.IsLogin && UserManager.Instance.LoginUser.UserType != 0)
+                    if (UserManager.Instance.IsLogin && UserManager.Instance.LoginUser.UserType != AppUser.Administrator)
                     {
                         e.CanExecute = true;
                     }

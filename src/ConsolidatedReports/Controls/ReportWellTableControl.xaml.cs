@@ -130,7 +130,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         /// Checked against the process's current directory on every read. A marker file with this
         /// name turns on the conclusion column and hides both SD columns.
         /// </summary>
-        private bool IsouputConclusion => File.Exists("Conclusion_output.enabled");
+        private bool IsOutputConclusion => File.Exists("Conclusion_output.enabled");
         public ExperimentViewModel ExperimentViewModel
         {
             get => _experimentViewModel;
@@ -183,10 +183,10 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         /// </summary>
         private void setMeltResultcreateWellInfoWithAnalyasisReslut(WellInfoViewModel wtvm, WellViewModel item, TargetSelectViewModel target)
         {
-            MeltAssayResult meltpanelResult = this.AnalysisResult.MeltResult.AssayResults.FirstOrDefault(r => r.ChannelIndex == target.DetectorViewModel.Assay.ChannelIndex && r.DetectorName == target.TargetName);
-            if (meltpanelResult != null)
+            MeltAssayResult meltAssayResult = this.AnalysisResult.MeltResult.AssayResults.FirstOrDefault(r => r.ChannelIndex == target.DetectorViewModel.Assay.ChannelIndex && r.DetectorName == target.TargetName);
+            if (meltAssayResult != null)
             {
-                MeltWcResult meltwell = meltpanelResult.WcResults.FirstOrDefault(w => w.ChannelIndex == target.DetectorViewModel.Assay.ChannelIndex && w.WellIndex == item.WellIndex);
+                MeltWcResult meltwell = meltAssayResult.WcResults.FirstOrDefault(w => w.ChannelIndex == target.DetectorViewModel.Assay.ChannelIndex && w.WellIndex == item.WellIndex);
                 if (meltwell != null)
                 {
                     wtvm.TemperatureList.Clear();
@@ -241,9 +241,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
 
         private void createMeltTableColumns()
         {
-            double maxMultiMeltTableCount = this.MaxColumnCount;
-
-            for (int idx = 0; idx < maxMultiMeltTableCount; idx++)
+            for (int idx = 0; idx < this.MaxColumnCount; idx++)
             {
                 DataGridTextColumn tempColumn = this.CreateTempColumn(idx);
                 // The attached flag is how resetMeltTableColumns tells generated melt columns
@@ -265,7 +263,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         private void resetMeltTableColumns()
         {
             int maxTempCount = this.WellInfos.Select(wi => wi.ValidPeakCount).DefaultIfEmpty().Max();
-            int maxDrivativeCount = this.WellInfos.Select(wi => wi.ValidPeakCount).DefaultIfEmpty().Max();
+            int maxDerivativeCount = this.WellInfos.Select(wi => wi.ValidPeakCount).DefaultIfEmpty().Max();
 
             // Walks columns in order, so visible melt columns are always the lowest-numbered ones
             // because they were appended in ascending idx.
@@ -286,14 +284,14 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
                 }
                 if (GetIsColumnDerivative(column))
                 {
-                    if (maxDrivativeCount == 0)
+                    if (maxDerivativeCount == 0)
                     {
                         column.Visibility = System.Windows.Visibility.Collapsed;
                     }
                     else
                     {
                         column.Visibility = System.Windows.Visibility.Visible;
-                        --maxDrivativeCount;
+                        --maxDerivativeCount;
                     }
                 }
             }
@@ -567,17 +565,17 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
             this.dgwellInfo.Columns[ConcentrationIndex].Visibility = analysisVisibility;
             this.dgwellInfo.Columns[ConcentrationMeanIndex].Visibility = analysisVisibility;
             this.dgwellInfo.Columns[ConcentrationSdIndex].Visibility = analysisVisibility;
-            if (IsouputConclusion)
+            if (IsOutputConclusion)
             {
                 this.dgwellInfo.Columns[CtSdIndex].Visibility = Visibility.Collapsed;
                 this.dgwellInfo.Columns[ConcentrationSdIndex].Visibility = Visibility.Collapsed;
             }
 
-            System.Windows.Visibility isoputconclused = IsForAnalysis && !IsForMelt && IsouputConclusion ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-            this.dgwellInfo.Columns[ConclusionIndex].Visibility = isoputconclused;
+            System.Windows.Visibility conclusionVisibility = IsForAnalysis && !IsForMelt && IsOutputConclusion ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            this.dgwellInfo.Columns[ConclusionIndex].Visibility = conclusionVisibility;
 
-            System.Windows.Visibility visibility = IsForMelt ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-            this.dgwellInfo.Columns[ValidPeakCountIndex].Visibility = visibility;
+            System.Windows.Visibility peakCountVisibility = IsForMelt ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            this.dgwellInfo.Columns[ValidPeakCountIndex].Visibility = peakCountVisibility;
 
 
             // Standard concentration is visible only when the table is not for analysis, that is,
@@ -587,8 +585,8 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
 
         private void initDataSource()
         {
-            PlateViewModel plateViewModel = ExperimentViewModel.PlateSettingViewModel.Wells;
-            WellInfos = new WellInfos(plateViewModel, IsFilterEmptyWell);
+            PlateViewModel wells = ExperimentViewModel.PlateSettingViewModel.Wells;
+            WellInfos = new WellInfos(wells, IsFilterEmptyWell);
             this.dgwellInfo.ItemsSource = WellInfos;
         }
 
