@@ -576,16 +576,16 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// <returns></returns>
         public Boolean HasInvalidCell()
         {
-            Boolean flag = false;
+            Boolean hasInvalid = false;
             foreach (DataGridCellInfo c in this.dgPlate.SelectedCells)
             {
                 if (!(c.Item is MyRowWellViewModel))
                 {
-                    flag = true;
+                    hasInvalid = true;
                     break;
                 }
             }
-            return flag;
+            return hasInvalid;
         }
 
         public PlateControl()
@@ -1031,8 +1031,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 colIndex.Add(c.Column.DisplayIndex);
                 rowIndex.Add(((MyRowWellViewModel)c.Item).RowWellViewModel.RowNumber);
             }
-            int rowhangs = rowIndex.Max() - rowIndex.Min() + 1;
-            int coldies = colIndex.Max() - colIndex.Min() + 1;
+            int rowSpan = rowIndex.Max() - rowIndex.Min() + 1;
+            int colSpan = colIndex.Max() - colIndex.Min() + 1;
 
             AdornerLayer adornerLayer = this.dataGridAdornerLayer;
             if (_adorner != null)
@@ -1049,7 +1049,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 return;
             }
             DataGridRow row = DataGridHelper.GetRow(dgPlate, rowIndex.Min());
-            _adorner = new DragAdorner(row, cell, rowIndex.Min(), colIndex.Min(), rowhangs, coldies);
+            _adorner = new DragAdorner(row, cell, rowIndex.Min(), colIndex.Min(), rowSpan, colSpan);
             _adorner.MouseDown += this._adorner_MouseDown;
             _adorner.MouseUp += this.wellCtrlTable_MouseLeftButtonUp;
         }
@@ -1197,14 +1197,14 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
         #endregion
         #region Method
-        int flag = 0;
+        int cellSizeChangedCount = 0;
         public void dg_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            if (flag++ != 0)
+            if (cellSizeChangedCount++ != 0)
             {
-                if (flag == rowcount * colcount)
+                if (cellSizeChangedCount == rowcount * colcount)
                 {
-                    flag = 0;
+                    cellSizeChangedCount = 0;
                 }
                 return;
             }
@@ -1294,10 +1294,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
         {
             this.VisScrollBar = true;
             this.dgPlate.RowHeight = (double.IsNaN(this.dgPlate.RowHeight) ? this.MinRowHeight : this.dgPlate.RowHeight) + this._changeRange;
-            double num = this.dgPlate.Columns.First().Width.DisplayValue + this._changeRange;
+            double columnWidth = this.dgPlate.Columns.First().Width.DisplayValue + this._changeRange;
             foreach (DataGridColumn column in this.dgPlate.Columns)
             {
-                column.Width = new DataGridLength(num);
+                column.Width = new DataGridLength(columnWidth);
             }
             this._fitSize = false;
         }
@@ -1305,10 +1305,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void ImgBig_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             this.dgPlate.RowHeight = (double.IsNaN(this.dgPlate.RowHeight) ? this.MinRowHeight : this.dgPlate.RowHeight) + _changeRange;
-            double num = (this.dgPlate.Columns.First().Width.DisplayValue )+ _changeRange;
+            double columnWidth = (this.dgPlate.Columns.First().Width.DisplayValue )+ _changeRange;
             foreach (DataGridColumn column in this.dgPlate.Columns)
             {
-                column.Width = new DataGridLength(num);
+                column.Width = new DataGridLength(columnWidth);
             }
             this._fitSize = false;
         }
@@ -1324,8 +1324,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     while (enumerator.MoveNext())
                     {
                         DataGridColumn current = enumerator.Current;
-                        double num2 = (((current.ActualWidth - ((double)this._changeRange)) < this.MinColumnWidth) ? this.MinColumnWidth : (current.ActualWidth - ((double)this._changeRange)));
-                        current.Width = new DataGridLength(num2);
+                        double columnWidth = (((current.ActualWidth - ((double)this._changeRange)) < this.MinColumnWidth) ? this.MinColumnWidth : (current.ActualWidth - ((double)this._changeRange)));
+                        current.Width = new DataGridLength(columnWidth);
                     }
                 }
                 if (this.dgPlate.RowHeight == this.MinRowHeight)
@@ -1351,8 +1351,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     while (enumerator.MoveNext())
                     {
                         DataGridColumn current = enumerator.Current;
-                        double num2 = (((current.ActualWidth - ((double)this._changeRange)) < this.MinColumnWidth) ? this.MinColumnWidth : (current.ActualWidth - ((double)this._changeRange)));
-                        current.Width = new DataGridLength(num2);
+                        double columnWidth = (((current.ActualWidth - ((double)this._changeRange)) < this.MinColumnWidth) ? this.MinColumnWidth : (current.ActualWidth - ((double)this._changeRange)));
+                        current.Width = new DataGridLength(columnWidth);
                     }
                 }
                 if (this.dgPlate.RowHeight == this.MinRowHeight)
@@ -1476,8 +1476,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
             while ((currentWem = this.getNextSelectedItem(ssc, this.SelectCell, currentWem)) != null && --remainingCount >= 0)
             {
-                int groupIndexWop = currentWem.Well.GroupIndex;
-                if (groupIndexPre == groupIndexWop && groupIndexWop > 0)
+                int groupIndexCur = currentWem.Well.GroupIndex;
+                if (groupIndexPre == groupIndexCur && groupIndexCur > 0)
                 {
                     continue;
                 }
@@ -1487,7 +1487,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 }
                 if (currentWem.Sample == null)
                 {
-                    groupIndexPre = groupIndexWop;
+                    groupIndexPre = groupIndexCur;
                     sampleId = sampleList[i++];
                     currentWem.Sample = SampleList.First(s => s.SampleId == sampleId);
                     if (groupIndexPre > 0)
