@@ -344,7 +344,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             dgwellInfo.ItemsSource = WellInfosView;
             view = CollectionViewSource.GetDefaultView(dgwellInfo.ItemsSource);
             dgwellInfo.SelectedItems.Clear();
-            // The default order is by well number, then by channel, the same pair that DGTSSH
+            // The default order is by well number, then by channel, the same pair that sortHelper
             // appends to every sort.
             view.SortDescriptions.Add(new SortDescription(SortMemberWellNum, ListSortDirection.Ascending));
             view.SortDescriptions.Add(new SortDescription(SortMemberChannel, ListSortDirection.Ascending));
@@ -542,13 +542,13 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     // leaves the cell empty.
                     wt.CtValue = Math.Round(ctResult.Ct, 2).ToString();
                 }
-                var qualtity = "";
+                var quantity = "";
                 // A zero concentration is shown as an empty string rather than "0".
                 if (ctResult != null && ctResult.Concentration != 0)
                 {
-                    qualtity = ConcentrationHelper.Format(ctResult.Concentration);
+                    quantity = ConcentrationHelper.Format(ctResult.Concentration);
                 }
-                wt.QuantityAnalysis = qualtity;
+                wt.QuantityAnalysis = quantity;
 
                 if (IsForMelt)
                 {
@@ -595,7 +595,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private SortDescription defualtSortDescription = new SortDescription(SortMemberWellNum, ListSortDirection.Ascending);
         public Dictionary<string, SortDescription> sortDic = new Dictionary<string, SortDescription>();
 
-        private WellInfoControl.DataGridThreeStatusSortHelper DGTSSH
+        private WellInfoControl.DataGridThreeStatusSortHelper sortHelper
             = new WellInfoControl.DataGridThreeStatusSortHelper(new SortDescription(SortMemberWellNum, ListSortDirection.Ascending), new SortDescription(SortMemberChannel, ListSortDirection.Ascending));
 
         /// <summary>
@@ -622,7 +622,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             // Sorting by dye name is redirected to the channel member, so the dye column orders
             // rows by channel number.
             if (SortMemberDyeName == path) path = SortMemberChannel;
-            foreach (var item in this.DGTSSH.GetSortDescriptions(path))
+            foreach (var item in this.sortHelper.GetSortDescriptions(path))
             {
                 descriptions.Add(item);
             }
@@ -831,13 +831,13 @@ namespace PellaRa.BridaRa.View.UI.Controls
                    && x.ChannelIndex == usedAssay.ChannelIndex && x.Name == usedAssay.AssayName);
                 if (assay == null) continue;
 
-                var better = this.StandardCurveSetting.ImportedSetting.GetImportedAssay(usedAssay);
-                foreach (var old in better.Curves)
+                var importedAssay = this.StandardCurveSetting.ImportedSetting.GetImportedAssay(usedAssay);
+                foreach (var curve in importedAssay.Curves)
                 {
-                    var stdWellIndex = this.StandardCurveSetting.ImportedSetting.GetExWellIndex(usedAssay, old) + this.Experiment.GetWellCount();
+                    var stdWellIndex = this.StandardCurveSetting.ImportedSetting.GetExWellIndex(usedAssay, curve) + this.Experiment.GetWellCount();
                     var ctResult = this.Experiment.Analysis.Result.ExWcResults.FirstOrDefault(x => x.WellIndex == stdWellIndex);
-                    var ctscResult = (this.Experiment.GetStandardCtScResult(assay, old.Concentration));
-                    var item = new StdWellInfoViewModel(old, usedAssay, assay);
+                    var ctscResult = (this.Experiment.GetStandardCtScResult(assay, curve.Concentration));
+                    var item = new StdWellInfoViewModel(curve, usedAssay, assay);
                     item.WellIndex = stdWellIndex;
                     this.StdInfoSourceList.Add(item);
 
@@ -980,9 +980,9 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 SetIsColumnTemp(column, true);
                 dgwellInfo.Columns.Add(column);
 
-                var column2 = CreateDerivativeListColumn(i);
-                SetIsColumnDerivative(column2, true);
-                dgwellInfo.Columns.Add(column2);
+                var derivativeColumn = CreateDerivativeListColumn(i);
+                SetIsColumnDerivative(derivativeColumn, true);
+                dgwellInfo.Columns.Add(derivativeColumn);
             }
         }
 
