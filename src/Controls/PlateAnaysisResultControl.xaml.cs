@@ -95,12 +95,11 @@ namespace PellaRa.BridaRa.View.UI.Controls {
         /// Show data
         /// </summary>
         public void DisplayResult() {
-            // The names are swapped: rowCount holds the plate's column count and columnCount its
-            // row count. createTable therefore gets one grid column per plate column.
-            int rowCount = Experiment.Plate.PlateType.ColumnCount;
-            int columnCount = Experiment.Plate.PlateType.RowCount;
+            // createTable gets one grid column per plate column.
+            int columnCount = Experiment.Plate.PlateType.ColumnCount;
+            int rowCount = Experiment.Plate.PlateType.RowCount;
 
-            createTable(rowCount, columnCount);
+            createTable(columnCount, rowCount);
             setAnalysisReslut();
             initDataSource();
             setAsRenderSize();
@@ -113,16 +112,16 @@ namespace PellaRa.BridaRa.View.UI.Controls {
             // Rebuilds every grid row from the plate. Result lookups happen here, so the
             // experiment must already hold analysis results.
             sourceList.Clear();
-                int rowCount = Experiment.Plate.PlateType.ColumnCount;
-                int columnCount = Experiment.Plate.PlateType.RowCount;
+                int columnCount = Experiment.Plate.PlateType.ColumnCount;
+                int rowCount = Experiment.Plate.PlateType.RowCount;
                 // Wells are stored row-major. On a 12-column plate, row 1 column 3 is index 1*12+3
                 // = 15.
-                for (int iRow = 0; iRow < columnCount; iRow++) {
+                for (int iRow = 0; iRow < rowCount; iRow++) {
                     AnalysisResultItemModel resultItem = new AnalysisResultItemModel();
                     resultItem.RowNumber = iRow;
 
-                    for (int iColumn = 0; iColumn < rowCount; iColumn++) {
-                        int wellIndex = iRow * rowCount + iColumn;
+                    for (int iColumn = 0; iColumn < columnCount; iColumn++) {
+                        int wellIndex = iRow * columnCount + iColumn;
                         var well = Experiment.Plate.Wells[wellIndex];
                         var cell = new AnalysisWellCellDspViewModel(well);
                         cell.Experiment = Experiment;                        
@@ -131,7 +130,7 @@ namespace PellaRa.BridaRa.View.UI.Controls {
                         foreach (var det in well.Tasks) {
                             // DisplayIndex starts at 10 and steps by 10 per assay within each
                             // detector task, so order follows AssayTasks.
-                            int margin = 10;
+                            int displayIndex = 10;
                             foreach (var assayTask in det.AssayTasks) {
                                 var wellCellRow = new AnalysisWellCellRowDspViewModel(cell);
                                 wellCellRow.Assay = assayTask.Assay;
@@ -142,8 +141,8 @@ namespace PellaRa.BridaRa.View.UI.Controls {
                                 } else {
                                     wellCellRow.AnalysisResult = getReslut(wellIndex, assayTask.ChannelIndex);
                                 }
-                                wellCellRow.DisplayIndex = margin;
-                                margin += 10;
+                                wellCellRow.DisplayIndex = displayIndex;
+                                displayIndex += 10;
 
                                 cell.Add(wellCellRow);
                             }
@@ -162,8 +161,8 @@ namespace PellaRa.BridaRa.View.UI.Controls {
             if (meltWCResult == null || meltWCResult.ValidPeakCount == 0) {
                 return new MeltPeakInfo[0];
             }
-            // Only the first ValidPeakCount peaks are valid. The count is cast to int before Take.
-            return meltWCResult.Peaks.Take((int)meltWCResult.ValidPeakCount).ToArray();
+            // Only the first ValidPeakCount peaks are valid.
+            return meltWCResult.Peaks.Take(meltWCResult.ValidPeakCount).ToArray();
         }
         
         /// <summary>
@@ -232,12 +231,12 @@ namespace PellaRa.BridaRa.View.UI.Controls {
         /// sizes unchanged.
         /// </summary>
         private void resetSize(Size size) {
-            int rowCount = Experiment.Plate.PlateType.ColumnCount;
-            int columnCount = Experiment.Plate.PlateType.RowCount;
+            int columnCount = Experiment.Plate.PlateType.ColumnCount;
+            int rowCount = Experiment.Plate.PlateType.RowCount;
 
-            double width = (size.Width - this.dgPlate.CellsPanelHorizontalOffset) / rowCount;
+            double width = (size.Width - this.dgPlate.CellsPanelHorizontalOffset) / columnCount;
             width -= 1.5;
-            double height = (size.Height - this.dgPlate.ColumnHeaderHeight) / columnCount;
+            double height = (size.Height - this.dgPlate.ColumnHeaderHeight) / rowCount;
             height -= 1;
             if (width < 0 || height < 0) {
                 return;
