@@ -351,15 +351,15 @@ namespace PellaRa.BridaRa.View.UI.Controls
             RunStageSetupControl setupControl = obj as RunStageSetupControl;
             // When the control is not editable, the header is hidden (height 0) unless isVisility
             // asks for it to stay shown.
-            bool boolE = bool.Parse(args.NewValue.ToString());
-            if (boolE)
+            bool editable = bool.Parse(args.NewValue.ToString());
+            if (editable)
             {
                 setupControl.headCtrl.HeaderHeight = 80;
 
             }
             else
             {
-                if (!boolE && setupControl.isVisility)
+                if (!editable && setupControl.isVisility)
                 {
                     setupControl.headCtrl.HeaderHeight = 80;
 
@@ -518,8 +518,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
                         var type = (RunStageType)Enum.Parse(typeof(RunStageType), item.Tag.ToString());
 
                         // An Infinite stage may only be the last one, so a second one is refused.
-                        var hasInnitqal = StageList.Count > 0 ? StageList.Last().StageType == RunStageType.Infinite : false;
-                        if (type == RunStageType.Infinite && hasInnitqal)
+                        var hasInfinite = StageList.Count > 0 ? StageList.Last().StageType == RunStageType.Infinite : false;
+                        if (type == RunStageType.Infinite && hasInfinite)
                         {
                             MsgBoxHelper.MsgBox.ShowWarning(I18nHelper.GetMessage("SetupView.SetupRunMethod.CannotAddTwoInfiniteStage"));
                             return;
@@ -530,7 +530,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                             // An Infinite stage is always appended at the end.
                             this.AddStage(StageList.Count, type);
                         }
-                        else if (hasInnitqal)
+                        else if (hasInfinite)
                         {
                             var selectvm = GetSelectStage();
                             if (selectvm == null || selectvm.StageType == RunStageType.Infinite)
@@ -770,11 +770,11 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
         private void ctrlActived(object sender)
         {
-            var dipgSpinner = sender as DoubleUpDown;
-            if (dipgSpinner != null)
+            var doubleSpinner = sender as DoubleUpDown;
+            if (doubleSpinner != null)
             {
-                dipgSpinner.ShowButtonSpinner = true;
-                dipgSpinner.BorderThickness = new Thickness(1);
+                doubleSpinner.ShowButtonSpinner = true;
+                doubleSpinner.BorderThickness = new Thickness(1);
                 return;
             }
 
@@ -798,11 +798,11 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
         private void ctrlUnActived(object sender)
         {
-            var dipgSpinner = sender as DoubleUpDown;
-            if (dipgSpinner != null)
+            var doubleSpinner = sender as DoubleUpDown;
+            if (doubleSpinner != null)
             {
-                dipgSpinner.BorderThickness = new Thickness(0);
-                dipgSpinner.ShowButtonSpinner = false;
+                doubleSpinner.BorderThickness = new Thickness(0);
+                doubleSpinner.ShowButtonSpinner = false;
                 return;
             }
 
@@ -1089,10 +1089,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
             }
             // The new step copies its settings from the selected step or, when none is selected,
             // from the last step of the stage.
-            var rscnt = selectedvm.Steps.Count - 1;
+            var sourceIdx = selectedvm.Steps.Count - 1;
             if (selectedvm.SelectedIdx > -1)
             {
-                rscnt = selectedvm.SelectedIdx;
+                sourceIdx = selectedvm.SelectedIdx;
             }
 
             //根据人工需求快速添加一些和上一步的步骤设定的属性相同的step，这些属性包括步骤的温度和步骤的时间等，同时要考虑在对溶解曲线阶段要修改一些属性。
@@ -1101,16 +1101,16 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 // A melt-curve step is deep-cloned so that changing its ramp rate and scan flag
                 // leaves the source step untouched. The ramp rate is reset to 4, and the scan flag
                 // is cleared to keep at most one scanning step per stage.
-                var newrs = selectedvm.Steps[rscnt].RunStep.DeepClone();
-                newrs.RampRate = 4;
-                newrs.IsScan = false;
-                selectedvm.Steps.Insert(idx2Add, newRunStep(selectedvm, newrs));
+                var clonedStep = selectedvm.Steps[sourceIdx].RunStep.DeepClone();
+                clonedStep.RampRate = 4;
+                clonedStep.IsScan = false;
+                selectedvm.Steps.Insert(idx2Add, newRunStep(selectedvm, clonedStep));
             }
             else
             {
                 // Other stage types hand the source RunStep straight to the factory, without
                 // changing any of its values.
-                selectedvm.Steps.Insert(idx2Add, newRunStep(selectedvm, selectedvm.Steps[rscnt].RunStep));
+                selectedvm.Steps.Insert(idx2Add, newRunStep(selectedvm, selectedvm.Steps[sourceIdx].RunStep));
             }
 
             // The new step is selected. This fires SelectedIdx, which clears the step selection in
@@ -1131,26 +1131,26 @@ namespace PellaRa.BridaRa.View.UI.Controls
             double margin = 40;
             // The five ticks for 100, 75, 50, 25 and 0 are spaced a quarter of the remaining
             // length apart. Each label is drawn 40 below its tick line.
-            double mh = length / 4;
+            double tickSpacing = length / 4;
 
-            this.line100.Y1 = mh * 0 + offset;
-            this.line100.Y2 = mh * 0 + offset;
+            this.line100.Y1 = tickSpacing * 0 + offset;
+            this.line100.Y2 = tickSpacing * 0 + offset;
             Canvas.SetTop(lbl100, this.line100.Y1 + margin);
 
-            this.line75.Y1 = mh * 1 + offset;
-            this.line75.Y2 = mh * 1 + offset;
+            this.line75.Y1 = tickSpacing * 1 + offset;
+            this.line75.Y2 = tickSpacing * 1 + offset;
             Canvas.SetTop(lbl75, this.line75.Y1 + margin);
 
-            this.line50.Y1 = mh * 2 + offset;
-            this.line50.Y2 = mh * 2 + offset;
+            this.line50.Y1 = tickSpacing * 2 + offset;
+            this.line50.Y2 = tickSpacing * 2 + offset;
             Canvas.SetTop(lbl50, this.line50.Y1 + margin);
 
-            this.line25.Y1 = mh * 3 + offset;
-            this.line25.Y2 = mh * 3 + offset;
+            this.line25.Y1 = tickSpacing * 3 + offset;
+            this.line25.Y2 = tickSpacing * 3 + offset;
             Canvas.SetTop(lbl25, this.line25.Y1 + margin);
 
-            this.line0.Y1 = mh * 4 + offset;
-            this.line0.Y2 = mh * 4 + offset;
+            this.line0.Y1 = tickSpacing * 4 + offset;
+            this.line0.Y2 = tickSpacing * 4 + offset;
             Canvas.SetTop(lbl0, this.line0.Y1 + margin);
         }
 
@@ -1273,19 +1273,19 @@ namespace PellaRa.BridaRa.View.UI.Controls
             {
                 return;
             }
-            MyIntegerUpDown ldguper = sender as MyIntegerUpDown;
-            if (ldguper == null)
+            MyIntegerUpDown udLadder = sender as MyIntegerUpDown;
+            if (udLadder == null)
             {
                 return;
             }
-            if (ldguper.Tag == null || !(ldguper.Tag is RunStepViewModel))
+            if (udLadder.Tag == null || !(udLadder.Tag is RunStepViewModel))
             {
                 return;
             }
-            RunStepViewModel stepvm = ldguper.Tag as RunStepViewModel;
+            RunStepViewModel stepvm = udLadder.Tag as RunStepViewModel;
             if (stepvm.TargetTemp == MaxMinValueConsts.MaxTempValue)
             {
-                ldguper.Value = null;
+                udLadder.Value = null;
                 return;
             }
             var gradTemp = int.Parse(e.NewValue.ToString());
@@ -1296,14 +1296,14 @@ namespace PellaRa.BridaRa.View.UI.Controls
             if (targetTemp > MaxMinValueConsts.MaxTempValue)
             {
                 var tempset = MaxMinValueConsts.MaxTempValue - stepvm.TargetTemp - stepvm.GradTemp;
-                ldguper.Value = (int)tempset.Value;
+                udLadder.Value = (int)tempset.Value;
             }
             else if (targetTemp < MaxMinValueConsts.MinTempValue)
             {
                 var tempset = MaxMinValueConsts.MinTempValue - stepvm.TargetTemp - stepvm.GradTemp;
-                ldguper.Value = (int)tempset.Value;
+                udLadder.Value = (int)tempset.Value;
             }
-            ldguper.CoerceValue(Microsoft.Windows.Controls.IntegerUpDown.ValueProperty);
+            udLadder.CoerceValue(Microsoft.Windows.Controls.IntegerUpDown.ValueProperty);
         }
 
         private void StepHoldingSeconds_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
@@ -1588,19 +1588,19 @@ namespace PellaRa.BridaRa.View.UI.Controls
         {
             // The chosen mode is highlighted in blue and the other mode is greyed.
             this.Experiment.Run_Program.RunMode = 1;
-            var customStyle1 = (Style)(this.FindResource("CustomBlueFontStyle"));
-            txtQuick.Style = customStyle1;
-            var customStyle2 = (Style)(this.FindResource("CustomGrayFontStyle"));
-            txtStd.Style = customStyle2;
+            var blueStyle = (Style)(this.FindResource("CustomBlueFontStyle"));
+            txtQuick.Style = blueStyle;
+            var grayStyle = (Style)(this.FindResource("CustomGrayFontStyle"));
+            txtStd.Style = grayStyle;
         }
 
         private void RadStandardMode_Checked(object sender, RoutedEventArgs e)
         {
             this.Experiment.Run_Program.RunMode = 2;
-            var customStyle1 = (Style)(this.FindResource("CustomBlueFontStyle"));
-            txtStd.Style = customStyle1;
-            var customStyle2 = (Style)(this.FindResource("CustomGrayFontStyle"));
-            txtQuick.Style = customStyle2;
+            var blueStyle = (Style)(this.FindResource("CustomBlueFontStyle"));
+            txtStd.Style = blueStyle;
+            var grayStyle = (Style)(this.FindResource("CustomGrayFontStyle"));
+            txtQuick.Style = grayStyle;
         }
     }
 }
