@@ -497,8 +497,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             this.setIsForAnalysis(this.IsForAnalysis);
             this.setIsForMelt();
             this.CreateTable(colcount, rowcount);
-            MyPlateViewModel pvm = plateViewModel;
-            this.dgPlate.ItemsSource = pvm;
+            this.dgPlate.ItemsSource = plateViewModel;
             this.dgPlate.SelectedCells.Clear();
 
         }
@@ -1251,18 +1250,18 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 head = 20.0;
             }
 
-            return (size.Width - head) / (double)this.colcount - 0;
+            return (size.Width - head) / this.colcount - 0;
         }
         private void setGridSize(Size size)
         {
             this.MinColumnWidth = this.tryGetMinColumnWidth(size);
-            this.MinRowHeight = (size.Height - this.dgPlate.ColumnHeaderHeight - 10) / (double)this.rowcount;
+            this.MinRowHeight = (size.Height - this.dgPlate.ColumnHeaderHeight - 10) / this.rowcount;
             MinRowHeight = MinRowHeight -1;
             if (this.MinColumnWidth < _minColumnOrRowValue)
             {
                 this.MinColumnWidth = _minColumnOrRowValue;
             }
-            if (this.MinRowHeight < 25)
+            if (this.MinRowHeight < _minColumnOrRowValue)
             {
                 this.MinRowHeight = _minColumnOrRowValue;
             }
@@ -1318,13 +1317,13 @@ namespace PellaRa.BridaRa.View.UI.Controls
             if (!this._fitSize)
             {
                 double rowHeight = this.dgPlate.RowHeight;
-                this.dgPlate.RowHeight = ((rowHeight - (double)this._changeRange) < this.MinRowHeight) ? this.MinRowHeight : (rowHeight - (double)this._changeRange);
+                this.dgPlate.RowHeight = ((rowHeight - this._changeRange) < this.MinRowHeight) ? this.MinRowHeight : (rowHeight - this._changeRange);
                 using (IEnumerator<DataGridColumn> enumerator = this.dgPlate.Columns.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
                         DataGridColumn current = enumerator.Current;
-                        double columnWidth = (((current.ActualWidth - ((double)this._changeRange)) < this.MinColumnWidth) ? this.MinColumnWidth : (current.ActualWidth - ((double)this._changeRange)));
+                        double columnWidth = (((current.ActualWidth - this._changeRange) < this.MinColumnWidth) ? this.MinColumnWidth : (current.ActualWidth - this._changeRange));
                         current.Width = new DataGridLength(columnWidth);
                     }
                 }
@@ -1345,13 +1344,13 @@ namespace PellaRa.BridaRa.View.UI.Controls
             if (!this._fitSize)
             {
                 double rowHeight = this.dgPlate.RowHeight;
-                this.dgPlate.RowHeight = ((rowHeight - (double)this._changeRange) < this.MinRowHeight) ? rowHeight : (rowHeight - (double)this._changeRange);
+                this.dgPlate.RowHeight = ((rowHeight - this._changeRange) < this.MinRowHeight) ? rowHeight : (rowHeight - this._changeRange);
                 using (IEnumerator<DataGridColumn> enumerator = this.dgPlate.Columns.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
                         DataGridColumn current = enumerator.Current;
-                        double columnWidth = (((current.ActualWidth - ((double)this._changeRange)) < this.MinColumnWidth) ? this.MinColumnWidth : (current.ActualWidth - ((double)this._changeRange)));
+                        double columnWidth = (((current.ActualWidth - this._changeRange) < this.MinColumnWidth) ? this.MinColumnWidth : (current.ActualWidth - this._changeRange));
                         current.Width = new DataGridLength(columnWidth);
                     }
                 }
@@ -1390,7 +1389,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void btnRevert_Click(object sender, RoutedEventArgs e)
         {
             this.VisScrollBar = false;
-            this.dgPlate.RowHeight = (double)this.MinRowHeight;
+            this.dgPlate.RowHeight = this.MinRowHeight;
           
             foreach (DataGridColumn column in this.dgPlate.Columns)
             {
@@ -1402,7 +1401,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
         private void ImgRevert_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            this.dgPlate.RowHeight = (double)this.MinRowHeight;
+            this.dgPlate.RowHeight = this.MinRowHeight;
             foreach (DataGridColumn column in this.dgPlate.Columns)
             {
                 column.Width = new DataGridLength(this.MinColumnWidth);
@@ -1414,7 +1413,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         public void SetScrollBar()
         {
             VisScrollBar = false;
-            this.dgPlate.RowHeight = (double)this.MinRowHeight;
+            this.dgPlate.RowHeight = this.MinRowHeight;
             foreach (DataGridColumn column in this.dgPlate.Columns)
             {
                 column.Width = new DataGridLength(this.MinColumnWidth);
