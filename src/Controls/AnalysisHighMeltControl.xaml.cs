@@ -43,8 +43,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// </summary>
         private const double LineSpaceLength = 0.2;
         /// <summary>
-        /// Minimum gap between the pre-melt stop and the post-melt start; the drag handlers repeat
-        /// this 0.5 as a literal rather than using this constant.
+        /// Minimum gap between the pre-melt stop and the post-melt start.
         /// </summary>
         private const double SpaceLength = 0.5;
         /// <summary>
@@ -2136,9 +2135,9 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 xValueTwo = xValueOne + LineSpaceLength;
             }
 
-            if (xValueTwo >= xValueThree - 0.5)
+            if (xValueTwo >= xValueThree - SpaceLength)
             {
-                xValueTwo = xValueThree - 0.5;
+                xValueTwo = xValueThree - SpaceLength;
             }
             txtPreMeltStopFlr.Text = Math.Round(xValueTwo, RoundCount).ToString();
             if (items == null)
@@ -2201,9 +2200,9 @@ namespace PellaRa.BridaRa.View.UI.Controls
             {
                 xValueThree = xValueFour - LineSpaceLength;
             }
-            if (xValueThree <= xValueTwo + 0.5)
+            if (xValueThree <= xValueTwo + SpaceLength)
             {
-                xValueThree = xValueTwo + 0.5;
+                xValueThree = xValueTwo + SpaceLength;
             }
             txtPostMeltStartFlr.Text = Math.Round(xValueThree, RoundCount).ToString();
             if (items == null)
@@ -2397,9 +2396,9 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 xValueSix = xValueFive + LineSpaceLength;
             }
 
-            if (xValueSix >= xValueSeven - 0.5)
+            if (xValueSix >= xValueSeven - SpaceLength)
             {
-                xValueSix = xValueSeven - 0.5;
+                xValueSix = xValueSeven - SpaceLength;
             }
             txtPreMeltStopDer.Text = Math.Round(xValueSix, RoundCount).ToString();
             if (items == null)
@@ -2460,9 +2459,9 @@ namespace PellaRa.BridaRa.View.UI.Controls
             {
                 xValueSeven = xValueEight - LineSpaceLength;
             }
-            if (xValueSeven <= xValueSix + 0.5)
+            if (xValueSeven <= xValueSix + SpaceLength)
             {
-                xValueSeven = xValueSix + 0.5;
+                xValueSeven = xValueSix + SpaceLength;
             }
             txtPostMeltStartDer.Text = Math.Round(xValueSeven, RoundCount).ToString();
             if (items == null)

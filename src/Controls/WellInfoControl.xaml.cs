@@ -973,7 +973,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// </summary>
         private void createMeltTableColumns()
         {
-            var peakCount = 20;
+            var peakCount = MaxColumnCount;
             for (int i = 0; i < peakCount; i++)
             {
                 var column = CreateTempColumn(i);
@@ -1095,8 +1095,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         #region SNP Analysis
 
         /// <summary>
-        /// Positions in dgSnpWellInfo.Columns. setInfoPanelVisibility uses the same numbers as
-        /// literals.
+        /// Positions in dgSnpWellInfo.Columns, as declared in XAML.
         /// </summary>
         private const int ColAllele1CtIndex = 9;
         private const int ColAllele1FluorescenceIndex = 10;
@@ -1168,19 +1167,19 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
             if (isAnalyaisCt)
             {
-                dgSnpWellInfo.Columns[9].Visibility = Visibility.Visible;
-                dgSnpWellInfo.Columns[11].Visibility = Visibility.Visible;
+                dgSnpWellInfo.Columns[ColAllele1CtIndex].Visibility = Visibility.Visible;
+                dgSnpWellInfo.Columns[ColAllele2CtIndex].Visibility = Visibility.Visible;
 
-                dgSnpWellInfo.Columns[10].Visibility = Visibility.Collapsed;
-                dgSnpWellInfo.Columns[12].Visibility = Visibility.Collapsed;
+                dgSnpWellInfo.Columns[ColAllele1FluorescenceIndex].Visibility = Visibility.Collapsed;
+                dgSnpWellInfo.Columns[ColAllele2FluorescenceIndex].Visibility = Visibility.Collapsed;
             }
             else if (isAnalyaisFluorescence)
             {
-                dgSnpWellInfo.Columns[9].Visibility = Visibility.Collapsed;
-                dgSnpWellInfo.Columns[11].Visibility = Visibility.Collapsed;
+                dgSnpWellInfo.Columns[ColAllele1CtIndex].Visibility = Visibility.Collapsed;
+                dgSnpWellInfo.Columns[ColAllele2CtIndex].Visibility = Visibility.Collapsed;
 
-                dgSnpWellInfo.Columns[10].Visibility = Visibility.Visible;
-                dgSnpWellInfo.Columns[12].Visibility = Visibility.Visible;
+                dgSnpWellInfo.Columns[ColAllele1FluorescenceIndex].Visibility = Visibility.Visible;
+                dgSnpWellInfo.Columns[ColAllele2FluorescenceIndex].Visibility = Visibility.Visible;
             }
 
         }
