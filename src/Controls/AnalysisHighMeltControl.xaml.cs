@@ -161,7 +161,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// <summary>
         /// 包含选择Targetitem和SelectedWell
         /// </summary>
-        TargetSelectItem items;
+        TargetSelectItem selectedItem;
 
         IList<WellViewModel> chaceSelectedWell;
         /// <summary>
@@ -216,11 +216,11 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 else SelecteAssay = null;
             }
 
-            // Order matters: visibility and the reference list come first, items is stored before
-            // showThumbs and the cover rebuild because both read it.
+            // Order matters: visibility and the reference list come first, selectedItem is stored
+            // before showThumbs and the cover rebuild because both read it.
             ShowHiddenGraphs();
             ShowDifRefer(item);
-            items = item;
+            selectedItem = item;
             showThumbs(item);
             showHiddenThumbs();
             CoverFitToView();
@@ -769,7 +769,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 plotterDer.LegendVisible = false;
                 plotterAli.LegendVisible = false;
                 plotterDif.LegendVisible = false;
-                showThumbs(items);
+                showThumbs(selectedItem);
                 CoverFitToView();
 
 
@@ -837,13 +837,13 @@ namespace PellaRa.BridaRa.View.UI.Controls
                         // Samples are spread evenly from StartTemp to EndTemp, e.g. 60 to 95 over
                         // 351 points gives a 0.1 step and x = 60 + 0.1·i. A single sample divides
                         // by zero and yields a non-finite step.
-                        double grapTemp = (wd.EndTemp - wd.StartTemp) / (count - 1);
+                        double tempStep = (wd.EndTemp - wd.StartTemp) / (count - 1);
                         // Starts at -1 because ++ runs before use, so the first point gets index
                         // 0.
                         double tempIndex = -1;//记录当前温度索引值
                         DataSources.RawDataSource lineSource = new DataSources.RawDataSource(
                                         ar.Select(y =>
-                                                  new Point(wd.StartTemp + grapTemp * (++tempIndex), y)).ToArray());
+                                                  new Point(wd.StartTemp + tempStep * (++tempIndex), y)).ToArray());
                         LineGraph lineGraph = plotter.AddLineGraph(lineSource, lineColor, 1);
                         lineGraph.ZIndex = 1;
                         // Tag 0 marks fluorescence lines and tag 1 derivative lines.
@@ -1704,7 +1704,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// </summary>
         private void CreatePreMeltFlrCover()
         {
-            if (items != null)
+            if (selectedItem != null)
             {
                 try
                 {
@@ -1717,12 +1717,12 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     Point ScreenOriginPoint = new Point(0, 0);
                     double plotterflrheight = plotterFlr.Viewport.ActualHeight;
                     double lefttop = plotterFlr.Viewport.Visible.Top;
-                    double b2 = plotterFlr.Viewport.Visible.Bottom;
+                    double leftbottom = plotterFlr.Viewport.Visible.Bottom;
                     double precent = 0.8;
 
                     // E.g. Top 1000 and Bottom 0 give (0 - 1000)·0.8 + 1000 = 200; the point is
                     // then moved 5 px down on screen and turned back into data units.
-                    double rightbottomY = (b2 - lefttop) * precent + lefttop;
+                    double rightbottomY = (leftbottom - lefttop) * precent + lefttop;
                     Point screenbottomPoint = new Point(0, rightbottomY).DataToScreen(ts);
                     rightbottomY = new Point(screenbottomPoint.X, screenbottomPoint.Y + CONVER_Y_ADDITION).ScreenToData(ts).Y;
 
@@ -1770,7 +1770,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     this.PreMeltFlrFour = plotterFlr.AddLineGraph(RD22, Colors.Red, 2);
                     // Covers show only when a single assay is selected and HRM results exist;
                     // otherwise they stay on the plot but collapsed.
-                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
+                    if (selectedItem != null && selectedItem.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
                     {
                         preMeltFlrCover.Visibility = System.Windows.Visibility.Visible;
                         PreMeltFlrOne.Visibility = System.Windows.Visibility.Visible;
@@ -1796,7 +1796,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
         private void CreatePostMeltFlrCover()
         {
-            if (items != null)
+            if (selectedItem != null)
             {
                 try
                 {
@@ -1809,10 +1809,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     Point ScreenOriginPoint = new Point(0, 0);
                     double plotterflrheight = plotterFlr.Viewport.ActualHeight;
                     double lefttop = plotterFlr.Viewport.Visible.Top;
-                    double b2 = plotterFlr.Viewport.Visible.Bottom;
+                    double leftbottom = plotterFlr.Viewport.Visible.Bottom;
                     double precent = 0.8;
 
-                    double rightbottomY = (b2 - lefttop) * precent + lefttop;
+                    double rightbottomY = (leftbottom - lefttop) * precent + lefttop;
                     Point screenbottomPoint = new Point(0, rightbottomY).DataToScreen(ts);
                     rightbottomY = new Point(screenbottomPoint.X, screenbottomPoint.Y + CONVER_Y_ADDITION).ScreenToData(ts).Y;
 
@@ -1858,7 +1858,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     // draws above the lines added before it.
                     int index = plotterFlr.Children.IndexOf(postMeltFlrCover);
                     postMeltFlrCover.ZIndex = index;
-                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
+                    if (selectedItem != null && selectedItem.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
                     {
                         postMeltFlrCover.Visibility = System.Windows.Visibility.Visible;
                         PreMeltFlrFive.Visibility = System.Windows.Visibility.Visible;
@@ -1883,7 +1883,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
         private void CreatePreMeltDerCover()
         {
-            if (items != null)
+            if (selectedItem != null)
             {
                 try
                 {
@@ -1894,10 +1894,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     // both plots use the same thumb length.
                     double plotterflrheight = this.plotterFlr.Viewport.ActualHeight;
                     double lefttop = plotterDer.Viewport.Visible.Top;
-                    double b2 = plotterDer.Viewport.Visible.Bottom;
+                    double leftbottom = plotterDer.Viewport.Visible.Bottom;
                     double precent = 0.8;
 
-                    double rightbottomY = ((b2 - lefttop) * precent) + lefttop;
+                    double rightbottomY = ((leftbottom - lefttop) * precent) + lefttop;
                     Point screenbottomPoint = new Point(0, rightbottomY).DataToScreen(ts);
                     rightbottomY = new Point(screenbottomPoint.X, screenbottomPoint.Y + CONVER_Y_ADDITION).ScreenToData(ts).Y;
 
@@ -1940,7 +1940,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
                     int index = plotterDer.Children.IndexOf(preMeltDerCover);
                     preMeltDerCover.ZIndex = index;
-                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
+                    if (selectedItem != null && selectedItem.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
                     {
                         preMeltDerCover.Visibility = System.Windows.Visibility.Visible;
                         PreMeltDerOne.Visibility = System.Windows.Visibility.Visible;
@@ -1965,7 +1965,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
         private void CreatePostMeltDerCover()
         {
-            if (items != null)
+            if (selectedItem != null)
             {
                 try
                 {
@@ -1974,10 +1974,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     Point ScreenOriginPoint = new Point(0, 0);
                     double plotterflrheight = this.plotterFlr.Viewport.ActualHeight;
                     double lefttop = plotterDer.Viewport.Visible.Top;
-                    double b2 = plotterDer.Viewport.Visible.Bottom;
+                    double leftbottom = plotterDer.Viewport.Visible.Bottom;
                     double precent = 0.8;
 
-                    double rightbottomY = ((b2 - lefttop) * precent) + lefttop;
+                    double rightbottomY = ((leftbottom - lefttop) * precent) + lefttop;
                     Point screenbottomPoint = new Point(0, rightbottomY).DataToScreen(ts);
                     rightbottomY = new Point(screenbottomPoint.X, screenbottomPoint.Y + CONVER_Y_ADDITION).ScreenToData(ts).Y;
 
@@ -2019,7 +2019,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     this.PreMeltDerEight = plotterDer.AddLineGraph(RD22, Colors.Blue, 2);
                     int index = plotterDer.Children.IndexOf(postMeltDerCover);
                     postMeltDerCover.ZIndex = index;
-                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
+                    if (selectedItem != null && selectedItem.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
                     {
                         postMeltDerCover.Visibility = System.Windows.Visibility.Visible;
                         PreMeltDerFive.Visibility = System.Windows.Visibility.Visible;
@@ -2073,33 +2073,33 @@ namespace PellaRa.BridaRa.View.UI.Controls
             // No selection or all detectors: the first setting is edited. One detector: the
             // setting for its first assay's dye. One assay: the setting for that assay. A matching
             // setting must exist or result[0] throws.
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStart = xValueOne;
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStart = xValueOne;
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PreMeltStart = xValueOne;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PreMeltStart = xValueOne;
                 result[0].Used = false;
             }
@@ -2140,35 +2140,35 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 xValueTwo = xValueThree - SpaceLength;
             }
             txtPreMeltStopFlr.Text = Math.Round(xValueTwo, RoundCount).ToString();
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStop = xValueTwo;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStop = xValueTwo;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PreMeltStop = xValueTwo;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PreMeltStop = xValueTwo;
                 result[0].Used = false;
             }
@@ -2205,35 +2205,35 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 xValueThree = xValueTwo + SpaceLength;
             }
             txtPostMeltStartFlr.Text = Math.Round(xValueThree, RoundCount).ToString();
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStart = xValueThree;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStart = xValueThree;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PostMeltStart = xValueThree;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PostMeltStart = xValueThree;
                 result[0].Used = false;
             }
@@ -2271,35 +2271,35 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 xValueFour = maxTemp;
             }
             txtPostMeltStopFlr.Text = Math.Round(xValueFour, RoundCount).ToString();
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStop = xValueFour;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStop = xValueFour;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PostMeltStop = xValueFour;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PostMeltStop = xValueFour;
                 result[0].Used = false;
             }
@@ -2339,33 +2339,33 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 xValueFive = minTemp;
             }
             txtPreMeltStartDer.Text = Math.Round(xValueFive, RoundCount).ToString();
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStart = xValueFive;
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStart = xValueFive;
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PreMeltStart = xValueFive;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PreMeltStart = xValueFive;
                 result[0].Used = false;
             }
@@ -2401,35 +2401,35 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 xValueSix = xValueSeven - SpaceLength;
             }
             txtPreMeltStopDer.Text = Math.Round(xValueSix, RoundCount).ToString();
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStop = xValueSix;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStop = xValueSix;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PreMeltStop = xValueSix;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PreMeltStop = xValueSix;
                 result[0].Used = false;
             }
@@ -2464,35 +2464,35 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 xValueSeven = xValueSix + SpaceLength;
             }
             txtPostMeltStartDer.Text = Math.Round(xValueSeven, RoundCount).ToString();
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStart = xValueSeven;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStart = xValueSeven;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PostMeltStart = xValueSeven;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PostMeltStart = xValueSeven;
                 result[0].Used = false;
             }
@@ -2529,35 +2529,35 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 xValueEight = maxTemp;
             }
             txtPostMeltStopDer.Text = Math.Round(xValueEight, RoundCount).ToString();
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStop = xValueEight;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStop = xValueEight;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PostMeltStop = xValueEight;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PostMeltStop = xValueEight;
                 result[0].Used = false;
             }
@@ -2625,7 +2625,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
         MenuPlotMinIntensityHelper menuHelper;
         Microsoft.Research.DynamicDataDisplay.LineGraph AdjustChart;
-        Microsoft.Research.DynamicDataDisplay.DataSources.EnumerableDataSource<SingleFlrLine> AdjuxstPoint;
+        Microsoft.Research.DynamicDataDisplay.DataSources.EnumerableDataSource<SingleFlrLine> AdjustDataSource;
         ObservableCollection<SingleFlrLine> AdjustPoints = new ObservableCollection<SingleFlrLine>();
         void menuHelper_SetAdjustPoint(object sender, EventArgs e)
         {
@@ -2680,10 +2680,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 };
                 AdjustPoints.Add(firstFlr);
                 AdjustPoints.Add(secondFlr);
-                AdjuxstPoint = new DataSources.EnumerableDataSource<SingleFlrLine>(AdjustPoints);
-                AdjuxstPoint.SetXMapping(x => x.FlrHorIndex);
-                AdjuxstPoint.SetYMapping(i => i.Intensity);
-                AdjustChart = plotterFlr.AddLineGraph(AdjuxstPoint, System.Windows.Media.Colors.Transparent);
+                AdjustDataSource = new DataSources.EnumerableDataSource<SingleFlrLine>(AdjustPoints);
+                AdjustDataSource.SetXMapping(x => x.FlrHorIndex);
+                AdjustDataSource.SetYMapping(i => i.Intensity);
+                AdjustChart = plotterFlr.AddLineGraph(AdjustDataSource, System.Windows.Media.Colors.Transparent);
                 return;
             }
             // After creation only the top point moves; the bound data source follows the changed
@@ -2731,10 +2731,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 };
                 AdjustPoints.Add(firstFlr);
                 AdjustPoints.Add(secondFlr);
-                AdjuxstPoint = new DataSources.EnumerableDataSource<SingleFlrLine>(AdjustPoints);
-                AdjuxstPoint.SetXMapping(x => x.FlrHorIndex);
-                AdjuxstPoint.SetYMapping(i => i.Intensity);
-                AdjustChart = plotterFlr.AddLineGraph(AdjuxstPoint, System.Windows.Media.Colors.Transparent);
+                AdjustDataSource = new DataSources.EnumerableDataSource<SingleFlrLine>(AdjustPoints);
+                AdjustDataSource.SetXMapping(x => x.FlrHorIndex);
+                AdjustDataSource.SetYMapping(i => i.Intensity);
+                AdjustChart = plotterFlr.AddLineGraph(AdjustDataSource, System.Windows.Media.Colors.Transparent);
                 return;
             }
             AdjustPoints[1].Intensity = min;
@@ -2746,28 +2746,28 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void UserControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             UserControl control = sender as UserControl;
-            double i = control.ActualWidth / 4;
+            double tabWidth = control.ActualWidth / 4;
 
 
             TextBlock tb = tabPlotterFlr.Template.FindName("tbContent", tabPlotterFlr) as TextBlock;
             if (tb != null)
             {
-                tb.Width = i;
+                tb.Width = tabWidth;
             }
             TextBlock tbder = tabPlotterDer.Template.FindName("tbContent", tabPlotterDer) as TextBlock;
             if (tbder != null)
             {
-                tbder.Width = i;
+                tbder.Width = tabWidth;
             }
             TextBlock tbali = tabPlotterAligned.Template.FindName("tbContent", tabPlotterAligned) as TextBlock;
             if (tbali != null)
             {
-                tbali.Width = i;
+                tbali.Width = tabWidth;
             }
             TextBlock tbdif = tabPlotterDifference.Template.FindName("tbContent", tabPlotterDifference) as TextBlock;
             if (tbdif != null)
             {
-                tbdif.Width = i;
+                tbdif.Width = tabWidth;
             }
 
             CreatePreMeltFlrCover();

@@ -310,7 +310,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 					// Sample spacing assumes evenly spaced temperatures from StartTemp to EndTemp,
 					// e.g. 60 to 95 with 71 samples gives 0.5 degrees per step. A curve with a
 					// single sample divides by zero and yields an infinite or NaN step.
-					double grapTemp = (wd.EndTemp - wd.StartTemp) / (count - 1);
+					double tempStep = (wd.EndTemp - wd.StartTemp) / (count - 1);
 					// Starts at -1 because the projection pre-increments, so the first point lands
 					// exactly on StartTemp.
 					double tempIndex = -1;
@@ -320,12 +320,12 @@ namespace PellaRa.BridaRa.View.UI.Controls
 						// Derivatives already carry the DerivativeMethodKey sign (the melt
 						// analysis applies it), so they are plotted as stored.
 						points = (from y in datas
-								  select new Point(wd.StartTemp + grapTemp * ++tempIndex, y)).ToArray();
+								  select new Point(wd.StartTemp + tempStep * ++tempIndex, y)).ToArray();
 					}
 					else
 					{
 						points = (from y in datas
-								  select new Point(wd.StartTemp + grapTemp * ++tempIndex, y)).ToArray();
+								  select new Point(wd.StartTemp + tempStep * ++tempIndex, y)).ToArray();
 					}
 					RawDataSource rds = new RawDataSource(points);
 					LineGraph lineGraph = plotter.AddLineGraph(rds, color, 1);
@@ -357,17 +357,17 @@ namespace PellaRa.BridaRa.View.UI.Controls
 			// An invisible vertical segment from 0 to 50 at the start temperature is added so
 			// FitToView on the derivative plot always includes that range, even when all curves
 			// are hidden or the derivatives are small.
-			List<Point> points22 = new List<Point>();
-			EnumerableDataSource<Point> d2 = new EnumerableDataSource<Point>(points22);
-			d2.SetXMapping(x => x.X);
-			d2.SetYMapping(x => x.Y);
+			List<Point> anchorPoints = new List<Point>();
+			EnumerableDataSource<Point> anchorData = new EnumerableDataSource<Point>(anchorPoints);
+			anchorData.SetXMapping(x => x.X);
+			anchorData.SetYMapping(x => x.Y);
 			// Falls back to 60 when there are no assay or well results, so the anchor segment
 			// still has a position.
-			double startTempImitative = (melt.AssayResults.Count() > 0 && melt.AssayResults[0].WcResults.Count > 0) ?
+			double anchorTemp = (melt.AssayResults.Count() > 0 && melt.AssayResults[0].WcResults.Count > 0) ?
 				(double)melt.AssayResults[0].WcResults[0].StartTemp : 60;
-			points22.Add(new Point(startTempImitative, 0));
-			points22.Add(new Point(startTempImitative, 50));
-			plotterDer.AddLineGraph(d2, Colors.Transparent);
+			anchorPoints.Add(new Point(anchorTemp, 0));
+			anchorPoints.Add(new Point(anchorTemp, 50));
+			plotterDer.AddLineGraph(anchorData, Colors.Transparent);
             
 			createHorLines();
 			FitToView();
@@ -868,7 +868,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
 		MenuPlotMinIntensityHelper menuHelper;
 		LineGraph AdjustChart;
-		EnumerableDataSource<SingleFlrLine> AdjuxstPoint;
+		EnumerableDataSource<SingleFlrLine> AdjustDataSource;
 		private ObservableCollection<SingleFlrLine> AdjustPoints = new ObservableCollection<SingleFlrLine>();
 		private void menuHelper_SetAdjustPoint(object sender, EventArgs e)
 		{
@@ -901,22 +901,22 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     wcMeltResult = new MeltWcResult(0, 0);
                 }
 				
-				SingleFlrLine SingleFlrLine1 = new SingleFlrLine()
+				SingleFlrLine firstFlr = new SingleFlrLine()
 				{
 					FlrHorIndex = (int)wcMeltResult.StartTemp,
 					Intensity = 0
 				};
-				SingleFlrLine SingleFlrLine2 = new SingleFlrLine()
+				SingleFlrLine secondFlr = new SingleFlrLine()
 				{
 					FlrHorIndex = (int)wcMeltResult.StartTemp,
 					Intensity = intensity
 				};
-				AdjustPoints.Add(SingleFlrLine1);
-				AdjustPoints.Add(SingleFlrLine2);
-				AdjuxstPoint = new EnumerableDataSource<SingleFlrLine>(AdjustPoints);
-				AdjuxstPoint.SetXMapping(i => i.FlrHorIndex);
-				AdjuxstPoint.SetYMapping(i => i.Intensity);
-				AdjustChart = plotterFlr.AddLineGraph(AdjuxstPoint, Colors.Transparent);
+				AdjustPoints.Add(firstFlr);
+				AdjustPoints.Add(secondFlr);
+				AdjustDataSource = new EnumerableDataSource<SingleFlrLine>(AdjustPoints);
+				AdjustDataSource.SetXMapping(i => i.FlrHorIndex);
+				AdjustDataSource.SetYMapping(i => i.Intensity);
+				AdjustChart = plotterFlr.AddLineGraph(AdjustDataSource, Colors.Transparent);
 			}
 			else
 			{
