@@ -35,24 +35,24 @@ namespace PellaRa.BridaRa.View.UI.Controls {
 
         private Pen penForStandard {
             get {
-                if (penFors == null) {
-                    penFors = new Pen(System.Windows.Media.Brushes.Red, 1);
+                if (standardPen == null) {
+                    standardPen = new Pen(System.Windows.Media.Brushes.Red, 1);
                 }
-                return penFors;
+                return standardPen;
             }
         }
 
         private Pen penForUnStandard {
             get {
-                if (penForus == null) {
-                    penForus = new Pen(System.Windows.Media.Brushes.Gray, 1);
+                if (unStandardPen == null) {
+                    unStandardPen = new Pen(System.Windows.Media.Brushes.Gray, 1);
                 }
-                return penForus;
+                return unStandardPen;
             }
         }
 
-        private Pen penFors;
-        private Pen penForus;
+        private Pen standardPen;
+        private Pen unStandardPen;
 
 
         public event EventHandler<EventArgs> OnZoomIn;
@@ -202,7 +202,7 @@ namespace PellaRa.BridaRa.View.UI.Controls {
             if (!(Experiment == null || Experiment.Analysis.Result == null
                 || ExperimentViewModel.AnalysisSettingInfoModel.IsSettingChanged())
                 && Experiment.Analysis.Result.StandardResults.Count > 0) {
-                var st = Experiment.Analysis.Setting.StdCurveSetting.IsUsedImportedSetting;
+                var usesImported = Experiment.Analysis.Setting.StdCurveSetting.IsUsedImportedSetting;
                 var res = Experiment.Analysis.Result;
 
                 foreach (var stdResult in res.StandardResults) {
@@ -227,16 +227,16 @@ namespace PellaRa.BridaRa.View.UI.Controls {
                                     // Smallest Ct becomes the upper end of the line and largest Ct
                                     // the lower end, so the segment spans exactly the Ct range of
                                     // the points with nonzero concentration.
-                                    var maxCt = nonZeroConcList.Min(x => x.Ct);
-                                    var minCt = nonZeroConcList.Max(x => x.Ct);
+                                    var minCt = nonZeroConcList.Min(x => x.Ct);
+                                    var maxCt = nonZeroConcList.Max(x => x.Ct);
                                     // Inverts Ct = Slop * x + Intercept to get log concentration
                                     // at each Ct end. Example: Intercept 40, Slop -3.3, Ct 20
                                     // gives x = (20 - 40) / -3.3, about 6.06. A Slop of zero gives
                                     // infinite or NaN ends.
-                                    var minCo = (maxCt - stdResult.Intercept) / stdResult.Slop;
-                                    var maxCo = (minCt - stdResult.Intercept) / stdResult.Slop;
+                                    var coAtMinCt = (minCt - stdResult.Intercept) / stdResult.Slop;
+                                    var coAtMaxCt = (maxCt - stdResult.Intercept) / stdResult.Slop;
 
-                                    var line = createLineGraph(new Point(minCo, maxCt), new Point(maxCo, minCt), color);
+                                    var line = createLineGraph(new Point(coAtMinCt, minCt), new Point(coAtMaxCt, maxCt), color);
                                     TargetSelectViewModel targetSelectVM = null;
                                     // Scans wells in index order and stops at the first well whose
                                     // target matches detector, channel and assay. Channel in the
@@ -250,12 +250,12 @@ namespace PellaRa.BridaRa.View.UI.Controls {
                                     // A line with no matching target in any well is drawn but not
                                     // tracked, so ShowHiddenGraphs never hides it.
                                     if (targetSelectVM != null) {
-                                        var testFlrGraphModel = new FlrGraphModel() { LineGraph = line };
-                                        testFlrGraphModel.Assay = targetSelectVM.DetectorViewModel.Assay;
-                                        lineGraphViewModelList.Add(testFlrGraphModel);
+                                        var lineGraphModel = new FlrGraphModel() { LineGraph = line };
+                                        lineGraphModel.Assay = targetSelectVM.DetectorViewModel.Assay;
+                                        lineGraphViewModelList.Add(lineGraphModel);
                                     }
                                     var stdRes = nonZeroConcList.Where(wcResult => {
-                                        if (st) {
+                                        if (usesImported) {
                                             // With imported settings, standards are the wells
                                             // whose index is at or beyond the plate well count,
                                             // and they are matched to this assay by reference.
