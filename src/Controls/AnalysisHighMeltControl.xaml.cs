@@ -1605,8 +1605,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 ScreenPosition = Mouse.GetPosition(plotterDif.Viewport);
                 t = plotterDif.Viewport.Transform;
             }
-            System.Windows.Point DataPosition = ScreenPosition.ScreenToData(t);
-            return DataPosition;
+            return ScreenPosition.ScreenToData(t);
         }
         /// <summary>
         /// 关闭鼠标时 焦点的y值
@@ -1638,7 +1637,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// </summary>
         private string getRoundedValue(double min, double max, double value)
         {
-            double val = value;
             //有些值会非常的大，或者很小，这些数值用科学计数法，并且有指数显示
             int dif = getDifferenceLog(min, max);
             //和Max相差数量级为“3”的震荡图数值不需要科学计数法表示
@@ -1653,7 +1651,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 format = "G" + (-dif + 2).ToString();
             }
 
-            return val.ToString(format);
+            return value.ToString(format);
         }
         private int getDifferenceLog(double min, double max)
         {
@@ -2058,7 +2056,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
             System.Windows.Point Pt3 = pt1.ScreenToData(ts);
             xValueOne = Pt3.X;
 
-            double x = xValueOne;
             #region
             xValueOne = Math.Round(xValueOne, RoundCount);
             if (xValueOne >= xValueTwo - LineSpaceLength)
@@ -2127,7 +2124,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
             System.Windows.Point Pt3 = pt1.ScreenToData(ts);
             xValueTwo = Pt3.X;
-            double x = xValueTwo;
             #region
             xValueTwo = Math.Round(xValueTwo, RoundCount);
             if (xValueTwo <= xValueOne + LineSpaceLength)
@@ -2193,7 +2189,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
             System.Windows.Point Pt3 = pt1.ScreenToData(ts);
             xValueThree = Pt3.X;
-            double x = xValueThree;
             #region
             xValueThree = Math.Round(xValueThree, RoundCount);
             if (xValueThree >= xValueFour - LineSpaceLength)
@@ -2259,7 +2254,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
             System.Windows.Point Pt3 = pt1.ScreenToData(ts);
             xValueFour = Pt3.X;
-            double x = xValueFour;
             #region
             xValueFour = Math.Round(xValueFour, RoundCount);
             if (xValueFour <= xValueThree + LineSpaceLength)
@@ -2327,7 +2321,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
             System.Windows.Point Pt3 = pt1.ScreenToData(ts);
             xValueFive = Pt3.X;
 
-            double x = xValueFive;
             #region
             xValueFive = Math.Round(xValueFive, RoundCount);
             if (xValueFive >= xValueSix - LineSpaceLength)
@@ -2388,7 +2381,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
             System.Windows.Point Pt3 = pt1.ScreenToData(ts);
             xValueSix = Pt3.X;
-            double x = xValueSix;
             #region
             xValueSix = Math.Round(xValueSix, RoundCount);
             if (xValueSix <= xValueFive + LineSpaceLength)
@@ -2452,7 +2444,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
             System.Windows.Point Pt3 = pt1.ScreenToData(ts);
             xValueSeven = Pt3.X;
-            double x = xValueSeven;
             #region
             xValueSeven = Math.Round(xValueSeven, RoundCount);
             if (xValueSeven >= xValueEight - LineSpaceLength)
@@ -2517,7 +2508,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
             System.Windows.Point Pt3 = pt1.ScreenToData(ts);
             xValueEight = Pt3.X;
-            double x = xValueEight;
             #region
             xValueEight = Math.Round(xValueEight, RoundCount);
             if (xValueEight <= xValueSeven + LineSpaceLength)

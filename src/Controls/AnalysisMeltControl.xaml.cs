@@ -364,7 +364,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 			// Falls back to 60 when there are no assay or well results, so the anchor segment
 			// still has a position.
 			double anchorTemp = (melt.AssayResults.Count() > 0 && melt.AssayResults[0].WcResults.Count > 0) ?
-				(double)melt.AssayResults[0].WcResults[0].StartTemp : 60;
+				melt.AssayResults[0].WcResults[0].StartTemp : 60;
 			anchorPoints.Add(new Point(anchorTemp, 0));
 			anchorPoints.Add(new Point(anchorTemp, 50));
 			plotterDer.AddLineGraph(anchorData, Colors.Transparent);
@@ -483,8 +483,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 			int rowWellCount = wells[0].RowWells.Count;
 			int rowIndex = idx / rowWellCount;
 			int colIndex = idx % rowWellCount;
-			WellViewModel well = wells[rowIndex].RowWells[colIndex];
-			return well;
+			return wells[rowIndex].RowWells[colIndex];
 		}
 
 		public void ShowHiddenGraphs()
@@ -771,8 +770,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 		{
 			try
 			{
-				double y1 = GraphHelper.GetYCrossValue(pointList, currentX);
-				return y1;
+				return GraphHelper.GetYCrossValue(pointList, currentX);
 			}
 			catch
 			{
@@ -782,7 +780,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
 		string getRoundedValue(double min, double max, double value)
 		{
-			double d = value;
 			// A natural log is used, so the digit count grows with the range's scale. For example,
 			// a gap of 0.01 gives a log of -4, which yields format G6. Gaps strictly between 1000
 			// and 1,000,000 are shown as whole numbers.
@@ -797,7 +794,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 			{
 				gFormat = "G" + (-bigG + 2).ToString();
 			}
-			return d.ToString(gFormat);
+			return value.ToString(gFormat);
 		}
 
 		int getDifferenceLog(double min, double max)

@@ -561,8 +561,7 @@ namespace PellaRa.BridaRa.View.UI.Controls {
 
         private LineGraph createLineGraph(Point startPoint, Point endPoint, Color c) {
             RawDataSource rs = new RawDataSource(new Point[] { startPoint, endPoint });
-            var line = plotter.AddLineGraph(rs, c, 1);
-            return line;
+            return plotter.AddLineGraph(rs, c, 1);
         }
 
         private List<LineAndMarker<MarkerPointsGraph>> createPoints(Point point, Color c, Pen pen, bool isStandardPoint) {
@@ -605,8 +604,7 @@ namespace PellaRa.BridaRa.View.UI.Controls {
         private Point getmousePosInData() {
             Point mouse_position = Mouse.GetPosition(plotter.Viewport);
             var t = plotter.Viewport.Transform;
-            var mousePosInData = mouse_position.ScreenToData(t);
-            return mousePosInData;
+            return mouse_position.ScreenToData(t);
         }
 
         private double getCurrentY() {
