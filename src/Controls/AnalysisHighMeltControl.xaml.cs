@@ -1343,7 +1343,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             double y = getCurrentY(1);
             //获取Y值范围
             var minY = 0;
-            var maxY = getCurrentMaxTemp();
+            var maxY = getCurrentMaxDerivative();
             if (minY == -1 || maxY == -1d) return;
 
             if (y < minY)
@@ -1390,7 +1390,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// 获取峰值温度的最小边界
         /// </summary>
         /// <returns></returns>
-        private double getCurrentMinTemp()
+        private double getCurrentMinDerivative()
         {
 
             if (SelecteAssay != null)
@@ -1403,7 +1403,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// 获取峰值温度的最大边界
         /// </summary>
         /// <returns></returns>
-        private double getCurrentMaxTemp()
+        private double getCurrentMaxDerivative()
         {
             if (SelecteAssay != null)
             {

@@ -591,7 +591,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             }
 		}
 
-		private double getCurrentMinTemp()
+		private double getCurrentMinDerivative()
 		{
 			if (SelecteAssay != null)
 			{
@@ -606,7 +606,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 			return -1;
 		}
 
-		private double getCurrentMaxTemp()
+		private double getCurrentMaxDerivative()
 		{
 			if (SelecteAssay != null)
 			{
@@ -655,7 +655,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 			// largest derivative of the selected assay's wells.
 			double newYValue = getCurrentY(1);
 			double minY = 0;
-			double maxY = getCurrentMaxTemp();
+			double maxY = getCurrentMaxDerivative();
 			if (minY == -1 || maxY == -1) return;
 			if (newYValue < minY)
 				newYValue = minY;
