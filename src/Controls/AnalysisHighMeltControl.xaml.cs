@@ -99,18 +99,18 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private LineGraph PreMeltFlrTwo;
         private LineGraph PreMeltFlrThree;
         private LineGraph PreMeltFlrFour;
-        private LineGraph PreMeltFlrFive;
-        private LineGraph PreMeltFlrSix;
-        private LineGraph PreMeltFlrSeven;
-        private LineGraph PreMeltFlrEight;
+        private LineGraph PostMeltFlrFive;
+        private LineGraph PostMeltFlrSix;
+        private LineGraph PostMeltFlrSeven;
+        private LineGraph PostMeltFlrEight;
         private LineGraph PreMeltDerOne;
         private LineGraph PreMeltDerTwo;
         private LineGraph PreMeltDerThree;
         private LineGraph PreMeltDerFour;
-        private LineGraph PreMeltDerFive;
-        private LineGraph PreMeltDerSix;
-        private LineGraph PreMeltDerSeven;
-        private LineGraph PreMeltDerEight;
+        private LineGraph PostMeltDerFive;
+        private LineGraph PostMeltDerSix;
+        private LineGraph PostMeltDerSeven;
+        private LineGraph PostMeltDerEight;
 
         #endregion
 
@@ -1225,19 +1225,19 @@ namespace PellaRa.BridaRa.View.UI.Controls
             plotterFlr.Children.Remove(PreMeltFlrTwo);
             plotterFlr.Children.Remove(PreMeltFlrThree);
             plotterFlr.Children.Remove(PreMeltFlrFour);
-            plotterFlr.Children.Remove(PreMeltFlrFive);
-            plotterFlr.Children.Remove(PreMeltFlrSix);
-            plotterFlr.Children.Remove(PreMeltFlrSeven);
-            plotterFlr.Children.Remove(PreMeltFlrEight);
+            plotterFlr.Children.Remove(PostMeltFlrFive);
+            plotterFlr.Children.Remove(PostMeltFlrSix);
+            plotterFlr.Children.Remove(PostMeltFlrSeven);
+            plotterFlr.Children.Remove(PostMeltFlrEight);
 
             plotterDer.Children.Remove(PreMeltDerOne);
             plotterDer.Children.Remove(PreMeltDerTwo);
             plotterDer.Children.Remove(PreMeltDerThree);
             plotterDer.Children.Remove(PreMeltDerFour);
-            plotterDer.Children.Remove(PreMeltDerFive);
-            plotterDer.Children.Remove(PreMeltDerSix);
-            plotterDer.Children.Remove(PreMeltDerSeven);
-            plotterDer.Children.Remove(PreMeltDerEight);
+            plotterDer.Children.Remove(PostMeltDerFive);
+            plotterDer.Children.Remove(PostMeltDerSix);
+            plotterDer.Children.Remove(PostMeltDerSeven);
+            plotterDer.Children.Remove(PostMeltDerEight);
 
             FitToView();
             CreatePreMeltFlrCover();
@@ -1744,28 +1744,28 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
                     plotterFlr.Children.Remove(preMeltFlrCover);
                     preMeltFlrCover = plotterFlr.AddLineGraph(dataSourcePreMeltRegionFlr, Colors.Red, 2, "preMeltFlrCover");
-                    Point Pt1 = containerThumbParentOne.Position.DataToScreen(ts);
-                    Point Pt2 = containerThumbParentTwo.Position.DataToScreen(ts);
+                    Point startScreen = containerThumbParentOne.Position.DataToScreen(ts);
+                    Point stopScreen = containerThumbParentTwo.Position.DataToScreen(ts);
 
 
-                    Point Pt3 = new Point(0, rightbottomY).DataToScreen(ts);
+                    Point coverScreen = new Point(0, rightbottomY).DataToScreen(ts);
                     //relative
-                    System.Windows.Point Pt4 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD4 = new DataSources.RawDataSource(new Point[] { Pt4, mypoints[0] });
+                    System.Windows.Point startArrowUpper = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource startArrowUpperSource = new DataSources.RawDataSource(new Point[] { startArrowUpper, mypoints[0] });
                     plotterFlr.Children.Remove(this.PreMeltFlrOne);
-                    this.PreMeltFlrOne = plotterFlr.AddLineGraph(RD4, Colors.Red, 2);
-                    System.Windows.Point Pt41 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD41 = new DataSources.RawDataSource(new Point[] { Pt41, mypoints[0] });
+                    this.PreMeltFlrOne = plotterFlr.AddLineGraph(startArrowUpperSource, Colors.Red, 2);
+                    System.Windows.Point startArrowLower = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource startArrowLowerSource = new DataSources.RawDataSource(new Point[] { startArrowLower, mypoints[0] });
                     plotterFlr.Children.Remove(this.PreMeltFlrTwo);
-                    this.PreMeltFlrTwo = plotterFlr.AddLineGraph(RD41, Colors.Red, 2);
-                    System.Windows.Point Pt21 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD21 = new DataSources.RawDataSource(new Point[] { Pt21, mypoints[1] });
+                    this.PreMeltFlrTwo = plotterFlr.AddLineGraph(startArrowLowerSource, Colors.Red, 2);
+                    System.Windows.Point stopArrowLower = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowLowerSource = new DataSources.RawDataSource(new Point[] { stopArrowLower, mypoints[1] });
                     plotterFlr.Children.Remove(this.PreMeltFlrThree);
-                    this.PreMeltFlrThree = plotterFlr.AddLineGraph(RD21, Colors.Red, 2);
-                    System.Windows.Point Pt22 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD22 = new DataSources.RawDataSource(new Point[] { Pt22, mypoints[1] });
+                    this.PreMeltFlrThree = plotterFlr.AddLineGraph(stopArrowLowerSource, Colors.Red, 2);
+                    System.Windows.Point stopArrowUpper = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowUpperSource = new DataSources.RawDataSource(new Point[] { stopArrowUpper, mypoints[1] });
                     plotterFlr.Children.Remove(this.PreMeltFlrFour);
-                    this.PreMeltFlrFour = plotterFlr.AddLineGraph(RD22, Colors.Red, 2);
+                    this.PreMeltFlrFour = plotterFlr.AddLineGraph(stopArrowUpperSource, Colors.Red, 2);
                     // Covers show only when a single assay is selected and HRM results exist;
                     // otherwise they stay on the plot but collapsed.
                     if (selectedItem != null && selectedItem.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
@@ -1830,28 +1830,28 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
                     plotterFlr.Children.Remove(postMeltFlrCover);
                     postMeltFlrCover = plotterFlr.AddLineGraph(dataSourcePostMeltRegionFlr, System.Windows.Media.Colors.Blue, 2, "postMeltFlrCover");
-                    Point Pt1 = containerThumbParentThree.Position.DataToScreen(ts);
-                    Point Pt2 = containerThumbParentFour.Position.DataToScreen(ts);
+                    Point startScreen = containerThumbParentThree.Position.DataToScreen(ts);
+                    Point stopScreen = containerThumbParentFour.Position.DataToScreen(ts);
 
 
-                    Point Pt3 = new Point(0, rightbottomY).DataToScreen(ts);
+                    Point coverScreen = new Point(0, rightbottomY).DataToScreen(ts);
                     //relative
-                    System.Windows.Point Pt4 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD4 = new DataSources.RawDataSource(new Point[] { Pt4, mypoints[0] });
-                    plotterFlr.Children.Remove(this.PreMeltFlrFive);
-                    this.PreMeltFlrFive = plotterFlr.AddLineGraph(RD4, Colors.Blue, 2);
-                    System.Windows.Point Pt41 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD41 = new DataSources.RawDataSource(new Point[] { Pt41, mypoints[0] });
-                    plotterFlr.Children.Remove(this.PreMeltFlrSix);
-                    this.PreMeltFlrSix = plotterFlr.AddLineGraph(RD41, Colors.Blue, 2);
-                    System.Windows.Point Pt21 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD21 = new DataSources.RawDataSource(new Point[] { Pt21, mypoints[1] });
-                    plotterFlr.Children.Remove(this.PreMeltFlrSeven);
-                    this.PreMeltFlrSeven = plotterFlr.AddLineGraph(RD21, Colors.Blue, 2);
-                    System.Windows.Point Pt22 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD22 = new DataSources.RawDataSource(new Point[] { Pt22, mypoints[1] });
-                    plotterFlr.Children.Remove(this.PreMeltFlrEight);
-                    this.PreMeltFlrEight = plotterFlr.AddLineGraph(RD22, Colors.Blue, 2);
+                    System.Windows.Point startArrowUpper = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource startArrowUpperSource = new DataSources.RawDataSource(new Point[] { startArrowUpper, mypoints[0] });
+                    plotterFlr.Children.Remove(this.PostMeltFlrFive);
+                    this.PostMeltFlrFive = plotterFlr.AddLineGraph(startArrowUpperSource, Colors.Blue, 2);
+                    System.Windows.Point startArrowLower = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource startArrowLowerSource = new DataSources.RawDataSource(new Point[] { startArrowLower, mypoints[0] });
+                    plotterFlr.Children.Remove(this.PostMeltFlrSix);
+                    this.PostMeltFlrSix = plotterFlr.AddLineGraph(startArrowLowerSource, Colors.Blue, 2);
+                    System.Windows.Point stopArrowLower = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowLowerSource = new DataSources.RawDataSource(new Point[] { stopArrowLower, mypoints[1] });
+                    plotterFlr.Children.Remove(this.PostMeltFlrSeven);
+                    this.PostMeltFlrSeven = plotterFlr.AddLineGraph(stopArrowLowerSource, Colors.Blue, 2);
+                    System.Windows.Point stopArrowUpper = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowUpperSource = new DataSources.RawDataSource(new Point[] { stopArrowUpper, mypoints[1] });
+                    plotterFlr.Children.Remove(this.PostMeltFlrEight);
+                    this.PostMeltFlrEight = plotterFlr.AddLineGraph(stopArrowUpperSource, Colors.Blue, 2);
                     // The post cover's ZIndex is set to its position in the children list so it
                     // draws above the lines added before it.
                     int index = plotterFlr.Children.IndexOf(postMeltFlrCover);
@@ -1859,18 +1859,18 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     if (selectedItem != null && selectedItem.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
                     {
                         postMeltFlrCover.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltFlrFive.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltFlrSix.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltFlrSeven.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltFlrEight.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltFlrFive.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltFlrSix.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltFlrSeven.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltFlrEight.Visibility = System.Windows.Visibility.Visible;
                     }
                     else
                     {
                         postMeltFlrCover.Visibility = Visibility.Collapsed;
-                        PreMeltFlrFive.Visibility = Visibility.Collapsed;
-                        PreMeltFlrSix.Visibility = Visibility.Collapsed;
-                        PreMeltFlrSeven.Visibility = Visibility.Collapsed;
-                        PreMeltFlrEight.Visibility = Visibility.Collapsed;
+                        PostMeltFlrFive.Visibility = Visibility.Collapsed;
+                        PostMeltFlrSix.Visibility = Visibility.Collapsed;
+                        PostMeltFlrSeven.Visibility = Visibility.Collapsed;
+                        PostMeltFlrEight.Visibility = Visibility.Collapsed;
                     }
 
                 }
@@ -1915,26 +1915,26 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
                     plotterDer.Children.Remove(preMeltDerCover);
                     preMeltDerCover = plotterDer.AddLineGraph(dataSourcePreMeltRegionDer, Colors.Red, 2, "preMeltDerCover");
-                    Point Pt1 = containerThumbParentFive.Position.DataToScreen(ts);
-                    Point Pt2 = containerThumbParentSix.Position.DataToScreen(ts);
-                    Point Pt3 = new Point(0, rightbottomY).DataToScreen(ts);
-                    System.Windows.Point Pt4 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    Point startScreen = containerThumbParentFive.Position.DataToScreen(ts);
+                    Point stopScreen = containerThumbParentSix.Position.DataToScreen(ts);
+                    Point coverScreen = new Point(0, rightbottomY).DataToScreen(ts);
+                    System.Windows.Point startArrowUpper = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
                     //relative
-                    DataSources.RawDataSource RD4 = new DataSources.RawDataSource(new Point[] { Pt4, mypoints[0] });
+                    DataSources.RawDataSource startArrowUpperSource = new DataSources.RawDataSource(new Point[] { startArrowUpper, mypoints[0] });
                     plotterDer.Children.Remove(this.PreMeltDerOne);
-                    this.PreMeltDerOne = plotterDer.AddLineGraph(RD4, Colors.Red, 2);
-                    System.Windows.Point Pt41 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD41 = new DataSources.RawDataSource(new Point[] { Pt41, mypoints[0] });
+                    this.PreMeltDerOne = plotterDer.AddLineGraph(startArrowUpperSource, Colors.Red, 2);
+                    System.Windows.Point startArrowLower = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource startArrowLowerSource = new DataSources.RawDataSource(new Point[] { startArrowLower, mypoints[0] });
                     plotterDer.Children.Remove(this.PreMeltDerTwo);
-                    this.PreMeltDerTwo = plotterDer.AddLineGraph(RD41, Colors.Red, 2);
-                    System.Windows.Point Pt21 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD21 = new DataSources.RawDataSource(new Point[] { Pt21, mypoints[1] });
+                    this.PreMeltDerTwo = plotterDer.AddLineGraph(startArrowLowerSource, Colors.Red, 2);
+                    System.Windows.Point stopArrowLower = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowLowerSource = new DataSources.RawDataSource(new Point[] { stopArrowLower, mypoints[1] });
                     plotterDer.Children.Remove(this.PreMeltDerThree);
-                    this.PreMeltDerThree = plotterDer.AddLineGraph(RD21, Colors.Red, 2);
-                    System.Windows.Point Pt22 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD22 = new DataSources.RawDataSource(new Point[] { Pt22, mypoints[1] });
+                    this.PreMeltDerThree = plotterDer.AddLineGraph(stopArrowLowerSource, Colors.Red, 2);
+                    System.Windows.Point stopArrowUpper = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowUpperSource = new DataSources.RawDataSource(new Point[] { stopArrowUpper, mypoints[1] });
                     plotterDer.Children.Remove(this.PreMeltDerFour);
-                    this.PreMeltDerFour = plotterDer.AddLineGraph(RD22, Colors.Red, 2);
+                    this.PreMeltDerFour = plotterDer.AddLineGraph(stopArrowUpperSource, Colors.Red, 2);
 
                     int index = plotterDer.Children.IndexOf(preMeltDerCover);
                     preMeltDerCover.ZIndex = index;
@@ -1995,43 +1995,43 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
                     plotterDer.Children.Remove(postMeltDerCover);
                     postMeltDerCover = plotterDer.AddLineGraph(dataSourcePostMeltRegionDer, Colors.Blue, 2, "postMeltDerCover");
-                    Point Pt1 = containerThumbParentSeven.Position.DataToScreen(ts);
-                    Point Pt2 = containerThumbParentEight.Position.DataToScreen(ts);
-                    Point Pt3 = new Point(0, rightbottomY).DataToScreen(ts);
-                    System.Windows.Point Pt4 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD4 = new DataSources.RawDataSource(new Point[] { Pt4, mypoints[0] });
+                    Point startScreen = containerThumbParentSeven.Position.DataToScreen(ts);
+                    Point stopScreen = containerThumbParentEight.Position.DataToScreen(ts);
+                    Point coverScreen = new Point(0, rightbottomY).DataToScreen(ts);
+                    System.Windows.Point startArrowUpper = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource startArrowUpperSource = new DataSources.RawDataSource(new Point[] { startArrowUpper, mypoints[0] });
                     //relative
-                    plotterDer.Children.Remove(this.PreMeltDerFive);
-                    this.PreMeltDerFive = plotterDer.AddLineGraph(RD4, Colors.Blue, 2);
-                    System.Windows.Point Pt41 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD41 = new DataSources.RawDataSource(new Point[] { Pt41, mypoints[0] });
-                    plotterDer.Children.Remove(this.PreMeltDerSix);
-                    this.PreMeltDerSix = plotterDer.AddLineGraph(RD41, Colors.Blue, 2);
-                    System.Windows.Point Pt21 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD21 = new DataSources.RawDataSource(new Point[] { Pt21, mypoints[1] });
-                    plotterDer.Children.Remove(this.PreMeltDerSeven);
-                    this.PreMeltDerSeven = plotterDer.AddLineGraph(RD21, Colors.Blue, 2);
-                    System.Windows.Point Pt22 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD22 = new DataSources.RawDataSource(new Point[] { Pt22, mypoints[1] });
-                    plotterDer.Children.Remove(this.PreMeltDerEight);
-                    this.PreMeltDerEight = plotterDer.AddLineGraph(RD22, Colors.Blue, 2);
+                    plotterDer.Children.Remove(this.PostMeltDerFive);
+                    this.PostMeltDerFive = plotterDer.AddLineGraph(startArrowUpperSource, Colors.Blue, 2);
+                    System.Windows.Point startArrowLower = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource startArrowLowerSource = new DataSources.RawDataSource(new Point[] { startArrowLower, mypoints[0] });
+                    plotterDer.Children.Remove(this.PostMeltDerSix);
+                    this.PostMeltDerSix = plotterDer.AddLineGraph(startArrowLowerSource, Colors.Blue, 2);
+                    System.Windows.Point stopArrowLower = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowLowerSource = new DataSources.RawDataSource(new Point[] { stopArrowLower, mypoints[1] });
+                    plotterDer.Children.Remove(this.PostMeltDerSeven);
+                    this.PostMeltDerSeven = plotterDer.AddLineGraph(stopArrowLowerSource, Colors.Blue, 2);
+                    System.Windows.Point stopArrowUpper = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowUpperSource = new DataSources.RawDataSource(new Point[] { stopArrowUpper, mypoints[1] });
+                    plotterDer.Children.Remove(this.PostMeltDerEight);
+                    this.PostMeltDerEight = plotterDer.AddLineGraph(stopArrowUpperSource, Colors.Blue, 2);
                     int index = plotterDer.Children.IndexOf(postMeltDerCover);
                     postMeltDerCover.ZIndex = index;
                     if (selectedItem != null && selectedItem.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
                     {
                         postMeltDerCover.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltDerFive.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltDerSix.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltDerSeven.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltDerEight.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltDerFive.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltDerSix.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltDerSeven.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltDerEight.Visibility = System.Windows.Visibility.Visible;
                     }
                     else
                     {
                         postMeltDerCover.Visibility = Visibility.Collapsed;
-                        PreMeltDerFive.Visibility = Visibility.Collapsed;
-                        PreMeltDerSix.Visibility = Visibility.Collapsed;
-                        PreMeltDerSeven.Visibility = Visibility.Collapsed;
-                        PreMeltDerEight.Visibility = Visibility.Collapsed;
+                        PostMeltDerFive.Visibility = Visibility.Collapsed;
+                        PostMeltDerSix.Visibility = Visibility.Collapsed;
+                        PostMeltDerSeven.Visibility = Visibility.Collapsed;
+                        PostMeltDerEight.Visibility = Visibility.Collapsed;
                     }
 
                 }
@@ -2051,10 +2051,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
         {
             double minTemp = getMinTemp();
             CoordinateTransform ts = plotterFlr.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueOne = Pt3.X;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueOne = mouseData.X;
 
             #region
             xValueOne = Math.Round(xValueOne, RoundCount);
@@ -2120,10 +2120,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void thumb_DragDeltaTwo(object sender, DragDeltaEventArgs e)
         {
             CoordinateTransform ts = plotterFlr.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueTwo = Pt3.X;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueTwo = mouseData.X;
             #region
             xValueTwo = Math.Round(xValueTwo, RoundCount);
             if (xValueTwo <= xValueOne + LineSpaceLength)
@@ -2185,10 +2185,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void thumb_DragDeltaThree(object sender, DragDeltaEventArgs e)
         {
             CoordinateTransform ts = plotterFlr.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueThree = Pt3.X;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueThree = mouseData.X;
             #region
             xValueThree = Math.Round(xValueThree, RoundCount);
             if (xValueThree >= xValueFour - LineSpaceLength)
@@ -2250,10 +2250,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
             double maxTemp = getMaxTemp();
 
             CoordinateTransform ts = plotterFlr.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueFour = Pt3.X;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueFour = mouseData.X;
             #region
             xValueFour = Math.Round(xValueFour, RoundCount);
             if (xValueFour <= xValueThree + LineSpaceLength)
@@ -2316,10 +2316,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
         {
             double minTemp = getMinTemp();
             CoordinateTransform ts = plotterDer.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueFive = Pt3.X;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueFive = mouseData.X;
 
             #region
             xValueFive = Math.Round(xValueFive, RoundCount);
@@ -2377,10 +2377,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void thumb_DragDeltaSix(object sender, DragDeltaEventArgs e)
         {
             CoordinateTransform ts = plotterDer.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueSix = Pt3.X;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueSix = mouseData.X;
             #region
             xValueSix = Math.Round(xValueSix, RoundCount);
             if (xValueSix <= xValueFive + LineSpaceLength)
@@ -2440,10 +2440,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void thumb_DragDeltaSeven(object sender, DragDeltaEventArgs e)
         {
             CoordinateTransform ts = plotterDer.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueSeven = Pt3.X;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueSeven = mouseData.X;
             #region
             xValueSeven = Math.Round(xValueSeven, RoundCount);
             if (xValueSeven >= xValueEight - LineSpaceLength)
@@ -2504,10 +2504,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
             double maxTemp = getMaxTemp();
 
             CoordinateTransform ts = plotterDer.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueEight = Pt3.X;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueEight = mouseData.X;
             #region
             xValueEight = Math.Round(xValueEight, RoundCount);
             if (xValueEight <= xValueSeven + LineSpaceLength)
