@@ -562,9 +562,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
             }
             foreach (DataGridCellInfo c in this.dgPlate.SelectedCells)
             {
-                var ColIndex = c.Column.DisplayIndex;
-                var RowIndex = ((MyRowWellViewModel)c.Item).RowWellViewModel.RowNumber;
-                WellViewModel wvm = ((MyRowWellViewModel)c.Item).RowWellViewModel.RowWells[ColIndex];
+                var colIndex = c.Column.DisplayIndex;
+                WellViewModel wvm = ((MyRowWellViewModel)c.Item).RowWellViewModel.RowWells[colIndex];
                 wvmList.Add(wvm);
             }
             return wvmList;
