@@ -43,8 +43,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// </summary>
         private const double LineSpaceLength = 0.2;
         /// <summary>
-        /// Minimum gap between the pre-melt stop and the post-melt start; the drag handlers repeat
-        /// this 0.5 as a literal rather than using this constant.
+        /// Minimum gap between the pre-melt stop and the post-melt start.
         /// </summary>
         private const double SpaceLength = 0.5;
         /// <summary>
@@ -100,18 +99,18 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private LineGraph PreMeltFlrTwo;
         private LineGraph PreMeltFlrThree;
         private LineGraph PreMeltFlrFour;
-        private LineGraph PreMeltFlrFive;
-        private LineGraph PreMeltFlrSix;
-        private LineGraph PreMeltFlrSeven;
-        private LineGraph PreMeltFlrEight;
+        private LineGraph PostMeltFlrFive;
+        private LineGraph PostMeltFlrSix;
+        private LineGraph PostMeltFlrSeven;
+        private LineGraph PostMeltFlrEight;
         private LineGraph PreMeltDerOne;
         private LineGraph PreMeltDerTwo;
         private LineGraph PreMeltDerThree;
         private LineGraph PreMeltDerFour;
-        private LineGraph PreMeltDerFive;
-        private LineGraph PreMeltDerSix;
-        private LineGraph PreMeltDerSeven;
-        private LineGraph PreMeltDerEight;
+        private LineGraph PostMeltDerFive;
+        private LineGraph PostMeltDerSix;
+        private LineGraph PostMeltDerSeven;
+        private LineGraph PostMeltDerEight;
 
         #endregion
 
@@ -162,7 +161,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// <summary>
         /// 包含选择Targetitem和SelectedWell
         /// </summary>
-        TargetSelectItem items;
+        TargetSelectItem selectedItem;
 
         IList<WellViewModel> chaceSelectedWell;
         /// <summary>
@@ -217,11 +216,11 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 else SelecteAssay = null;
             }
 
-            // Order matters: visibility and the reference list come first, items is stored before
-            // showThumbs and the cover rebuild because both read it.
+            // Order matters: visibility and the reference list come first, selectedItem is stored
+            // before showThumbs and the cover rebuild because both read it.
             ShowHiddenGraphs();
             ShowDifRefer(item);
-            items = item;
+            selectedItem = item;
             showThumbs(item);
             showHiddenThumbs();
             CoverFitToView();
@@ -770,7 +769,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 plotterDer.LegendVisible = false;
                 plotterAli.LegendVisible = false;
                 plotterDif.LegendVisible = false;
-                showThumbs(items);
+                showThumbs(selectedItem);
                 CoverFitToView();
 
 
@@ -838,13 +837,13 @@ namespace PellaRa.BridaRa.View.UI.Controls
                         // Samples are spread evenly from StartTemp to EndTemp, e.g. 60 to 95 over
                         // 351 points gives a 0.1 step and x = 60 + 0.1·i. A single sample divides
                         // by zero and yields a non-finite step.
-                        double grapTemp = (wd.EndTemp - wd.StartTemp) / (count - 1);
+                        double tempStep = (wd.EndTemp - wd.StartTemp) / (count - 1);
                         // Starts at -1 because ++ runs before use, so the first point gets index
                         // 0.
                         double tempIndex = -1;//记录当前温度索引值
                         DataSources.RawDataSource lineSource = new DataSources.RawDataSource(
                                         ar.Select(y =>
-                                                  new Point(wd.StartTemp + grapTemp * (++tempIndex), y)).ToArray());
+                                                  new Point(wd.StartTemp + tempStep * (++tempIndex), y)).ToArray());
                         LineGraph lineGraph = plotter.AddLineGraph(lineSource, lineColor, 1);
                         lineGraph.ZIndex = 1;
                         // Tag 0 marks fluorescence lines and tag 1 derivative lines.
@@ -1226,19 +1225,19 @@ namespace PellaRa.BridaRa.View.UI.Controls
             plotterFlr.Children.Remove(PreMeltFlrTwo);
             plotterFlr.Children.Remove(PreMeltFlrThree);
             plotterFlr.Children.Remove(PreMeltFlrFour);
-            plotterFlr.Children.Remove(PreMeltFlrFive);
-            plotterFlr.Children.Remove(PreMeltFlrSix);
-            plotterFlr.Children.Remove(PreMeltFlrSeven);
-            plotterFlr.Children.Remove(PreMeltFlrEight);
+            plotterFlr.Children.Remove(PostMeltFlrFive);
+            plotterFlr.Children.Remove(PostMeltFlrSix);
+            plotterFlr.Children.Remove(PostMeltFlrSeven);
+            plotterFlr.Children.Remove(PostMeltFlrEight);
 
             plotterDer.Children.Remove(PreMeltDerOne);
             plotterDer.Children.Remove(PreMeltDerTwo);
             plotterDer.Children.Remove(PreMeltDerThree);
             plotterDer.Children.Remove(PreMeltDerFour);
-            plotterDer.Children.Remove(PreMeltDerFive);
-            plotterDer.Children.Remove(PreMeltDerSix);
-            plotterDer.Children.Remove(PreMeltDerSeven);
-            plotterDer.Children.Remove(PreMeltDerEight);
+            plotterDer.Children.Remove(PostMeltDerFive);
+            plotterDer.Children.Remove(PostMeltDerSix);
+            plotterDer.Children.Remove(PostMeltDerSeven);
+            plotterDer.Children.Remove(PostMeltDerEight);
 
             FitToView();
             CreatePreMeltFlrCover();
@@ -1344,7 +1343,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             double y = getCurrentY(1);
             //获取Y值范围
             var minY = 0;
-            var maxY = getCurrentMaxTemp();
+            var maxY = getCurrentMaxDerivative();
             if (minY == -1 || maxY == -1d) return;
 
             if (y < minY)
@@ -1391,7 +1390,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// 获取峰值温度的最小边界
         /// </summary>
         /// <returns></returns>
-        private double getCurrentMinTemp()
+        private double getCurrentMinDerivative()
         {
 
             if (SelecteAssay != null)
@@ -1404,7 +1403,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// 获取峰值温度的最大边界
         /// </summary>
         /// <returns></returns>
-        private double getCurrentMaxTemp()
+        private double getCurrentMaxDerivative()
         {
             if (SelecteAssay != null)
             {
@@ -1606,8 +1605,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 ScreenPosition = Mouse.GetPosition(plotterDif.Viewport);
                 t = plotterDif.Viewport.Transform;
             }
-            System.Windows.Point DataPosition = ScreenPosition.ScreenToData(t);
-            return DataPosition;
+            return ScreenPosition.ScreenToData(t);
         }
         /// <summary>
         /// 关闭鼠标时 焦点的y值
@@ -1639,7 +1637,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// </summary>
         private string getRoundedValue(double min, double max, double value)
         {
-            double val = value;
             //有些值会非常的大，或者很小，这些数值用科学计数法，并且有指数显示
             int dif = getDifferenceLog(min, max);
             //和Max相差数量级为“3”的震荡图数值不需要科学计数法表示
@@ -1654,7 +1651,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 format = "G" + (-dif + 2).ToString();
             }
 
-            return val.ToString(format);
+            return value.ToString(format);
         }
         private int getDifferenceLog(double min, double max)
         {
@@ -1705,7 +1702,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// </summary>
         private void CreatePreMeltFlrCover()
         {
-            if (items != null)
+            if (selectedItem != null)
             {
                 try
                 {
@@ -1718,12 +1715,12 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     Point ScreenOriginPoint = new Point(0, 0);
                     double plotterflrheight = plotterFlr.Viewport.ActualHeight;
                     double lefttop = plotterFlr.Viewport.Visible.Top;
-                    double b2 = plotterFlr.Viewport.Visible.Bottom;
+                    double leftbottom = plotterFlr.Viewport.Visible.Bottom;
                     double precent = 0.8;
 
                     // E.g. Top 1000 and Bottom 0 give (0 - 1000)·0.8 + 1000 = 200; the point is
                     // then moved 5 px down on screen and turned back into data units.
-                    double rightbottomY = (b2 - lefttop) * precent + lefttop;
+                    double rightbottomY = (leftbottom - lefttop) * precent + lefttop;
                     Point screenbottomPoint = new Point(0, rightbottomY).DataToScreen(ts);
                     rightbottomY = new Point(screenbottomPoint.X, screenbottomPoint.Y + CONVER_Y_ADDITION).ScreenToData(ts).Y;
 
@@ -1747,31 +1744,31 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
                     plotterFlr.Children.Remove(preMeltFlrCover);
                     preMeltFlrCover = plotterFlr.AddLineGraph(dataSourcePreMeltRegionFlr, Colors.Red, 2, "preMeltFlrCover");
-                    Point Pt1 = containerThumbParentOne.Position.DataToScreen(ts);
-                    Point Pt2 = containerThumbParentTwo.Position.DataToScreen(ts);
+                    Point startScreen = containerThumbParentOne.Position.DataToScreen(ts);
+                    Point stopScreen = containerThumbParentTwo.Position.DataToScreen(ts);
 
 
-                    Point Pt3 = new Point(0, rightbottomY).DataToScreen(ts);
+                    Point coverScreen = new Point(0, rightbottomY).DataToScreen(ts);
                     //relative
-                    System.Windows.Point Pt4 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD4 = new DataSources.RawDataSource(new Point[] { Pt4, mypoints[0] });
+                    System.Windows.Point startArrowUpper = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource startArrowUpperSource = new DataSources.RawDataSource(new Point[] { startArrowUpper, mypoints[0] });
                     plotterFlr.Children.Remove(this.PreMeltFlrOne);
-                    this.PreMeltFlrOne = plotterFlr.AddLineGraph(RD4, Colors.Red, 2);
-                    System.Windows.Point Pt41 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD41 = new DataSources.RawDataSource(new Point[] { Pt41, mypoints[0] });
+                    this.PreMeltFlrOne = plotterFlr.AddLineGraph(startArrowUpperSource, Colors.Red, 2);
+                    System.Windows.Point startArrowLower = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource startArrowLowerSource = new DataSources.RawDataSource(new Point[] { startArrowLower, mypoints[0] });
                     plotterFlr.Children.Remove(this.PreMeltFlrTwo);
-                    this.PreMeltFlrTwo = plotterFlr.AddLineGraph(RD41, Colors.Red, 2);
-                    System.Windows.Point Pt21 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD21 = new DataSources.RawDataSource(new Point[] { Pt21, mypoints[1] });
+                    this.PreMeltFlrTwo = plotterFlr.AddLineGraph(startArrowLowerSource, Colors.Red, 2);
+                    System.Windows.Point stopArrowLower = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowLowerSource = new DataSources.RawDataSource(new Point[] { stopArrowLower, mypoints[1] });
                     plotterFlr.Children.Remove(this.PreMeltFlrThree);
-                    this.PreMeltFlrThree = plotterFlr.AddLineGraph(RD21, Colors.Red, 2);
-                    System.Windows.Point Pt22 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD22 = new DataSources.RawDataSource(new Point[] { Pt22, mypoints[1] });
+                    this.PreMeltFlrThree = plotterFlr.AddLineGraph(stopArrowLowerSource, Colors.Red, 2);
+                    System.Windows.Point stopArrowUpper = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowUpperSource = new DataSources.RawDataSource(new Point[] { stopArrowUpper, mypoints[1] });
                     plotterFlr.Children.Remove(this.PreMeltFlrFour);
-                    this.PreMeltFlrFour = plotterFlr.AddLineGraph(RD22, Colors.Red, 2);
+                    this.PreMeltFlrFour = plotterFlr.AddLineGraph(stopArrowUpperSource, Colors.Red, 2);
                     // Covers show only when a single assay is selected and HRM results exist;
                     // otherwise they stay on the plot but collapsed.
-                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
+                    if (selectedItem != null && selectedItem.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
                     {
                         preMeltFlrCover.Visibility = System.Windows.Visibility.Visible;
                         PreMeltFlrOne.Visibility = System.Windows.Visibility.Visible;
@@ -1797,7 +1794,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
         private void CreatePostMeltFlrCover()
         {
-            if (items != null)
+            if (selectedItem != null)
             {
                 try
                 {
@@ -1810,10 +1807,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     Point ScreenOriginPoint = new Point(0, 0);
                     double plotterflrheight = plotterFlr.Viewport.ActualHeight;
                     double lefttop = plotterFlr.Viewport.Visible.Top;
-                    double b2 = plotterFlr.Viewport.Visible.Bottom;
+                    double leftbottom = plotterFlr.Viewport.Visible.Bottom;
                     double precent = 0.8;
 
-                    double rightbottomY = (b2 - lefttop) * precent + lefttop;
+                    double rightbottomY = (leftbottom - lefttop) * precent + lefttop;
                     Point screenbottomPoint = new Point(0, rightbottomY).DataToScreen(ts);
                     rightbottomY = new Point(screenbottomPoint.X, screenbottomPoint.Y + CONVER_Y_ADDITION).ScreenToData(ts).Y;
 
@@ -1833,47 +1830,47 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
                     plotterFlr.Children.Remove(postMeltFlrCover);
                     postMeltFlrCover = plotterFlr.AddLineGraph(dataSourcePostMeltRegionFlr, System.Windows.Media.Colors.Blue, 2, "postMeltFlrCover");
-                    Point Pt1 = containerThumbParentThree.Position.DataToScreen(ts);
-                    Point Pt2 = containerThumbParentFour.Position.DataToScreen(ts);
+                    Point startScreen = containerThumbParentThree.Position.DataToScreen(ts);
+                    Point stopScreen = containerThumbParentFour.Position.DataToScreen(ts);
 
 
-                    Point Pt3 = new Point(0, rightbottomY).DataToScreen(ts);
+                    Point coverScreen = new Point(0, rightbottomY).DataToScreen(ts);
                     //relative
-                    System.Windows.Point Pt4 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD4 = new DataSources.RawDataSource(new Point[] { Pt4, mypoints[0] });
-                    plotterFlr.Children.Remove(this.PreMeltFlrFive);
-                    this.PreMeltFlrFive = plotterFlr.AddLineGraph(RD4, Colors.Blue, 2);
-                    System.Windows.Point Pt41 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD41 = new DataSources.RawDataSource(new Point[] { Pt41, mypoints[0] });
-                    plotterFlr.Children.Remove(this.PreMeltFlrSix);
-                    this.PreMeltFlrSix = plotterFlr.AddLineGraph(RD41, Colors.Blue, 2);
-                    System.Windows.Point Pt21 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD21 = new DataSources.RawDataSource(new Point[] { Pt21, mypoints[1] });
-                    plotterFlr.Children.Remove(this.PreMeltFlrSeven);
-                    this.PreMeltFlrSeven = plotterFlr.AddLineGraph(RD21, Colors.Blue, 2);
-                    System.Windows.Point Pt22 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD22 = new DataSources.RawDataSource(new Point[] { Pt22, mypoints[1] });
-                    plotterFlr.Children.Remove(this.PreMeltFlrEight);
-                    this.PreMeltFlrEight = plotterFlr.AddLineGraph(RD22, Colors.Blue, 2);
+                    System.Windows.Point startArrowUpper = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource startArrowUpperSource = new DataSources.RawDataSource(new Point[] { startArrowUpper, mypoints[0] });
+                    plotterFlr.Children.Remove(this.PostMeltFlrFive);
+                    this.PostMeltFlrFive = plotterFlr.AddLineGraph(startArrowUpperSource, Colors.Blue, 2);
+                    System.Windows.Point startArrowLower = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource startArrowLowerSource = new DataSources.RawDataSource(new Point[] { startArrowLower, mypoints[0] });
+                    plotterFlr.Children.Remove(this.PostMeltFlrSix);
+                    this.PostMeltFlrSix = plotterFlr.AddLineGraph(startArrowLowerSource, Colors.Blue, 2);
+                    System.Windows.Point stopArrowLower = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowLowerSource = new DataSources.RawDataSource(new Point[] { stopArrowLower, mypoints[1] });
+                    plotterFlr.Children.Remove(this.PostMeltFlrSeven);
+                    this.PostMeltFlrSeven = plotterFlr.AddLineGraph(stopArrowLowerSource, Colors.Blue, 2);
+                    System.Windows.Point stopArrowUpper = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowUpperSource = new DataSources.RawDataSource(new Point[] { stopArrowUpper, mypoints[1] });
+                    plotterFlr.Children.Remove(this.PostMeltFlrEight);
+                    this.PostMeltFlrEight = plotterFlr.AddLineGraph(stopArrowUpperSource, Colors.Blue, 2);
                     // The post cover's ZIndex is set to its position in the children list so it
                     // draws above the lines added before it.
                     int index = plotterFlr.Children.IndexOf(postMeltFlrCover);
                     postMeltFlrCover.ZIndex = index;
-                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
+                    if (selectedItem != null && selectedItem.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
                     {
                         postMeltFlrCover.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltFlrFive.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltFlrSix.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltFlrSeven.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltFlrEight.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltFlrFive.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltFlrSix.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltFlrSeven.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltFlrEight.Visibility = System.Windows.Visibility.Visible;
                     }
                     else
                     {
                         postMeltFlrCover.Visibility = Visibility.Collapsed;
-                        PreMeltFlrFive.Visibility = Visibility.Collapsed;
-                        PreMeltFlrSix.Visibility = Visibility.Collapsed;
-                        PreMeltFlrSeven.Visibility = Visibility.Collapsed;
-                        PreMeltFlrEight.Visibility = Visibility.Collapsed;
+                        PostMeltFlrFive.Visibility = Visibility.Collapsed;
+                        PostMeltFlrSix.Visibility = Visibility.Collapsed;
+                        PostMeltFlrSeven.Visibility = Visibility.Collapsed;
+                        PostMeltFlrEight.Visibility = Visibility.Collapsed;
                     }
 
                 }
@@ -1884,7 +1881,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
         private void CreatePreMeltDerCover()
         {
-            if (items != null)
+            if (selectedItem != null)
             {
                 try
                 {
@@ -1895,10 +1892,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     // both plots use the same thumb length.
                     double plotterflrheight = this.plotterFlr.Viewport.ActualHeight;
                     double lefttop = plotterDer.Viewport.Visible.Top;
-                    double b2 = plotterDer.Viewport.Visible.Bottom;
+                    double leftbottom = plotterDer.Viewport.Visible.Bottom;
                     double precent = 0.8;
 
-                    double rightbottomY = ((b2 - lefttop) * precent) + lefttop;
+                    double rightbottomY = ((leftbottom - lefttop) * precent) + lefttop;
                     Point screenbottomPoint = new Point(0, rightbottomY).DataToScreen(ts);
                     rightbottomY = new Point(screenbottomPoint.X, screenbottomPoint.Y + CONVER_Y_ADDITION).ScreenToData(ts).Y;
 
@@ -1918,30 +1915,30 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
                     plotterDer.Children.Remove(preMeltDerCover);
                     preMeltDerCover = plotterDer.AddLineGraph(dataSourcePreMeltRegionDer, Colors.Red, 2, "preMeltDerCover");
-                    Point Pt1 = containerThumbParentFive.Position.DataToScreen(ts);
-                    Point Pt2 = containerThumbParentSix.Position.DataToScreen(ts);
-                    Point Pt3 = new Point(0, rightbottomY).DataToScreen(ts);
-                    System.Windows.Point Pt4 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    Point startScreen = containerThumbParentFive.Position.DataToScreen(ts);
+                    Point stopScreen = containerThumbParentSix.Position.DataToScreen(ts);
+                    Point coverScreen = new Point(0, rightbottomY).DataToScreen(ts);
+                    System.Windows.Point startArrowUpper = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
                     //relative
-                    DataSources.RawDataSource RD4 = new DataSources.RawDataSource(new Point[] { Pt4, mypoints[0] });
+                    DataSources.RawDataSource startArrowUpperSource = new DataSources.RawDataSource(new Point[] { startArrowUpper, mypoints[0] });
                     plotterDer.Children.Remove(this.PreMeltDerOne);
-                    this.PreMeltDerOne = plotterDer.AddLineGraph(RD4, Colors.Red, 2);
-                    System.Windows.Point Pt41 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD41 = new DataSources.RawDataSource(new Point[] { Pt41, mypoints[0] });
+                    this.PreMeltDerOne = plotterDer.AddLineGraph(startArrowUpperSource, Colors.Red, 2);
+                    System.Windows.Point startArrowLower = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource startArrowLowerSource = new DataSources.RawDataSource(new Point[] { startArrowLower, mypoints[0] });
                     plotterDer.Children.Remove(this.PreMeltDerTwo);
-                    this.PreMeltDerTwo = plotterDer.AddLineGraph(RD41, Colors.Red, 2);
-                    System.Windows.Point Pt21 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD21 = new DataSources.RawDataSource(new Point[] { Pt21, mypoints[1] });
+                    this.PreMeltDerTwo = plotterDer.AddLineGraph(startArrowLowerSource, Colors.Red, 2);
+                    System.Windows.Point stopArrowLower = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowLowerSource = new DataSources.RawDataSource(new Point[] { stopArrowLower, mypoints[1] });
                     plotterDer.Children.Remove(this.PreMeltDerThree);
-                    this.PreMeltDerThree = plotterDer.AddLineGraph(RD21, Colors.Red, 2);
-                    System.Windows.Point Pt22 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD22 = new DataSources.RawDataSource(new Point[] { Pt22, mypoints[1] });
+                    this.PreMeltDerThree = plotterDer.AddLineGraph(stopArrowLowerSource, Colors.Red, 2);
+                    System.Windows.Point stopArrowUpper = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowUpperSource = new DataSources.RawDataSource(new Point[] { stopArrowUpper, mypoints[1] });
                     plotterDer.Children.Remove(this.PreMeltDerFour);
-                    this.PreMeltDerFour = plotterDer.AddLineGraph(RD22, Colors.Red, 2);
+                    this.PreMeltDerFour = plotterDer.AddLineGraph(stopArrowUpperSource, Colors.Red, 2);
 
                     int index = plotterDer.Children.IndexOf(preMeltDerCover);
                     preMeltDerCover.ZIndex = index;
-                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
+                    if (selectedItem != null && selectedItem.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
                     {
                         preMeltDerCover.Visibility = System.Windows.Visibility.Visible;
                         PreMeltDerOne.Visibility = System.Windows.Visibility.Visible;
@@ -1966,7 +1963,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
         private void CreatePostMeltDerCover()
         {
-            if (items != null)
+            if (selectedItem != null)
             {
                 try
                 {
@@ -1975,10 +1972,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     Point ScreenOriginPoint = new Point(0, 0);
                     double plotterflrheight = this.plotterFlr.Viewport.ActualHeight;
                     double lefttop = plotterDer.Viewport.Visible.Top;
-                    double b2 = plotterDer.Viewport.Visible.Bottom;
+                    double leftbottom = plotterDer.Viewport.Visible.Bottom;
                     double precent = 0.8;
 
-                    double rightbottomY = ((b2 - lefttop) * precent) + lefttop;
+                    double rightbottomY = ((leftbottom - lefttop) * precent) + lefttop;
                     Point screenbottomPoint = new Point(0, rightbottomY).DataToScreen(ts);
                     rightbottomY = new Point(screenbottomPoint.X, screenbottomPoint.Y + CONVER_Y_ADDITION).ScreenToData(ts).Y;
 
@@ -1998,43 +1995,43 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
                     plotterDer.Children.Remove(postMeltDerCover);
                     postMeltDerCover = plotterDer.AddLineGraph(dataSourcePostMeltRegionDer, Colors.Blue, 2, "postMeltDerCover");
-                    Point Pt1 = containerThumbParentSeven.Position.DataToScreen(ts);
-                    Point Pt2 = containerThumbParentEight.Position.DataToScreen(ts);
-                    Point Pt3 = new Point(0, rightbottomY).DataToScreen(ts);
-                    System.Windows.Point Pt4 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD4 = new DataSources.RawDataSource(new Point[] { Pt4, mypoints[0] });
+                    Point startScreen = containerThumbParentSeven.Position.DataToScreen(ts);
+                    Point stopScreen = containerThumbParentEight.Position.DataToScreen(ts);
+                    Point coverScreen = new Point(0, rightbottomY).DataToScreen(ts);
+                    System.Windows.Point startArrowUpper = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource startArrowUpperSource = new DataSources.RawDataSource(new Point[] { startArrowUpper, mypoints[0] });
                     //relative
-                    plotterDer.Children.Remove(this.PreMeltDerFive);
-                    this.PreMeltDerFive = plotterDer.AddLineGraph(RD4, Colors.Blue, 2);
-                    System.Windows.Point Pt41 = new Point(Pt1.X + ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD41 = new DataSources.RawDataSource(new Point[] { Pt41, mypoints[0] });
-                    plotterDer.Children.Remove(this.PreMeltDerSix);
-                    this.PreMeltDerSix = plotterDer.AddLineGraph(RD41, Colors.Blue, 2);
-                    System.Windows.Point Pt21 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y + ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD21 = new DataSources.RawDataSource(new Point[] { Pt21, mypoints[1] });
-                    plotterDer.Children.Remove(this.PreMeltDerSeven);
-                    this.PreMeltDerSeven = plotterDer.AddLineGraph(RD21, Colors.Blue, 2);
-                    System.Windows.Point Pt22 = new Point(Pt2.X - ARROW_WIDTH, Pt3.Y - ARROW_HIGHT).ScreenToViewport(ts);
-                    DataSources.RawDataSource RD22 = new DataSources.RawDataSource(new Point[] { Pt22, mypoints[1] });
-                    plotterDer.Children.Remove(this.PreMeltDerEight);
-                    this.PreMeltDerEight = plotterDer.AddLineGraph(RD22, Colors.Blue, 2);
+                    plotterDer.Children.Remove(this.PostMeltDerFive);
+                    this.PostMeltDerFive = plotterDer.AddLineGraph(startArrowUpperSource, Colors.Blue, 2);
+                    System.Windows.Point startArrowLower = new Point(startScreen.X + ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource startArrowLowerSource = new DataSources.RawDataSource(new Point[] { startArrowLower, mypoints[0] });
+                    plotterDer.Children.Remove(this.PostMeltDerSix);
+                    this.PostMeltDerSix = plotterDer.AddLineGraph(startArrowLowerSource, Colors.Blue, 2);
+                    System.Windows.Point stopArrowLower = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y + ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowLowerSource = new DataSources.RawDataSource(new Point[] { stopArrowLower, mypoints[1] });
+                    plotterDer.Children.Remove(this.PostMeltDerSeven);
+                    this.PostMeltDerSeven = plotterDer.AddLineGraph(stopArrowLowerSource, Colors.Blue, 2);
+                    System.Windows.Point stopArrowUpper = new Point(stopScreen.X - ARROW_WIDTH, coverScreen.Y - ARROW_HIGHT).ScreenToViewport(ts);
+                    DataSources.RawDataSource stopArrowUpperSource = new DataSources.RawDataSource(new Point[] { stopArrowUpper, mypoints[1] });
+                    plotterDer.Children.Remove(this.PostMeltDerEight);
+                    this.PostMeltDerEight = plotterDer.AddLineGraph(stopArrowUpperSource, Colors.Blue, 2);
                     int index = plotterDer.Children.IndexOf(postMeltDerCover);
                     postMeltDerCover.ZIndex = index;
-                    if (items != null && items.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
+                    if (selectedItem != null && selectedItem.Assay != null && experimentViewModel.Experiment.Analysis.Result.HRMResult?.AssayResults.Count > 0)
                     {
                         postMeltDerCover.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltDerFive.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltDerSix.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltDerSeven.Visibility = System.Windows.Visibility.Visible;
-                        PreMeltDerEight.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltDerFive.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltDerSix.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltDerSeven.Visibility = System.Windows.Visibility.Visible;
+                        PostMeltDerEight.Visibility = System.Windows.Visibility.Visible;
                     }
                     else
                     {
                         postMeltDerCover.Visibility = Visibility.Collapsed;
-                        PreMeltDerFive.Visibility = Visibility.Collapsed;
-                        PreMeltDerSix.Visibility = Visibility.Collapsed;
-                        PreMeltDerSeven.Visibility = Visibility.Collapsed;
-                        PreMeltDerEight.Visibility = Visibility.Collapsed;
+                        PostMeltDerFive.Visibility = Visibility.Collapsed;
+                        PostMeltDerSix.Visibility = Visibility.Collapsed;
+                        PostMeltDerSeven.Visibility = Visibility.Collapsed;
+                        PostMeltDerEight.Visibility = Visibility.Collapsed;
                     }
 
                 }
@@ -2054,12 +2051,11 @@ namespace PellaRa.BridaRa.View.UI.Controls
         {
             double minTemp = getMinTemp();
             CoordinateTransform ts = plotterFlr.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueOne = Pt3.X;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueOne = mouseData.X;
 
-            double x = xValueOne;
             #region
             xValueOne = Math.Round(xValueOne, RoundCount);
             if (xValueOne >= xValueTwo - LineSpaceLength)
@@ -2074,33 +2070,33 @@ namespace PellaRa.BridaRa.View.UI.Controls
             // No selection or all detectors: the first setting is edited. One detector: the
             // setting for its first assay's dye. One assay: the setting for that assay. A matching
             // setting must exist or result[0] throws.
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStart = xValueOne;
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStart = xValueOne;
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PreMeltStart = xValueOne;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PreMeltStart = xValueOne;
                 result[0].Used = false;
             }
@@ -2124,11 +2120,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void thumb_DragDeltaTwo(object sender, DragDeltaEventArgs e)
         {
             CoordinateTransform ts = plotterFlr.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueTwo = Pt3.X;
-            double x = xValueTwo;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueTwo = mouseData.X;
             #region
             xValueTwo = Math.Round(xValueTwo, RoundCount);
             if (xValueTwo <= xValueOne + LineSpaceLength)
@@ -2136,40 +2131,40 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 xValueTwo = xValueOne + LineSpaceLength;
             }
 
-            if (xValueTwo >= xValueThree - 0.5)
+            if (xValueTwo >= xValueThree - SpaceLength)
             {
-                xValueTwo = xValueThree - 0.5;
+                xValueTwo = xValueThree - SpaceLength;
             }
             txtPreMeltStopFlr.Text = Math.Round(xValueTwo, RoundCount).ToString();
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStop = xValueTwo;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStop = xValueTwo;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PreMeltStop = xValueTwo;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PreMeltStop = xValueTwo;
                 result[0].Used = false;
             }
@@ -2190,51 +2185,50 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void thumb_DragDeltaThree(object sender, DragDeltaEventArgs e)
         {
             CoordinateTransform ts = plotterFlr.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueThree = Pt3.X;
-            double x = xValueThree;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueThree = mouseData.X;
             #region
             xValueThree = Math.Round(xValueThree, RoundCount);
             if (xValueThree >= xValueFour - LineSpaceLength)
             {
                 xValueThree = xValueFour - LineSpaceLength;
             }
-            if (xValueThree <= xValueTwo + 0.5)
+            if (xValueThree <= xValueTwo + SpaceLength)
             {
-                xValueThree = xValueTwo + 0.5;
+                xValueThree = xValueTwo + SpaceLength;
             }
             txtPostMeltStartFlr.Text = Math.Round(xValueThree, RoundCount).ToString();
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStart = xValueThree;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStart = xValueThree;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PostMeltStart = xValueThree;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PostMeltStart = xValueThree;
                 result[0].Used = false;
             }
@@ -2256,11 +2250,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
             double maxTemp = getMaxTemp();
 
             CoordinateTransform ts = plotterFlr.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterFlr.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueFour = Pt3.X;
-            double x = xValueFour;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueFour = mouseData.X;
             #region
             xValueFour = Math.Round(xValueFour, RoundCount);
             if (xValueFour <= xValueThree + LineSpaceLength)
@@ -2272,35 +2265,35 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 xValueFour = maxTemp;
             }
             txtPostMeltStopFlr.Text = Math.Round(xValueFour, RoundCount).ToString();
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStop = xValueFour;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStop = xValueFour;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PostMeltStop = xValueFour;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PostMeltStop = xValueFour;
                 result[0].Used = false;
             }
@@ -2323,12 +2316,11 @@ namespace PellaRa.BridaRa.View.UI.Controls
         {
             double minTemp = getMinTemp();
             CoordinateTransform ts = plotterDer.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueFive = Pt3.X;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueFive = mouseData.X;
 
-            double x = xValueFive;
             #region
             xValueFive = Math.Round(xValueFive, RoundCount);
             if (xValueFive >= xValueSix - LineSpaceLength)
@@ -2340,33 +2332,33 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 xValueFive = minTemp;
             }
             txtPreMeltStartDer.Text = Math.Round(xValueFive, RoundCount).ToString();
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStart = xValueFive;
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStart = xValueFive;
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PreMeltStart = xValueFive;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PreMeltStart = xValueFive;
                 result[0].Used = false;
             }
@@ -2385,11 +2377,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void thumb_DragDeltaSix(object sender, DragDeltaEventArgs e)
         {
             CoordinateTransform ts = plotterDer.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueSix = Pt3.X;
-            double x = xValueSix;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueSix = mouseData.X;
             #region
             xValueSix = Math.Round(xValueSix, RoundCount);
             if (xValueSix <= xValueFive + LineSpaceLength)
@@ -2397,40 +2388,40 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 xValueSix = xValueFive + LineSpaceLength;
             }
 
-            if (xValueSix >= xValueSeven - 0.5)
+            if (xValueSix >= xValueSeven - SpaceLength)
             {
-                xValueSix = xValueSeven - 0.5;
+                xValueSix = xValueSeven - SpaceLength;
             }
             txtPreMeltStopDer.Text = Math.Round(xValueSix, RoundCount).ToString();
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStop = xValueSix;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PreMeltStop = xValueSix;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PreMeltStop = xValueSix;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PreMeltStop = xValueSix;
                 result[0].Used = false;
             }
@@ -2449,51 +2440,50 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void thumb_DragDeltaSeven(object sender, DragDeltaEventArgs e)
         {
             CoordinateTransform ts = plotterDer.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueSeven = Pt3.X;
-            double x = xValueSeven;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueSeven = mouseData.X;
             #region
             xValueSeven = Math.Round(xValueSeven, RoundCount);
             if (xValueSeven >= xValueEight - LineSpaceLength)
             {
                 xValueSeven = xValueEight - LineSpaceLength;
             }
-            if (xValueSeven <= xValueSix + 0.5)
+            if (xValueSeven <= xValueSix + SpaceLength)
             {
-                xValueSeven = xValueSix + 0.5;
+                xValueSeven = xValueSix + SpaceLength;
             }
             txtPostMeltStartDer.Text = Math.Round(xValueSeven, RoundCount).ToString();
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStart = xValueSeven;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStart = xValueSeven;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PostMeltStart = xValueSeven;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PostMeltStart = xValueSeven;
                 result[0].Used = false;
             }
@@ -2514,11 +2504,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
             double maxTemp = getMaxTemp();
 
             CoordinateTransform ts = plotterDer.Viewport.Transform;
-            Point pt1 = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
+            Point mouseScreen = System.Windows.Input.Mouse.GetPosition(this.plotterDer.Viewport);
 
-            System.Windows.Point Pt3 = pt1.ScreenToData(ts);
-            xValueEight = Pt3.X;
-            double x = xValueEight;
+            System.Windows.Point mouseData = mouseScreen.ScreenToData(ts);
+            xValueEight = mouseData.X;
             #region
             xValueEight = Math.Round(xValueEight, RoundCount);
             if (xValueEight <= xValueSeven + LineSpaceLength)
@@ -2530,35 +2519,35 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 xValueEight = maxTemp;
             }
             txtPostMeltStopDer.Text = Math.Round(xValueEight, RoundCount).ToString();
-            if (items == null)
+            if (selectedItem == null)
             {
                 //全局多通道探针
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStop = xValueEight;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detectors != null)
+            else if (selectedItem.Detectors != null)
             {
                 //多检测器全局变化,注意与assay的区分
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).PostMeltStop = xValueEight;
 
                 experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.ElementAt(0).Used = false;
             }
-            else if (items.Detector != null)
+            else if (selectedItem.Detector != null)
             {
                 //多检测器局部变化
                 List<HRMAssayAnalysisSetting> result =
                     experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(
                         ar =>
-                        ar.DetectorName == items.Detector.Name &&
-                        ar.Assay.DyeName == items.Detector.Assays[0].DyeName).ToList();
+                        ar.DetectorName == selectedItem.Detector.Name &&
+                        ar.Assay.DyeName == selectedItem.Detector.Assays[0].DyeName).ToList();
                 result[0].PostMeltStop = xValueEight;
                 result[0].Used = false;
             }
-            else if (items.Assay != null)
+            else if (selectedItem.Assay != null)
             {
                 //单检测器小探针变化
-                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == items.Assay.Detector.Name && ar.Assay.DyeName == items.Assay.DyeName).ToList();
+                List<HRMAssayAnalysisSetting> result = experimentViewModel.Experiment.Analysis.Setting.HRMSetting.HRMAssaySettings.Where(ar => ar.DetectorName == selectedItem.Assay.Detector.Name && ar.Assay.DyeName == selectedItem.Assay.DyeName).ToList();
                 result[0].PostMeltStop = xValueEight;
                 result[0].Used = false;
             }
@@ -2626,7 +2615,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
         MenuPlotMinIntensityHelper menuHelper;
         Microsoft.Research.DynamicDataDisplay.LineGraph AdjustChart;
-        Microsoft.Research.DynamicDataDisplay.DataSources.EnumerableDataSource<SingleFlrLine> AdjuxstPoint;
+        Microsoft.Research.DynamicDataDisplay.DataSources.EnumerableDataSource<SingleFlrLine> AdjustDataSource;
         ObservableCollection<SingleFlrLine> AdjustPoints = new ObservableCollection<SingleFlrLine>();
         void menuHelper_SetAdjustPoint(object sender, EventArgs e)
         {
@@ -2681,10 +2670,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 };
                 AdjustPoints.Add(firstFlr);
                 AdjustPoints.Add(secondFlr);
-                AdjuxstPoint = new DataSources.EnumerableDataSource<SingleFlrLine>(AdjustPoints);
-                AdjuxstPoint.SetXMapping(x => x.FlrHorIndex);
-                AdjuxstPoint.SetYMapping(i => i.Intensity);
-                AdjustChart = plotterFlr.AddLineGraph(AdjuxstPoint, System.Windows.Media.Colors.Transparent);
+                AdjustDataSource = new DataSources.EnumerableDataSource<SingleFlrLine>(AdjustPoints);
+                AdjustDataSource.SetXMapping(x => x.FlrHorIndex);
+                AdjustDataSource.SetYMapping(i => i.Intensity);
+                AdjustChart = plotterFlr.AddLineGraph(AdjustDataSource, System.Windows.Media.Colors.Transparent);
                 return;
             }
             // After creation only the top point moves; the bound data source follows the changed
@@ -2732,10 +2721,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 };
                 AdjustPoints.Add(firstFlr);
                 AdjustPoints.Add(secondFlr);
-                AdjuxstPoint = new DataSources.EnumerableDataSource<SingleFlrLine>(AdjustPoints);
-                AdjuxstPoint.SetXMapping(x => x.FlrHorIndex);
-                AdjuxstPoint.SetYMapping(i => i.Intensity);
-                AdjustChart = plotterFlr.AddLineGraph(AdjuxstPoint, System.Windows.Media.Colors.Transparent);
+                AdjustDataSource = new DataSources.EnumerableDataSource<SingleFlrLine>(AdjustPoints);
+                AdjustDataSource.SetXMapping(x => x.FlrHorIndex);
+                AdjustDataSource.SetYMapping(i => i.Intensity);
+                AdjustChart = plotterFlr.AddLineGraph(AdjustDataSource, System.Windows.Media.Colors.Transparent);
                 return;
             }
             AdjustPoints[1].Intensity = min;
@@ -2747,28 +2736,28 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void UserControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             UserControl control = sender as UserControl;
-            double i = control.ActualWidth / 4;
+            double tabWidth = control.ActualWidth / 4;
 
 
             TextBlock tb = tabPlotterFlr.Template.FindName("tbContent", tabPlotterFlr) as TextBlock;
             if (tb != null)
             {
-                tb.Width = i;
+                tb.Width = tabWidth;
             }
             TextBlock tbder = tabPlotterDer.Template.FindName("tbContent", tabPlotterDer) as TextBlock;
             if (tbder != null)
             {
-                tbder.Width = i;
+                tbder.Width = tabWidth;
             }
             TextBlock tbali = tabPlotterAligned.Template.FindName("tbContent", tabPlotterAligned) as TextBlock;
             if (tbali != null)
             {
-                tbali.Width = i;
+                tbali.Width = tabWidth;
             }
             TextBlock tbdif = tabPlotterDifference.Template.FindName("tbContent", tabPlotterDifference) as TextBlock;
             if (tbdif != null)
             {
-                tbdif.Width = i;
+                tbdif.Width = tabWidth;
             }
 
             CreatePreMeltFlrCover();

@@ -310,7 +310,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 					// Sample spacing assumes evenly spaced temperatures from StartTemp to EndTemp,
 					// e.g. 60 to 95 with 71 samples gives 0.5 degrees per step. A curve with a
 					// single sample divides by zero and yields an infinite or NaN step.
-					double grapTemp = (wd.EndTemp - wd.StartTemp) / (count - 1);
+					double tempStep = (wd.EndTemp - wd.StartTemp) / (count - 1);
 					// Starts at -1 because the projection pre-increments, so the first point lands
 					// exactly on StartTemp.
 					double tempIndex = -1;
@@ -320,12 +320,12 @@ namespace PellaRa.BridaRa.View.UI.Controls
 						// Derivatives already carry the DerivativeMethodKey sign (the melt
 						// analysis applies it), so they are plotted as stored.
 						points = (from y in datas
-								  select new Point(wd.StartTemp + grapTemp * ++tempIndex, y)).ToArray();
+								  select new Point(wd.StartTemp + tempStep * ++tempIndex, y)).ToArray();
 					}
 					else
 					{
 						points = (from y in datas
-								  select new Point(wd.StartTemp + grapTemp * ++tempIndex, y)).ToArray();
+								  select new Point(wd.StartTemp + tempStep * ++tempIndex, y)).ToArray();
 					}
 					RawDataSource rds = new RawDataSource(points);
 					LineGraph lineGraph = plotter.AddLineGraph(rds, color, 1);
@@ -357,17 +357,17 @@ namespace PellaRa.BridaRa.View.UI.Controls
 			// An invisible vertical segment from 0 to 50 at the start temperature is added so
 			// FitToView on the derivative plot always includes that range, even when all curves
 			// are hidden or the derivatives are small.
-			List<Point> points22 = new List<Point>();
-			EnumerableDataSource<Point> d2 = new EnumerableDataSource<Point>(points22);
-			d2.SetXMapping(x => x.X);
-			d2.SetYMapping(x => x.Y);
+			List<Point> anchorPoints = new List<Point>();
+			EnumerableDataSource<Point> anchorData = new EnumerableDataSource<Point>(anchorPoints);
+			anchorData.SetXMapping(x => x.X);
+			anchorData.SetYMapping(x => x.Y);
 			// Falls back to 60 when there are no assay or well results, so the anchor segment
 			// still has a position.
-			double startTempImitative = (melt.AssayResults.Count() > 0 && melt.AssayResults[0].WcResults.Count > 0) ?
-				(double)melt.AssayResults[0].WcResults[0].StartTemp : 60;
-			points22.Add(new Point(startTempImitative, 0));
-			points22.Add(new Point(startTempImitative, 50));
-			plotterDer.AddLineGraph(d2, Colors.Transparent);
+			double anchorTemp = (melt.AssayResults.Count() > 0 && melt.AssayResults[0].WcResults.Count > 0) ?
+				melt.AssayResults[0].WcResults[0].StartTemp : 60;
+			anchorPoints.Add(new Point(anchorTemp, 0));
+			anchorPoints.Add(new Point(anchorTemp, 50));
+			plotterDer.AddLineGraph(anchorData, Colors.Transparent);
             
 			createHorLines();
 			FitToView();
@@ -483,8 +483,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 			int rowWellCount = wells[0].RowWells.Count;
 			int rowIndex = idx / rowWellCount;
 			int colIndex = idx % rowWellCount;
-			WellViewModel well = wells[rowIndex].RowWells[colIndex];
-			return well;
+			return wells[rowIndex].RowWells[colIndex];
 		}
 
 		public void ShowHiddenGraphs()
@@ -592,7 +591,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             }
 		}
 
-		private double getCurrentMinTemp()
+		private double getCurrentMinDerivative()
 		{
 			if (SelecteAssay != null)
 			{
@@ -607,7 +606,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 			return -1;
 		}
 
-		private double getCurrentMaxTemp()
+		private double getCurrentMaxDerivative()
 		{
 			if (SelecteAssay != null)
 			{
@@ -656,7 +655,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 			// largest derivative of the selected assay's wells.
 			double newYValue = getCurrentY(1);
 			double minY = 0;
-			double maxY = getCurrentMaxTemp();
+			double maxY = getCurrentMaxDerivative();
 			if (minY == -1 || maxY == -1) return;
 			if (newYValue < minY)
 				newYValue = minY;
@@ -771,8 +770,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 		{
 			try
 			{
-				double y1 = GraphHelper.GetYCrossValue(pointList, currentX);
-				return y1;
+				return GraphHelper.GetYCrossValue(pointList, currentX);
 			}
 			catch
 			{
@@ -782,7 +780,6 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
 		string getRoundedValue(double min, double max, double value)
 		{
-			double d = value;
 			// A natural log is used, so the digit count grows with the range's scale. For example,
 			// a gap of 0.01 gives a log of -4, which yields format G6. Gaps strictly between 1000
 			// and 1,000,000 are shown as whole numbers.
@@ -797,7 +794,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 			{
 				gFormat = "G" + (-bigG + 2).ToString();
 			}
-			return d.ToString(gFormat);
+			return value.ToString(gFormat);
 		}
 
 		int getDifferenceLog(double min, double max)
@@ -868,7 +865,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
 		MenuPlotMinIntensityHelper menuHelper;
 		LineGraph AdjustChart;
-		EnumerableDataSource<SingleFlrLine> AdjuxstPoint;
+		EnumerableDataSource<SingleFlrLine> AdjustDataSource;
 		private ObservableCollection<SingleFlrLine> AdjustPoints = new ObservableCollection<SingleFlrLine>();
 		private void menuHelper_SetAdjustPoint(object sender, EventArgs e)
 		{
@@ -901,22 +898,22 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     wcMeltResult = new MeltWcResult(0, 0);
                 }
 				
-				SingleFlrLine SingleFlrLine1 = new SingleFlrLine()
+				SingleFlrLine firstFlr = new SingleFlrLine()
 				{
 					FlrHorIndex = (int)wcMeltResult.StartTemp,
 					Intensity = 0
 				};
-				SingleFlrLine SingleFlrLine2 = new SingleFlrLine()
+				SingleFlrLine secondFlr = new SingleFlrLine()
 				{
 					FlrHorIndex = (int)wcMeltResult.StartTemp,
 					Intensity = intensity
 				};
-				AdjustPoints.Add(SingleFlrLine1);
-				AdjustPoints.Add(SingleFlrLine2);
-				AdjuxstPoint = new EnumerableDataSource<SingleFlrLine>(AdjustPoints);
-				AdjuxstPoint.SetXMapping(i => i.FlrHorIndex);
-				AdjuxstPoint.SetYMapping(i => i.Intensity);
-				AdjustChart = plotterFlr.AddLineGraph(AdjuxstPoint, Colors.Transparent);
+				AdjustPoints.Add(firstFlr);
+				AdjustPoints.Add(secondFlr);
+				AdjustDataSource = new EnumerableDataSource<SingleFlrLine>(AdjustPoints);
+				AdjustDataSource.SetXMapping(i => i.FlrHorIndex);
+				AdjustDataSource.SetYMapping(i => i.Intensity);
+				AdjustChart = plotterFlr.AddLineGraph(AdjustDataSource, Colors.Transparent);
 			}
 			else
 			{

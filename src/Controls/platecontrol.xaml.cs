@@ -497,8 +497,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             this.setIsForAnalysis(this.IsForAnalysis);
             this.setIsForMelt();
             this.CreateTable(colcount, rowcount);
-            MyPlateViewModel pvm = plateViewModel;
-            this.dgPlate.ItemsSource = pvm;
+            this.dgPlate.ItemsSource = plateViewModel;
             this.dgPlate.SelectedCells.Clear();
 
         }
@@ -563,9 +562,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
             }
             foreach (DataGridCellInfo c in this.dgPlate.SelectedCells)
             {
-                var ColIndex = c.Column.DisplayIndex;
-                var RowIndex = ((MyRowWellViewModel)c.Item).RowWellViewModel.RowNumber;
-                WellViewModel wvm = ((MyRowWellViewModel)c.Item).RowWellViewModel.RowWells[ColIndex];
+                var colIndex = c.Column.DisplayIndex;
+                WellViewModel wvm = ((MyRowWellViewModel)c.Item).RowWellViewModel.RowWells[colIndex];
                 wvmList.Add(wvm);
             }
             return wvmList;
@@ -576,16 +574,16 @@ namespace PellaRa.BridaRa.View.UI.Controls
         /// <returns></returns>
         public Boolean HasInvalidCell()
         {
-            Boolean flag = false;
+            Boolean hasInvalid = false;
             foreach (DataGridCellInfo c in this.dgPlate.SelectedCells)
             {
                 if (!(c.Item is MyRowWellViewModel))
                 {
-                    flag = true;
+                    hasInvalid = true;
                     break;
                 }
             }
-            return flag;
+            return hasInvalid;
         }
 
         public PlateControl()
@@ -1031,8 +1029,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 colIndex.Add(c.Column.DisplayIndex);
                 rowIndex.Add(((MyRowWellViewModel)c.Item).RowWellViewModel.RowNumber);
             }
-            int rowhangs = rowIndex.Max() - rowIndex.Min() + 1;
-            int coldies = colIndex.Max() - colIndex.Min() + 1;
+            int rowSpan = rowIndex.Max() - rowIndex.Min() + 1;
+            int colSpan = colIndex.Max() - colIndex.Min() + 1;
 
             AdornerLayer adornerLayer = this.dataGridAdornerLayer;
             if (_adorner != null)
@@ -1049,7 +1047,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 return;
             }
             DataGridRow row = DataGridHelper.GetRow(dgPlate, rowIndex.Min());
-            _adorner = new DragAdorner(row, cell, rowIndex.Min(), colIndex.Min(), rowhangs, coldies);
+            _adorner = new DragAdorner(row, cell, rowIndex.Min(), colIndex.Min(), rowSpan, colSpan);
             _adorner.MouseDown += this._adorner_MouseDown;
             _adorner.MouseUp += this.wellCtrlTable_MouseLeftButtonUp;
         }
@@ -1197,14 +1195,14 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
         #endregion
         #region Method
-        int flag = 0;
+        int cellSizeChangedCount = 0;
         public void dg_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            if (flag++ != 0)
+            if (cellSizeChangedCount++ != 0)
             {
-                if (flag == rowcount * colcount)
+                if (cellSizeChangedCount == rowcount * colcount)
                 {
-                    flag = 0;
+                    cellSizeChangedCount = 0;
                 }
                 return;
             }
@@ -1251,18 +1249,18 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 head = 20.0;
             }
 
-            return (size.Width - head) / (double)this.colcount - 0;
+            return (size.Width - head) / this.colcount - 0;
         }
         private void setGridSize(Size size)
         {
             this.MinColumnWidth = this.tryGetMinColumnWidth(size);
-            this.MinRowHeight = (size.Height - this.dgPlate.ColumnHeaderHeight - 10) / (double)this.rowcount;
+            this.MinRowHeight = (size.Height - this.dgPlate.ColumnHeaderHeight - 10) / this.rowcount;
             MinRowHeight = MinRowHeight -1;
             if (this.MinColumnWidth < _minColumnOrRowValue)
             {
                 this.MinColumnWidth = _minColumnOrRowValue;
             }
-            if (this.MinRowHeight < 25)
+            if (this.MinRowHeight < _minColumnOrRowValue)
             {
                 this.MinRowHeight = _minColumnOrRowValue;
             }
@@ -1294,10 +1292,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
         {
             this.VisScrollBar = true;
             this.dgPlate.RowHeight = (double.IsNaN(this.dgPlate.RowHeight) ? this.MinRowHeight : this.dgPlate.RowHeight) + this._changeRange;
-            double num = this.dgPlate.Columns.First().Width.DisplayValue + this._changeRange;
+            double columnWidth = this.dgPlate.Columns.First().Width.DisplayValue + this._changeRange;
             foreach (DataGridColumn column in this.dgPlate.Columns)
             {
-                column.Width = new DataGridLength(num);
+                column.Width = new DataGridLength(columnWidth);
             }
             this._fitSize = false;
         }
@@ -1305,10 +1303,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void ImgBig_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             this.dgPlate.RowHeight = (double.IsNaN(this.dgPlate.RowHeight) ? this.MinRowHeight : this.dgPlate.RowHeight) + _changeRange;
-            double num = (this.dgPlate.Columns.First().Width.DisplayValue )+ _changeRange;
+            double columnWidth = (this.dgPlate.Columns.First().Width.DisplayValue )+ _changeRange;
             foreach (DataGridColumn column in this.dgPlate.Columns)
             {
-                column.Width = new DataGridLength(num);
+                column.Width = new DataGridLength(columnWidth);
             }
             this._fitSize = false;
         }
@@ -1318,14 +1316,14 @@ namespace PellaRa.BridaRa.View.UI.Controls
             if (!this._fitSize)
             {
                 double rowHeight = this.dgPlate.RowHeight;
-                this.dgPlate.RowHeight = ((rowHeight - (double)this._changeRange) < this.MinRowHeight) ? this.MinRowHeight : (rowHeight - (double)this._changeRange);
+                this.dgPlate.RowHeight = ((rowHeight - this._changeRange) < this.MinRowHeight) ? this.MinRowHeight : (rowHeight - this._changeRange);
                 using (IEnumerator<DataGridColumn> enumerator = this.dgPlate.Columns.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
                         DataGridColumn current = enumerator.Current;
-                        double num2 = (((current.ActualWidth - ((double)this._changeRange)) < this.MinColumnWidth) ? this.MinColumnWidth : (current.ActualWidth - ((double)this._changeRange)));
-                        current.Width = new DataGridLength(num2);
+                        double columnWidth = (((current.ActualWidth - this._changeRange) < this.MinColumnWidth) ? this.MinColumnWidth : (current.ActualWidth - this._changeRange));
+                        current.Width = new DataGridLength(columnWidth);
                     }
                 }
                 if (this.dgPlate.RowHeight == this.MinRowHeight)
@@ -1345,14 +1343,14 @@ namespace PellaRa.BridaRa.View.UI.Controls
             if (!this._fitSize)
             {
                 double rowHeight = this.dgPlate.RowHeight;
-                this.dgPlate.RowHeight = ((rowHeight - (double)this._changeRange) < this.MinRowHeight) ? rowHeight : (rowHeight - (double)this._changeRange);
+                this.dgPlate.RowHeight = ((rowHeight - this._changeRange) < this.MinRowHeight) ? rowHeight : (rowHeight - this._changeRange);
                 using (IEnumerator<DataGridColumn> enumerator = this.dgPlate.Columns.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
                         DataGridColumn current = enumerator.Current;
-                        double num2 = (((current.ActualWidth - ((double)this._changeRange)) < this.MinColumnWidth) ? this.MinColumnWidth : (current.ActualWidth - ((double)this._changeRange)));
-                        current.Width = new DataGridLength(num2);
+                        double columnWidth = (((current.ActualWidth - this._changeRange) < this.MinColumnWidth) ? this.MinColumnWidth : (current.ActualWidth - this._changeRange));
+                        current.Width = new DataGridLength(columnWidth);
                     }
                 }
                 if (this.dgPlate.RowHeight == this.MinRowHeight)
@@ -1390,7 +1388,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void btnRevert_Click(object sender, RoutedEventArgs e)
         {
             this.VisScrollBar = false;
-            this.dgPlate.RowHeight = (double)this.MinRowHeight;
+            this.dgPlate.RowHeight = this.MinRowHeight;
           
             foreach (DataGridColumn column in this.dgPlate.Columns)
             {
@@ -1402,7 +1400,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
         private void ImgRevert_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            this.dgPlate.RowHeight = (double)this.MinRowHeight;
+            this.dgPlate.RowHeight = this.MinRowHeight;
             foreach (DataGridColumn column in this.dgPlate.Columns)
             {
                 column.Width = new DataGridLength(this.MinColumnWidth);
@@ -1414,7 +1412,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         public void SetScrollBar()
         {
             VisScrollBar = false;
-            this.dgPlate.RowHeight = (double)this.MinRowHeight;
+            this.dgPlate.RowHeight = this.MinRowHeight;
             foreach (DataGridColumn column in this.dgPlate.Columns)
             {
                 column.Width = new DataGridLength(this.MinColumnWidth);
@@ -1476,8 +1474,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
             while ((currentWem = this.getNextSelectedItem(ssc, this.SelectCell, currentWem)) != null && --remainingCount >= 0)
             {
-                int groupIndexWop = currentWem.Well.GroupIndex;
-                if (groupIndexPre == groupIndexWop && groupIndexWop > 0)
+                int groupIndexCur = currentWem.Well.GroupIndex;
+                if (groupIndexPre == groupIndexCur && groupIndexCur > 0)
                 {
                     continue;
                 }
@@ -1487,7 +1485,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 }
                 if (currentWem.Sample == null)
                 {
-                    groupIndexPre = groupIndexWop;
+                    groupIndexPre = groupIndexCur;
                     sampleId = sampleList[i++];
                     currentWem.Sample = SampleList.First(s => s.SampleId == sampleId);
                     if (groupIndexPre > 0)
