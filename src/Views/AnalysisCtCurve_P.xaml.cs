@@ -789,8 +789,8 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// </summary>
         public void Dispose()
         {
-            ((IDisposable)ctrlCtCurveAnalysis).Dispose();
-            ((IDisposable)ctrlPlate).Dispose();
+            ctrlCtCurveAnalysis.Dispose();
+            ctrlPlate.Dispose();
             MainPage = null; // detaches the document's handlers
         }
 

@@ -176,7 +176,7 @@ namespace PellaRa.BridaRa.View.UI.Views {
 		#region IDisposable 成员
 
 		public void Dispose() {
-			((IDisposable)ctrlRunSetting).Dispose();
+			ctrlRunSetting.Dispose();
 			MainPage = null; // stops the timer and detaches the handlers
 		}
 

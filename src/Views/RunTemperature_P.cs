@@ -246,8 +246,8 @@ namespace PellaRa.BridaRa.View.UI.Views
 		#region IDisposable 成员
 
 		public void Dispose() {
-			((IDisposable)ctrlRunSetting).Dispose();
-			((IDisposable)ctrlShowTemp).Dispose();
+			ctrlRunSetting.Dispose();
+			ctrlShowTemp.Dispose();
 			MainPage = null; // stops the timer and detaches the handlers
 		}
 

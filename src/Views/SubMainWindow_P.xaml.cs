@@ -607,11 +607,11 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 foreach (var pageInfo in pageGroup.Pages)
                 {
-                    ((ViewModelBase)pageInfo).PropertyChanged -= page_PropertyChanged;
-                    ((ViewModelBase)pageInfo).PropertyChanged += page_PropertyChanged;
+                    pageInfo.PropertyChanged -= page_PropertyChanged;
+                    pageInfo.PropertyChanged += page_PropertyChanged;
                 }
-                ((ViewModelBase)pageGroup).PropertyChanged -= groupItem_PropertyChanged;
-                ((ViewModelBase)pageGroup).PropertyChanged += groupItem_PropertyChanged;
+                pageGroup.PropertyChanged -= groupItem_PropertyChanged;
+                pageGroup.PropertyChanged += groupItem_PropertyChanged;
             }
         }
 
@@ -649,7 +649,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                 }
                 if (pageInfo.IsChecked)
                 {
-                    Navigate((sender as PageInfo).PageUri);
+                    Navigate(pageInfo.PageUri);
                 }
             }
         }
@@ -937,7 +937,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 foreach (var page in item.Pages)
                 {
-                    ((ViewModelBase)page).PropertyChanged -= page_PropertyChanged;
+                    page.PropertyChanged -= page_PropertyChanged;
                 }
                 item.Pages.Clear();
             }
