@@ -112,7 +112,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             this.BaseDocument = baseDoc;
             this.BaseDocument.MainPage = this;
             this.PageGroups = _PageGroups;
-            if (PageGroups.Any(pg => pg.GroupName == "GeneStudySteup"))
+            if (PageGroups.Any(pg => pg.GroupName == UIConsts.GroupName_GeneStudySteup))
             {
                 GeneStudy.Visibility = System.Windows.Visibility.Visible;
                 NormalPage.Visibility = System.Windows.Visibility.Hidden;
@@ -208,7 +208,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// <param name="windowWidth"></param>
         private void setPageSize(double windowWidth)
         {
-            if (PageGroups.Any(pg => pg.GroupName == "GeneStudySteup"))
+            if (PageGroups.Any(pg => pg.GroupName == UIConsts.GroupName_GeneStudySteup))
             {
                 return;
             }
