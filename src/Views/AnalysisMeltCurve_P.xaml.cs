@@ -302,10 +302,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 this.cmbDisplayVH.Visibility = Visibility.Visible;
                 // The chosen tab's label gets the blue style and the other the gray one;
                 // well_checked swaps them.
-                Style list = (Style)this.FindResource("CustomBlueFontStyle");
-                this.txtList.Style = list;
-                Style well = (Style)this.FindResource("CustomGrayFontStyle");
-                this.WellInfo.Style = well;
+                Style customBlueFontStyle = (Style)this.FindResource("CustomBlueFontStyle");
+                this.txtList.Style = customBlueFontStyle;
+                Style customGrayFontStyle = (Style)this.FindResource("CustomGrayFontStyle");
+                this.WellInfo.Style = customGrayFontStyle;
             }
          }
 
@@ -316,10 +316,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 this.ctrlPlate.Visibility = Visibility.Visible;
                 this.ctrlWellInfo.Visibility = Visibility.Collapsed;
                 this.cmbDisplayVH.Visibility = Visibility.Collapsed;
-                Style list = (Style)this.FindResource("CustomBlueFontStyle");
-                this.WellInfo.Style = list;
-                Style well = (Style)this.FindResource("CustomGrayFontStyle");
-                this.txtList.Style = well;
+                Style customBlueFontStyle = (Style)this.FindResource("CustomBlueFontStyle");
+                this.WellInfo.Style = customBlueFontStyle;
+                Style customGrayFontStyle = (Style)this.FindResource("CustomGrayFontStyle");
+                this.txtList.Style = customGrayFontStyle;
             }
         }
 

@@ -337,10 +337,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 ctrlWellInfo.Visibility = Visibility.Visible;
                 cmbDisplayVH.Visibility = Visibility.Visible;
 
-                var style = (Style)this.FindResource("CustomBlueFontStyle");
-                txtList.Style = style;
-                var style1 = (Style)this.FindResource("CustomGrayFontStyle");
-                WellInfo.Style = style1;
+                var customBlueFontStyle = (Style)this.FindResource("CustomBlueFontStyle");
+                txtList.Style = customBlueFontStyle;
+                var customGrayFontStyle = (Style)this.FindResource("CustomGrayFontStyle");
+                WellInfo.Style = customGrayFontStyle;
             }
         }
 
@@ -354,10 +354,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 ctrlWellInfo.Visibility = Visibility.Collapsed;
                 cmbDisplayVH.Visibility = Visibility.Collapsed;
 
-                var style = (Style)this.FindResource("CustomBlueFontStyle");
-                WellInfo.Style = style;
-                var style1 = (Style)this.FindResource("CustomGrayFontStyle");
-                txtList.Style = style1;
+                var customBlueFontStyle = (Style)this.FindResource("CustomBlueFontStyle");
+                WellInfo.Style = customBlueFontStyle;
+                var customGrayFontStyle = (Style)this.FindResource("CustomGrayFontStyle");
+                txtList.Style = customGrayFontStyle;
             }
         }
 

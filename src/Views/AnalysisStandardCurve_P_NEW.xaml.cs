@@ -398,10 +398,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 
                 this.ctrlWellInfo.Visibility = Visibility.Visible;
                 this.cmbDisplayVH.Visibility = Visibility.Visible;
-                Style myfontStyle = (Style)FindResource("CustomBlueFontStyle");
-                this.txtList.Style = myfontStyle;
-                Style myfontStyle1 = (Style)FindResource("CustomGrayFontStyle");
-                this.WellInfo.Style = myfontStyle1;
+                Style customBlueFontStyle = (Style)FindResource("CustomBlueFontStyle");
+                this.txtList.Style = customBlueFontStyle;
+                Style customGrayFontStyle = (Style)FindResource("CustomGrayFontStyle");
+                this.WellInfo.Style = customGrayFontStyle;
             }
         }
 
@@ -413,10 +413,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 
                 this.ctrlWellInfo.Visibility = Visibility.Collapsed;
                 this.cmbDisplayVH.Visibility = Visibility.Collapsed;
-                Style myfontStyle = (Style)FindResource("CustomBlueFontStyle");
-                this.WellInfo.Style = myfontStyle;
-                Style myfontStyle1 = (Style)FindResource("CustomGrayFontStyle");
-                this.txtList.Style = myfontStyle1;
+                Style customBlueFontStyle = (Style)FindResource("CustomBlueFontStyle");
+                this.WellInfo.Style = customBlueFontStyle;
+                Style customGrayFontStyle = (Style)FindResource("CustomGrayFontStyle");
+                this.txtList.Style = customGrayFontStyle;
             }
         }
         /// <summary>

@@ -301,10 +301,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 this.ctrlPlate.Visibility = System.Windows.Visibility.Hidden;
                 this.ctrlWellInfo.Visibility = System.Windows.Visibility.Visible;
                 this.cmbDisplayVH.Visibility = System.Windows.Visibility.Visible;
-                Style s1 = (Style)this.FindResource("CustomBlueFontStyle");
-                this.txtList.Style = s1;
-                Style s2 = (Style)this.FindResource("CustomGrayFontStyle");
-                this.WellInfo.Style = s2;
+                Style customBlueFontStyle = (Style)this.FindResource("CustomBlueFontStyle");
+                this.txtList.Style = customBlueFontStyle;
+                Style customGrayFontStyle = (Style)this.FindResource("CustomGrayFontStyle");
+                this.WellInfo.Style = customGrayFontStyle;
             }
         }
         // 孔板模式
@@ -317,10 +317,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 this.ctrlPlate.Visibility = System.Windows.Visibility.Visible;
                 this.ctrlWellInfo.Visibility = System.Windows.Visibility.Hidden;
                 this.cmbDisplayVH.Visibility = System.Windows.Visibility.Hidden;
-                        Style s1 = (Style)this.FindResource("CustomBlueFontStyle");
-                        this.WellInfo.Style = s1;
-                        Style s2 = (Style)this.FindResource("CustomGrayFontStyle");
-                        this.txtList.Style = s2;
+                        Style customBlueFontStyle = (Style)this.FindResource("CustomBlueFontStyle");
+                        this.WellInfo.Style = customBlueFontStyle;
+                        Style customGrayFontStyle = (Style)this.FindResource("CustomGrayFontStyle");
+                        this.txtList.Style = customGrayFontStyle;
             }
         }
         /// <summary>

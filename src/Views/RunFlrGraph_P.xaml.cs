@@ -611,10 +611,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 ctrlPlate.Visibility = Visibility.Visible;
                 ctrlWellInfo.Visibility = Visibility.Collapsed;
                 cmbDisplayVH.Visibility = Visibility.Collapsed;
-                Style style1 = (Style) this.FindResource("CustomBlueFontStyle");
-                txtPlate.Style = style1;
-                Style style2 = (Style) this.FindResource("CustomGrayFontStyle");
-                txtWell.Style = style2;
+                Style customBlueFontStyle = (Style) this.FindResource("CustomBlueFontStyle");
+                txtPlate.Style = customBlueFontStyle;
+                Style customGrayFontStyle = (Style) this.FindResource("CustomGrayFontStyle");
+                txtWell.Style = customGrayFontStyle;
             }
         }
 
@@ -625,10 +625,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 ctrlPlate.Visibility = Visibility.Collapsed;
                 ctrlWellInfo.Visibility = Visibility.Visible;
                 cmbDisplayVH.Visibility = Visibility.Visible;
-                Style style1 = (Style) this.FindResource("CustomBlueFontStyle");
-                txtWell.Style = style1;
-                Style style2 = (Style) this.FindResource("CustomGrayFontStyle");
-                txtPlate.Style = style2;
+                Style customBlueFontStyle = (Style) this.FindResource("CustomBlueFontStyle");
+                txtWell.Style = customBlueFontStyle;
+                Style customGrayFontStyle = (Style) this.FindResource("CustomGrayFontStyle");
+                txtPlate.Style = customGrayFontStyle;
                 ctrlWellInfo.SelectionChanged();
             }
         }
