@@ -35,14 +35,14 @@ namespace PellaRa.BridaRa.View.UI.Views
             this.ctrlWellInfo.dgwellInfo.SelectedCellsChanged += dgwellInfo_SelectedCellsChanged;
             // The sort combo holds key/value pairs so SelectionChanged can read the key while the
             // value shows the localized text.
-            List<KeyValuePair<string, string>> contSource = new List<KeyValuePair<string, string>>();
-            var item1 = new KeyValuePair<string, string>("1", I18nHelper.GetMessage("SetupView.Target.Horizontal"));
-            var item2 = new KeyValuePair<string, string>("2", I18nHelper.GetMessage("SetupView.Target.Vertical"));
-            contSource.Add(item1);
-            contSource.Add(item2);
+            List<KeyValuePair<string, string>> items = new List<KeyValuePair<string, string>>();
+            var horizontal = new KeyValuePair<string, string>("1", I18nHelper.GetMessage("SetupView.Target.Horizontal"));
+            var vertical = new KeyValuePair<string, string>("2", I18nHelper.GetMessage("SetupView.Target.Vertical"));
+            items.Add(horizontal);
+            items.Add(vertical);
             this.cmbDisplayVH.SelectedValuePath = "Key";
             this.cmbDisplayVH.DisplayMemberPath = "Value";
-            this.cmbDisplayVH.ItemsSource = contSource;
+            this.cmbDisplayVH.ItemsSource = items;
             // Selecting index 0 here fires cmbDisplayVH_SelectionChanged, sorting the list
             // horizontally before the well data is bound.
             this.cmbDisplayVH.SelectedIndex = 0;

@@ -41,10 +41,10 @@ namespace PellaRa.BridaRa.View.UI.Views
             ctrlWellInfo.dgwellInfo.SelectedCellsChanged += dgwellInfo_SelectedCellsChanged;
             // 列表模式下拉框
             List<KeyValuePair<string, string>> items = new List<KeyValuePair<string, string>>();
-            KeyValuePair<string,string> item1= new KeyValuePair<string, string>("1", I18nHelper.GetMessage("SetupView.Target.Horizontal"));
-            KeyValuePair<string,string> item2= new KeyValuePair<string, string>("2", I18nHelper.GetMessage("SetupView.Target.Vertical"));
-            items.Add(item1);
-            items.Add(item2);
+            KeyValuePair<string,string> horizontal= new KeyValuePair<string, string>("1", I18nHelper.GetMessage("SetupView.Target.Horizontal"));
+            KeyValuePair<string,string> vertical= new KeyValuePair<string, string>("2", I18nHelper.GetMessage("SetupView.Target.Vertical"));
+            items.Add(horizontal);
+            items.Add(vertical);
             this.cmbDisplayVH.SelectedValuePath = "Key"; 
             this.cmbDisplayVH.DisplayMemberPath = "Value"; 
             this.cmbDisplayVH.ItemsSource = items;

@@ -95,17 +95,17 @@ namespace PellaRa.BridaRa.View.UI.Views
             ctrlFlr.OnZoomOut += ctrlFlr_OnZoomOut;
             ctrlFlr.ShowRawData += ctrlFlr_ShowRawData;
 
-            var imnlist = new List<KeyValuePair<string, string>>();
+            var items = new List<KeyValuePair<string, string>>();
 
-            KeyValuePair<string, string> imnR1 = new KeyValuePair<string, string>("1", I18nHelper.GetMessage("SetupView.Target.Horizontal"));
-            KeyValuePair<string, string> imnR2 = new KeyValuePair<string, string>("2", I18nHelper.GetMessage("SetupView.Target.Vertical"));
+            KeyValuePair<string, string> horizontal = new KeyValuePair<string, string>("1", I18nHelper.GetMessage("SetupView.Target.Horizontal"));
+            KeyValuePair<string, string> vertical = new KeyValuePair<string, string>("2", I18nHelper.GetMessage("SetupView.Target.Vertical"));
 
-            imnlist.Add(imnR1);
-            imnlist.Add(imnR2);
+            items.Add(horizontal);
+            items.Add(vertical);
 
             this.cmbDisplayVH.SelectedValuePath = "Key";
             this.cmbDisplayVH.DisplayMemberPath = "Value";
-            this.cmbDisplayVH.ItemsSource = imnlist;
+            this.cmbDisplayVH.ItemsSource = items;
             this.cmbDisplayVH.SelectedIndex = 0;
         }
 
