@@ -118,13 +118,13 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             if (source != null)
             {
-                var re = source.RuntimeInfoViewModel;
-                var ri = source.RunInfoViewModel;
-                if (re != null)
+                var rtivm = source.RuntimeInfoViewModel;
+                var rivm = source.RunInfoViewModel;
+                if (rtivm != null)
                 {
-                    SetRunTimeData(re);
+                    SetRunTimeData(rtivm);
                     // New curves are not drawn while autogaining is in progress.
-                    if (!re.RuntimeInfo.IsAutoGaining)
+                    if (!rtivm.RuntimeInfo.IsAutoGaining)
                     {
                         DisplayRawFlrData();
 

@@ -263,12 +263,12 @@ namespace PellaRa.BridaRa.View.UI.Views
 	    /// scale. For example, with RealTemp 60, Temp4 70, LeftTemp 60 and scale 0.52, the box
 	    /// shows 65.2℃. Steps without GradTemp clear the boxes.
 	    /// </summary>
-	    private void SetGradTempData(RuntimeInfoViewModel rivm)
+	    private void SetGradTempData(RuntimeInfoViewModel rtivm)
 	    {
 	        try
 	        {
-                int runstage = rivm.RunStage;
-	            int runstep = rivm.RunStep;
+                int runstage = rtivm.RunStage;
+	            int runstep = rtivm.RunStep;
 	            // The stage and step indexes from the instrument can fall outside the program,
 	            // such as before the first step. The exception is logged and the boxes keep their
 	            // old text.
@@ -282,7 +282,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 	                    {
 	                        if(item is TextBox)
 	                        {
-	                            (item as TextBox).Text = (rivm.RealTemp + (rivm.RuntimeInfo.Temp4 - rivm.RuntimeInfo.LeftTemp)*scaleArray[i]).ToString("0.0")+"℃";
+	                            (item as TextBox).Text = (rtivm.RealTemp + (rtivm.RuntimeInfo.Temp4 - rtivm.RuntimeInfo.LeftTemp)*scaleArray[i]).ToString("0.0")+"℃";
 	                            i++;
 	                        }
 	                    }
