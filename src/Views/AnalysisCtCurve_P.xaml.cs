@@ -377,21 +377,21 @@ namespace PellaRa.BridaRa.View.UI.Views
                 // Runs at Normal priority after loading completes. It prepares settings and
                 // analyzes this page's document, raises the success event on the UI dispatcher,
                 // and then draws curves from the new result.
-                Action degt = () =>
+                Action reanalyze = () =>
                 {
                     AnalysisHelper.PrepareAnalysisSetting(MainPage.BaseDocument.Experiment);
                     UIServiceDataProvider.Analyze(MainPage.BaseDocument.Experiment);
-                    NoArgDelegate successeNoArg = () =>
+                    NoArgDelegate fireAnalysisSuccess = () =>
                     {
                         MainPage.BaseDocument.ExperimentViewModel.FireAnalysisSuccessEvent();
                     };
                     // The success event runs before initCurveCtrl, so its handler resets the page
                     // state first and the curves are drawn last.
-                    Application.Current.Dispatcher.Invoke(successeNoArg, System.Windows.Threading.DispatcherPriority.Background);
+                    Application.Current.Dispatcher.Invoke(fireAnalysisSuccess, System.Windows.Threading.DispatcherPriority.Background);
 
                     initCurveCtrl(exp.Analysis.Result);
                 };
-                Dispatcher.BeginInvoke(degt, System.Windows.Threading.DispatcherPriority.Normal);
+                Dispatcher.BeginInvoke(reanalyze, System.Windows.Threading.DispatcherPriority.Normal);
             }
         }
         #endregion

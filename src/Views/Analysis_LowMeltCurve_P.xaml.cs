@@ -264,11 +264,11 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             // The list and the plate bind to the same PlateViewModel instance, so the selection
             // helpers can match wells between them.
-            PlateViewModel wellsDT =
+            PlateViewModel plateViewModel =
                 MainPage.BaseDocument.ExperimentViewModel.PlateSettingViewModel.Wells; //get from setUp彩色孔板
 
-            ctrlWellInfo.InitDataBind(wellsDT);
-            ctrlPlate.InitDataBind(wellsDT);
+            ctrlWellInfo.InitDataBind(plateViewModel);
+            ctrlPlate.InitDataBind(plateViewModel);
         }
     #endregion
 

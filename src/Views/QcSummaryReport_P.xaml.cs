@@ -431,10 +431,10 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 for (int well = 0; well < wellCount; well++)
                 {
-                    var arr = exp.Analysis.CtData.GetIntensities(channel, well);
-                    if (arr != null)
+                    var intensities = exp.Analysis.CtData.GetIntensities(channel, well);
+                    if (intensities != null)
                         allChannelArray[channel, well] =
-                            createSingleFlrLine(channel, well, arr);
+                            createSingleFlrLine(channel, well, intensities);
                 }
             }
 
@@ -517,14 +517,14 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         private double GetThumbMaigin(int value)
         {
-            double c = 0;
+            double margin = 0;
             // Sums the widths of the first value columns; value must not exceed the column count.
-            for (int a = 0; a < value; a++)
+            for (int column = 0; column < value; column++)
             {
-                c += this.dgPlate.Columns[a].ActualWidth;
+                margin += this.dgPlate.Columns[column].ActualWidth;
 
             }
-            return c;
+            return margin;
         }
     }
 }

@@ -879,14 +879,14 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             if (p is IPcrSubPage)
             {
-                var _this = (IPcrSubPage)p;
-                if (_this.MainPage == null)
+                var subPage = (IPcrSubPage)p;
+                if (subPage.MainPage == null)
                 {
-                    _this.MainPage = this;
+                    subPage.MainPage = this;
                     if (dataContextCahce.ContainsKey(pageUri) && BaseDocument != null
                         && BaseDocument.ExperimentViewModel != null)
                     {
-                        _this.Data_Context = BaseDocument.ExperimentViewModel.Get(dataContextCahce[pageUri]);
+                        subPage.Data_Context = BaseDocument.ExperimentViewModel.Get(dataContextCahce[pageUri]);
                     }
                 }
             }
