@@ -650,7 +650,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             PlateViewModel plateViewModel = _MainPage.BaseDocument.ExperimentViewModel.PlateSettingViewModel.Wells;
             ctrlCtCurveAnalysis.WellList = plateViewModel;
 
-            singleFlrLineArray = getAnyData(MainPage.BaseDocument.Experiment);
+            singleFlrLineArray = getSingleFlrLineArray(MainPage.BaseDocument.Experiment);
             // Null means there is no intensity data. In that case nothing is drawn and the
             // previous selection is left on the curve control.
             if (singleFlrLineArray == null)
@@ -662,7 +662,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             ctrlCtCurveAnalysis.ShowGraph(singleFlrLineArray, ar);
         }
 
-        private ObservableCollection<SingleFlrLine>[,] getAnyData(PellaRa.BridaRa.Models.Experiment exp)
+        private ObservableCollection<SingleFlrLine>[,] getSingleFlrLineArray(PellaRa.BridaRa.Models.Experiment exp)
         {
             if (exp.Analysis.CtData.Intensities.Count == 0)
             {

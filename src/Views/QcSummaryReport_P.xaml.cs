@@ -400,7 +400,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 
             // The curves are read again on each load, so they follow the experiment's current
             // data.
-            this.singleFlrLineArray = getAnyData(MainPage.BaseDocument.Experiment);
+            this.singleFlrLineArray = getSingleFlrLineArray(MainPage.BaseDocument.Experiment);
             if (this.singleFlrLineArray == null)
                 return;
 
@@ -414,7 +414,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         ObservableCollection<SingleFlrLine>[,] singleFlrLineArray;
 
-        private ObservableCollection<SingleFlrLine>[,] getAnyData(Experiment exp)
+        private ObservableCollection<SingleFlrLine>[,] getSingleFlrLineArray(Experiment exp)
         {
             // With no intensity data there are no curves, and InitializeCurves then stops before
             // setting a selection or drawing.
