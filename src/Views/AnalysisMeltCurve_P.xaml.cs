@@ -153,7 +153,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             // Only melt results concern this page; other analysis results are ignored.
             if (!_MainPage.BaseDocument.Experiment.HasMeltResult())
                 return;
-            using (var p = PerformanceHelper.Start(this, "ExperimentViewModel_OnAnalysisSuccessEvent"))
+            using (PerformanceHelper.Start(this, "ExperimentViewModel_OnAnalysisSuccessEvent"))
             {
                 AppHelper.IsAnalysisFinsh = true;
                 this.fittedToView = false;
@@ -341,8 +341,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         private FrameworkElement createTooltip(string str, Color c)
         {
-            TextBlock tooltip = new TextBlock() { Text = str, Foreground = new SolidColorBrush(c) };
-            return tooltip;
+            return new TextBlock() { Text = str, Foreground = new SolidColorBrush(c) };
         }
 
         private List<AssayTaskType> getUsedTaskType()

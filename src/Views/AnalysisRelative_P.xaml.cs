@@ -36,7 +36,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             // page.
             if (!IsRelative || !MainPage.BaseDocument.Experiment.HasQuanResult())
                 return;
-            using (var p = PerformanceHelper.Start(this, "ExperimentViewModel_OnAnalysisSuccessEvent"))
+            using (PerformanceHelper.Start(this, "ExperimentViewModel_OnAnalysisSuccessEvent"))
             {
                 AppHelper.IsAnalysisFinsh = true;
                 // The table shares the chart's result object, so both always show the same
