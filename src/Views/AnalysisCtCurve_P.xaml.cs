@@ -81,7 +81,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             ctrlTargetAndColorSelect.OnThresholdChanged += ctrlTargetAndColorSelect_OnThresholdChanged;
             ctrlPlate.OnWellSelectChanged += ctrlPlate_OnWellSelectChanged;
             ctrlPlate.OnHighlightUpdate += CtrlPlate_OnHighlightUpdate;
-            ctrlWellInfo.OnStdItemsSelcted += ctrlPlate_OnStdItemsSelcted;
+            ctrlWellInfo.OnStdItemsSelcted += ctrlWellInfo_OnStdItemsSelcted;
             ctrlWellInfo.dgwellInfo.SelectedCellsChanged += dgwellInfo_SelectedCellsChanged;
             ctrlTargetAndColorSelect.OnWellSelectChanged += ctrlTargetDisplay_OnWellCheckChanged;
             ctrlTargetAndColorSelect.OnSampleSelectChanged += ctrlTargetDisplay_OnSampleCheckChanged;
@@ -500,7 +500,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         #region ctrlWellInfo OnStdItemsSelcted - 方法
 
-        private void ctrlPlate_OnStdItemsSelcted(List<StdWellInfoViewModel> selectedStdWells)
+        private void ctrlWellInfo_OnStdItemsSelcted(List<StdWellInfoViewModel> selectedStdWells)
         {
             List<int> inxs = selectedStdWells.Select(w => w.WellIndex).ToList();
             ctrlCtCurveAnalysis.SelectedImportedCurveWellIndexList = inxs;

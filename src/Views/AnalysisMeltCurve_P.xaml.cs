@@ -27,8 +27,8 @@ namespace PellaRa.BridaRa.View.UI.Views
         public AnalysisMeltCurve_P()
         {
             this.InitializeComponent();
-            this.ctrlMeltCurveAnalysis.OnZoomIn += ctrlCtCurveAnalysis_OnZoomIn;
-            this.ctrlMeltCurveAnalysis.OnZoomOut += ctrlCtCurveAnalysis_OnZoomOut;
+            this.ctrlMeltCurveAnalysis.OnZoomIn += ctrlMeltCurveAnalysis_OnZoomIn;
+            this.ctrlMeltCurveAnalysis.OnZoomOut += ctrlMeltCurveAnalysis_OnZoomOut;
             this.ctrlMeltCurveAnalysis.OnMeltThresholdChanged += ctrlMeltCurveAnalysis_OnMeltThresholdChanged;
 
             this.ctrlPlate.OnWellSelectChanged += ctrlPlate_OnWellSelectChanged;
@@ -179,12 +179,12 @@ namespace PellaRa.BridaRa.View.UI.Views
             ctrlWellInfo.UpdateTempColumns();
         }
 
-        private void ctrlCtCurveAnalysis_OnZoomOut(object sender, EventArgs e)
+        private void ctrlMeltCurveAnalysis_OnZoomOut(object sender, EventArgs e)
         {
             mainGrid.ColumnDefinitions[1].Width = new GridLength(1, GridUnitType.Star);
         }
 
-        private void ctrlCtCurveAnalysis_OnZoomIn(object sender, EventArgs e)
+        private void ctrlMeltCurveAnalysis_OnZoomIn(object sender, EventArgs e)
         {
             // The chart takes the page's whole width; zoom out gives the plate its half back.
             mainGrid.ColumnDefinitions[1].Width = new GridLength(0);

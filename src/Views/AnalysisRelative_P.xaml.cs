@@ -21,8 +21,8 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             this.InitializeComponent();
             this.ctrlRqAnalysisResultTableControl.ReslutSelectChanged += ctrlRqAnalysisResultTableControl_ReslutSelectChanged;
-            this.ctrlAnalysisRelativeControl.OnZoomIn += ctrlCtCurveAnalysis_OnZoomIn;
-            this.ctrlAnalysisRelativeControl.OnZoomOut += ctrlCtCurveAnalysis_OnZoomOut;
+            this.ctrlAnalysisRelativeControl.OnZoomIn += ctrlAnalysisRelativeControl_OnZoomIn;
+            this.ctrlAnalysisRelativeControl.OnZoomOut += ctrlAnalysisRelativeControl_OnZoomOut;
         }
 
         private void ctrlRqAnalysisResultTableControl_ReslutSelectChanged(object sender, SelectedEventArgs<RqAnalysisResultTableViewModel> e)
@@ -46,7 +46,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
         }
         
-        private void ctrlCtCurveAnalysis_OnZoomOut(object sender, System.EventArgs e)
+        private void ctrlAnalysisRelativeControl_OnZoomOut(object sender, System.EventArgs e)
         {
             // Column 1 is the fixed 5-pixel splitter; only the chart (0) and the table side (2)
             // are resized. Zoom out gives them equal halves.
@@ -54,7 +54,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             mainGrid.ColumnDefinitions.ElementAt(2).Width = new GridLength(1, GridUnitType.Star);
         }
 
-        private void ctrlCtCurveAnalysis_OnZoomIn(object sender, System.EventArgs e)
+        private void ctrlAnalysisRelativeControl_OnZoomIn(object sender, System.EventArgs e)
         {
             mainGrid.ColumnDefinitions.ElementAt(0).Width = new GridLength(1, GridUnitType.Star);
             // Zoom in gives the chart all remaining width by collapsing the table column to zero.

@@ -38,10 +38,10 @@ namespace PellaRa.BridaRa.View.UI.Views
             InitializeComponent();
             // Zoom from the plot control resizes this page's columns; the handlers are detached
             // again in Dispose.
-            this.ctrlStandard.OnZoomIn += this.ctrlCtCurveAnalysis_OnZoomIn;
-            this.ctrlStandard.OnZoomOut += this.ctrlCtCurveAnalysis_OnZoomOut;
+            this.ctrlStandard.OnZoomIn += this.ctrlStandard_OnZoomIn;
+            this.ctrlStandard.OnZoomOut += this.ctrlStandard_OnZoomOut;
             
-            this.ctrlWellInfo.OnStdItemsSelcted += this.ctrlPlate_OnStdItemsSelcted;
+            this.ctrlWellInfo.OnStdItemsSelcted += this.ctrlWellInfo_OnStdItemsSelcted;
             this.ctrlWellInfo.dgwellInfo.SelectedCellsChanged += this.dgwellInfo_SelectedCellsChanged;
             this.ctrlPlate.OnWellSelectChanged += this.ctrlPlate_OnWellSelectChanged;
             this.ctrlStandardCurveTarget.OnTargetSelectChanged += this.ctrlStandardCurveTarget_OnTargetSelectChanged;
@@ -70,7 +70,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// The plot is given the well indexes of the chosen standard list entries, in the order
         /// they were selected.
         /// </summary>
-        private void ctrlPlate_OnStdItemsSelcted(List<StdWellInfoViewModel> selectedStdWells)
+        private void ctrlWellInfo_OnStdItemsSelcted(List<StdWellInfoViewModel> selectedStdWells)
         {
             List<int> list =selectedStdWells.Select((StdWellInfoViewModel w)=>w.WellIndex).ToList<int>();
             this.ctrlStandard.SelectedImportedCurveWellIndexList = list;
@@ -225,7 +225,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// <summary>
         /// Zoom out gives the plot column and the plate/list column equal star widths again.
         /// </summary>
-        private void ctrlCtCurveAnalysis_OnZoomOut(object sender, EventArgs e)
+        private void ctrlStandard_OnZoomOut(object sender, EventArgs e)
         {
             this.FirstRowGrid.ColumnDefinitions.ElementAt(0).Width = new GridLength(1, GridUnitType.Star);
             this.FirstRowGrid.ColumnDefinitions.ElementAt(2).Width = new GridLength(1, GridUnitType.Star);
@@ -234,7 +234,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// <summary>
         /// Zoom in makes the plate/list column zero width, so the plot fills the row.
         /// </summary>
-        private void ctrlCtCurveAnalysis_OnZoomIn(object sender, EventArgs e)
+        private void ctrlStandard_OnZoomIn(object sender, EventArgs e)
         {
             this.FirstRowGrid.ColumnDefinitions.ElementAt(0).Width = new GridLength(1, GridUnitType.Star);
             this.FirstRowGrid.ColumnDefinitions.ElementAt(2).Width = new GridLength(0);
@@ -343,8 +343,8 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// </summary>
         public void Dispose()
         {
-            this.ctrlStandard.OnZoomIn -= this.ctrlCtCurveAnalysis_OnZoomIn;
-            this.ctrlStandard.OnZoomOut -= this.ctrlCtCurveAnalysis_OnZoomOut;
+            this.ctrlStandard.OnZoomIn -= this.ctrlStandard_OnZoomIn;
+            this.ctrlStandard.OnZoomOut -= this.ctrlStandard_OnZoomOut;
             
             this.ctrlStandard.Dispose();
             this.ctrlPlate.Dispose();

@@ -34,9 +34,9 @@ namespace PellaRa.BridaRa.View.UI.Views
         public AnalysisHighMeltCurve_P()
         {
             this.InitializeComponent();
-            ctrlHighMeltCurveAnalysis.OnZoomIn += ctrlCtCurveAnalysis_OnZoomIn;
-            ctrlHighMeltCurveAnalysis.OnZoomOut += ctrlCtCurveAnalysis_OnZoomOut;
-            ctrlHighMeltCurveAnalysis.OnMeltThresholdChanged += ctrlMeltCurveAnalysis_OnMeltThresholdChanged;
+            ctrlHighMeltCurveAnalysis.OnZoomIn += ctrlHighMeltCurveAnalysis_OnZoomIn;
+            ctrlHighMeltCurveAnalysis.OnZoomOut += ctrlHighMeltCurveAnalysis_OnZoomOut;
+            ctrlHighMeltCurveAnalysis.OnMeltThresholdChanged += ctrlHighMeltCurveAnalysis_OnMeltThresholdChanged;
             ctrlPlate.OnWellSelectChanged += ctrlPlate_OnWellSelectChanged;
             ctrlWellInfo.dgwellInfo.SelectedCellsChanged += dgwellInfo_SelectedCellsChanged;
             // 列表模式下拉框
@@ -201,15 +201,15 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         }
 
-        private void ctrlMeltCurveAnalysis_OnMeltThresholdChanged(object sender, EventArgs e)
+        private void ctrlHighMeltCurveAnalysis_OnMeltThresholdChanged(object sender, EventArgs e)
         {
             ctrlWellInfo.UpdateTempColumns();
         }
-        private void ctrlCtCurveAnalysis_OnZoomOut(object sender, EventArgs e)
+        private void ctrlHighMeltCurveAnalysis_OnZoomOut(object sender, EventArgs e)
         {
             mainGrid.RowDefinitions[2].Height = new GridLength(1, GridUnitType.Star);
         }
-        private void ctrlCtCurveAnalysis_OnZoomIn(object sender, EventArgs e)
+        private void ctrlHighMeltCurveAnalysis_OnZoomIn(object sender, EventArgs e)
         {
             // The chart takes the plate's height too; zoom out gives it back.
             mainGrid.RowDefinitions[2].Height = new GridLength(0);
