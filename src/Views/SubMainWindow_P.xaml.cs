@@ -374,13 +374,13 @@ namespace PellaRa.BridaRa.View.UI.Views
         }
         #endregion
 
-        #region CreateTabItem
+        #region MapDataContextKeys
         /// <summary>
         /// Maps page uri to data-context key. A key already used by an earlier page is not added
         /// again, so only the first page with a given key gets a context in loadDataContext; later
         /// pages with the same key get none.
         /// </summary>
-        private void CreateTabItem()
+        private void MapDataContextKeys()
         {
             foreach (var pageGroup in PageGroups)
             {
@@ -708,11 +708,11 @@ namespace PellaRa.BridaRa.View.UI.Views
             get { return _PageGroups; }
             // Setting the groups rebuilds the context map, rewires the change handlers and
             // preloads pages; the order matters because PreLoadUris reads dataContextCahce filled
-            // by CreateTabItem.
+            // by MapDataContextKeys.
             set
             {
                 _PageGroups = value;
-                CreateTabItem();
+                MapDataContextKeys();
                 BindEvents();
                 PreLoadUris();
             }
