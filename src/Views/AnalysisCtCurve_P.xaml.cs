@@ -502,8 +502,8 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         private void ctrlWellInfo_OnStdItemsSelcted(List<StdWellInfoViewModel> selectedStdWells)
         {
-            List<int> inxs = selectedStdWells.Select(w => w.WellIndex).ToList();
-            ctrlCtCurveAnalysis.SelectedImportedCurveWellIndexList = inxs;
+            List<int> wellIndexes = selectedStdWells.Select(w => w.WellIndex).ToList();
+            ctrlCtCurveAnalysis.SelectedImportedCurveWellIndexList = wellIndexes;
             ctrlCtCurveAnalysis.fitToView();
         }
 
@@ -752,10 +752,10 @@ namespace PellaRa.BridaRa.View.UI.Views
 
             for (int i = 0; i < data.Length; i++)
             {
-                double temp = data[i];
+                double intensity = data[i];
                 SingleFlrLine sflrl = new SingleFlrLine();
                 sflrl.ChannelIndex = c;
-                sflrl.Intensity = temp;
+                sflrl.Intensity = intensity;
                 // The X value is the point index divided by ten. For example, point 25 is placed
                 // at 2.5 and a 400-point array spans 0 to 39.9.
                 sflrl.CycleIndex = i * 0.1;

@@ -583,16 +583,16 @@ namespace PellaRa.BridaRa.View.UI.Views
 
                 string ns = this.GetType().Namespace;
 
-                var obj = this.GetType().Assembly.CreateInstance(ns + "." + name) as UserControl;
-                if (obj == null)
+                var page = this.GetType().Assembly.CreateInstance(ns + "." + name) as UserControl;
+                if (page == null)
                 {
                     var asm = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "View.Windows");
                     if (asm != null)
                     {
-                        obj = asm.CreateInstance(ns + "." + name) as UserControl;
+                        page = asm.CreateInstance(ns + "." + name) as UserControl;
                     }
                 }
-                return obj;
+                return page;
             }
             catch
             {
