@@ -73,12 +73,12 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
 
             var selectedCells = new List<WellViewModel>();
-            var selectedWells = ctrlPlate.WellViewModelList;
+            var plateWells = ctrlPlate.WellViewModelList;
             foreach (var item in e.AddedItems)
             {
                 // First throws if a chart point's WellIndex has no matching well in the plate
                 // list, so chart results and plate wells must come from the same well set.
-                var wellViewModel = selectedWells.First(w => w.WellIndex == item.WellIndex);
+                var wellViewModel = plateWells.First(w => w.WellIndex == item.WellIndex);
                 selectedCells.Add(wellViewModel);
             }
 
