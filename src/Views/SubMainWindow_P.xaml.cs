@@ -103,15 +103,15 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// <summary>
         /// 实验主页面的构造方法
         /// </summary>
-        /// <param name="_PageGroups">实验主页面的页集合</param>
-        public SubMainWindow_P(ICollection<PageGroup> _PageGroups, PcrDocument baseDoc)
+        /// <param name="pageGroups">实验主页面的页集合</param>
+        public SubMainWindow_P(ICollection<PageGroup> pageGroups, PcrDocument baseDoc)
         {
             this.InitializeComponent();
             this.CommandBindings.Add(new CommandBinding(Common.ManagedDocumentCommands.RequireNavCommand,
                 OnExecuteCommand, OnCanExecuteCommand));
             this.BaseDocument = baseDoc;
             this.BaseDocument.MainPage = this;
-            this.PageGroups = _PageGroups;
+            this.PageGroups = pageGroups;
             if (PageGroups.Any(pg => pg.GroupName == UIConsts.GroupName_GeneStudySteup))
             {
                 GeneStudy.Visibility = System.Windows.Visibility.Visible;
