@@ -81,7 +81,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             ctrlTargetAndColorSelect.OnThresholdChanged += ctrlTargetAndColorSelect_OnThresholdChanged;
             ctrlPlate.OnWellSelectChanged += ctrlPlate_OnWellSelectChanged;
             ctrlPlate.OnHighlightUpdate += CtrlPlate_OnHighlightUpdate;
-            ctrlWellInfo.OnStdItemsSelcted += ctrlPlate_OnStdItemsSelcted;
+            ctrlWellInfo.OnStdItemsSelcted += ctrlWellInfo_OnStdItemsSelcted;
             ctrlWellInfo.dgwellInfo.SelectedCellsChanged += dgwellInfo_SelectedCellsChanged;
             ctrlTargetAndColorSelect.OnWellSelectChanged += ctrlTargetDisplay_OnWellCheckChanged;
             ctrlTargetAndColorSelect.OnSampleSelectChanged += ctrlTargetDisplay_OnSampleCheckChanged;
@@ -377,21 +377,21 @@ namespace PellaRa.BridaRa.View.UI.Views
                 // Runs at Normal priority after loading completes. It prepares settings and
                 // analyzes this page's document, raises the success event on the UI dispatcher,
                 // and then draws curves from the new result.
-                Action degt = () =>
+                Action reanalyze = () =>
                 {
                     AnalysisHelper.PrepareAnalysisSetting(MainPage.BaseDocument.Experiment);
                     UIServiceDataProvider.Analyze(MainPage.BaseDocument.Experiment);
-                    NoArgDelegate successeNoArg = () =>
+                    NoArgDelegate fireAnalysisSuccess = () =>
                     {
                         MainPage.BaseDocument.ExperimentViewModel.FireAnalysisSuccessEvent();
                     };
                     // The success event runs before initCurveCtrl, so its handler resets the page
                     // state first and the curves are drawn last.
-                    Application.Current.Dispatcher.Invoke(successeNoArg, System.Windows.Threading.DispatcherPriority.Background);
+                    Application.Current.Dispatcher.Invoke(fireAnalysisSuccess, System.Windows.Threading.DispatcherPriority.Background);
 
                     initCurveCtrl(exp.Analysis.Result);
                 };
-                Dispatcher.BeginInvoke(degt, System.Windows.Threading.DispatcherPriority.Normal);
+                Dispatcher.BeginInvoke(reanalyze, System.Windows.Threading.DispatcherPriority.Normal);
             }
         }
         #endregion
@@ -500,10 +500,10 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         #region ctrlWellInfo OnStdItemsSelcted - 方法
 
-        private void ctrlPlate_OnStdItemsSelcted(List<StdWellInfoViewModel> selectedStdWells)
+        private void ctrlWellInfo_OnStdItemsSelcted(List<StdWellInfoViewModel> selectedStdWells)
         {
-            List<int> inxs = selectedStdWells.Select(w => w.WellIndex).ToList();
-            ctrlCtCurveAnalysis.SelectedImportedCurveWellIndexList = inxs;
+            List<int> wellIndexes = selectedStdWells.Select(w => w.WellIndex).ToList();
+            ctrlCtCurveAnalysis.SelectedImportedCurveWellIndexList = wellIndexes;
             ctrlCtCurveAnalysis.fitToView();
         }
 
@@ -650,7 +650,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             PlateViewModel plateViewModel = _MainPage.BaseDocument.ExperimentViewModel.PlateSettingViewModel.Wells;
             ctrlCtCurveAnalysis.WellList = plateViewModel;
 
-            singleFlrLineArray = getAnyData(MainPage.BaseDocument.Experiment);
+            singleFlrLineArray = getSingleFlrLineArray(MainPage.BaseDocument.Experiment);
             // Null means there is no intensity data. In that case nothing is drawn and the
             // previous selection is left on the curve control.
             if (singleFlrLineArray == null)
@@ -662,7 +662,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             ctrlCtCurveAnalysis.ShowGraph(singleFlrLineArray, ar);
         }
 
-        private ObservableCollection<SingleFlrLine>[,] getAnyData(PellaRa.BridaRa.Models.Experiment exp)
+        private ObservableCollection<SingleFlrLine>[,] getSingleFlrLineArray(PellaRa.BridaRa.Models.Experiment exp)
         {
             if (exp.Analysis.CtData.Intensities.Count == 0)
             {
@@ -752,10 +752,10 @@ namespace PellaRa.BridaRa.View.UI.Views
 
             for (int i = 0; i < data.Length; i++)
             {
-                double temp = data[i];
+                double intensity = data[i];
                 SingleFlrLine sflrl = new SingleFlrLine();
                 sflrl.ChannelIndex = c;
-                sflrl.Intensity = temp;
+                sflrl.Intensity = intensity;
                 // The X value is the point index divided by ten. For example, point 25 is placed
                 // at 2.5 and a 400-point array spans 0 to 39.9.
                 sflrl.CycleIndex = i * 0.1;
@@ -789,8 +789,8 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// </summary>
         public void Dispose()
         {
-            ((IDisposable)ctrlCtCurveAnalysis).Dispose();
-            ((IDisposable)ctrlPlate).Dispose();
+            ctrlCtCurveAnalysis.Dispose();
+            ctrlPlate.Dispose();
             MainPage = null; // detaches the document's handlers
         }
 

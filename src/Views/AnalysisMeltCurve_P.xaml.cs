@@ -27,22 +27,22 @@ namespace PellaRa.BridaRa.View.UI.Views
         public AnalysisMeltCurve_P()
         {
             this.InitializeComponent();
-            this.ctrlMeltCurveAnalysis.OnZoomIn += ctrlCtCurveAnalysis_OnZoomIn;
-            this.ctrlMeltCurveAnalysis.OnZoomOut += ctrlCtCurveAnalysis_OnZoomOut;
+            this.ctrlMeltCurveAnalysis.OnZoomIn += ctrlMeltCurveAnalysis_OnZoomIn;
+            this.ctrlMeltCurveAnalysis.OnZoomOut += ctrlMeltCurveAnalysis_OnZoomOut;
             this.ctrlMeltCurveAnalysis.OnMeltThresholdChanged += ctrlMeltCurveAnalysis_OnMeltThresholdChanged;
 
             this.ctrlPlate.OnWellSelectChanged += ctrlPlate_OnWellSelectChanged;
             this.ctrlWellInfo.dgwellInfo.SelectedCellsChanged += dgwellInfo_SelectedCellsChanged;
             // The sort combo holds key/value pairs so SelectionChanged can read the key while the
             // value shows the localized text.
-            List<KeyValuePair<string, string>> contSource = new List<KeyValuePair<string, string>>();
-            var item1 = new KeyValuePair<string, string>("1", I18nHelper.GetMessage("SetupView.Target.Horizontal"));
-            var item2 = new KeyValuePair<string, string>("2", I18nHelper.GetMessage("SetupView.Target.Vertical"));
-            contSource.Add(item1);
-            contSource.Add(item2);
+            List<KeyValuePair<string, string>> items = new List<KeyValuePair<string, string>>();
+            var horizontal = new KeyValuePair<string, string>("1", I18nHelper.GetMessage("SetupView.Target.Horizontal"));
+            var vertical = new KeyValuePair<string, string>("2", I18nHelper.GetMessage("SetupView.Target.Vertical"));
+            items.Add(horizontal);
+            items.Add(vertical);
             this.cmbDisplayVH.SelectedValuePath = "Key";
             this.cmbDisplayVH.DisplayMemberPath = "Value";
-            this.cmbDisplayVH.ItemsSource = contSource;
+            this.cmbDisplayVH.ItemsSource = items;
             // Selecting index 0 here fires cmbDisplayVH_SelectionChanged, sorting the list
             // horizontally before the well data is bound.
             this.cmbDisplayVH.SelectedIndex = 0;
@@ -153,7 +153,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             // Only melt results concern this page; other analysis results are ignored.
             if (!_MainPage.BaseDocument.Experiment.HasMeltResult())
                 return;
-            using (var p = PerformanceHelper.Start(this, "ExperimentViewModel_OnAnalysisSuccessEvent"))
+            using (PerformanceHelper.Start(this, "ExperimentViewModel_OnAnalysisSuccessEvent"))
             {
                 AppHelper.IsAnalysisFinsh = true;
                 this.fittedToView = false;
@@ -179,12 +179,12 @@ namespace PellaRa.BridaRa.View.UI.Views
             ctrlWellInfo.UpdateTempColumns();
         }
 
-        private void ctrlCtCurveAnalysis_OnZoomOut(object sender, EventArgs e)
+        private void ctrlMeltCurveAnalysis_OnZoomOut(object sender, EventArgs e)
         {
             mainGrid.ColumnDefinitions[1].Width = new GridLength(1, GridUnitType.Star);
         }
 
-        private void ctrlCtCurveAnalysis_OnZoomIn(object sender, EventArgs e)
+        private void ctrlMeltCurveAnalysis_OnZoomIn(object sender, EventArgs e)
         {
             // The chart takes the page's whole width; zoom out gives the plate its half back.
             mainGrid.ColumnDefinitions[1].Width = new GridLength(0);
@@ -302,10 +302,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 this.cmbDisplayVH.Visibility = Visibility.Visible;
                 // The chosen tab's label gets the blue style and the other the gray one;
                 // well_checked swaps them.
-                Style list = (Style)this.FindResource("CustomBlueFontStyle");
-                this.txtList.Style = list;
-                Style well = (Style)this.FindResource("CustomGrayFontStyle");
-                this.WellInfo.Style = well;
+                Style customBlueFontStyle = (Style)this.FindResource("CustomBlueFontStyle");
+                this.txtList.Style = customBlueFontStyle;
+                Style customGrayFontStyle = (Style)this.FindResource("CustomGrayFontStyle");
+                this.WellInfo.Style = customGrayFontStyle;
             }
          }
 
@@ -316,10 +316,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 this.ctrlPlate.Visibility = Visibility.Visible;
                 this.ctrlWellInfo.Visibility = Visibility.Collapsed;
                 this.cmbDisplayVH.Visibility = Visibility.Collapsed;
-                Style list = (Style)this.FindResource("CustomBlueFontStyle");
-                this.WellInfo.Style = list;
-                Style well = (Style)this.FindResource("CustomGrayFontStyle");
-                this.txtList.Style = well;
+                Style customBlueFontStyle = (Style)this.FindResource("CustomBlueFontStyle");
+                this.WellInfo.Style = customBlueFontStyle;
+                Style customGrayFontStyle = (Style)this.FindResource("CustomGrayFontStyle");
+                this.txtList.Style = customGrayFontStyle;
             }
         }
 
@@ -341,8 +341,7 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         private FrameworkElement createTooltip(string str, Color c)
         {
-            TextBlock tooltip = new TextBlock() { Text = str, Foreground = new SolidColorBrush(c) };
-            return tooltip;
+            return new TextBlock() { Text = str, Foreground = new SolidColorBrush(c) };
         }
 
         private List<AssayTaskType> getUsedTaskType()

@@ -73,12 +73,12 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
 
             var selectedCells = new List<WellViewModel>();
-            var selectedWells = ctrlPlate.WellViewModelList;
+            var plateWells = ctrlPlate.WellViewModelList;
             foreach (var item in e.AddedItems)
             {
                 // First throws if a chart point's WellIndex has no matching well in the plate
                 // list, so chart results and plate wells must come from the same well set.
-                var wellViewModel = selectedWells.First(w => w.WellIndex == item.WellIndex);
+                var wellViewModel = plateWells.First(w => w.WellIndex == item.WellIndex);
                 selectedCells.Add(wellViewModel);
             }
 
@@ -337,10 +337,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 ctrlWellInfo.Visibility = Visibility.Visible;
                 cmbDisplayVH.Visibility = Visibility.Visible;
 
-                var style = (Style)this.FindResource("CustomBlueFontStyle");
-                txtList.Style = style;
-                var style1 = (Style)this.FindResource("CustomGrayFontStyle");
-                WellInfo.Style = style1;
+                var customBlueFontStyle = (Style)this.FindResource("CustomBlueFontStyle");
+                txtList.Style = customBlueFontStyle;
+                var customGrayFontStyle = (Style)this.FindResource("CustomGrayFontStyle");
+                WellInfo.Style = customGrayFontStyle;
             }
         }
 
@@ -354,10 +354,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 ctrlWellInfo.Visibility = Visibility.Collapsed;
                 cmbDisplayVH.Visibility = Visibility.Collapsed;
 
-                var style = (Style)this.FindResource("CustomBlueFontStyle");
-                WellInfo.Style = style;
-                var style1 = (Style)this.FindResource("CustomGrayFontStyle");
-                txtList.Style = style1;
+                var customBlueFontStyle = (Style)this.FindResource("CustomBlueFontStyle");
+                WellInfo.Style = customBlueFontStyle;
+                var customGrayFontStyle = (Style)this.FindResource("CustomGrayFontStyle");
+                txtList.Style = customGrayFontStyle;
             }
         }
 

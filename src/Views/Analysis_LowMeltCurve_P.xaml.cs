@@ -34,17 +34,17 @@ namespace PellaRa.BridaRa.View.UI.Views
         public AnalysisHighMeltCurve_P()
         {
             this.InitializeComponent();
-            ctrlHighMeltCurveAnalysis.OnZoomIn += ctrlCtCurveAnalysis_OnZoomIn;
-            ctrlHighMeltCurveAnalysis.OnZoomOut += ctrlCtCurveAnalysis_OnZoomOut;
-            ctrlHighMeltCurveAnalysis.OnMeltThresholdChanged += ctrlMeltCurveAnalysis_OnMeltThresholdChanged;
+            ctrlHighMeltCurveAnalysis.OnZoomIn += ctrlHighMeltCurveAnalysis_OnZoomIn;
+            ctrlHighMeltCurveAnalysis.OnZoomOut += ctrlHighMeltCurveAnalysis_OnZoomOut;
+            ctrlHighMeltCurveAnalysis.OnMeltThresholdChanged += ctrlHighMeltCurveAnalysis_OnMeltThresholdChanged;
             ctrlPlate.OnWellSelectChanged += ctrlPlate_OnWellSelectChanged;
             ctrlWellInfo.dgwellInfo.SelectedCellsChanged += dgwellInfo_SelectedCellsChanged;
             // 列表模式下拉框
             List<KeyValuePair<string, string>> items = new List<KeyValuePair<string, string>>();
-            KeyValuePair<string,string> item1= new KeyValuePair<string, string>("1", I18nHelper.GetMessage("SetupView.Target.Horizontal"));
-            KeyValuePair<string,string> item2= new KeyValuePair<string, string>("2", I18nHelper.GetMessage("SetupView.Target.Vertical"));
-            items.Add(item1);
-            items.Add(item2);
+            KeyValuePair<string,string> horizontal= new KeyValuePair<string, string>("1", I18nHelper.GetMessage("SetupView.Target.Horizontal"));
+            KeyValuePair<string,string> vertical= new KeyValuePair<string, string>("2", I18nHelper.GetMessage("SetupView.Target.Vertical"));
+            items.Add(horizontal);
+            items.Add(vertical);
             this.cmbDisplayVH.SelectedValuePath = "Key"; 
             this.cmbDisplayVH.DisplayMemberPath = "Value"; 
             this.cmbDisplayVH.ItemsSource = items;
@@ -201,15 +201,15 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         }
 
-        private void ctrlMeltCurveAnalysis_OnMeltThresholdChanged(object sender, EventArgs e)
+        private void ctrlHighMeltCurveAnalysis_OnMeltThresholdChanged(object sender, EventArgs e)
         {
             ctrlWellInfo.UpdateTempColumns();
         }
-        private void ctrlCtCurveAnalysis_OnZoomOut(object sender, EventArgs e)
+        private void ctrlHighMeltCurveAnalysis_OnZoomOut(object sender, EventArgs e)
         {
             mainGrid.RowDefinitions[2].Height = new GridLength(1, GridUnitType.Star);
         }
-        private void ctrlCtCurveAnalysis_OnZoomIn(object sender, EventArgs e)
+        private void ctrlHighMeltCurveAnalysis_OnZoomIn(object sender, EventArgs e)
         {
             // The chart takes the plate's height too; zoom out gives it back.
             mainGrid.RowDefinitions[2].Height = new GridLength(0);
@@ -264,11 +264,11 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             // The list and the plate bind to the same PlateViewModel instance, so the selection
             // helpers can match wells between them.
-            PlateViewModel wellsDT =
+            PlateViewModel plateViewModel =
                 MainPage.BaseDocument.ExperimentViewModel.PlateSettingViewModel.Wells; //get from setUp彩色孔板
 
-            ctrlWellInfo.InitDataBind(wellsDT);
-            ctrlPlate.InitDataBind(wellsDT);
+            ctrlWellInfo.InitDataBind(plateViewModel);
+            ctrlPlate.InitDataBind(plateViewModel);
         }
     #endregion
 
@@ -301,10 +301,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 this.ctrlPlate.Visibility = System.Windows.Visibility.Hidden;
                 this.ctrlWellInfo.Visibility = System.Windows.Visibility.Visible;
                 this.cmbDisplayVH.Visibility = System.Windows.Visibility.Visible;
-                Style s1 = (Style)this.FindResource("CustomBlueFontStyle");
-                this.txtList.Style = s1;
-                Style s2 = (Style)this.FindResource("CustomGrayFontStyle");
-                this.WellInfo.Style = s2;
+                Style customBlueFontStyle = (Style)this.FindResource("CustomBlueFontStyle");
+                this.txtList.Style = customBlueFontStyle;
+                Style customGrayFontStyle = (Style)this.FindResource("CustomGrayFontStyle");
+                this.WellInfo.Style = customGrayFontStyle;
             }
         }
         // 孔板模式
@@ -317,10 +317,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 this.ctrlPlate.Visibility = System.Windows.Visibility.Visible;
                 this.ctrlWellInfo.Visibility = System.Windows.Visibility.Hidden;
                 this.cmbDisplayVH.Visibility = System.Windows.Visibility.Hidden;
-                        Style s1 = (Style)this.FindResource("CustomBlueFontStyle");
-                        this.WellInfo.Style = s1;
-                        Style s2 = (Style)this.FindResource("CustomGrayFontStyle");
-                        this.txtList.Style = s2;
+                        Style customBlueFontStyle = (Style)this.FindResource("CustomBlueFontStyle");
+                        this.WellInfo.Style = customBlueFontStyle;
+                        Style customGrayFontStyle = (Style)this.FindResource("CustomGrayFontStyle");
+                        this.txtList.Style = customGrayFontStyle;
             }
         }
         /// <summary>

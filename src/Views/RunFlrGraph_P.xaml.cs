@@ -95,17 +95,17 @@ namespace PellaRa.BridaRa.View.UI.Views
             ctrlFlr.OnZoomOut += ctrlFlr_OnZoomOut;
             ctrlFlr.ShowRawData += ctrlFlr_ShowRawData;
 
-            var imnlist = new List<KeyValuePair<string, string>>();
+            var items = new List<KeyValuePair<string, string>>();
 
-            KeyValuePair<string, string> imnR1 = new KeyValuePair<string, string>("1", I18nHelper.GetMessage("SetupView.Target.Horizontal"));
-            KeyValuePair<string, string> imnR2 = new KeyValuePair<string, string>("2", I18nHelper.GetMessage("SetupView.Target.Vertical"));
+            KeyValuePair<string, string> horizontal = new KeyValuePair<string, string>("1", I18nHelper.GetMessage("SetupView.Target.Horizontal"));
+            KeyValuePair<string, string> vertical = new KeyValuePair<string, string>("2", I18nHelper.GetMessage("SetupView.Target.Vertical"));
 
-            imnlist.Add(imnR1);
-            imnlist.Add(imnR2);
+            items.Add(horizontal);
+            items.Add(vertical);
 
             this.cmbDisplayVH.SelectedValuePath = "Key";
             this.cmbDisplayVH.DisplayMemberPath = "Value";
-            this.cmbDisplayVH.ItemsSource = imnlist;
+            this.cmbDisplayVH.ItemsSource = items;
             this.cmbDisplayVH.SelectedIndex = 0;
         }
 
@@ -118,13 +118,13 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             if (source != null)
             {
-                var re = source.RuntimeInfoViewModel;
-                var ri = source.RunInfoViewModel;
-                if (re != null)
+                var rtivm = source.RuntimeInfoViewModel;
+                var rivm = source.RunInfoViewModel;
+                if (rtivm != null)
                 {
-                    SetRunTimeData(re);
+                    SetRunTimeData(rtivm);
                     // New curves are not drawn while autogaining is in progress.
-                    if (!re.RuntimeInfo.IsAutoGaining)
+                    if (!rtivm.RuntimeInfo.IsAutoGaining)
                     {
                         DisplayRawFlrData();
 
@@ -611,10 +611,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 ctrlPlate.Visibility = Visibility.Visible;
                 ctrlWellInfo.Visibility = Visibility.Collapsed;
                 cmbDisplayVH.Visibility = Visibility.Collapsed;
-                Style style1 = (Style) this.FindResource("CustomBlueFontStyle");
-                txtPlate.Style = style1;
-                Style style2 = (Style) this.FindResource("CustomGrayFontStyle");
-                txtWell.Style = style2;
+                Style customBlueFontStyle = (Style) this.FindResource("CustomBlueFontStyle");
+                txtPlate.Style = customBlueFontStyle;
+                Style customGrayFontStyle = (Style) this.FindResource("CustomGrayFontStyle");
+                txtWell.Style = customGrayFontStyle;
             }
         }
 
@@ -625,10 +625,10 @@ namespace PellaRa.BridaRa.View.UI.Views
                 ctrlPlate.Visibility = Visibility.Collapsed;
                 ctrlWellInfo.Visibility = Visibility.Visible;
                 cmbDisplayVH.Visibility = Visibility.Visible;
-                Style style1 = (Style) this.FindResource("CustomBlueFontStyle");
-                txtWell.Style = style1;
-                Style style2 = (Style) this.FindResource("CustomGrayFontStyle");
-                txtPlate.Style = style2;
+                Style customBlueFontStyle = (Style) this.FindResource("CustomBlueFontStyle");
+                txtWell.Style = customBlueFontStyle;
+                Style customGrayFontStyle = (Style) this.FindResource("CustomGrayFontStyle");
+                txtPlate.Style = customGrayFontStyle;
                 ctrlWellInfo.SelectionChanged();
             }
         }

@@ -103,16 +103,16 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// <summary>
         /// 实验主页面的构造方法
         /// </summary>
-        /// <param name="_PageGroups">实验主页面的页集合</param>
-        public SubMainWindow_P(ICollection<PageGroup> _PageGroups, PcrDocument baseDoc)
+        /// <param name="pageGroups">实验主页面的页集合</param>
+        public SubMainWindow_P(ICollection<PageGroup> pageGroups, PcrDocument baseDoc)
         {
             this.InitializeComponent();
             this.CommandBindings.Add(new CommandBinding(Common.ManagedDocumentCommands.RequireNavCommand,
                 OnExecuteCommand, OnCanExecuteCommand));
             this.BaseDocument = baseDoc;
             this.BaseDocument.MainPage = this;
-            this.PageGroups = _PageGroups;
-            if (PageGroups.Any(pg => pg.GroupName == "GeneStudySteup"))
+            this.PageGroups = pageGroups;
+            if (PageGroups.Any(pg => pg.GroupName == UIConsts.GroupName_GeneStudySteup))
             {
                 GeneStudy.Visibility = System.Windows.Visibility.Visible;
                 NormalPage.Visibility = System.Windows.Visibility.Hidden;
@@ -208,7 +208,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         /// <param name="windowWidth"></param>
         private void setPageSize(double windowWidth)
         {
-            if (PageGroups.Any(pg => pg.GroupName == "GeneStudySteup"))
+            if (PageGroups.Any(pg => pg.GroupName == UIConsts.GroupName_GeneStudySteup))
             {
                 return;
             }
@@ -374,13 +374,13 @@ namespace PellaRa.BridaRa.View.UI.Views
         }
         #endregion
 
-        #region CreateTabItem
+        #region MapDataContextKeys
         /// <summary>
         /// Maps page uri to data-context key. A key already used by an earlier page is not added
         /// again, so only the first page with a given key gets a context in loadDataContext; later
         /// pages with the same key get none.
         /// </summary>
-        private void CreateTabItem()
+        private void MapDataContextKeys()
         {
             foreach (var pageGroup in PageGroups)
             {
@@ -583,16 +583,16 @@ namespace PellaRa.BridaRa.View.UI.Views
 
                 string ns = this.GetType().Namespace;
 
-                var obj = this.GetType().Assembly.CreateInstance(ns + "." + name) as UserControl;
-                if (obj == null)
+                var page = this.GetType().Assembly.CreateInstance(ns + "." + name) as UserControl;
+                if (page == null)
                 {
                     var asm = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "View.Windows");
                     if (asm != null)
                     {
-                        obj = asm.CreateInstance(ns + "." + name) as UserControl;
+                        page = asm.CreateInstance(ns + "." + name) as UserControl;
                     }
                 }
-                return obj;
+                return page;
             }
             catch
             {
@@ -607,11 +607,11 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 foreach (var pageInfo in pageGroup.Pages)
                 {
-                    ((ViewModelBase)pageInfo).PropertyChanged -= page_PropertyChanged;
-                    ((ViewModelBase)pageInfo).PropertyChanged += page_PropertyChanged;
+                    pageInfo.PropertyChanged -= page_PropertyChanged;
+                    pageInfo.PropertyChanged += page_PropertyChanged;
                 }
-                ((ViewModelBase)pageGroup).PropertyChanged -= groupItem_PropertyChanged;
-                ((ViewModelBase)pageGroup).PropertyChanged += groupItem_PropertyChanged;
+                pageGroup.PropertyChanged -= groupItem_PropertyChanged;
+                pageGroup.PropertyChanged += groupItem_PropertyChanged;
             }
         }
 
@@ -649,7 +649,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                 }
                 if (pageInfo.IsChecked)
                 {
-                    Navigate((sender as PageInfo).PageUri);
+                    Navigate(pageInfo.PageUri);
                 }
             }
         }
@@ -708,11 +708,11 @@ namespace PellaRa.BridaRa.View.UI.Views
             get { return _PageGroups; }
             // Setting the groups rebuilds the context map, rewires the change handlers and
             // preloads pages; the order matters because PreLoadUris reads dataContextCahce filled
-            // by CreateTabItem.
+            // by MapDataContextKeys.
             set
             {
                 _PageGroups = value;
-                CreateTabItem();
+                MapDataContextKeys();
                 BindEvents();
                 PreLoadUris();
             }
@@ -879,14 +879,14 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             if (p is IPcrSubPage)
             {
-                var _this = (IPcrSubPage)p;
-                if (_this.MainPage == null)
+                var subPage = (IPcrSubPage)p;
+                if (subPage.MainPage == null)
                 {
-                    _this.MainPage = this;
+                    subPage.MainPage = this;
                     if (dataContextCahce.ContainsKey(pageUri) && BaseDocument != null
                         && BaseDocument.ExperimentViewModel != null)
                     {
-                        _this.Data_Context = BaseDocument.ExperimentViewModel.Get(dataContextCahce[pageUri]);
+                        subPage.Data_Context = BaseDocument.ExperimentViewModel.Get(dataContextCahce[pageUri]);
                     }
                 }
             }
@@ -937,7 +937,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             {
                 foreach (var page in item.Pages)
                 {
-                    ((ViewModelBase)page).PropertyChanged -= page_PropertyChanged;
+                    page.PropertyChanged -= page_PropertyChanged;
                 }
                 item.Pages.Clear();
             }
