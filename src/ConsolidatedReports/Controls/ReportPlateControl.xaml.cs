@@ -70,21 +70,21 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         /// </summary>
         private double getRowHeight()
         {
-            int num = -1;
+            int lineCount = -1;
             try
             {
-                num = 5;
+                lineCount = 5;
             }
             catch
             {
             }
-            if (num == -1)
+            if (lineCount == -1)
             {
                 return 25;
             }
-            double num2 = 15.0;
-            double num3 = 30.0;
-            return num * num2 + num3;
+            double lineHeight = 15.0;
+            double padding = 30.0;
+            return lineCount * lineHeight + padding;
         }
 
         private void initDataSource()
