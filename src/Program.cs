@@ -45,7 +45,7 @@ namespace PellaRa.BridaRa.View.UI
 
                 AppHelper.Logger.Info("AppStartupService.Startup...");
                 // The theme must be known before Startup, which receives its name.
-                AppHelper.CurrentTheme = (IThemeNamable)ThemeManager.Provider;
+                AppHelper.CurrentTheme = ThemeManager.Provider;
                 new AppStartupService().Startup(AppHelper.CurrentTheme.GetThemeName());
             }
             catch (ApplicationException ex)

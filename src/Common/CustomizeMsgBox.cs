@@ -41,7 +41,7 @@ namespace PellaRa.BridaRa.View.UI.Common
             var app = Application.Current;
             if (app != null && !app.Dispatcher.CheckAccess())
             {
-                return (MsgBoxResult)app.Dispatcher.Invoke(new Func<MsgBoxResult>(() => Show(message, buttons, image)));
+                return app.Dispatcher.Invoke(new Func<MsgBoxResult>(() => Show(message, buttons, image)));
             }
             Window owner = app == null ? null
                 : app.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive) ?? app.MainWindow;

@@ -60,11 +60,11 @@ namespace Microsoft.Windows.Controls
 
     public enum DataGridLengthUnitType
     {
-        Auto = (int)Wpf.DataGridLengthUnitType.Auto,
-        Pixel = (int)Wpf.DataGridLengthUnitType.Pixel,
-        SizeToCells = (int)Wpf.DataGridLengthUnitType.SizeToCells,
-        SizeToHeader = (int)Wpf.DataGridLengthUnitType.SizeToHeader,
-        Star = (int)Wpf.DataGridLengthUnitType.Star,
+        Auto = Wpf.DataGridLengthUnitType.Auto,
+        Pixel = Wpf.DataGridLengthUnitType.Pixel,
+        SizeToCells = Wpf.DataGridLengthUnitType.SizeToCells,
+        SizeToHeader = Wpf.DataGridLengthUnitType.SizeToHeader,
+        Star = Wpf.DataGridLengthUnitType.Star,
     }
 
     /// <summary>A column width; converts both ways with WPF's, and from a width in pixels.</summary>
@@ -96,9 +96,9 @@ namespace Microsoft.Windows.Controls
 
     public enum DataGridSelectionUnit
     {
-        Cell = (int)Wpf.DataGridSelectionUnit.Cell,
-        FullRow = (int)Wpf.DataGridSelectionUnit.FullRow,
-        CellOrRowHeader = (int)Wpf.DataGridSelectionUnit.CellOrRowHeader,
+        Cell = Wpf.DataGridSelectionUnit.Cell,
+        FullRow = Wpf.DataGridSelectionUnit.FullRow,
+        CellOrRowHeader = Wpf.DataGridSelectionUnit.CellOrRowHeader,
     }
 
     public class DataGridSortingEventArgs : Wpf.DataGridSortingEventArgs

@@ -21,7 +21,7 @@ namespace PellaRa.BridaRa.View.Commons.Converters
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var brush = value as SolidColorBrush;
-            return brush == null ? Binding.DoNothing : (object)brush.Color;
+            return brush == null ? Binding.DoNothing : brush.Color;
         }
     }
 
@@ -49,7 +49,7 @@ namespace PellaRa.BridaRa.View.Commons.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value is DateTime ? (object)(int)((DateTime)value).TimeOfDay.TotalSeconds : Binding.DoNothing;
+            return value is DateTime ? (int)((DateTime)value).TimeOfDay.TotalSeconds : Binding.DoNothing;
         }
     }
 
